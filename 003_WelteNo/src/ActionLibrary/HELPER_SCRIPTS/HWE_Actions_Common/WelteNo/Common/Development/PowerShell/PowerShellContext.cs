@@ -1,0 +1,7 @@
+namespace WelteNo.Common.Development.PowerShell
+{
+  internal class PowerShellContext : IPowerShellContext
+  {
+    public object Result { get; set; }
+  }
+}

@@ -1,0 +1,12 @@
+namespace WelteNo.Common.CommonDateTime.GetWorkingTimeBetweenDates
+{
+    internal class WorkingTime
+    {
+        public WorkingTime()
+        {
+
+        }
+        public int Days { get; set; }
+        public int Minutes { get; set; }
+    }
+}

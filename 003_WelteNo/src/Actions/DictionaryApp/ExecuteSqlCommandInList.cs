@@ -1,0 +1,128 @@
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Client;
+using FenmeBex.Activities.Common;
+using WelteNo.Common.Primitives;
+using WelteNo.Common.RichString;
+using WelteNo.Common.Development;
+using System;
+using System.Collections.Generic;
+using WelteNo.Common.Dictionary;
+
+namespace WelteNo
+{
+	public class ExecuteSqlCommandInListInput : WFActionInput
+	{
+		public string SqlCode { get; set; }
+
+		public string ConnectionString { get; set; }
+
+		public string ListUrl { get; set; }
+
+		public string ColumnMapping { get; set; }
+
+		public string TokenOrLoginPass { get; set; }
+	}
+
+	public class ExecuteSqlCommandInListOutput : WFActionOutput
+	{
+		public int RecordsAffected { get; set; }
+	}
+
+
+	[WFAction(ID = "{85F55567-1A15-4BD0-9285-C8D22A24AF56}")]
+	public class ExecuteSqlCommandInList : DirectActionWF<ExecuteSqlCommandInListInput, ExecuteSqlCommandInListOutput>, ISPWF
+	{
+		public string SqlCode { get; protected set; }
+
+		public string ConnectionString { get; protected set; }
+
+		public string ListUrl { get; protected set; }
+
+		public string ColumnMapping { get; protected set; }
+
+		public string TokenOrLoginPass { get; protected set; }
+
+		[WFStoreProperty]
+		public string TokenSharePoint { get; protected set; }
+
+		[WFStoreProperty]
+		public string TokenSPAutoLogon { get; protected set; }
+
+		[WFStoreProperty]
+		public string LoginPassSharePoint { get; protected set; }
+
+		[WFStoreProperty]
+		public string LoginPassSqlServer { get; protected set; }
+
+
+		public ExecuteSqlCommandInList(ExecuteSqlCommandInListInput input) : base(input)
+		{
+			SqlCode = input.SqlCode;
+			ConnectionString = input.ConnectionString;
+			ListUrl = input.ListUrl;
+			ColumnMapping = input.ColumnMapping;
+			TokenOrLoginPass = input.TokenOrLoginPass;
+		}
+
+		protected void ValidateArguments()
+		{
+			if (string.IsNullOrEmpty(ListUrl))
+			{
+				CommonExceptions.IncorrectParameterException("ListUrl");
+			}
+		}
+
+		private void SetFieldValue(ListItem item, Field spField, object dbValue, bool isLogError)
+		{
+			if (spField is FieldLookup)
+			{
+				if (!(dbValue as string).Contains(";#"))
+				{
+					if (isLogError)
+					{
+						this.WriteToLog("SharePoint field '{0}' is a lookup type, so database value should be formatted as 'Id;#Value'. Field value was not modified", spField.Title);
+					}
+					return;
+				}
+
+				int lookupId;
+				if (int.TryParse((dbValue as string).Split(';')[0], out lookupId))
+				{
+					item[spField.Title] = new FieldLookupValue() { LookupId = lookupId };
+				}
+				else
+				{
+					if (isLogError)
+					{
+						this.WriteToLog("SharePoint field '{0}' is a lookup type, but failed to retrieve the lookup ID from '{1}'. Field value was not modified", spField.Title, dbValue as string);
+					}
+					return;
+				}
+			}
+			else
+			{
+				item[spField.Title] = dbValue;
+			}
+		}
+
+		private Dictionary<string, string> ParseColumnMapping()
+		{
+			Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+			if (!string.IsNullOrEmpty(ColumnMapping))
+			{
+				string[] readLines = ColumnMapping.Split(new[] { '\r', '\n' } , StringSplitOptions.RemoveEmptyEntries);
+
+				foreach (string line in readLines)
+				{
+					string[] pairs = line.Split(new[] { '=' }, 2);
+
+					if (pairs.Length >= 2)
+						dictionary.Add(pairs[0].Trim(), pairs[1].Trim());
+				}
+			}
+
+			return dictionary ;
+		}
+	}
+}

@@ -1,0 +1,41 @@
+using FenmeBex.Activities.Common;
+using WelteNo.Common.Network;
+using System;
+
+// ReSharper disable once CheckNamespace
+namespace WelteNo
+{
+	[WFAction(ID = "{DC2542BB-32CA-40E5-BC57-5042A3086C0A}")]
+	public class FtpDeleteFile : DirectActionWF<FtpDeleteFileInput, FtpDeleteFileOutput>
+	{
+		public string FileMask { get; protected set; }
+		public string RemotePath { get; protected set; }
+
+		[WFStoreProperty]
+		public string FtpOptions { get; protected set; }
+
+		[WFStoreProperty]
+		public string TokenFTP { get; protected set; }
+
+		[WFStoreProperty]
+		public string LoginPassFTP { get; protected set; }
+
+		public FtpDeleteFile(FtpDeleteFileInput input) : base(input)
+		{
+			FileMask = input.FileMask;
+			RemotePath = input.RemotePath;
+		}
+
+		protected void ValidateArguments()
+		{
+			if (String.IsNullOrWhiteSpace(FileMask))
+			{
+				throw new ParameterEmptyException("FileMask");
+			}
+			if (String.IsNullOrWhiteSpace(RemotePath))
+			{
+				RemotePath = "/";
+			}
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using FenmeBex.Activities.Common;
+
+// ReSharper disable once CheckNamespace
+namespace WelteNo
+{
+	public class SendHttpOAuthRequestOutput : WFActionOutput
+	{
+		public string Response { get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo
+{
+    public class AddCustomHeadersToEmailInput : WFActionInput
+    {
+        public string Headers { get; set; }
+    }
+}

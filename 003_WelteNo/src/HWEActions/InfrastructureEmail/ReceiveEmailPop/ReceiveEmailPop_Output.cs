@@ -1,0 +1,12 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo
+{
+    public class ReceiveEmailPopOutput : WFActionOutput
+    {
+        public string OutputSender { get; set; }
+        public string OutputRecipients { get; set; }
+        public string OutputSubject { get; set; }
+        public string OutputBody { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo
+{
+    public partial class PublishItemInput : WFActionInput
+    {
+
+    }
+}

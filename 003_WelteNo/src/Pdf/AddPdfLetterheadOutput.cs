@@ -1,0 +1,8 @@
+using System.Activities;
+
+using FenmeBex.Activities.Common;
+
+namespace WelteNo {
+  public class AddPdfLetterheadOutput : WFActionOutput {
+  }
+}

@@ -1,0 +1,21 @@
+using System;
+using FenmeBex.Activities.Common;
+using FenmeBex.Activities.DTO;
+using WelteNo.Common.CloudPrinting;
+
+namespace WelteNo.Common.CloudPrinting
+{
+    public class PrintFactory
+    {
+        public static IPrint Create(string printToken)
+        {
+            var container = HPContainer.Parse(printToken);
+            if (container.Type == ContainerType.GoogleCloudPrint)
+                return new GoogleCloudPrint(container.Data);
+            if (container.Type == ContainerType.PrintNode)
+                return new PrintNodePrint(container.Data);
+            throw new HweException("Wrong authentication token.");
+        }
+
+    }
+}

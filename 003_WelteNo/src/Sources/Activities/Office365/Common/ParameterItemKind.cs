@@ -1,0 +1,13 @@
+namespace WelteNo
+{
+    public enum ParameterItemKind
+    {
+        DateTime,
+        Integer,
+        Number,
+        String,
+        Boolean,
+        Dictionary,
+        Guid,
+    }
+}

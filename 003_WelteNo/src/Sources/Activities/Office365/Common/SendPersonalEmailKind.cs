@@ -1,0 +1,8 @@
+namespace WelteNo
+{
+    enum SendPersonalEmailKind
+    {
+        Regular,
+        Personal,
+    }
+}

@@ -1,0 +1,7 @@
+namespace WelteNo
+{
+    public enum ShortenerEnum
+    {
+        Google, Bitly
+    }
+}

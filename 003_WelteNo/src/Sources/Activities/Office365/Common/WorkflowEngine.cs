@@ -1,0 +1,7 @@
+namespace WelteNo
+{
+    public enum WorkflowEngine
+    {
+        V2010, V2013
+    }
+}

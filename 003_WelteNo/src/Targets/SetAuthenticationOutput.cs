@@ -1,0 +1,6 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo {
+  public class SetAuthenticationOutput : WFActionOutput {
+  }
+}

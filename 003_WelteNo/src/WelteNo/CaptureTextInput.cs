@@ -1,0 +1,11 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo
+{
+    public class CaptureTextInput : WFActionInput
+    {
+        public string InputText { get; set; }
+        public string Pattern { get; set; }
+
+    }
+}

@@ -1,0 +1,13 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo
+{
+    public class DeleteEntireSharePointListInput : WFActionInput
+    {
+        public string SpecifiedUrl { get; set; }
+        /// <summary>
+        /// Gets or sets specified access token or login and password with "|" separator
+        /// </summary>
+        public string TokenOrLoginPass { get; set; }
+    }
+}

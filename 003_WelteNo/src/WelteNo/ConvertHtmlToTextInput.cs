@@ -1,0 +1,10 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo
+{
+    public class ConvertHtmlToTextInput : WFActionInput
+    {
+        public string InputHtml { get; set; }
+
+    }
+}

@@ -1,0 +1,10 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo
+{
+    public class EvaluateMathExpressionInput : WFActionInput
+    {
+        public string MathExpression { get; set; }
+
+    }
+}

@@ -1,0 +1,10 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo
+{
+    public class EvaluateMathExpressionOutput : WFActionOutput
+    {
+        public string Variable { get; set; }
+
+    }
+}

@@ -1,0 +1,10 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo
+{
+    public class ExtractSubstringOutput : WFActionOutput
+    {
+        public string OutputText { get; set; }
+
+    }
+}

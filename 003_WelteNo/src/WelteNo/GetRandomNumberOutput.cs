@@ -1,0 +1,10 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo
+{
+    public class GetRandomNumberOutput : WFActionOutput
+    {
+        public int OutputVariable { get; set; }
+
+    }
+}

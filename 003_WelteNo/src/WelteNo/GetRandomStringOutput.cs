@@ -1,0 +1,10 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo
+{
+    public class GetRandomStringOutput : WFActionOutput
+    {
+        public string OutputVariable { get; set; }
+
+    }
+}

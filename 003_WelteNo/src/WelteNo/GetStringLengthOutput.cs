@@ -1,0 +1,10 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo
+{
+    public class GetStringLengthOutput : WFActionOutput
+    {
+        public int Output { get; set; }
+
+    }
+}

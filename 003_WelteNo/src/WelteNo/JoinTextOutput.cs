@@ -1,0 +1,10 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo
+{
+    public class JoinTextOutput : WFActionOutput
+    {
+        public string OutputText { get; set; }
+
+    }
+}

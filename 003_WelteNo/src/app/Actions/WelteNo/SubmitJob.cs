@@ -1,0 +1,85 @@
+using FenmeBex.Activities.Common;
+using Microsoft.SharePoint.Client;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using WelteNo.Common;
+using WelteNo.Common.CloudPrinting;
+using WelteNo.Common.SharePointRest;
+namespace WelteNo
+{
+  public class SubmitJobInput : WFActionInput
+  {
+    public string Printer { get; set; }
+    public string DocumentUrl { get; set; }
+    public string ContentType { get; set; }
+  }
+  public class SubmitJobOutput : WFActionOutput
+  {
+    public string JobId { get; set; }
+  }
+  [WFAction(ID = "{1B29E3BB-8335-4C67-847D-0C402C4FA5A4}")]
+  public class SubmitJob : DirectActionWF<SubmitJobInput, SubmitJobOutput>
+  {
+    public string DocumentUrl { get; protected set; }
+
+    [WFStoreProperty]
+    public string TokenCloudPrint { get; protected set; }
+
+    public string ContentType { get; set; }
+
+    [WFStoreProperty]
+    public string TokenSharePoint { get; protected set; }
+
+    [WFStoreProperty]
+    public string TokenSPAutoLogon { get; protected set; }
+
+    [WFStoreProperty]
+    public string LoginPassSharePoint { get; protected set; }
+
+    [WFStoreProperty]
+    public PrintOptions PrintOptions { get; protected set; }
+    
+    public string PrinterId { get; protected set; }
+
+    public SubmitJob(SubmitJobInput input) : base(input)
+    {
+      DocumentUrl = input.DocumentUrl;
+      ContentType = input.ContentType;
+      PrinterId = input.Printer;
+    }
+    protected void ValidateArguments()
+    {
+      if (string.IsNullOrWhiteSpace(DocumentUrl))
+        throw new ParameterEmptyException("DocumentUrl");
+
+      if (!Uri.IsWellFormedUriString(DocumentUrl, UriKind.Absolute))
+        throw new ParameterException("The specified document URL has invalid format.");
+    }
+    private async Task<Document> CreatePrintingDocument()
+    {
+      var printDocument = new Document();
+      var sp = new SharePoint(Site, LoginName, Password);
+
+      var downloadResult = await sp.DownloadFile(DocumentUrl).ConfigureAwait(false);
+      var bytes = await downloadResult.Stream.ConfigureAwait(false);
+      printDocument.Data = bytes.ToArray();
+      printDocument.Filename = downloadResult.FileName;
+      printDocument.Size = (ulong)bytes.LongLength;
+
+      return printDocument;
+    }
+    protected override async Task<SubmitJobOutput> ActionBody()
+    {
+      RestoreStoreProperties();
+
+      ValidateArguments();
+      var document = await CreatePrintingDocument().ConfigureAwait(false);
+      var jobId = await PrintFactory.Create(TokenCloudPrint).PrintDocument(document, PrinterId, PrintOptions);
+
+      WriteToLog("The print job has been queued.");
+
+      return new SubmitJobOutput { Succeded = true, JobId = jobId };
+    }
+  }
+}

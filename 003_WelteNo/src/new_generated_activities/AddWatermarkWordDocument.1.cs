@@ -1,0 +1,110 @@
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
+using FenmeBex.Activities.Common;
+using WelteNo.Common;
+using Microsoft.SharePoint.Client;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace WelteNo {
+    [WFAction(ID = "{C98EBCDF-BE83-48F0-86A4-C49972E77F18}")]
+    public class AddWatermarkWordDocument : DirectActionWF<AddWatermarkWordDocumentInput, AddWatermarkWordDocumentOutput> {
+        public string ItemUrl { get; protected set; }
+        public string ImageUrl { get; protected set; }
+
+        /// <summary>
+        /// Access token for SharePoint.
+        /// </summary>
+        [WFStoreProperty]
+        public string TokenSharePoint { get; protected set; }
+
+        /// <summary>
+        /// Access token for SharePoint using app autologon.
+        /// </summary>
+        [WFStoreProperty]
+        public string TokenSPAutoLogon { get; protected set; }
+
+        [WFStoreProperty]
+        public string LoginPassSharePoint { get; protected set; }
+
+
+        public AddWatermarkWordDocument(AddWatermarkWordDocumentInput input)
+            : base(input) {
+            ItemUrl = input.ItemUrl;
+            ImageUrl = input.ImageUrl;
+
+        }
+
+        protected override async Task<AddWatermarkWordDocumentOutput> ActionBody() {
+            string itemurl = ItemUrl.Trim();
+            string imageurl = ImageUrl.Trim();
+
+            using (var SP = new SharePoint()) {
+                //Validation subRoutine
+                var item = await SP.cnt.Web.GetFileByServerRelativeUrl(itemurl).ExecuteQueryAsync().ConfigureAwait(false);
+                var img = await SP.cnt.Web.GetFileByServerRelativeUrl(imageurl).ExecuteQueryAsync().ConfigureAwait(false);
+                if (img.Name.Substring(img.Name.LastIndexOf('.')).ToUpper() != ".PNG") throw new Exception("Image isn't PNG.");
+
+                var image = (await SP.cnt.Web.GetFileByServerRelativeUrl(imageurl).OpenBinaryStreamAsync()).Value;
+
+                var wordDocument = (await SP.cnt.Web.GetFileByServerRelativeUrl(itemurl).OpenBinaryStreamAsync()).Value;
+
+                var wordDocumentNoClose = new NoCloseStreamDecorator(wordDocument);
+                using (var wordprocessingDocument = WordprocessingDocument.Open(wordDocumentNoClose, true)) {
+                    var mainDocumentPart = wordprocessingDocument.MainDocumentPart;
+                    var headerPart1 = mainDocumentPart.AddNewPart<HeaderPart>();
+                    OpenXmlPart imagePart;
+
+                    imagePart = headerPart1.AddNewPart<ImagePart>("image/" + imageurl.Substring(imageurl.LastIndexOf('.') + 1), "rId99");
+                    image.Seek(0, System.IO.SeekOrigin.Begin);
+                    imagePart.FeedData(image);
+                    GenerateHeaderPart1Content(headerPart1, "rId99");
+
+                    var sectionProperties1 = mainDocumentPart.Document.Body.Descendants<SectionProperties>().First();
+                    var headerReference1 = new HeaderReference() { Type = HeaderFooterValues.Default, Id = "rId99" };
+
+                    sectionProperties1.Append(headerReference1);
+                    headerPart1.Header.Save();
+
+                    mainDocumentPart.Document.Save();
+                    wordprocessingDocument.Close();
+                    wordDocumentNoClose.Position = 0;
+                    var info = new FileCreationInformation {
+                        ContentStream = wordDocumentNoClose,
+                        Url = itemurl,
+                        Overwrite = true
+                    };
+                    var file = SP.cnt.Web.RootFolder.Files.Add(info);
+                    SP.cnt.Load(file);
+                }
+            }
+            return new AddWatermarkWordDocumentOutput() { Success = true, ItemUrl = itemurl };
+        }
+
+        private static void GenerateHeaderPart1Content(HeaderPart headerPart1, string imageId) {
+            var header1 = new Header();
+
+            var paragraph1 = new Paragraph();
+
+            var run1 = new Run();
+
+            var picture1 = new Picture();
+
+            var shape1 = new DocumentFormat.OpenXml.Vml.Shape() { Id = "WordPictureWatermark75517470", Style = "position:absolute;left:0;text-align:left;margin-left:0;margin-top:0;width:415.2pt;height:456.15pt;z-index:-251656192;mso-position-horizontal:center;mso-position-horizontal-relative:margin;mso-position-vertical:center;mso-position-vertical-relative:margin", OptionalString = "_x0000_s2051", AllowInCell = false, Type = "#_x0000_t75" };
+            var imageData1 = new DocumentFormat.OpenXml.Vml.ImageData() { Gain = "19661f", BlackLevel = "22938f", Title = "??", RelationshipId = imageId };
+
+            shape1.Append(imageData1);
+
+            picture1.Append(shape1);
+
+            run1.Append(picture1);
+
+            paragraph1.Append(run1);
+
+            header1.Append(paragraph1);
+
+            headerPart1.Header = header1;
+        }
+    }
+}
