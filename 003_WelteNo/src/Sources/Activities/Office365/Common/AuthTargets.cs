@@ -2,12 +2,12 @@ namespace WelteNo
 {
     public enum AuthTargets
     {
-        SfenmeBex = 0,
+        SharePoint = 0,
         SMTP = 1,
         Yammer = 2,
         CloudPrint = 3,
         FTP = 4,
-        SfenmeBexAdministration = 5,
+        SharePointAdministration = 5,
         UrlShortener = 6,
         Exchange = 7,
         HTTP = 8,

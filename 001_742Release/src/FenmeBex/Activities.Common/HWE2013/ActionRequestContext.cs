@@ -1,0 +1,26 @@
+using System.Threading;
+
+namespace FenmeBex.Activities.Common.HWE2013
+{
+    /// <summary>
+    /// What the SharePoint proxy sends beside the action's JSON (headers hp-licensed and hp-userid), for the actions
+    /// run by the current request.
+    /// </summary>
+    public static class ActionRequestContext
+    {
+        private static readonly AsyncLocal<bool> licensed = new AsyncLocal<bool>();
+        private static readonly AsyncLocal<string> userId = new AsyncLocal<string>();
+
+        public static bool Licensed
+        {
+            get { return licensed.Value; }
+            set { licensed.Value = value; }
+        }
+
+        public static string UserId
+        {
+            get { return userId.Value; }
+            set { userId.Value = value; }
+        }
+    }
+}

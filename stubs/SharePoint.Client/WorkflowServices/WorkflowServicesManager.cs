@@ -1,0 +1,18 @@
+// Stand-in for Microsoft.SharePoint.Client.WorkflowServices (CSOM): the workflow services of an in-memory web.
+namespace Microsoft.SharePoint.Client.WorkflowServices
+{
+    public class WorkflowServicesManager : ClientObject
+    {
+        private readonly Web web;
+
+        public WorkflowServicesManager(ClientRuntimeContext context, Web web) : base(context)
+        {
+            this.web = web;
+        }
+
+        public WorkflowInstanceService GetWorkflowInstanceService()
+        {
+            return new WorkflowInstanceService(Context, web);
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using System.Threading.Tasks;
+using FenmeBex.Activities.Common;
+using FenmeBex.Activities.Common.HWE2013;
+using Newtonsoft.Json.Linq;
+
+namespace FenmeBex.Tests
+{
+    /// <summary>
+    /// Runs an action the way the actions web application does, for a licensed farm.
+    /// </summary>
+    public static class Actions
+    {
+        public const string Site = "http://sp.test/sites/wf";
+
+        public static async Task<JObject> Run(string className, object fields, Guid? instance = null)
+        {
+            var body = JObject.FromObject(fields);
+            body["ClassName"] = "WelteNo." + className;
+            body["TargetUrl"] = Site;
+            body["InstanceWfId"] = instance ?? Guid.NewGuid();
+            ActionRequestContext.Licensed = true;
+            var result = await ActionExecutor.RunDirectAction(body.ToString(), typeof(WelteNo.DirectActionWF<,>).Assembly);
+            return JObject.Parse(result);
+        }
+    }
+}
