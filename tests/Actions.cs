@@ -15,7 +15,7 @@ namespace FenmeBex.Tests
 
         public static async Task<JObject> Run(string className, object fields, Guid? instance = null)
         {
-            var body = JObject.FromObject(fields);
+            var body = fields as JObject ?? JObject.FromObject(fields);
             body["ClassName"] = "WelteNo." + className;
             body["TargetUrl"] = Site;
             body["InstanceWfId"] = instance ?? Guid.NewGuid();

@@ -5,7 +5,6 @@ using FenmeBex.Activities.Common;
 using System.Web;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using HWE2013.Common;
 
 namespace WelteNo
 {

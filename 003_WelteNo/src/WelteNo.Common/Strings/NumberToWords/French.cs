@@ -1,0 +1,9 @@
+namespace WelteNo.Common.Strings.NumberToWords
+{
+    public class French : NumberToWordsConverter
+    {
+        public French() : base("fr")
+        {
+        }
+    }
+}

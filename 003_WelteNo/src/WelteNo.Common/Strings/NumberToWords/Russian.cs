@@ -1,0 +1,9 @@
+namespace WelteNo.Common.Strings.NumberToWords
+{
+    public class Russian : NumberToWordsConverter
+    {
+        public Russian() : base("ru")
+        {
+        }
+    }
+}

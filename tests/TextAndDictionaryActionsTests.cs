@@ -1,0 +1,65 @@
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace FenmeBex.Tests
+{
+    public class TextAndDictionaryActionsTests
+    {
+        private static async Task AssertOutput(string className, string fields, string output, string expected)
+        {
+            var result = await Actions.Run(className, JObject.Parse(fields));
+            Assert.True((bool)result["Succeded"], (string)result["Error"]);
+            Assert.Equal(expected, result[output].ToString(Formatting.None));
+        }
+
+        [Theory]
+        [InlineData("CaptureAllText", "{InputText:'a1b22',Pattern:'\\\\d+'}", "Output", "{\"0\":\"1\",\"1\":\"22\"}")]
+        [InlineData("ChangeStringCase", "{InputText:'hello world ii',CaseType:2}", "OutputText", "\"Hello World II\"")]
+        [InlineData("ConvertToBase64", "{InputText:'hi',SelectedEncodingType:0}", "OutputText", "\"aGk=\"")]
+        [InlineData("ConvertFromBase64", "{InputText:'aGk=',SelectedEncodingType:0}", "OutputText", "\"hi\"")]
+        [InlineData("ConvertHtmlToText", "{InputHtml:'<p>Hello <b>world</b></p>'}", "OutputText", "\"Hello world\\n\"")]
+        [InlineData("ConvertNumberToText", "{InputNumber:21,Language:3}", "OutputText", "\"двадцать один\"")]
+        [InlineData("EncodeWebText", "{InputText:'a b&c',SelectedEncoderType:0}", "OutputText", "\"a+b%26c\"")]
+        [InlineData("DecodeWebText", "{InputText:'a+b%26c',SelectedDecoderType:0}", "OutputText", "\"a b&c\"")]
+        [InlineData("EvaluateMathExpression", "{MathExpression:'2+3*4'}", "Variable", "\"14\"")]
+        [InlineData("ExtractSubstring", "{InputText:'abcdef',StartIndex:1,Length:3}", "OutputText", "\"bcd\"")]
+        [InlineData("GetRandomNumber", "{RangeMin:5,RangeMax:5}", "OutputVariable", "5")]
+        [InlineData("GetRandomString", "{Characters:'x',Length:3}", "OutputVariable", "\"xxx\"")]
+        [InlineData("GetStringLength", "{Input:'abc'}", "Output", "3")]
+        [InlineData("ReplaceText", "{InputText:'a1B2',Pattern:'b\\\\d',ReplacementText:'#'}", "OutputText", "\"a1#\"")]
+        [InlineData("SplitText", "{InputText:'a,b;c',RawDelimiters:',;',DelimiterType:1}", "Output", "{\"0\":\"a\",\"1\":\"b\",\"2\":\"c\"}")]
+        [InlineData("TrimText", "{InputText:'  ab  ',TrimType:0}", "OutputText", "\"ab\"")]
+        [InlineData("GetDateProperty", "{InputDate:'2024-03-15T10:20:30',SelectedDateProperty:2}", "OutputProperty", "75")]
+        [InlineData("GetIntervalBetweenDates", "{DateFrom:'2024-01-01',DateTo:'2024-01-15',Unit:3}", "OutputInterval", "2")]
+        public Task TextActions(string className, string fields, string output, string expected)
+        {
+            return AssertOutput(className, fields, output, expected);
+        }
+
+        [Theory]
+        [InlineData("AddDictionaryItem", "{InputDictionary:{a:'1'},ItemName:'b',Item:'2',Type:1,ItemNameExists:0}", "OutputDictionary", "{\"a\":\"1\",\"b\":2}")]
+        [InlineData("RemoveDictionaryItem", "{InputDictionary:{a:'1',b:'2'},Item:'a',Type:0,NameOrValue:0}", "OutputDictionary", "{\"b\":\"2\"}")]
+        [InlineData("RemoveDuplicatesFromDictionary", "{InputDictionary:{a:'1',b:'1',c:'2'}}", "OutputDictionary", "{\"a\":\"1\",\"c\":\"2\"}")]
+        [InlineData("ConvertJsonToXml", "{Json:'{\"root\":{\"x\":\"1\"}}'}", "OutputValue", "\"<root><x>1</x></root>\"")]
+        [InlineData("QueryXml", "{Xml:'<r><x>1</x><x>2</x></r>',Query:'/r/x[2]',OutputFormat:0}", "OutputValue", "\"2\"")]
+        [InlineData("TransformXml", "{Xml:'<r><x>1</x></r>',Query:'<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\"><xsl:output method=\"text\"/><xsl:template match=\"/\">v=<xsl:value-of select=\"/r/x\"/></xsl:template></xsl:stylesheet>'}", "OutputValue", "\"v=1\"")]
+        [InlineData("UpdateXml", "{Xml:'<r><x>1</x></r>',Query:'/r/x',UpdateType:0,InputValue:'9'}", "OutputValue", "\"<r><x>9</x></r>\"")]
+        public Task DictionaryActions(string className, string fields, string output, string expected)
+        {
+            return AssertOutput(className, fields, output, expected);
+        }
+
+        [Fact]
+        public async Task AddDictionaryItemKeepsOrReplacesAnExistingName()
+        {
+            var refused = await Actions.Run("AddDictionaryItem", JObject.Parse("{InputDictionary:{a:'1'},ItemName:'a',Item:'2',Type:3,ItemNameExists:0}"));
+            Assert.False((bool)refused["Succeded"]);
+            Assert.Equal("An item with the name 'a' already exists in the dictionary.", (string)refused["Error"]);
+
+            var replaced = await Actions.Run("AddDictionaryItem", JObject.Parse("{InputDictionary:{a:'1'},ItemName:'a',Item:'{\"x\":1}',Type:5,ItemNameExists:1}"));
+            Assert.Equal("{\"x\":1}", (string)replaced["OutputDictionary"]["a"]);
+        }
+    }
+}
