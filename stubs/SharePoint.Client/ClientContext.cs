@@ -1,5 +1,7 @@
-// Stand-in for Microsoft.SharePoint.Client (CSOM): an in-memory SharePoint. A context opens the web at its URL.
+// Stand-in for Microsoft.SharePoint.Client (CSOM): an in-memory SharePoint. A context opens the web at its URL in
+// the process-wide farm.
 using System;
+using Microsoft.SharePoint.Client.Farm;
 
 namespace Microsoft.SharePoint.Client
 {
@@ -7,7 +9,9 @@ namespace Microsoft.SharePoint.Client
     {
         public ClientContext(string webFullUrl) : base(webFullUrl)
         {
-            Web = new Web(this, Url);
+            var node = FarmStore.OpenWeb(Url);
+            Web = new Web(this, () => node);
+            Site = new Site(this, node);
         }
 
         public ClientContext(Uri webFullUrl) : this(webFullUrl.AbsoluteUri)
@@ -15,5 +19,12 @@ namespace Microsoft.SharePoint.Client
         }
 
         public Web Web { get; private set; }
+
+        public Site Site { get; private set; }
+
+        public Version ServerVersion
+        {
+            get { return ServerLibraryVersion; }
+        }
     }
 }

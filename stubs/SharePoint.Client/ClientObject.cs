@@ -1,15 +1,54 @@
-// Stand-in for Microsoft.SharePoint.Client (CSOM): an in-memory SharePoint. Base of every client object.
+// Stand-in for Microsoft.SharePoint.Client (CSOM): an in-memory SharePoint. Base of every client object: it stands
+// for a node of the in-memory farm, found when first needed.
+using System;
+using Microsoft.SharePoint.Client.Farm;
+
 namespace Microsoft.SharePoint.Client
 {
     public class ClientObject
     {
-        protected ClientObject(ClientRuntimeContext context)
+        private readonly Func<object> resolver;
+        private object node;
+
+        internal ClientObject(ClientRuntimeContext context, Func<object> resolver)
         {
             Context = context;
+            this.resolver = resolver;
+        }
+
+        protected ClientObject(ClientRuntimeContext context) : this(context, null)
+        {
         }
 
         public ClientRuntimeContext Context { get; private set; }
 
-        public bool? ServerObjectIsNull { get; protected set; }
+        public bool? ServerObjectIsNull { get; private set; }
+
+        /// <summary>
+        /// Every property of an in-memory object is at hand.
+        /// </summary>
+        public bool IsObjectPropertyInstantiated(string propertyName)
+        {
+            return true;
+        }
+
+        internal object ResolveNode()
+        {
+            if (node == null && resolver != null)
+            {
+                lock (FarmStore.Sync)
+                    node = resolver();
+                ServerObjectIsNull = node == null;
+            }
+            return node;
+        }
+
+        internal T NodeAs<T>() where T : class
+        {
+            var value = ResolveNode() as T;
+            if (value == null)
+                throw new ServerException("The object does not exist or has not been loaded.", "Microsoft.SharePoint.Client.InvalidClientQueryException", -2146233079);
+            return value;
+        }
     }
 }

@@ -1,9 +1,13 @@
-// Stand-in for Microsoft.SharePoint.Client (CSOM): an in-memory SharePoint. Queued operations run at ExecuteQuery.
+// Stand-in for Microsoft.SharePoint.Client (CSOM): an in-memory SharePoint. Queued operations and loads run, in
+// order, at ExecuteQuery.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Linq.Expressions;
 using System.Net;
 using System.Threading.Tasks;
+using Microsoft.SharePoint.Client.Farm;
 
 namespace Microsoft.SharePoint.Client
 {
@@ -20,8 +24,51 @@ namespace Microsoft.SharePoint.Client
 
         public ICredentials Credentials { get; set; }
 
+        public Version ServerLibraryVersion
+        {
+            get { return new Version(15, 0, 4569, 1000); }
+        }
+
+        /// <summary>
+        /// The login the context acts for: its credentials' user, else the application (system account).
+        /// </summary>
+        internal string UserLogin
+        {
+            get
+            {
+                var credential = Credentials as NetworkCredential;
+                if (credential == null || string.IsNullOrEmpty(credential.UserName)) return "SHAREPOINT\\system";
+                return string.IsNullOrEmpty(credential.Domain) ? credential.UserName : credential.Domain + "\\" + credential.UserName;
+            }
+        }
+
         public void Load<T>(T clientObject, params Expression<Func<T, object>>[] retrievals) where T : ClientObject
         {
+            AddQuery(() =>
+            {
+                clientObject.ResolveNode();
+                var collection = clientObject as ClientObjectCollection;
+                if (collection != null) collection.Snapshot();
+                foreach (var retrieval in retrievals ?? new Expression<Func<T, object>>[0])
+                {
+                    var result = retrieval.Compile()(clientObject);
+                    if (collection != null && result is IEnumerable && !ReferenceEquals(result, clientObject))
+                        collection.Snapshot(((IEnumerable)result).Cast<object>());
+                }
+            });
+        }
+
+        public IEnumerable<T> LoadQuery<T>(ClientObjectCollection<T> clientObjects) where T : ClientObject
+        {
+            var result = new List<T>();
+            AddQuery(() => result.AddRange(clientObjects.ToList()));
+            return result;
+        }
+
+        public T CastTo<T>(ClientObject obj) where T : ClientObject
+        {
+            return (T)Activator.CreateInstance(typeof(T), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null,
+                new object[] { obj.Context, (Func<object>)obj.ResolveNode }, null);
         }
 
         internal void AddQuery(Action operation)
@@ -33,8 +80,11 @@ namespace Microsoft.SharePoint.Client
         {
             var operations = pending.ToArray();
             pending.Clear();
-            foreach (var operation in operations)
-                operation();
+            lock (FarmStore.Sync)
+            {
+                foreach (var operation in operations)
+                    operation();
+            }
         }
 
         public Task ExecuteQueryAsync()

@@ -1,18 +1,165 @@
-// Stand-in for Microsoft.SharePoint.Client (CSOM): an in-memory SharePoint web.
+// Stand-in for Microsoft.SharePoint.Client (CSOM): a web of the in-memory SharePoint.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint.Client.Farm;
+
 namespace Microsoft.SharePoint.Client
 {
-    public class Web : ClientObject
+    public partial class Web : SecurableObject
     {
-        internal Web(ClientRuntimeContext context, string url) : base(context)
+        private readonly List<Action<WebNode>> changes = new List<Action<WebNode>>();
+
+        internal Web(ClientRuntimeContext context, Func<object> resolver) : base(context, resolver)
         {
-            Url = url;
         }
 
-        public string Url { get; private set; }
+        internal WebNode Node
+        {
+            get { return NodeAs<WebNode>(); }
+        }
+
+        public Guid Id { get { return Node.Id; } }
+        public string Url { get { return Node.Url; } }
+        public string ServerRelativeUrl { get { return Node.ServerRelativeUrl; } }
+
+        public string Title
+        {
+            get { return Node.Title; }
+            set { changes.Add(n => n.Title = value); }
+        }
+
+        public string MasterUrl
+        {
+            get { return Node.MasterUrl; }
+            set { changes.Add(n => n.MasterUrl = value); }
+        }
+
+        public string CustomMasterUrl
+        {
+            get { return Node.CustomMasterUrl; }
+            set { changes.Add(n => n.CustomMasterUrl = value); }
+        }
+
+        public Folder RootFolder
+        {
+            get { return new Folder(Context, () => Node.RootFolder); }
+        }
+
+        public ListCollection Lists
+        {
+            get { return new ListCollection(Context, this); }
+        }
+
+        public FieldCollection Fields
+        {
+            get { return new FieldCollection(Context, () => Node.Fields); }
+        }
+
+        public FieldCollection AvailableFields
+        {
+            get { return Fields; }
+        }
+
+        public ContentTypeCollection ContentTypes
+        {
+            get { return new ContentTypeCollection(Context, () => Node.ContentTypes, () => Node.ContentTypes); }
+        }
+
+        public ContentTypeCollection AvailableContentTypes
+        {
+            get { return ContentTypes; }
+        }
+
+        public ListTemplateCollection ListTemplates
+        {
+            get { return new ListTemplateCollection(Context, ListTemplate.Standard(Context)); }
+        }
+
+        public RegionalSettings RegionalSettings
+        {
+            get { return new RegionalSettings(Context, () => Node); }
+        }
+
+        public UserCollection SiteUsers
+        {
+            get { return new UserCollection(Context, () => Node.Principals.Where(p => !p.IsGroup)); }
+        }
+
+        public GroupCollection SiteGroups
+        {
+            get { return new GroupCollection(Context, Node); }
+        }
+
+        public void Update()
+        {
+            var pending = changes.ToList();
+            changes.Clear();
+            Context.AddQuery(() => pending.ForEach(change => change(Node)));
+        }
 
         public List GetList(string strListUrl)
         {
-            return new List(Context, strListUrl);
+            return new List(Context, () =>
+            {
+                var url = UrlUtility.Normalize(strListUrl);
+                var list = Node.Lists.FirstOrDefault(l => string.Equals(l.RootFolder.ServerRelativeUrl, url, StringComparison.OrdinalIgnoreCase));
+                if (list == null) throw ServerErrors.NotFound(strListUrl);
+                return list;
+            });
+        }
+
+        public Folder GetFolderByServerRelativeUrl(string serverRelativeUrl)
+        {
+            return new Folder(Context, () =>
+            {
+                var folder = Node.FindFolder(serverRelativeUrl);
+                if (folder == null) throw ServerErrors.NotFound(serverRelativeUrl);
+                return folder;
+            });
+        }
+
+        public File GetFileByServerRelativeUrl(string serverRelativeUrl)
+        {
+            return new File(Context, () =>
+            {
+                var file = Node.FindFile(serverRelativeUrl);
+                if (file == null) throw ServerErrors.NotFound(serverRelativeUrl);
+                return file;
+            });
+        }
+
+        /// <summary>
+        /// The list item at a URL: a document, a folder, or a list item's display URL (…/DispForm.aspx?ID=n or …/n_.000).
+        /// </summary>
+        public ListItem GetListItem(string strUrl)
+        {
+            return new ListItem(Context, () =>
+            {
+                var found = Node.RootFolder.Find(UrlUtility.Normalize(strUrl.Split('?')[0]));
+                var item = (found as FileNode)?.Item ?? (found as FolderNode)?.Item ?? FindItemByUrl(strUrl);
+                if (item == null) throw ServerErrors.NotFound(strUrl);
+                return item;
+            });
+        }
+
+        private ItemNode FindItemByUrl(string url)
+        {
+            var path = UrlUtility.Normalize(url.Split('?')[0]);
+            var list = Node.FindListByUrl(path);
+            if (list == null) return null;
+            var query = url.Contains("?") ? url.Substring(url.IndexOf('?') + 1) : "";
+            var id = query.Split('&').Where(p => p.StartsWith("ID=", StringComparison.OrdinalIgnoreCase)).Select(p => p.Substring(3)).FirstOrDefault();
+            return list.Items.FirstOrDefault(i => id != null ? i.Id.ToString() == id : string.Equals(i.ServerRelativeUrl, path, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public User EnsureUser(string logonName)
+        {
+            return new User(Context, () =>
+            {
+                if (string.IsNullOrWhiteSpace(logonName) || logonName.Any(char.IsWhiteSpace)) throw ServerErrors.PrincipalNotFound(logonName);
+                return Node.EnsureUser(logonName);
+            });
         }
     }
 }

@@ -1,0 +1,58 @@
+// Stand-in for Microsoft.SharePoint.Client (CSOM): a file of the in-memory SharePoint.
+using System;
+using System.IO;
+using Microsoft.SharePoint.Client.Farm;
+
+namespace Microsoft.SharePoint.Client
+{
+    public partial class File : ClientObject
+    {
+        internal File(ClientRuntimeContext context, Func<object> resolver) : base(context, resolver)
+        {
+        }
+
+        internal FileNode Node
+        {
+            get { return NodeAs<FileNode>(); }
+        }
+
+        public string Name { get { return Node.Name; } }
+        public string ServerRelativeUrl { get { return Node.ServerRelativeUrl; } }
+        public bool Exists { get { return ResolveNode() != null; } }
+        public Guid UniqueId { get { return Node.UniqueId; } }
+        public DateTime TimeCreated { get { return Node.TimeCreated; } }
+        public DateTime TimeLastModified { get { return Node.TimeLastModified; } }
+        public long Length { get { return Node.Content.LongLength; } }
+
+        public ListItem ListItemAllFields
+        {
+            get { return new ListItem(Context, () => Node.Item); }
+        }
+
+        public ClientResult<Stream> OpenBinaryStream()
+        {
+            var result = new ClientResult<Stream>();
+            Context.AddQuery(() => result.Value = new MemoryStream(Node.Content, false));
+            return result;
+        }
+
+        public void DeleteObject()
+        {
+            Context.AddQuery(() => Node.Delete());
+        }
+
+        /// <summary>
+        /// The in-memory farm has no recycle bin: a recycled file is gone.
+        /// </summary>
+        public ClientResult<Guid> Recycle()
+        {
+            var result = new ClientResult<Guid>();
+            Context.AddQuery(() =>
+            {
+                Node.Delete();
+                result.Value = Node.UniqueId;
+            });
+            return result;
+        }
+    }
+}

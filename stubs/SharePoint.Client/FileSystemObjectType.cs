@@ -1,0 +1,10 @@
+// Stand-in for Microsoft.SharePoint.Client (CSOM): whether a list item is a file, a folder or a plain item.
+namespace Microsoft.SharePoint.Client
+{
+    public enum FileSystemObjectType
+    {
+        Invalid = -1,
+        File = 0,
+        Folder = 1,
+    }
+}
