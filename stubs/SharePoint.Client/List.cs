@@ -50,6 +50,11 @@ namespace Microsoft.SharePoint.Client
             get { return new ContentTypeCollection(Context, () => Node.ContentTypes, () => Node.Web.ContentTypes); }
         }
 
+        public FormCollection Forms
+        {
+            get { return new FormCollection(Context, this); }
+        }
+
         public Web ParentWeb
         {
             get { return new Web(Context, () => Node.Web); }

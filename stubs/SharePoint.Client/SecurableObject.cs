@@ -1,5 +1,6 @@
 // Stand-in for Microsoft.SharePoint.Client (CSOM): an object of the in-memory SharePoint that carries permissions.
 using System;
+using Microsoft.SharePoint.Client.Farm;
 
 namespace Microsoft.SharePoint.Client
 {
@@ -7,6 +8,11 @@ namespace Microsoft.SharePoint.Client
     {
         internal SecurableObject(ClientRuntimeContext context, Func<object> resolver) : base(context, resolver)
         {
+        }
+
+        public bool HasUniqueRoleAssignments
+        {
+            get { return NodeAs<ISecurableNode>().HasUniqueRoleAssignments; }
         }
     }
 }

@@ -91,6 +91,24 @@ namespace Microsoft.SharePoint.Client
             get { return new GroupCollection(Context, Node); }
         }
 
+        public Navigation Navigation
+        {
+            get { return new Navigation(Context, this); }
+        }
+
+        /// <summary>
+        /// The web above this one in the farm; null for a top web.
+        /// </summary>
+        public WebInformation ParentWeb
+        {
+            get { return new WebInformation(Context, () => FarmStore.FindParent(Node)); }
+        }
+
+        internal void AddChange(Action<WebNode> change)
+        {
+            changes.Add(change);
+        }
+
         public void Update()
         {
             var pending = changes.ToList();
@@ -98,12 +116,14 @@ namespace Microsoft.SharePoint.Client
             Context.AddQuery(() => pending.ForEach(change => change(Node)));
         }
 
+        /// <summary>
+        /// The list at a URL, or that holds it (a form, view or item of the list).
+        /// </summary>
         public List GetList(string strListUrl)
         {
             return new List(Context, () =>
             {
-                var url = UrlUtility.Normalize(strListUrl);
-                var list = Node.Lists.FirstOrDefault(l => string.Equals(l.RootFolder.ServerRelativeUrl, url, StringComparison.OrdinalIgnoreCase));
+                var list = Node.FindListByUrl(UrlUtility.Normalize(strListUrl.Split('?')[0]));
                 if (list == null) throw ServerErrors.NotFound(strListUrl);
                 return list;
             });
@@ -151,6 +171,38 @@ namespace Microsoft.SharePoint.Client
             var query = url.Contains("?") ? url.Substring(url.IndexOf('?') + 1) : "";
             var id = query.Split('&').Where(p => p.StartsWith("ID=", StringComparison.OrdinalIgnoreCase)).Select(p => p.Substring(3)).FirstOrDefault();
             return list.Items.FirstOrDefault(i => id != null ? i.Id.ToString() == id : string.Equals(i.ServerRelativeUrl, path, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// A gallery of the web; the composed looks gallery (_catalogs/design) is made empty when first asked for.
+        /// </summary>
+        public List GetCatalog(int typeCatalog)
+        {
+            return new List(Context, () =>
+            {
+                if (typeCatalog != (int)ListTemplateType.DesignCatalog) throw ServerErrors.Argument(string.Format("The gallery {0} does not exist.", typeCatalog));
+                var catalog = Node.Lists.FirstOrDefault(l => l.TemplateType == typeCatalog);
+                if (catalog != null) return catalog;
+                catalog = new ListNode(Node, "Composed Looks", null, typeCatalog, "_catalogs/design");
+                catalog.Fields.Add(new FieldNode("Name", "Name", FieldType.Text));
+                foreach (var url in new[] { "MasterPageUrl", "ThemeUrl", "ImageUrl", "FontSchemeUrl" })
+                    catalog.Fields.Add(new FieldNode(url, url, FieldType.URL));
+                Node.Lists.Add(catalog);
+                return catalog;
+            });
+        }
+
+        /// <summary>
+        /// Applies a composed look: its color palette, font scheme and background image.
+        /// </summary>
+        public void ApplyTheme(string colorPaletteUrl, string fontSchemeUrl, string backgroundImageUrl, bool shareGenerated)
+        {
+            Context.AddQuery(() =>
+            {
+                Node.ThemeUrl = colorPaletteUrl;
+                Node.FontSchemeUrl = fontSchemeUrl;
+                Node.BackgroundImageUrl = backgroundImageUrl;
+            });
         }
 
         public User EnsureUser(string logonName)

@@ -35,6 +35,12 @@ namespace Microsoft.SharePoint.Client.Farm
                 return webs.FirstOrDefault(w => string.Equals(w.Url, url.TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
         }
 
+        public static WebNode FindParent(WebNode web)
+        {
+            lock (Sync)
+                return webs.Where(w => IsUnder(web.Url, w.Url)).OrderByDescending(w => w.Url.Length).FirstOrDefault();
+        }
+
         private static bool IsUnder(string url, string parentUrl)
         {
             return url.StartsWith(parentUrl + "/", StringComparison.OrdinalIgnoreCase);

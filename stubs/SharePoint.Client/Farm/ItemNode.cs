@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Microsoft.SharePoint.Client.Farm
 {
-    internal class ItemNode
+    internal class ItemNode : ISecurableNode
     {
         public ItemNode(ListNode list, int id, FolderNode folder, int fileSystemObjectType)
         {
@@ -16,6 +16,7 @@ namespace Microsoft.SharePoint.Client.Farm
 
         public ListNode List { get; }
         public int Id { get; }
+        public bool HasUniqueRoleAssignments { get; set; }
         public FolderNode Folder { get; set; }
         public int FileSystemObjectType { get; }
         public FolderNode FolderNode { get; set; }
@@ -46,7 +47,7 @@ namespace Microsoft.SharePoint.Client.Farm
                 case "FileRef": return ServerRelativeUrl;
                 case "FileLeafRef": return LeafName;
                 case "FileDirRef": return Folder.ServerRelativeUrl;
-                case "FSObjType": return FileSystemObjectType;
+                case "FSObjType": return FileSystemObjectType.ToString();
                 case "GUID":
                 case "UniqueId": return UniqueId;
                 case "Attachments": return Attachments.Count > 0;

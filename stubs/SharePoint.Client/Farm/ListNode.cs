@@ -5,19 +5,21 @@ using System.Linq;
 
 namespace Microsoft.SharePoint.Client.Farm
 {
-    internal class ListNode
+    internal class ListNode : ISecurableNode
     {
         private int nextItemId = 1;
 
-        public ListNode(WebNode web, string title, string description, int templateType)
+        public ListNode(WebNode web, string title, string description, int templateType, string urlPath = null)
         {
             Web = web;
             Title = title;
             Description = description;
             TemplateType = templateType;
             BaseType = templateType == 101 || templateType == 109 || templateType == 116 ? 1 : 0;
-            var urlName = new string(title.Where(char.IsLetterOrDigit).ToArray());
-            var parent = BaseType == 1 ? web.RootFolder : web.RootFolder.EnsureFolder("Lists", null);
+            urlPath = urlPath ?? (BaseType == 1 ? "" : "Lists/") + new string(title.Where(char.IsLetterOrDigit).ToArray());
+            var parent = web.RootFolder;
+            foreach (var folder in urlPath.Split('/').Reverse().Skip(1).Reverse()) parent = parent.EnsureFolder(folder, null);
+            var urlName = urlPath.Substring(urlPath.LastIndexOf('/') + 1);
             RootFolder = new FolderNode(web, this, parent, urlName, UrlUtility.Combine(parent.ServerRelativeUrl, urlName));
             parent.Folders.Add(RootFolder);
             Fields.AddRange(FieldNode.ListColumns(BaseType == 1));
@@ -28,6 +30,7 @@ namespace Microsoft.SharePoint.Client.Farm
 
         public WebNode Web { get; }
         public Guid Id { get; } = Guid.NewGuid();
+        public bool HasUniqueRoleAssignments { get; set; }
         public string Title { get; set; }
         public string Description { get; set; }
         public int TemplateType { get; }

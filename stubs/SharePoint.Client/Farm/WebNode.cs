@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Microsoft.SharePoint.Client.Farm
 {
-    internal class WebNode
+    internal class WebNode : ISecurableNode
     {
         private int nextPrincipalId = 1;
 
@@ -24,12 +24,15 @@ namespace Microsoft.SharePoint.Client.Farm
         }
 
         public Guid Id { get; } = Guid.NewGuid();
+        public bool HasUniqueRoleAssignments { get; set; }
         public string Url { get; }
         public string ServerRelativeUrl { get; }
         public string Title { get; set; }
         public string MasterUrl { get; set; } = "/_catalogs/masterpage/seattle.master";
         public string CustomMasterUrl { get; set; } = "/_catalogs/masterpage/seattle.master";
         public string ThemeUrl { get; set; }
+        public string FontSchemeUrl { get; set; }
+        public string BackgroundImageUrl { get; set; }
         public FolderNode RootFolder { get; }
         public List<ListNode> Lists { get; } = new List<ListNode>();
         public List<FieldNode> Fields { get; } = new List<FieldNode>();

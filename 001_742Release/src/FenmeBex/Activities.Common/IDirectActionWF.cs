@@ -1,3 +1,5 @@
+using Microsoft.SharePoint.Client;
+
 namespace FenmeBex.Activities.Common
 {
     /// <summary>
@@ -5,5 +7,10 @@ namespace FenmeBex.Activities.Common
     /// </summary>
     public interface IDirectActionWF
     {
+        /// <summary>
+        /// A SharePoint context for a URL (null: the workflow's site), with a login/password or token container
+        /// (null: the credentials saved by SetAuthentication).
+        /// </summary>
+        ClientContext GetClientContext(string url, string tokenOrLoginPass);
     }
 }

@@ -18,7 +18,7 @@ using WelteNo.Common;
 
 namespace WelteNo
 {
-    public class SharePoint : IDisposable, ICanWriteToLog
+    public partial class SharePoint : IDisposable, ICanWriteToLog
     {
         public ClientContext cnt;
         public Web rootWeb;

@@ -1,11 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using FenmeBex.Activities.Common;
-using HwArguments = HWE2013Common.Arguments.Mapping.HwArguments;
-using HwFieldValueMapping = HWE2013Common.Arguments.Mapping.HwFieldValueMapping;
-using HwFieldValueParse = HWE2013Common.Arguments.Mapping.HwFieldValueParse;
 using Microsoft.SharePoint.Client;
-using HWE2013Common;
 
 namespace WelteNo
 {

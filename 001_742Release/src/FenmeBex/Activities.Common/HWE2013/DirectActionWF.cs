@@ -43,6 +43,7 @@ namespace FenmeBex.Activities.Common.HWE2013
         {
             try
             {
+                ActionRequestContext.Action = this;
                 await Authentication();
                 if (!await Authorization())
                     throw new HweException("The action is not licensed. Check the licence in Central Administration.");
@@ -77,6 +78,11 @@ namespace FenmeBex.Activities.Common.HWE2013
         #endregion
 
         #region SharePoint contexts
+
+        public ClientContext GetClientContext(string url, string tokenOrLoginPass)
+        {
+            return GetClientContextByTokenOrLoginPass(string.IsNullOrWhiteSpace(url) ? TargetUri : new Uri(url), (ISPWF)this, tokenOrLoginPass);
+        }
 
         protected override ClientContext GetClientContext(Uri targetUri, string refreshToken)
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using FenmeBex.Activities.Common;
-using HWE2013Common.EscCommon.SharepointCore.AD;
 using Microsoft.SharePoint.Client;
 
 namespace WelteNo

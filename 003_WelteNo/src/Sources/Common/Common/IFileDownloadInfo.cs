@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 
 namespace WelteNo.Common
 {
-    public interface IFileDownloadInfo
+    public interface IFileDownloadInfo : System.IDisposable
     {
         Stream ToDownloadStream();
         Task<Stream> ToDownloadStreamAsync();
