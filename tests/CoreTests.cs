@@ -14,7 +14,7 @@ namespace FenmeBex.Tests
 {
     public class CoreTests
     {
-        private static int FreePort()
+        internal static int FreePort()
         {
             var socket = new TcpListener(IPAddress.Loopback, 0);
             socket.Start();

@@ -28,6 +28,7 @@ namespace FenmeBex.Activities.HWE2013.Licensing
 	{
 		Expired,   //Все истекло (можно запускать)
 		Trial, //В данный момент trial
+		Unlicensed, //the admin page asks for it; no rule gives it
 		Licensed //Полностью лицензировано
 	}
 

@@ -1,0 +1,10 @@
+// Stand-in for Microsoft.SharePoint (server object model): the tenant a site collection belongs to.
+using System;
+
+namespace Microsoft.SharePoint
+{
+    public class SPSiteSubscription
+    {
+        public Guid Id { get; set; }
+    }
+}
