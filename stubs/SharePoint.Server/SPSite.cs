@@ -38,7 +38,7 @@ namespace Microsoft.SharePoint
 
         public SPAdministrationSiteType AdministrationSiteType { get; set; }
 
-        public SPSiteSubscription SiteSubscription { get; set; }
+        public SPSiteSubscription SiteSubscription { get; private set; }
 
         public SPUserToken UserToken { get; private set; }
 
