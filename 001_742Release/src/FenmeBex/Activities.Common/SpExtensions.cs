@@ -8,7 +8,7 @@ namespace FenmeBex.Activities.Common
     /// <summary>
     /// SharePoint client helpers the actions share.
     /// </summary>
-    public static class SpExtensions
+    public static partial class SpExtensions
     {
         /// <summary>
         /// SharePoint's list view threshold: a view may not touch more items than this.
