@@ -33,6 +33,9 @@ namespace FenmeBex.Tests
         [InlineData("TrimText", "{InputText:'  ab  ',TrimType:0}", "OutputText", "\"ab\"")]
         [InlineData("GetDateProperty", "{InputDate:'2024-03-15T10:20:30',SelectedDateProperty:2}", "OutputProperty", "75")]
         [InlineData("GetIntervalBetweenDates", "{DateFrom:'2024-01-01',DateTo:'2024-01-15',Unit:3}", "OutputInterval", "2")]
+        [InlineData("ConvertsFromDateToText", "{InputDate:'2024-03-15T13:45:00',DateFormat:'User Date and Time Format'}", "OutputText", "\"3/15/2024 1:45  PM\"")]
+        [InlineData("EvaluateDueDate", "{From:'2024-03-15T16:00:00',Hours:2,Minutes:0}", "DueDate", "\"2024-03-18T09:00:00\"")]
+        [InlineData("GetWorkingTimeBetweenDates", "{DateFrom:'2024-03-15T09:00:00',DateTo:'2024-03-18T10:00:00',Unit:1}", "OutputInterval", "10")]
         public Task TextActions(string className, string fields, string output, string expected)
         {
             return AssertOutput(className, fields, output, expected);
@@ -49,6 +52,15 @@ namespace FenmeBex.Tests
         public Task DictionaryActions(string className, string fields, string output, string expected)
         {
             return AssertOutput(className, fields, output, expected);
+        }
+
+        [Theory]
+        [InlineData("ConvertsDateFromUTCToLocalTime")]
+        [InlineData("ConvertsDateFromLocalTimeToUTC")]
+        public async Task DateConversionsKeepTheInstant(string className)
+        {
+            var result = await Actions.Run(className, JObject.Parse("{InputDate:'2024-03-15T09:00:00Z'}"));
+            Assert.Equal(new System.DateTime(2024, 3, 15, 9, 0, 0), ((System.DateTime)result["OutputDate"]).ToUniversalTime());
         }
 
         [Fact]

@@ -23,6 +23,7 @@ namespace Microsoft.SharePoint.Client
         Attachments = 19,
         User = 20,
         Recurrence = 21,
+        ModStat = 23,
         ContentTypeId = 25,
         OutcomeChoice = 32,
     }

@@ -174,20 +174,14 @@ namespace Microsoft.SharePoint.Client
         }
 
         /// <summary>
-        /// A gallery of the web; the composed looks gallery (_catalogs/design) is made empty when first asked for.
+        /// A gallery of the web: the composed looks gallery (_catalogs/design).
         /// </summary>
         public List GetCatalog(int typeCatalog)
         {
             return new List(Context, () =>
             {
-                if (typeCatalog != (int)ListTemplateType.DesignCatalog) throw ServerErrors.Argument(string.Format("The gallery {0} does not exist.", typeCatalog));
                 var catalog = Node.Lists.FirstOrDefault(l => l.TemplateType == typeCatalog);
-                if (catalog != null) return catalog;
-                catalog = new ListNode(Node, "Composed Looks", null, typeCatalog, "_catalogs/design");
-                catalog.Fields.Add(new FieldNode("Name", "Name", FieldType.Text));
-                foreach (var url in new[] { "MasterPageUrl", "ThemeUrl", "ImageUrl", "FontSchemeUrl" })
-                    catalog.Fields.Add(new FieldNode(url, url, FieldType.URL));
-                Node.Lists.Add(catalog);
+                if (catalog == null) throw ServerErrors.Argument(string.Format("The gallery {0} does not exist.", typeCatalog));
                 return catalog;
             });
         }

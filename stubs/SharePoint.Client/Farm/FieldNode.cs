@@ -71,6 +71,7 @@ namespace Microsoft.SharePoint.Client.Farm
                         return Convert.ToDouble(value, culture);
                     case FieldType.Integer:
                     case FieldType.Counter:
+                    case FieldType.ModStat:
                         return Convert.ToInt32(value, culture);
                     case FieldType.DateTime:
                         return value is DateTime ? value : DateTime.Parse(Convert.ToString(value, culture), culture);
@@ -134,6 +135,8 @@ namespace Microsoft.SharePoint.Client.Farm
             yield return new FieldNode("FileLeafRef", "Name", FieldType.File, library ? false : true, !library);
             yield return new FieldNode("FileDirRef", "Path", FieldType.Lookup, true, true);
             yield return new FieldNode("FSObjType", "Item Type", FieldType.Lookup, true, true);
+            yield return new FieldNode("_ModerationStatus", "Approval Status", FieldType.ModStat, false, true);
+            yield return new FieldNode("_ModerationComments", "Approver Comments", FieldType.Note, false, true);
             if (!library) yield return new FieldNode("Attachments", "Attachments", FieldType.Attachments, true);
         }
     }

@@ -21,6 +21,11 @@ namespace Microsoft.SharePoint.Client.Farm
             ContentTypes.Add(new ContentTypeNode("0x0101", "Document", "Document Content Types", ContentTypes[0]));
             ContentTypes.Add(new ContentTypeNode("0x0120", "Folder", "Folder Content Types", ContentTypes[0]));
             RoleDefinitions.AddRange(new[] { "Full Control", "Design", "Edit", "Contribute", "Read" });
+            var designCatalog = new ListNode(this, "Composed Looks", null, 124, "_catalogs/design");
+            designCatalog.Fields.Add(new FieldNode("Name", "Name", FieldType.Text));
+            foreach (var link in new[] { "MasterPageUrl", "ThemeUrl", "ImageUrl", "FontSchemeUrl" })
+                designCatalog.Fields.Add(new FieldNode(link, link, FieldType.URL));
+            Lists.Add(designCatalog);
         }
 
         public Guid Id { get; } = Guid.NewGuid();

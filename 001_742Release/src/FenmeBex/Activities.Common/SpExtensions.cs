@@ -47,6 +47,14 @@ namespace FenmeBex.Activities.Common
         }
 
         /// <summary>
+        /// Runs the context's pending queries, retrying as RetryableClientQuery does.
+        /// </summary>
+        public static void ExecuteQueryWithIncrementalRetry(this ClientContext context)
+        {
+            RetryableClientQuery.ExecuteQuery(context, () => { });
+        }
+
+        /// <summary>
         /// The content type with this name or id; null where there is none.
         /// </summary>
         public static ContentType GetByNameOrId(this ContentTypeCollection contentTypes, string nameOrId)

@@ -44,7 +44,7 @@ namespace WelteNo
 
 		protected override async Task<ConvertsDateFromLocalTimeToUTCOutput> ActionBody()
 		{
-            using (SharePoint SP = new SharePoint(SiteUrl, TokenOrLoginPass, cnt))
+            using (SharePoint SP = new SharePoint(this, TokenOrLoginPass, SiteUrl))
             {
                 DateTimeInfo DateTimeInfo = await SP.GetDateTimeInfo();
                 return new ConvertsDateFromLocalTimeToUTCOutput() { OutputDate = InputDate.ToUniversalTime(), Succeded = true };

@@ -43,7 +43,7 @@ namespace WelteNo
 
 		protected override async Task<ConvertsDateFromUTCToLocalTimeOutput> ActionBody()
 		{
-			using (SharePoint SP = new SharePoint(SiteUrl, TokenOrLoginPass, cnt))
+			using (SharePoint SP = new SharePoint(this, TokenOrLoginPass, SiteUrl))
 			{
 				DateTimeInfo DateTimeInfo = await SP.GetDateTimeInfo();
 				return new ConvertsDateFromUTCToLocalTimeOutput() { OutputDate = InputDate.ToLocalTime(), Succeded = true };

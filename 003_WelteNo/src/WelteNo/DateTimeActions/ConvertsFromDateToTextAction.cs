@@ -53,7 +53,7 @@ namespace WelteNo
 				{
 					DateTime Input = this.InputDate;
 
-					using (SharePoint SP = new SharePoint(this.SiteUrl, TokenOrLoginPass, cnt))
+					using (SharePoint SP = new SharePoint(this, TokenOrLoginPass, this.SiteUrl))
 					{
                         DateTimeInfo DateTimeInfo = await SP.GetDateTimeInfo();
                         string TimeFormat = DateTimeInfo.Format;

@@ -52,7 +52,7 @@ namespace WelteNo
 		protected override async Task<EvaluateDueDateOutput> ActionBody()
 		{
 			DateTime dueTime;
-			using (SharePoint SP = new SharePoint(SiteUrl, TokenOrLoginPass, cnt))
+			using (SharePoint SP = new SharePoint(this, TokenOrLoginPass, SiteUrl))
 			{
 				RegionalSettings regionalSettings = SP.cnt.Web.RegionalSettings;
 				SP.cnt.Load(regionalSettings);

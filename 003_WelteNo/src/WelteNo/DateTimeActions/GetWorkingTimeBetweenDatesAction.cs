@@ -53,7 +53,7 @@ namespace WelteNo
 
 		protected override async Task<GetWorkingTimeBetweenDatesOutput> ActionBody()
 		{
-			using (SharePoint SP = new SharePoint(SiteUrl, TokenOrLoginPass, cnt))
+			using (SharePoint SP = new SharePoint(this, TokenOrLoginPass, SiteUrl))
 			{
 				RegionalSettings regionalSettings = SP.cnt.Web.RegionalSettings;
 				SP.cnt.Load(regionalSettings);

@@ -8,5 +8,6 @@ namespace WelteNo.Common.CommonDateTime.GetWorkingTimeBetweenDates
         }
         public int Days { get; set; }
         public int Minutes { get; set; }
+        public int Hours { get { return Minutes / 60; } }
     }
 }
