@@ -1,6 +1,9 @@
 using FenmeBex.Activities.Common;
+using System;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
+using System.Threading.Tasks;
+using WelteNo.Common.Development.PowerShell;
 
 namespace WelteNo
 {
@@ -25,6 +28,31 @@ namespace WelteNo
             : base(input)
         {
             Script = input.Script;
+        }
+
+        protected override async Task<ExecutePowerShellScriptOutput> ActionBody()
+        {
+            if (string.IsNullOrWhiteSpace(Script))
+            {
+                throw new ParameterEmptyException("Script");
+            }
+
+            IPowerShellRuntime runtime = PowerShellRuntimeFactory.CreateRuntime();
+            runtime.WriteToLog += WriteToLog;
+            runtime.WriteToServerLog += WriteToServerLog;
+            if (!string.IsNullOrWhiteSpace(LoginPassPowerShell))
+            {
+                dynamic loginPass = Newtonsoft.Json.JsonConvert.DeserializeObject(LoginPassPowerShell);
+                runtime.SetCredentials((string)loginPass.Login, (string)loginPass.Password);
+            }
+
+            ScriptExecutionResult result = runtime.ExecuteScript(Script, new PowerShellContext());
+            WriteToLog("The script has been executed.");
+            return new ExecutePowerShellScriptOutput
+            {
+                Succeded = true,
+                RunResult = string.Join(Environment.NewLine, result.Result)
+            };
         }
     }
 }
