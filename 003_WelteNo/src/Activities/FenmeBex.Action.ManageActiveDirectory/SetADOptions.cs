@@ -8,6 +8,7 @@ namespace WelteNo
     {
         public ForestOptionKind Forest { get; set; }
         public string ForestName { get; set; }
+        public string AuthDomainFqdn => CommonUtils.GetDomainFqdn(Forest, ForestName);
     }
 
     public class SetADOptionsInput : WFActionInput

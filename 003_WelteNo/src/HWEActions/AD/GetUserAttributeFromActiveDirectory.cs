@@ -79,7 +79,7 @@ namespace WelteNo
                 if (account != null)
                 {
                     OutputUserFound = true;
-                    using (var entry = ad.GetEntry(account))
+                    using (var entry = ad.GetEntryBySearchResult(account))
                     {
                         object attributeValue;
                         if (!entry.TryGetProperty<object>(AttributeName, out attributeValue))

@@ -79,7 +79,7 @@ namespace WelteNo
                 if (account != null)
                 {
                     OutputUserFound = true;
-                    using (var entry = ad.GetEntry(account))
+                    using (var entry = ad.GetEntryBySearchResult(account))
                     {
                         object[] values;
                         if (!entry.TryGetProperty(AttributeName, out values) || values == null)

@@ -3,6 +3,7 @@ using WelteNo.Common.ActiveDirectory;
 using System;
 using System.DirectoryServices;
 using System.Security.Principal;
+using System.Threading.Tasks;
 
 namespace WelteNo
 {
@@ -56,6 +57,22 @@ namespace WelteNo
             {
                 throw new ParameterEmptyException("GroupLogonName");
             }
+        }
+
+        protected override async Task<AddMemberToActiveDirectoryGroupOutput> ActionBody()
+        {
+            ValidateArguments();
+            using (var activeDirectory = new ActiveDirectory(LoginPassAD, ADOptions))
+            {
+                var groupAccount = activeDirectory.PerformGcAccountSearch(GroupLogonName, AdObjectClass.Group);
+                using (var group = ADUtils.GetFoundEntry(activeDirectory, groupAccount, GroupLogonName))
+                {
+                    AddUser(UserLogonName, group, activeDirectory);
+                }
+            }
+
+            WriteToLog(string.Format("Account \"{0}\" is a member of \"{1}\".", UserLogonName, GroupLogonName));
+            return new AddMemberToActiveDirectoryGroupOutput { Succeded = true };
         }
 
         private void AddUser(string username, DirectoryEntry group, ActiveDirectory activeDirectory)

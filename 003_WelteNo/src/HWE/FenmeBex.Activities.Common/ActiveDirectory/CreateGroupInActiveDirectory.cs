@@ -1,6 +1,7 @@
 using FenmeBex.Activities.Common;
 using WelteNo.Common.ActiveDirectory;
 using System.DirectoryServices;
+using System.Threading.Tasks;
 
 namespace WelteNo
 {
@@ -54,6 +55,21 @@ namespace WelteNo
             {
                 throw new ParameterEmptyException("LogonName");
             }
+        }
+
+        protected override async Task<CreateGroupInActiveDirectoryOutput> ActionBody()
+        {
+            ValidateArguments();
+            using (var activeDirectory = new ActiveDirectory(LoginPassAD, ADOptions))
+            using (var container = activeDirectory.GetEntryByCnDn(Container))
+            using (var group = container.Children.Add("CN=" + LogonName.EscapeLdapPath(), AdObjectClass.Group))
+            {
+                group.Properties["sAMAccountName"].Value = LogonName;
+                group.CommitChanges();
+            }
+
+            WriteToLog(string.Format("Group \"{0}\" has been created in \"{1}\".", LogonName, Container));
+            return new CreateGroupInActiveDirectoryOutput { Succeded = true };
         }
     }
 }

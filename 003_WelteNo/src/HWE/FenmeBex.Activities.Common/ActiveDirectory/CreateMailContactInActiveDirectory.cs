@@ -1,6 +1,7 @@
 using FenmeBex.Activities.Common;
 using WelteNo.Common.ActiveDirectory;
 using System.DirectoryServices;
+using System.Threading.Tasks;
 
 namespace WelteNo
 {
@@ -90,6 +91,35 @@ namespace WelteNo
             {
                 throw new ParameterEmptyException("ExternalEmail");
             }
+        }
+
+        protected override async Task<CreateMailContactInActiveDirectoryOutput> ActionBody()
+        {
+            ValidateArguments();
+            using (var activeDirectory = new ActiveDirectory(LoginPassAD, ADOptions))
+            using (var container = activeDirectory.GetEntryByCnDn(Container))
+            using (var contact = container.Children.Add("CN=" + LogonName.EscapeLdapPath(), "contact"))
+            {
+                contact.Properties["displayName"].Value = ContactDisplayName;
+                contact.Properties["mail"].Value = ExternalEmail;
+                if (IsMailEnable)
+                {
+                    // Exchange: mail to the alias goes on to the external address
+                    contact.Properties["mailNickname"].Value = Alias;
+                    contact.Properties["targetAddress"].Value = "SMTP:" + ExternalEmail;
+                    contact.Properties["proxyAddresses"].Add("SMTP:" + ExternalEmail);
+                    string smtpDomain = activeDirectory.GetDefaultSmtpDomain();
+                    if (!string.IsNullOrWhiteSpace(smtpDomain))
+                    {
+                        contact.Properties["proxyAddresses"].Add("smtp:" + Alias + "@" + smtpDomain);
+                    }
+                }
+
+                contact.CommitChanges();
+            }
+
+            WriteToLog(string.Format("Mail contact \"{0}\" has been created in \"{1}\".", LogonName, Container));
+            return new CreateMailContactInActiveDirectoryOutput { Succeded = true };
         }
     }
 }

@@ -1,6 +1,7 @@
 using FenmeBex.Activities.Common;
 using WelteNo.Common.ActiveDirectory;
 using System.DirectoryServices;
+using System.Threading.Tasks;
 
 namespace WelteNo
 {
@@ -80,6 +81,37 @@ namespace WelteNo
             {
                 throw new ParameterEmptyException("LogonName");
             }
+        }
+
+        protected override async Task<CreateUserInActiveDirectoryOutput> ActionBody()
+        {
+            ValidateArguments();
+            string fullName = FirstName + " " + LastName;
+            using (var activeDirectory = new ActiveDirectory(LoginPassAD, ADOptions))
+            using (var container = activeDirectory.GetEntryByCnDn(Container))
+            using (var user = container.Children.Add("CN=" + fullName.EscapeLdapPath(), AdObjectClass.User))
+            {
+                user.Properties["sAMAccountName"].Value = LogonName;
+                user.Properties["givenName"].Value = FirstName;
+                user.Properties["sn"].Value = LastName;
+                user.Properties["displayName"].Value = fullName;
+                if (!string.IsNullOrWhiteSpace(UserPrincipalName))
+                {
+                    user.Properties["userPrincipalName"].Value = UserPrincipalName;
+                }
+
+                user.CommitChanges();
+                if (!string.IsNullOrEmpty(Password))
+                {
+                    // a new account is disabled until it has a password: a normal, enabled account
+                    user.Invoke("SetPassword", new object[] { Password });
+                    user.Properties["userAccountControl"].Value = 0x200;
+                    user.CommitChanges();
+                }
+            }
+
+            WriteToLog(string.Format("User \"{0}\" has been created in \"{1}\".", LogonName, Container));
+            return new CreateUserInActiveDirectoryOutput { Succeded = true };
         }
     }
 }

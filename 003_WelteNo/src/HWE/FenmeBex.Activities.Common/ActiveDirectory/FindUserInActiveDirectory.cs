@@ -11,6 +11,16 @@ namespace WelteNo
 
     public class FindUserInActiveDirectoryOutput : WFActionOutput
     {
+        public FindUserInActiveDirectoryOutput()
+        {
+        }
+
+        public FindUserInActiveDirectoryOutput(bool succeded, string logonName)
+        {
+            Succeded = succeded;
+            LogonName = logonName;
+        }
+
         public string LogonName { get; set; }
     }
 }

@@ -2,7 +2,7 @@ using System.DirectoryServices.ActiveDirectory;
 
 namespace WelteNo.Common.ActiveDirectory
 {
-    internal static class ADUtils
+    internal partial class ADUtils
     {
         public static bool IsLocalMachineInDomain()
         {
@@ -13,6 +13,10 @@ namespace WelteNo.Common.ActiveDirectory
             catch (ActiveDirectoryObjectNotFoundException)
             {
                 return false;
+            }
+            catch (System.NotImplementedException)
+            {
+                return false; // Mono: no domain membership
             }
 
             return true;

@@ -7,7 +7,7 @@ using FenmeBex.Activities.Common;
 
 namespace WelteNo.Common.ActiveDirectory
 {
-    public class ActiveDirectory : ICanWriteToLog
+    public class ActiveDirectory : ICanWriteToLog, IDisposable
     {
         protected string _adUsername;
         protected string _adPassword;
@@ -563,6 +563,10 @@ namespace WelteNo.Common.ActiveDirectory
         public void OnWriteToServerLog(string message)
         {
             WriteToServerLog?.Invoke(this, new WriteToLogEventArgs(message));
+        }
+
+        public virtual void Dispose()
+        {
         }
     }
 
