@@ -1,0 +1,123 @@
+using System;
+using System.Threading.Tasks;
+using FenmeBex.Activities.DTO;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace FenmeBex.Tests
+{
+    /// <summary>
+    /// No directory, SQL Server or Microsoft Graph answers here: the actions meet a closed loopback port, or fail on
+    /// what they check before they call out.
+    /// </summary>
+    public class DirectoryAndSqlActionsTests
+    {
+        private const string NotOnDomain = "The local machine is not on the domain.";
+        private const string ClosedDirectory = "Could not search LDAP://127.0.0.1:1 for ";
+        private const string ClosedSqlServer = "Server=127.0.0.1,1;User Id=sa;Password=p;Connect Timeout=1";
+
+        private static async Task<JObject> Run(string className, string fields, object setup = null, string setupClass = null)
+        {
+            var instance = Guid.NewGuid();
+            if (setup != null)
+            {
+                Assert.True((bool)(await Actions.Run(setupClass, setup, instance))["Succeded"]);
+            }
+
+            return await Actions.Run(className, JObject.Parse(fields), instance);
+        }
+
+        private static void AssertFails(JObject result, string error)
+        {
+            Assert.False((bool)result["Succeded"]);
+            Assert.StartsWith(error, (string)result["Error"]);
+        }
+
+        private static object Authentication(ContainerType type, string data, int target)
+        {
+            return new { TokenOrLoginPass = new HPContainer { Type = type, Data = data }.ToBase64(), AuthTarget = target };
+        }
+
+        [Theory]
+        [InlineData("SetADOptions", "{ForestOption:1}", null)]
+        [InlineData("AddMemberToActiveDirectoryGroup", "{UserLogonName:'jdoe',GroupLogonName:'Sales'}", NotOnDomain)]
+        [InlineData("ChangeActiveDirectoryAccountSettings", "{UserLogonName:'jdoe',AccountEnable:1}", NotOnDomain)]
+        [InlineData("ChangeActiveDirectoryGroupSettings", "{LogonName:'Sales',GroupType:1}", NotOnDomain)]
+        [InlineData("CreateGroupInActiveDirectory", "{Container:'OU=Groups',LogonName:'Sales'}", NotOnDomain)]
+        [InlineData("CreateMailContactInActiveDirectory", "{Container:'OU=Contacts',LogonName:'jdoe',ContactDisplayName:'J',ExternalEmail:'j@x.test'}", NotOnDomain)]
+        [InlineData("CreateUserInActiveDirectory", "{Container:'OU=Staff',LogonName:'jdoe',FirstName:'J',LastName:'Doe'}", NotOnDomain)]
+        [InlineData("FindUserInActiveDirectory", "{UserName:'jdoe'}", NotOnDomain)]
+        [InlineData("FindUserInActiveDirectoryByQuery", "{QueryType:0,Query:''}", "Parameter 'Query' is empty.")]
+        [InlineData("GetActiveDirectoryGroupsWhereUserIsMember", "{UserAccountName:'jdoe'}", NotOnDomain)]
+        [InlineData("RemoveMemberFromActiveDirectoryGroup", "{UserLogonName:'jdoe',GroupLogonName:'Sales'}", NotOnDomain)]
+        [InlineData("RemoveUserFromActiveDirectory", "{LogonName:''}", "Parameter 'LogonName' is empty.")]
+        [InlineData("SetUserAttributeInActiveDirectory", "{UserAccountName:'jdoe',AttributeName:'mail'}", NotOnDomain)]
+        [InlineData("SetUserMVAttributeInActiveDirectory", "{UserAccountName:'jdoe',AttributeName:'otherMailbox',AttributeValue:{}}", NotOnDomain)]
+        [InlineData("SetUserPasswordInActiveDirectory", "{UserLogonName:'jdoe',UserPassword:'p'}", NotOnDomain)]
+        [InlineData("GetEmailsOfActiveDirectoryGroupMembers", "{GroupAccountName:'Sales'}", ClosedDirectory + "(&(|(objectClass=user)(objectClass=group))(sAMAccountName=Sales)).")]
+        [InlineData("GetUserAttributeFromActiveDirectory", "{UserAccountName:'DOM\\\\j*doe',AttributeName:'mail'}", ClosedDirectory + "(&(|(objectClass=user)(objectClass=group))(sAMAccountName=j\\2adoe)).")]
+        [InlineData("GetUserMVAttributeFromActiveDirectory", "{UserAccountName:'i:0#.w|dom\\\\jdoe',AttributeName:'otherMailbox'}", ClosedDirectory + "(&(|(objectClass=user)(objectClass=group))(sAMAccountName=jdoe)).")]
+        [InlineData("GetUserManagerFromActiveDirectory", "{UserAccountName:'jdoe@dom.test'}", ClosedDirectory + "(&(|(objectClass=user)(objectClass=group))(sAMAccountName=jdoe)).")]
+        [InlineData("MoveAdUserIntoOu", "{LogonName:'jdoe',OU:'OU=Staff'}", ClosedDirectory + "(&(|(objectClass=user))(sAMAccountName=jdoe)).")]
+        [InlineData("RemoveGroupFromActiveDirectory", "{LogonName:'Sales (old)'}", ClosedDirectory + "(&(|(objectClass=group))(sAMAccountName=Sales \\28old\\29)).")]
+        public async Task ActiveDirectoryActions(string className, string fields, string error)
+        {
+            var result = await Run(className, fields, new { ForestOption = 2, ForestName = "127.0.0.1:1" }, "SetADOptions");
+            if (error == null)
+            {
+                Assert.True((bool)result["Succeded"], (string)result["Error"]);
+                return;
+            }
+
+            AssertFails(result, error);
+        }
+
+        [Theory]
+        [InlineData("AddMemberToAzureActiveDirectoryGroup", "{UserPrincipalName:'j@dom.test',GroupNameOrID:''}", "Parameter 'GroupNameOrID' is empty.")]
+        [InlineData("CreateUserInAzureActiveDirectory", "{UserPrincipalName:'jdoe',UserDisplayName:'J',Password:'p'}", "User principal name has wrong format (upn@domain.com)")]
+        [InlineData("FindGroupInAzureActiveDirectory", "{GroupName:''}", "Parameter 'GroupName' is empty.")]
+        [InlineData("FindUserInAzureActiveDirectory", "{UserName:''}", "Parameter 'UserName' is empty.")]
+        [InlineData("GetAzureActiveDirectoryGroupsWhereUserIsMember", "{UserPrincipalName:''}", "Parameter 'UserPrincipalName' is empty.")]
+        [InlineData("GetUserAttributeFromAzureActiveDirectory", "{UserAccountName:'j@dom.test',AttributeName:''}", "Parameter 'AttributeName' is empty.")]
+        [InlineData("GetUserMVAttributeFromAzureActiveDirectory", "{UserAccountName:'jdoe',AttributeName:'otherMails'}", "User principal name has wrong format (upn@domain.com)")]
+        [InlineData("GetUserManagerFromAzureActiveDirectory", "{UserPrincipalName:'i:0#.f|membership|jdoe'}", "User principal name has wrong format (upn@domain.com)")]
+        [InlineData("InviteExternalUserToAzureActiveDirectory", "{invitedUserDisplayName:'J',invitedUserEmailAddress:'jdoe'}", "User email address name has wrong format (should be: upn@domain.com)")]
+        [InlineData("RemoveMemberFromAzureActiveDirectoryGroup", "{UserPrincipalName:'',GroupNameOrID:'Sales'}", "Parameter 'UserPrincipalName' is empty.")]
+        [InlineData("RemoveUserFromAzureActiveDirectory", "{UserPrincipalName:'jdoe'}", "User principal name has wrong format (upn@domain.com)")]
+        [InlineData("SetUserAttributeInAzureActiveDirectory", "{UserAccountName:'j@dom.test',AttributeName:''}", "Parameter 'AttributeName' is empty.")]
+        [InlineData("SetUserMVAttributeInAzureActiveDirectory", "{UserAccountName:'j@dom.test',AttributeName:'otherMails',AttributeValue:['a','b']}", "Can't parse property values. The attribute value has incorrect format.")]
+        [InlineData("SetUserManagerInAzureActiveDirectory", "{UserPrincipalName:'j@dom.test',ManagerPrincipalName:''}", "Parameter 'ManagerPrincipalName' is empty.")]
+        public async Task AzureActiveDirectoryActionsCheckBeforeCallingGraph(string className, string fields, string error)
+        {
+            AssertFails(await Run(className, fields, Authentication(ContainerType.AAD, "refresh-token", 9), "SetAuthentication"), error);
+        }
+
+        [Fact]
+        public async Task AzureActiveDirectoryActionsNeedTheToken()
+        {
+            AssertFails(await Run("FindUserInAzureActiveDirectory", "{UserName:'j@dom.test'}"), "For using this action you need specify token for Azure Active Directory");
+        }
+
+        [Fact]
+        public async Task ExecuteSqlCommandFailsOnAnAbsentServer()
+        {
+            AssertFails(await Run("ExecuteSqlCommand", "{SqlCode:'select 1',ConnectionString:'" + ClosedSqlServer + "'}"), "Error connecting to database, ");
+        }
+
+        [Theory]
+        [InlineData("{SqlCode:'select 1',ConnectionString:'Server=db;Bogus=1'}", "Connection string is invalid, Keyword not supported: 'bogus'.")]
+        [InlineData("{SqlCode:'select 1',ConnectionString:'Server=db;Integrated Security=true'}", "You must specify SQL Server login and password to use integrated security mode.")]
+        public async Task ExecuteSqlCommandChecksTheConnectionString(string fields, string error)
+        {
+            AssertFails(await Run("ExecuteSqlCommand", fields), error);
+        }
+
+        [Fact]
+        public async Task ExecutePowerShellScriptReachesThePowerShellStandIn()
+        {
+            var result = await Run("ExecutePowerShellScript", "{Script:'Get-Date'}");
+            AssertFails(result, "Script was executed with errors. System.Management.Automation.RuntimeException: PowerShell does not run on this machine");
+            Assert.Contains(result["Log"], line => ((string)line).Contains("Script failed."));
+        }
+    }
+}
