@@ -137,7 +137,8 @@ namespace WelteNo.Common.ActiveDirectory
 
         private DirectoryEntry FindEntry(string ldapPath, string logonName, string objectClass)
         {
-            using (var searcher = new DirectorySearcher(_activeDirectory.GetEntryByPath(ldapPath)))
+            using (var root = _activeDirectory.GetEntryByPath(ldapPath))
+            using (var searcher = new DirectorySearcher(root))
             {
                 return GetFoundEntry(_activeDirectory, SearchAccount(searcher, logonName, objectClass), logonName);
             }

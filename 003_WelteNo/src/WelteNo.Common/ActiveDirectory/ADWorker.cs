@@ -68,6 +68,7 @@ namespace WelteNo.Common.ActiveDirectory
 
         public override void Dispose()
         {
+            AD_Search.SearchRoot.Dispose();
             AD_Search.Dispose();
         }
     }
