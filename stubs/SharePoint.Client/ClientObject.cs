@@ -22,7 +22,30 @@ namespace Microsoft.SharePoint.Client
 
         public ClientRuntimeContext Context { get; private set; }
 
-        public bool? ServerObjectIsNull { get; private set; }
+        private bool? serverObjectIsNull;
+
+        /// <summary>
+        /// Whether the object is missing on the server; an object not yet looked up is looked up now (a lookup that
+        /// fails leaves it unknown, as an object that was never loaded).
+        /// </summary>
+        public bool? ServerObjectIsNull
+        {
+            get
+            {
+                if (serverObjectIsNull == null && resolver != null)
+                {
+                    try
+                    {
+                        ResolveNode();
+                    }
+                    catch (ServerException)
+                    {
+                    }
+                }
+                return serverObjectIsNull;
+            }
+            private set { serverObjectIsNull = value; }
+        }
 
         /// <summary>
         /// Every property of an in-memory object is at hand.

@@ -76,6 +76,24 @@ namespace Microsoft.SharePoint.Client
             pending.Add(operation);
         }
 
+        internal int PendingCount
+        {
+            get { return pending.Count; }
+        }
+
+        /// <summary>
+        /// The operations queued since the given count run only where the condition holds at ExecuteQuery.
+        /// </summary>
+        internal void MakeConditional(int from, Func<bool> condition)
+        {
+            var scoped = pending.Skip(from).ToList();
+            pending.RemoveRange(from, scoped.Count);
+            pending.Add(() =>
+            {
+                if (condition()) scoped.ForEach(operation => operation());
+            });
+        }
+
         public void ExecuteQuery()
         {
             var operations = pending.ToArray();

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 
 namespace Microsoft.SharePoint.Client
 {
-    public class FieldStringValues
+    public class FieldStringValues : ClientObject
     {
-        internal FieldStringValues(Dictionary<string, string> values)
+        internal FieldStringValues(ClientRuntimeContext context, Dictionary<string, string> values) : base(context)
         {
             FieldValues = values;
         }

@@ -60,7 +60,7 @@ namespace Microsoft.SharePoint.Client
 
         public FieldStringValues FieldValuesAsText
         {
-            get { return new FieldStringValues(Node.List.Fields.ToDictionary(f => f.InternalName, f => FieldValueText.Format(Node.Get(f.InternalName)))); }
+            get { return new FieldStringValues(Context, Node.List.Fields.ToDictionary(f => f.InternalName, f => FieldValueText.Format(Node.Get(f.InternalName)))); }
         }
 
         public List ParentList

@@ -6,7 +6,7 @@ using Microsoft.SharePoint.Client.Farm;
 
 namespace Microsoft.SharePoint.Client
 {
-    public class ListItemCollection : ClientObjectCollection<ListItem>
+    public partial class ListItemCollection : ClientObjectCollection<ListItem>
     {
         private ListItemCollection(ClientRuntimeContext context, Func<IEnumerable<ListItem>> source)
             : base(context, source)

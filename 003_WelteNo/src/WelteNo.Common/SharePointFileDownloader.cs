@@ -10,9 +10,9 @@ namespace WelteNo.Common
     /// </summary>
     public class SharePointFileDownloader
     {
-        private readonly SharePoint sharePoint;
+        private readonly WelteNo.SharePoint sharePoint;
 
-        public SharePointFileDownloader(SharePoint sharePoint)
+        public SharePointFileDownloader(WelteNo.SharePoint sharePoint)
         {
             this.sharePoint = sharePoint;
         }

@@ -54,7 +54,7 @@ namespace WelteNo {
                 }
 
             return new CheckInItemOutput() {
-                Success = true
+                Succeded = true
             };
         }
     }

@@ -49,7 +49,7 @@ namespace WelteNo {
             
 
             return new CheckOutItemOutput() {
-                Success = true
+                Succeded = true
             };
         }
     }

@@ -100,7 +100,7 @@ namespace WelteNo {
             }
 
             return new CopyDocumentToListItemAttachmentOutput() {
-                Success = true,
+                Succeded = true,
             };
         }
 

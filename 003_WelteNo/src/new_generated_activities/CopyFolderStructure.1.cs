@@ -142,7 +142,7 @@ namespace WelteNo
                 }
             }
             return new CopyFolderStructureOutput() {
-                Success = true
+                Succeded = true
             };
         }
     }

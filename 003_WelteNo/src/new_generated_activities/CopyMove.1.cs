@@ -125,7 +125,7 @@ namespace WelteNo {
                 }
             }
 
-            return new CopyMoveOutput() { Success = true };
+            return new CopyMoveOutput() { Succeded = true };
         }
     }
 }

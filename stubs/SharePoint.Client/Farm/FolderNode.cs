@@ -14,6 +14,7 @@ namespace Microsoft.SharePoint.Client.Farm
             Parent = parent;
             Name = name;
             ServerRelativeUrl = serverRelativeUrl;
+            if (list != null) Properties["vti_listname"] = list.Id.ToString("B").ToUpperInvariant();
         }
 
         public WebNode Web { get; }

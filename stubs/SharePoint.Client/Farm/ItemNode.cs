@@ -1,6 +1,7 @@
 // Stand-in for SharePoint itself (the server behind Microsoft.SharePoint.Client): a list item, with its values.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Microsoft.SharePoint.Client.Farm
 {
@@ -51,6 +52,10 @@ namespace Microsoft.SharePoint.Client.Farm
                 case "GUID":
                 case "UniqueId": return UniqueId;
                 case "Attachments": return Attachments.Count > 0;
+                case "ContentTypeId": return Values.ContainsKey(field) ? new ContentTypeId(Convert.ToString(Values[field])) : null;
+                case "ContentType":
+                    var id = Convert.ToString(Get("ContentTypeId"));
+                    return List.ContentTypes.Where(c => c.Id == id).Select(c => (object)c.Name).FirstOrDefault();
                 case "Title":
                     if (FileNode != null && !Values.ContainsKey("Title")) return null;
                     break;

@@ -13,6 +13,7 @@ using PathIO = System.IO.Path;
 using static FenmeBex.Activities.Common.SpExtensions;
 using Org.BouncyCastle.Asn1.Ocsp;
 using ActiveDs;
+using ListItem = Microsoft.SharePoint.Client.ListItem;
 
 
 namespace WelteNo

@@ -4,6 +4,8 @@ using Microsoft.SharePoint.Client;
 
 namespace WelteNo.Common.Lists
 {
+    using SharePoint = global::WelteNo.SharePoint;
+
     internal class SharePointFolderCreationService
     {
         private readonly SharePoint targetSite;

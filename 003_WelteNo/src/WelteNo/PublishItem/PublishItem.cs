@@ -7,7 +7,7 @@ using static FenmeBex.Activities.Common.SpExtensions;
 
 namespace WelteNo
 {
-    public class PublishItemInput : WFActionInput
+    public partial class PublishItemInput : WFActionInput
     {
         public string ListItemUrl { get; set; }
         public string Comments { get; set; }
@@ -15,7 +15,7 @@ namespace WelteNo
 
     }
 
-    public class PublishItemOutput : WFActionOutput
+    public partial class PublishItemOutput : WFActionOutput
     {
     }
 }

@@ -13,7 +13,7 @@ namespace FenmeBex.Activities.Common.HWE2013
     /// Base of the actions served by the actions web application for SharePoint 2013/2016: the licence comes from the
     /// farm (hp-licensed), the user from its claim (hp-userid), the store lives in the running program.
     /// </summary>
-    public abstract class DirectActionWF<T, V> : CommonActionWF, IDirectActionWF
+    public abstract partial class DirectActionWF<T, V> : CommonActionWF, IDirectActionWF
         where T : WFActionInput, new()
         where V : WFActionOutput, new()
     {
@@ -21,6 +21,7 @@ namespace FenmeBex.Activities.Common.HWE2013
 
         protected DirectActionWF(T input) : base(input)
         {
+            Input = input;
             stateStore = new WFStateStore(this, input.InstanceWfId);
         }
 

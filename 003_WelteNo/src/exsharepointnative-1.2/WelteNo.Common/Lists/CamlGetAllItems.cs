@@ -9,7 +9,7 @@ namespace WelteNo.Common.Lists
     /// <summary>
     /// Provides methods to work with SharePoint list items (with the CAML requests).
     /// </summary>
-    internal class CamlGetAllItems : ICamlGetItems, IRecursiveFolder<ListItem>
+    internal partial class CamlGetAllItems : ICamlGetItems, IRecursiveFolder<ListItem>
     {
         protected static readonly string AllItemsViewXml = @"<View Scope='RecursiveAll'>
                                                                 <RowLimit Paged='TRUE'>{0}</RowLimit>

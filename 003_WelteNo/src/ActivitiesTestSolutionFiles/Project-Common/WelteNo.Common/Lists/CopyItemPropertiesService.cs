@@ -5,10 +5,13 @@ using System.Xml.Linq;
 using FenmeBex.Activities.Common;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.Taxonomy;
+using WelteNo.Common.Strings;
 
 
 namespace WelteNo.Common.Lists
 {
+    using SharePoint = global::WelteNo.SharePoint;
+
     class CopyItemPropertiesService : ICanWriteToLog
     {
         private readonly List _targetList;

@@ -9,7 +9,9 @@ using Microsoft.SharePoint.Client;
 
 namespace WelteNo.Common.Lists
 {
-    internal class CopyListItemService : ICanWriteToLog, ICopyListItemService
+    using SharePoint = global::WelteNo.SharePoint;
+
+    internal partial class CopyListItemService : ICanWriteToLog, ICopyListItemService
     {
         private readonly CopyItemPropertiesService copyItemPropertiesService;
         private readonly CreateItemFromExisting createItem;

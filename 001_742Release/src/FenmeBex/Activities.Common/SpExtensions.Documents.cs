@@ -1,0 +1,61 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.SharePoint.Client;
+using WelteNo.Common;
+using File = Microsoft.SharePoint.Client.File;
+
+namespace FenmeBex.Activities.Common
+{
+    /// <summary>
+    /// SharePoint client helpers of the document and attachment actions.
+    /// </summary>
+    public static partial class SpExtensions
+    {
+        /// <summary>
+        /// Loads a client object (a file, an item, ...) and gives it back.
+        /// </summary>
+        public static async Task<T> ExecuteQueryAsync<T>(this T clientObject) where T : ClientObject
+        {
+            await new RetryableClientQuery(clientObject.Context).ExecuteQueryAsync(() => clientObject.Context.Load(clientObject)).ConfigureAwait(false);
+            return clientObject;
+        }
+
+        /// <summary>
+        /// The content of a file.
+        /// </summary>
+        public static async Task<IFileDownloadInfo> DownloadFile(this Web web, File file)
+        {
+            ClientResult<Stream> content = null;
+            await new RetryableClientQuery(web.Context).ExecuteQueryAsync(() => content = file.OpenBinaryStream(), "Could not download the file.").ConfigureAwait(false);
+            using (var memory = new MemoryStream())
+            {
+                content.Value.CopyTo(memory);
+                return new FileDownloadInfo(memory.ToArray());
+            }
+        }
+
+        /// <summary>
+        /// The list that holds an item's URL with its id (…/DispForm.aspx?ID=n); null for a URL without an id.
+        /// </summary>
+        public static List GetByItemUrlIdIncluded(this ListCollection lists, string itemUrl)
+        {
+            var query = itemUrl.Contains("?") ? itemUrl.Substring(itemUrl.IndexOf('?') + 1) : "";
+            if (!query.Split('&').Any(p => p.StartsWith("ID=", System.StringComparison.OrdinalIgnoreCase))) return null;
+            return ((ClientContext)lists.Context).Web.GetList(itemUrl);
+        }
+
+        public static AttachmentDownloader ToDownloader(this Attachment attachment)
+        {
+            return new AttachmentDownloader(attachment);
+        }
+
+        /// <summary>
+        /// Runs what is queued on the context, with retries; true when it went through.
+        /// </summary>
+        public static Task<bool> ExecuteForSuccessOrRetryAsync(this ClientContext context)
+        {
+            return new RetryableClientQuery(context).ExecuteQueryAsync();
+        }
+    }
+}
