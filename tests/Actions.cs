@@ -17,7 +17,7 @@ namespace FenmeBex.Tests
         {
             var body = fields as JObject ?? JObject.FromObject(fields);
             body["ClassName"] = "WelteNo." + className;
-            body["TargetUrl"] = Site;
+            body["TargetUrl"] = body["TargetUrl"] ?? Site;
             body["InstanceWfId"] = instance ?? Guid.NewGuid();
             ActionRequestContext.Licensed = true;
             var result = await ActionExecutor.RunDirectAction(body.ToString(), typeof(WelteNo.DirectActionWF<,>).Assembly);

@@ -74,6 +74,7 @@ namespace Microsoft.SharePoint.Client
             Context.AddQuery(() =>
             {
                 var node = Node;
+                if (node.CheckedOutBy != null) throw DocumentErrors.CheckedOut(node);
                 if (!node.Published) throw DocumentErrors.NotPublished(node);
                 node.MajorVersion--;
                 node.MinorVersion = 1;

@@ -51,6 +51,7 @@ namespace WelteNo {
                     SP.cnt.Load(file, f=>f.ListItemAllFields);
                     SP.cnt.ExecuteQuery();
                     file.CheckIn(Comments, DocumentLibraryHelper.GetCheckInType(CheckinType));
+                    SP.cnt.ExecuteQuery();
                 }
 
             return new CheckInItemOutput() {
