@@ -18,10 +18,10 @@ namespace FenmeBex.Tests
         {
             var body = fields as JObject ?? JObject.FromObject(fields);
             body["ClassName"] = "WelteNo." + className;
-            body["TargetUrl"] = Site;
+            body["TargetUrl"] = body["TargetUrl"] ?? Site;
             body["InstanceWfId"] = instance ?? Guid.NewGuid();
             ActionRequestContext.Licensed = true;
-            ActionRequestContext.UserId = User;
+            ActionRequestContext.UserId = ActionRequestContext.UserId ?? User;
             var result = await ActionExecutor.RunDirectAction(body.ToString(), typeof(WelteNo.DirectActionWF<,>).Assembly);
             return JObject.Parse(result);
         }

@@ -51,10 +51,11 @@ namespace WelteNo {
                     SP.cnt.Load(file, f=>f.ListItemAllFields);
                     SP.cnt.ExecuteQuery();
                     file.CheckIn(Comments, DocumentLibraryHelper.GetCheckInType(CheckinType));
+                    SP.cnt.ExecuteQuery();
                 }
 
             return new CheckInItemOutput() {
-                Success = true
+                Succeded = true
             };
         }
     }

@@ -4,6 +4,8 @@ using FenmeBex.Activities.Common;
 
 namespace WelteNo.Common.CommonDateTime
 {
+    using SharePoint = global::WelteNo.SharePoint;
+
     static class RegionalSettingsExtension
     {
         public static bool IsWorkDay(this RegionalSettings settings, DateTime day)
