@@ -36,6 +36,8 @@ namespace WelteNo
         }
         protected override async Task<DeleteTaxonomyGroupOutput> ActionBody()
         {
+            var wa = SharePoint.GetSharePointOnline(SPAdminUrl, SPAdminUrl, LoginPassSharePointAdmin, false);
+            var tx = new Common.Taxonomy.Taxonomy(wa);
             TermGroup termGroup = (await tx.TGGId(TermStoreName, GroupName));
             await wa.PExec(() =>
             {

@@ -66,6 +66,8 @@ namespace WelteNo
         }
         protected override async Task<DeleteTaxonomyTermOutput> ActionBody()
         {
+            var wa = SharePoint.GetSharePointOnline(SPAdminUrl, SPAdminUrl, LoginPassSharePointAdmin, false);
+            var tx = new Common.Taxonomy.Taxonomy(wa);
             TermStore termStore = await tx.GetTermStoreAsync(TermStoreName);
             await wa.PExec(() =>
             {

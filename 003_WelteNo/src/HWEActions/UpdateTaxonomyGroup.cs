@@ -55,6 +55,8 @@ namespace WelteNo
         }
         protected override async Task<UpdateTaxonomyGroupOutput> ActionBody()
         {
+            var wa = SharePoint.GetSharePointOnline(SPAdminUrl, SPAdminUrl, LoginPassSharePointAdmin, false);
+            var tx = new Common.Taxonomy.Taxonomy(wa);
             TermGroup termGroup = (await tx.TGGId(TermStoreName, GroupName));
             await wa.PExec(() =>
             {

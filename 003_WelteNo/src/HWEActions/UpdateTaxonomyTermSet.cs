@@ -71,6 +71,8 @@ namespace WelteNo
         }
         protected override async Task<UpdateTaxonomyTermSetOutput> ActionBody()
         {
+            var wa = SharePoint.GetSharePointOnline(SPAdminUrl, SPAdminUrl, LoginPassSharePointAdmin, false);
+            var tx = new Common.Taxonomy.Taxonomy(wa);
             TermStore termStore = await tx.GetTermStoreAsync(TermStoreName);
             await wa.PExec(() =>
             {

@@ -68,6 +68,7 @@ namespace WelteNo
 		protected override async Task<GetWorkflowStatusOutput> ActionBody()
 		{
 			var SP = new SharePoint(this);
+			var wa = SP;
 			WorkflowInstance instance = null;
 			var wfInstanceService = new WorkflowInstanceService(SP.cnt);
 			await wa.PExec(() =>

@@ -2,7 +2,7 @@
 // codes that callers branch on.
 namespace Microsoft.SharePoint.Client.Farm
 {
-    internal static class ServerErrors
+    internal static partial class ServerErrors
     {
         public static ServerException NotFound(string url)
         {

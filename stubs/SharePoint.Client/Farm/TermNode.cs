@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace Microsoft.SharePoint.Client.Farm
 {
-    internal class TermNode
+    internal partial class TermNode
     {
         /// <summary>
         /// The farm's one term store, with its system term set of hash tags.

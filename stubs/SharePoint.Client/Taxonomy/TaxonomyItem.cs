@@ -16,6 +16,10 @@ namespace Microsoft.SharePoint.Client.Taxonomy
         }
 
         public Guid Id { get { return Node.Id; } }
-        public string Name { get { return Node.Name; } }
+        public string Name
+        {
+            get { return Node.Name; }
+            set { Context.AddQuery(() => Node.Name = value); }
+        }
     }
 }

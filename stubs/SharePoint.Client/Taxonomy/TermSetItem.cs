@@ -12,7 +12,7 @@ namespace Microsoft.SharePoint.Client.Taxonomy
 
         public TermCollection Terms
         {
-            get { return new TermCollection(Context, () => Node.Children.Select(t => new Term(Context, () => t))); }
+            get { return new TermCollection(Context, () => Node); }
         }
     }
 }

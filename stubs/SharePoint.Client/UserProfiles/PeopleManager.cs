@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.SharePoint.Client.UserProfiles (CSOM): the user profiles of the in-memory SharePoint.
 namespace Microsoft.SharePoint.Client.UserProfiles
 {
-    public class PeopleManager : ClientObject
+    public partial class PeopleManager : ClientObject
     {
         public PeopleManager(ClientRuntimeContext context) : base(context)
         {

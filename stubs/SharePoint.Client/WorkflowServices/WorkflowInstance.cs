@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Microsoft.SharePoint.Client.WorkflowServices
 {
-    public class WorkflowInstance : ClientObject
+    public partial class WorkflowInstance : ClientObject
     {
         internal WorkflowInstance(ClientRuntimeContext context, Guid id) : base(context)
         {

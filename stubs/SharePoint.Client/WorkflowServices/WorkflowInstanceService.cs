@@ -4,7 +4,7 @@ using System.Collections.Concurrent;
 
 namespace Microsoft.SharePoint.Client.WorkflowServices
 {
-    public class WorkflowInstanceService : ClientObject
+    public partial class WorkflowInstanceService : ClientObject
     {
         internal static readonly ConcurrentDictionary<Guid, WorkflowInstance> Instances = new ConcurrentDictionary<Guid, WorkflowInstance>();
 

@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.SharePoint.Client.WorkflowServices (CSOM): the workflow services of an in-memory web.
 namespace Microsoft.SharePoint.Client.WorkflowServices
 {
-    public class WorkflowServicesManager : ClientObject
+    public partial class WorkflowServicesManager : ClientObject
     {
         private readonly Web web;
 

@@ -51,6 +51,7 @@ namespace WelteNo
 				termStore.AddLanguage(Language);
 
 				termStore.CommitAll();
+				SP.cnt.ExecuteQuery();
 			}
 
 			return new AddLanguageToTermStoreOutput

@@ -60,6 +60,7 @@ namespace WelteNo
 				termGroup = termStore.CreateGroup(GroupName, System.Guid.NewGuid());
 
 				SP.cnt.Load(termGroup);
+				SP.cnt.ExecuteQuery();
 			}
 
 			return new CreateTaxonomyGroupOutput

@@ -106,6 +106,7 @@ namespace WelteNo
 
 					SP.cnt.Load(EnTerm);
 				}
+				SP.cnt.ExecuteQuery();
 			}
 
 			return new CreateTaxonomyTermOutput

@@ -62,20 +62,22 @@ namespace WelteNo
 
 		protected override async Task<CreateTaxonomyTermSetOutput> ActionBody()
 		{
+			TermSet termSet = null;
 			using (SharePoint SP = SharePoint.GetSharePointOnline(SPAdminUrl, SPAdminUrl, LoginPassSharePointAdmin, false))
 			{
-				TermSet termSet = null;
 
 				TermGroup termGroup = SP.cnt.Site.GetTaxonomySession().GetDefaultSiteCollectionTermStore().Groups.GetByName(GroupName);
 
 				termSet = termGroup.CreateTermSet(TermSetName, System.Guid.NewGuid(), Language);
 
 				SP.cnt.Load(termSet);
+				SP.cnt.ExecuteQuery();
 			}
 
 			return new CreateTaxonomyTermSetOutput
 			{
 				Succeded = true,
+				TermSetGuid = termSet.Id.ToString(),
 			};
 		}
 	}

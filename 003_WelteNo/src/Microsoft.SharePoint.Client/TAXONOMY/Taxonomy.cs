@@ -7,7 +7,7 @@ namespace WelteNo.Common.Taxonomy
     /// <summary>
     /// Interacts with taxonomy services to expose taxonomy services such as MMS
     /// </summary>
-    class Taxonomy
+    partial class Taxonomy
     {
         protected readonly SharePoint SP;
         

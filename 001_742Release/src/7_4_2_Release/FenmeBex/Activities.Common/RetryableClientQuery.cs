@@ -4,7 +4,7 @@ using Microsoft.SharePoint.Client;
 
 namespace FenmeBex.Activities.Common
 {
-    public class RetryableClientQuery : RetryableQuery
+    public partial class RetryableClientQuery : RetryableQuery
     {
         protected readonly ClientRuntimeContext _context;
 

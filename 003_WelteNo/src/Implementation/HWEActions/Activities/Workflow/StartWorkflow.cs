@@ -82,7 +82,7 @@ namespace WelteNo
             WorkflowName = input.WorkflowName;
             Url = input.Url;
             Type = input.Type;
-            WorkflowParametersTmp = input.WorkflowParameters;
+            WorkflowParametersTmp = (JContainer)input.WorkflowParameters;
             TokenOrLoginPass = input.TokenOrLoginPass;
         }
 

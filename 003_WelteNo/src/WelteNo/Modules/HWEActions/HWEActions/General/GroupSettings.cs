@@ -148,7 +148,7 @@ namespace WelteNo
                 {
                     group = sp.cnt.Web.SiteGroups.GetByName(this.GroupName);
                     sp.cnt.Load(group);
-                    sp.cnt.ExecuteQuery(
+                    sp.ExecuteQueryAsync(
                     ).CatchOnExecute(
                         "Group '" + this.GroupName + "' cannot be found.",
                         403,
@@ -192,7 +192,7 @@ namespace WelteNo
                     {
                         group.Update();
                     }
-                    sp.cnt.ExecuteQuery(
+                    sp.ExecuteQueryAsync(
                     ).CatchOnExecuteLog(
                         false,
                         "Error occured during Change SharePoint Group Settings action (part1).");

@@ -4,6 +4,7 @@ namespace WelteNo
     using Microsoft.SharePoint.Client;
     using System;
     using System.Linq;
+    using System.Net.Http;
     using System.Security.Principal;
     using System.Threading.Tasks;
 
@@ -90,7 +91,7 @@ namespace WelteNo
                 {
                     group = sp.cnt.Web.SiteGroups.GetByName(this.GroupName);
                     sp.cnt.Load(group);
-                    sp.cnt.ExecuteQuery(
+                    sp.ExecuteQueryAsync(
                     ).CatchOnExecute(
                         "Group '" + this.GroupName + "' cannot be found.",
                         403,
@@ -103,7 +104,7 @@ namespace WelteNo
                 {
                     //get sp user
                     principal = sp.cnt.Web.SiteUsers.GetByLoginName(this.Owner);
-                    sp.cnt.ExecuteQuery(
+                    sp.ExecuteQueryAsync(
                         ).CatchOnExecute(
                             "SP User '" + this.Owner + "' cannot be found.",
                             403,
@@ -193,7 +194,7 @@ namespace WelteNo
                     {
                         throw new ActionFailedException("Could not find the group owner '" + this.Owner + "'.");
                     }
-                    sp.cnt.ExecuteQuery(
+                    sp.ExecuteQueryAsync(
                     ).CatchOnExecuteLog(
                         false,
                         "Error occured during Change Group Owner action.");

@@ -1,0 +1,8 @@
+namespace WelteNo
+{
+    using FenmeBex.Activities.Common;
+
+    public class ChangeGroupOwnerOutput : WFActionOutput
+    {
+    }
+}

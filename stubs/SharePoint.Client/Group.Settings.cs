@@ -1,0 +1,74 @@
+// Stand-in for Microsoft.SharePoint.Client (CSOM): the owner and settings of a SharePoint group of an in-memory web;
+// what is set is written by Update at ExecuteQuery.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint.Client.Farm;
+
+namespace Microsoft.SharePoint.Client
+{
+    public partial class Group
+    {
+        private readonly List<Action<PrincipalNode>> changes = new List<Action<PrincipalNode>>();
+
+        public Principal Owner
+        {
+            get { return new Principal(Context, () => Node.Owner); }
+            set { changes.Add(n => n.Owner = value.Node); }
+        }
+
+        public string Description
+        {
+            get { return Node.Description; }
+            set { changes.Add(n => n.Description = value); }
+        }
+
+        public bool OnlyAllowMembersViewMembership
+        {
+            get { return Setting<bool>("OnlyAllowMembersViewMembership"); }
+            set { Set("OnlyAllowMembersViewMembership", value); }
+        }
+
+        public bool AllowMembersEditMembership
+        {
+            get { return Setting<bool>("AllowMembersEditMembership"); }
+            set { Set("AllowMembersEditMembership", value); }
+        }
+
+        public bool AllowRequestToJoinLeave
+        {
+            get { return Setting<bool>("AllowRequestToJoinLeave"); }
+            set { Set("AllowRequestToJoinLeave", value); }
+        }
+
+        public bool AutoAcceptRequestToJoinLeave
+        {
+            get { return Setting<bool>("AutoAcceptRequestToJoinLeave"); }
+            set { Set("AutoAcceptRequestToJoinLeave", value); }
+        }
+
+        public string RequestToJoinLeaveEmailSetting
+        {
+            get { return Setting<string>("RequestToJoinLeaveEmailSetting"); }
+            set { Set("RequestToJoinLeaveEmailSetting", value); }
+        }
+
+        private T Setting<T>(string name)
+        {
+            object value;
+            return Node.Settings.TryGetValue(name, out value) ? (T)value : default(T);
+        }
+
+        private void Set(string name, object value)
+        {
+            changes.Add(n => n.Settings[name] = value);
+        }
+
+        public void Update()
+        {
+            var pending = changes.ToList();
+            changes.Clear();
+            Context.AddQuery(() => pending.ForEach(change => change(Node)));
+        }
+    }
+}

@@ -1,0 +1,47 @@
+// Stand-in for Microsoft.SharePoint.Client.WorkflowServices (CSOM): the workflow subscriptions of the in-memory farm,
+// by web.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Microsoft.SharePoint.Client.WorkflowServices
+{
+    public class WorkflowSubscriptionService : ClientObject
+    {
+        private static readonly ConcurrentDictionary<Guid, List<WorkflowSubscription>> subscriptions = new ConcurrentDictionary<Guid, List<WorkflowSubscription>>();
+        private readonly Web web;
+
+        internal WorkflowSubscriptionService(ClientRuntimeContext context, Web web) : base(context)
+        {
+            this.web = web;
+        }
+
+        private List<WorkflowSubscription> OfWeb()
+        {
+            return subscriptions.GetOrAdd(web.Id, id => new List<WorkflowSubscription>());
+        }
+
+        public WorkflowSubscriptionCollection EnumerateSubscriptions()
+        {
+            return new WorkflowSubscriptionCollection(Context, () => OfWeb().ToList());
+        }
+
+        /// <summary>
+        /// Associates a workflow definition with the web: a new subscription, or the one with the same id again.
+        /// </summary>
+        public ClientResult<Guid> PublishSubscription(WorkflowSubscription subscription)
+        {
+            var result = new ClientResult<Guid>();
+            Context.AddQuery(() =>
+            {
+                if (subscription.Id == Guid.Empty) subscription.Id = Guid.NewGuid();
+                var list = OfWeb();
+                list.RemoveAll(s => s.Id == subscription.Id);
+                list.Add(subscription);
+                result.Value = subscription.Id;
+            });
+            return result;
+        }
+    }
+}
