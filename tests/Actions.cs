@@ -7,11 +7,12 @@ using Newtonsoft.Json.Linq;
 namespace FenmeBex.Tests
 {
     /// <summary>
-    /// Runs an action the way the actions web application does, for a licensed farm.
+    /// Runs an action the way the actions web application does, for a licensed farm and a workflow started by a user.
     /// </summary>
     public static class Actions
     {
         public const string Site = "http://sp.test/sites/wf";
+        public const string User = "i:0#.w|contoso\\alice";
 
         public static async Task<JObject> Run(string className, object fields, Guid? instance = null)
         {
@@ -20,6 +21,7 @@ namespace FenmeBex.Tests
             body["TargetUrl"] = Site;
             body["InstanceWfId"] = instance ?? Guid.NewGuid();
             ActionRequestContext.Licensed = true;
+            ActionRequestContext.UserId = User;
             var result = await ActionExecutor.RunDirectAction(body.ToString(), typeof(WelteNo.DirectActionWF<,>).Assembly);
             return JObject.Parse(result);
         }

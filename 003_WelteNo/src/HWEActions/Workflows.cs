@@ -67,6 +67,7 @@ namespace WelteNo
 
 		protected override async Task<GetWorkflowStatusOutput> ActionBody()
 		{
+			ValidateArguments();
 			var SP = new SharePoint(this);
 			var wa = SP;
 			WorkflowInstance instance = null;

@@ -132,6 +132,7 @@ namespace WelteNo
 
         protected override async Task<SetSiteUserMultiValuedPropertyOutput> ActionBody()
         {
+            ValidateArguments();
             using (var adminSP = await CreateAdminSPContext())
             {
                 Microsoft.SharePoint.Client.User user = null;

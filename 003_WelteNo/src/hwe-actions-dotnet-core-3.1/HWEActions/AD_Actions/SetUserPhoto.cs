@@ -86,6 +86,7 @@ namespace WelteNo
                 WriteToLog("Updating thumbnail for user " + User);
                 peopleManager.SetSingleValueProfileProperty(User, "PictureURL", url);
                 peopleManager.SetSingleValueProfileProperty(User, "SPS-PicturePlaceholderState", "0");
+                adminSP.cnt.ExecuteQuery();
             }
 
             using (SharePoint profileSP = new SharePoint(this.GetClientContextByTokenOrLoginPass(new Uri(this.SPAdminUrl), this)))

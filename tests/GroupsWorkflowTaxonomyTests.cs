@@ -1,0 +1,172 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Microsoft.SharePoint.Client;
+using Microsoft.SharePoint.Client.Taxonomy;
+using Microsoft.SharePoint.Client.UserProfiles;
+using Microsoft.SharePoint.Client.WorkflowServices;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace FenmeBex.Tests
+{
+    /// <summary>
+    /// Groups, workflows, the term store and user profiles. SharePoint groups, workflow subscriptions and the My Site
+    /// host's photo folder are made by SharePoint's own client calls (no action makes them); the rest by actions.
+    /// </summary>
+    public class GroupsWorkflowTaxonomyTests
+    {
+        private const string Site = "http://sp.test/sites/groups";
+        private const string Bob = "i:0#.w|contoso\\bob";
+
+        private static async Task<JObject> Ok(string className, object fields, Guid? instance = null)
+        {
+            var output = await Actions.Run(className, fields, instance);
+            Assert.True((bool)output["Succeded"], className + ": " + (string)output["Error"]);
+            return output;
+        }
+
+        private static async Task<string> Error(string className, object fields)
+        {
+            var output = await Actions.Run(className, fields);
+            Assert.False((bool)output["Succeded"]);
+            return (string)output["Error"];
+        }
+
+        private static T Read<T>(Func<ClientContext, T> read)
+        {
+            using (var context = new ClientContext(Site))
+            {
+                var value = read(context);
+                context.ExecuteQuery();
+                return value;
+            }
+        }
+
+        private static Group NewGroup(string name)
+        {
+            return Read(c => c.Web.SiteGroups.Add(new GroupCreationInformation { Title = name }));
+        }
+
+        private static async Task<Guid> AsAdministrator()
+        {
+            var instance = Guid.NewGuid();
+            await Ok("SetSPAdminUrl", new { SPAdminUrl = Site }, instance);
+            return instance;
+        }
+
+        [Fact]
+        public async Task GroupSettingsAndOwnerChange()
+        {
+            var group = NewGroup("Approvers");
+            await Ok("ChangeSharePointGroupSettings", new { Url = Site, GroupName = "Approvers", AboutMe = "Approves requests", ViewMembership = 1, EditMembership = 2, AllowJoinRequests = 1, AutoAcceptRequests = 2, RequestEmail = "approvers@contoso.com" });
+            Assert.Equal(new object[] { "Approves requests", true, true, true, false, "approvers@contoso.com" },
+                new object[] { group.Description, group.OnlyAllowMembersViewMembership, group.AllowMembersEditMembership, group.AllowRequestToJoinLeave, group.AutoAcceptRequestToJoinLeave, group.RequestToJoinLeaveEmailSetting });
+            Assert.Equal("Approves requests", Read(c => c.Web.SiteUserInfoList.GetItemById(group.Id))["Notes"]);
+
+            await Ok("SetSiteUserSingleValueProperty", new { User = Bob, WellKnownField = "Department", Value = "Sales" }, await AsAdministrator());
+            await Ok("ChangeGroupOwner", new { Url = Site, GroupName = "Approvers", Owner = Bob });
+            Assert.Equal(Bob, group.Owner.LoginName);
+
+            Assert.Equal("Group 'Auditors' cannot be found.", await Error("ChangeSharePointGroupSettings", new { Url = Site, GroupName = "Auditors", AboutMe = "x" }));
+        }
+
+        [Fact]
+        public async Task WorkflowsStartReportAndTerminate()
+        {
+            var list = (string)(await Ok("CreateList", new { Title = "Leave requests", TemplateName = "Custom List", SiteUrl = Site }))["ListUrl"];
+            var item = list + "/DispForm.aspx?ID=" + (await Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Holiday</Value></Values>" }))["Variable"];
+            Read(c => new WorkflowServicesManager(c, c.Web).GetWorkflowSubscriptionService().PublishSubscription(new WorkflowSubscription(c) { Name = "Approval", DefinitionId = Guid.NewGuid() }));
+
+            var started = await Ok("StartWorkflow", new { WorkflowName = "Approval", Url = item, Type = 1, WorkflowParameters = new { Reason = "rest" } });
+            var id = (string)started["OutputVariable"];
+            Assert.Equal("Started", (string)(await Ok("GetWorkflowStatus", new { WorkflowID = id }))["Status"]);
+            await Ok("TerminateWorkflow", new { InstanceId = id, Type = 1, Url = item });
+            Assert.Equal("Terminated", (string)(await Ok("GetWorkflowStatus", new { WorkflowID = id }))["Status"]);
+            Assert.Equal("Could not terminate SharePoint V2013 workflow. Workflow with '" + Guid.Empty + "' ID not found.", await Error("TerminateWorkflow", new { InstanceId = Guid.Empty, Type = 1, Url = item }));
+
+            var quiet = Guid.NewGuid();
+            await Ok("SetWorkflowOptions", new { LogToWorkflowHistory = false }, quiet);
+            Assert.Empty((JArray)(await Ok("StartWorkflow", new { WorkflowName = "Approval", Url = item, Type = 1 }, quiet))["Log"]);
+            Assert.Equal("Sent to the approvers", (string)(await Ok("LogToHistory", new { Text = "Sent to the approvers" }, quiet))["Log"].Single());
+        }
+
+        [Fact]
+        public async Task TermStoreGroupsTermSetsAndTerms()
+        {
+            var names = new { TermStoreName = "Default", GroupName = "Products", Language = 1033 };
+            await Ok("CreateTaxonomyGroup", names);
+            await Ok("UpdateTaxonomyGroup", new { names.TermStoreName, names.GroupName, Description = "What we sell" });
+            var termSet = (string)(await Ok("CreateTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", names.Language }))["TermSetGuid"];
+            await Ok("UpdateTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", Contact = "alice", IsOpen = true, names.Language });
+            await Ok("CreateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = termSet, TermName = "Red", names.Language });
+            await Ok("UpdateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", TermName = "Red", NewTermName = "Crimson", Description = "A deep red", IsTagging = true, names.Language });
+
+            var set = Read(c => TaxonomySession.GetTaxonomySession(c).GetDefaultSiteCollectionTermStore().GetTermSet(new Guid(termSet)));
+            Assert.Equal(new object[] { "Colors", "alice", true, "Crimson" }, new object[] { set.Name, set.Contact, set.IsOpenForTermCreation, set.Terms.Single().Name });
+
+            await Ok("DeleteTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", TermName = "Crimson", names.Language });
+            await Ok("DeleteTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", names.Language });
+            await Ok("DeleteTaxonomyGroup", new { names.TermStoreName, names.GroupName });
+            Assert.Equal("Taxonomy term group 'Products' not found.", await Error("DeleteTaxonomyGroup", new { names.TermStoreName, names.GroupName }));
+        }
+
+        [Fact]
+        public async Task TermSetsNeedTheirGroupTermsTheirSetAndLabelsAStoreLanguage()
+        {
+            Assert.Equal("Term group 'Services' does not exist.", await Error("CreateTaxonomyTermSet", new { TermStoreName = "Default", GroupName = "Services", TermSetName = "Plans", Language = 1033 }));
+            await Ok("CreateTaxonomyGroup", new { TermStoreName = "Default", GroupName = "Regions" });
+            await Ok("CreateTaxonomyTermSet", new { TermStoreName = "Default", GroupName = "Regions", TermSetName = "Europe", Language = 1033 });
+            Assert.Equal("Term set 'Asia' not found.", await Error("DeleteTaxonomyTermSet", new { TermStoreName = "Default", GroupName = "Regions", TermSetName = "Asia", Language = 1033 }));
+            Assert.Equal("The parent term 'Spain' doesn't exist.", await Error("DeleteTaxonomyTerm", new { TermStoreName = "Default", GroupName = "Regions", TermSetName = "Europe", TermName = "Spain", Language = 1033 }));
+
+            var german = new { TermStoreName = "Default", GroupName = "Regions", TermSetName = "Europe", Description = "Europa", Language = 1031 };
+            Assert.Equal("The language 1031 is not a working language of the term store.", await Error("UpdateTaxonomyTermSet", german));
+            await Ok("AddLanguageToTermStore", new { TermStoreName = "Default", Language = 1031 });
+            await Ok("UpdateTaxonomyTermSet", german);
+        }
+
+        [Fact]
+        public async Task UserProfileProperties()
+        {
+            var admin = await AsAdministrator();
+            await Ok("SetSiteUserMultiValuedProperty", new { User = Bob, WellKnownField = "!Custom", Property = "SPS-Skills", Values = new { a = "C#", b = "SQL" } }, admin);
+            Assert.Equal("C#|SQL", Read(c => new PeopleManager(c).GetUserProfilePropertyFor(Bob, "SPS-Skills")).Value);
+        }
+
+        [Fact]
+        public async Task UserPhotoIsUploadedToTheMySiteHost()
+        {
+            const string mySite = "http://sp.test/my";
+            using (var context = new ClientContext(mySite))
+            {
+                context.Web.RootFolder.Folders.Add("User Photos/Profile Pictures");
+                context.ExecuteQuery();
+            }
+            using (var server = new HttpListener())
+            {
+                server.Prefixes.Add("http://127.0.0.1:8766/");
+                server.Start();
+                var served = Task.Run(async () =>
+                {
+                    for (var downloads = 0; downloads < 2; downloads++)
+                    {
+                        var request = await server.GetContextAsync();
+                        using (var photo = new Bitmap(120, 90))
+                            photo.Save(request.Response.OutputStream, ImageFormat.Png);
+                        request.Response.Close();
+                    }
+                });
+                var instance = Guid.NewGuid();
+                await Ok("SetSPAdminUrl", new { SPAdminUrl = mySite }, instance);
+                await Ok("SetUserPhoto", new { Url = "http://127.0.0.1:8766/bob.png", User = Bob }, instance);
+                await served;
+            }
+            var picture = Read(c => new PeopleManager(c).GetUserProfilePropertyFor(Bob, "PictureURL")).Value;
+            Assert.Equal(mySite + "/User Photos/Profile Pictures/MyPhoto_MThumb.jpg", picture);
+        }
+    }
+}
