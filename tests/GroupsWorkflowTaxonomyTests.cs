@@ -3,7 +3,10 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
+using FenmeBex.Activities.Host;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.Taxonomy;
 using Microsoft.SharePoint.Client.UserProfiles;
@@ -14,8 +17,9 @@ using Xunit;
 namespace FenmeBex.Tests
 {
     /// <summary>
-    /// Groups, workflows, the term store and user profiles. SharePoint groups, workflow subscriptions and the My Site
-    /// host's photo folder are made by SharePoint's own client calls (no action makes them); the rest by actions.
+    /// Groups, workflows, the term store and user profiles. A site comes with its default groups; the workflow
+    /// subscription and the My Site host's photo folder are made by SharePoint's own client calls (no action makes
+    /// them); the rest by actions.
     /// </summary>
     public class GroupsWorkflowTaxonomyTests
     {
@@ -46,9 +50,26 @@ namespace FenmeBex.Tests
             }
         }
 
-        private static Group NewGroup(string name)
+        /// <summary>
+        /// Runs an action through the actions host, as the farm's proxy calls it.
+        /// </summary>
+        private static async Task<JObject> ThroughHost(string className, object fields)
         {
-            return Read(c => c.Web.SiteGroups.Add(new GroupCreationInformation { Title = name }));
+            var prefix = "http://127.0.0.1:" + CoreTests.FreePort() + "/";
+            using (var host = new ActionsHost(prefix))
+            using (var client = new HttpClient())
+            {
+                host.Start();
+                var body = JObject.FromObject(fields);
+                body["ClassName"] = "WelteNo." + className;
+                body["TargetUrl"] = Site;
+                var request = new HttpRequestMessage(HttpMethod.Post, prefix + "api/actions/rundirect") { Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json") };
+                request.Headers.Add("hp-licensed", "True");
+                request.Headers.Add("hp-userid", Actions.User);
+                var output = JObject.Parse(await (await client.SendAsync(request)).Content.ReadAsStringAsync());
+                Assert.True((bool)output["Succeded"], className + ": " + (string)output["Error"]);
+                return output;
+            }
         }
 
         private static async Task<Guid> AsAdministrator()
@@ -61,14 +82,14 @@ namespace FenmeBex.Tests
         [Fact]
         public async Task GroupSettingsAndOwnerChange()
         {
-            var group = NewGroup("Approvers");
-            await Ok("ChangeSharePointGroupSettings", new { Url = Site, GroupName = "Approvers", AboutMe = "Approves requests", ViewMembership = 1, EditMembership = 2, AllowJoinRequests = 1, AutoAcceptRequests = 2, RequestEmail = "approvers@contoso.com" });
+            var group = Read(c => c.Web.SiteGroups.GetByName("groups Members"));
+            await Ok("ChangeSharePointGroupSettings", new { Url = Site, GroupName = "groups Members", AboutMe = "Approves requests", ViewMembership = 1, EditMembership = 2, AllowJoinRequests = 1, AutoAcceptRequests = 2, RequestEmail = "approvers@contoso.com" });
             Assert.Equal(new object[] { "Approves requests", true, true, true, false, "approvers@contoso.com" },
                 new object[] { group.Description, group.OnlyAllowMembersViewMembership, group.AllowMembersEditMembership, group.AllowRequestToJoinLeave, group.AutoAcceptRequestToJoinLeave, group.RequestToJoinLeaveEmailSetting });
             Assert.Equal("Approves requests", Read(c => c.Web.SiteUserInfoList.GetItemById(group.Id))["Notes"]);
 
             await Ok("SetSiteUserSingleValueProperty", new { User = Bob, WellKnownField = "Department", Value = "Sales" }, await AsAdministrator());
-            await Ok("ChangeGroupOwner", new { Url = Site, GroupName = "Approvers", Owner = Bob });
+            await Ok("ChangeGroupOwner", new { Url = Site, GroupName = "groups Members", Owner = Bob });
             Assert.Equal(Bob, group.Owner.LoginName);
 
             Assert.Equal("Group 'Auditors' cannot be found.", await Error("ChangeSharePointGroupSettings", new { Url = Site, GroupName = "Auditors", AboutMe = "x" }));
@@ -81,9 +102,9 @@ namespace FenmeBex.Tests
             var item = list + "/DispForm.aspx?ID=" + (await Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Holiday</Value></Values>" }))["Variable"];
             Read(c => new WorkflowServicesManager(c, c.Web).GetWorkflowSubscriptionService().PublishSubscription(new WorkflowSubscription(c) { Name = "Approval", DefinitionId = Guid.NewGuid() }));
 
-            var started = await Ok("StartWorkflow", new { WorkflowName = "Approval", Url = item, Type = 1, WorkflowParameters = new { Reason = "rest" } });
+            var started = await ThroughHost("StartWorkflow", new { WorkflowName = "Approval", Url = item, Type = 1, WorkflowParameters = new { Reason = "rest" } });
             var id = (string)started["OutputVariable"];
-            Assert.Equal("Started", (string)(await Ok("GetWorkflowStatus", new { WorkflowID = id }))["Status"]);
+            Assert.Equal("Started", (string)(await ThroughHost("GetWorkflowStatus", new { WorkflowID = id }))["Status"]);
             await Ok("TerminateWorkflow", new { InstanceId = id, Type = 1, Url = item });
             Assert.Equal("Terminated", (string)(await Ok("GetWorkflowStatus", new { WorkflowID = id }))["Status"]);
             Assert.Equal("Could not terminate SharePoint V2013 workflow. Workflow with '" + Guid.Empty + "' ID not found.", await Error("TerminateWorkflow", new { InstanceId = Guid.Empty, Type = 1, Url = item }));

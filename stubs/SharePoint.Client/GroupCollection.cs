@@ -5,7 +5,7 @@ using Microsoft.SharePoint.Client.Farm;
 
 namespace Microsoft.SharePoint.Client
 {
-    public partial class GroupCollection : ClientObjectCollection<Group>
+    public class GroupCollection : ClientObjectCollection<Group>
     {
         private readonly WebNode web;
 

@@ -15,6 +15,9 @@ namespace Microsoft.SharePoint.Client.Farm
             var path = new Uri(url).AbsolutePath.TrimEnd('/');
             ServerRelativeUrl = path.Length == 0 ? "/" : path;
             Title = path.Length == 0 ? "Home" : path.Substring(path.LastIndexOf('/') + 1);
+            // A site comes with SharePoint's three default groups; its owners group owns them.
+            var owners = AddGroup(Title + " Owners");
+            foreach (var group in new[] { owners, AddGroup(Title + " Members"), AddGroup(Title + " Visitors") }) group.Owner = owners;
             RootFolder = new FolderNode(this, null, null, "", ServerRelativeUrl);
             Fields.AddRange(FieldNode.SiteColumns());
             ContentTypes.Add(new ContentTypeNode("0x01", "Item", "List Content Types", null));
