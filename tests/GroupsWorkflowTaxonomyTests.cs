@@ -126,8 +126,9 @@ namespace FenmeBex.Tests
             await Ok("CreateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = termSet, TermName = "Red", names.Language });
             await Ok("UpdateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", TermName = "Red", NewTermName = "Crimson", Description = "A deep red", IsTagging = true, names.Language });
 
-            var set = Read(c => TaxonomySession.GetTaxonomySession(c).GetDefaultSiteCollectionTermStore().GetTermSet(new Guid(termSet)));
-            Assert.Equal(new object[] { "Colors", "alice", true, "Crimson" }, new object[] { set.Name, set.Contact, set.IsOpenForTermCreation, set.Terms.Single().Name });
+            var group = Read(c => TaxonomySession.GetTaxonomySession(c).GetDefaultSiteCollectionTermStore().Groups.GetByName("Products"));
+            var set = group.TermSets.Single();
+            Assert.Equal(new object[] { "What we sell", termSet, "alice", true, "Crimson" }, new object[] { group.Description, set.Id.ToString(), set.Contact, set.IsOpenForTermCreation, set.Terms.Single().Name });
 
             await Ok("DeleteTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", TermName = "Crimson", names.Language });
             await Ok("DeleteTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", names.Language });
@@ -154,8 +155,9 @@ namespace FenmeBex.Tests
         public async Task UserProfileProperties()
         {
             var admin = await AsAdministrator();
+            await Ok("SetSiteUserSingleValueProperty", new { User = Bob, WellKnownField = "Department", Value = "Sales" }, admin);
             await Ok("SetSiteUserMultiValuedProperty", new { User = Bob, WellKnownField = "!Custom", Property = "SPS-Skills", Values = new { a = "C#", b = "SQL" } }, admin);
-            Assert.Equal("C#|SQL", Read(c => new PeopleManager(c).GetUserProfilePropertyFor(Bob, "SPS-Skills")).Value);
+            Assert.Equal("Sales C#|SQL", Read(c => new PeopleManager(c).GetUserProfilePropertyFor(Bob, "Department")).Value + " " + Read(c => new PeopleManager(c).GetUserProfilePropertyFor(Bob, "SPS-Skills")).Value);
         }
 
         [Fact]

@@ -82,6 +82,7 @@ namespace WelteNo
 
 				PeopleManager manager = new PeopleManager(adminSP.cnt);
 				manager.SetSingleValueProfileProperty(user.LoginName, this.PropertyName, this.Value);
+				adminSP.cnt.ExecuteQuery();
 			}
 			return new SetSiteUserSingleValuePropertyOutput { Succeded = true };
 		}
