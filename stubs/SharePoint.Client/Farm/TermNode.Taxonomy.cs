@@ -82,10 +82,5 @@ namespace Microsoft.SharePoint.Client.Farm
                 return child;
             };
         }
-
-        public IEnumerable<TermNode> Descendants()
-        {
-            return Children.Concat(Children.SelectMany(c => c.Descendants()));
-        }
     }
 }

@@ -16,10 +16,17 @@ namespace WelteNo
         /// </summary>
         public static SharePoint GetSharePointOnline(string adminUrl, string url, string loginPassSharePointAdmin, bool useWorkflowSite)
         {
-            var container = string.IsNullOrWhiteSpace(loginPassSharePointAdmin)
+            return Create(useWorkflowSite ? null : url ?? adminUrl, AdminContainer(loginPassSharePointAdmin));
+        }
+
+        /// <summary>
+        /// The credentials container of an administrator's login and password; null without them.
+        /// </summary>
+        public static string AdminContainer(string loginPassSharePointAdmin)
+        {
+            return string.IsNullOrWhiteSpace(loginPassSharePointAdmin)
                 ? null
                 : new HPContainer { Type = ContainerType.Credentials, Data = loginPassSharePointAdmin }.ToBase64();
-            return Create(useWorkflowSite ? null : url ?? adminUrl, container);
         }
 
         /// <summary>

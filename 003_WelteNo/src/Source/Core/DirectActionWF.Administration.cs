@@ -21,7 +21,7 @@ namespace WelteNo
         /// </summary>
         protected ClientContext GetClientContextByTokenOrLoginPass(Uri url, IDirectActionWF action)
         {
-            return SharePoint.GetSharePointOnline(url.AbsoluteUri, null, InputText("LoginPassSharePointAdmin"), false).cnt;
+            return action.GetClientContext(url.AbsoluteUri, SharePoint.AdminContainer(InputText("LoginPassSharePointAdmin")));
         }
     }
 }
