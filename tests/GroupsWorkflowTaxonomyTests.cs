@@ -169,9 +169,10 @@ namespace FenmeBex.Tests
                 context.Web.RootFolder.Folders.Add("User Photos/Profile Pictures");
                 context.ExecuteQuery();
             }
+            var photoUrl = "http://127.0.0.1:" + CoreTests.FreePort() + "/";
             using (var server = new HttpListener())
             {
-                server.Prefixes.Add("http://127.0.0.1:8766/");
+                server.Prefixes.Add(photoUrl);
                 server.Start();
                 var served = Task.Run(async () =>
                 {
@@ -185,7 +186,7 @@ namespace FenmeBex.Tests
                 });
                 var instance = Guid.NewGuid();
                 await Ok("SetSPAdminUrl", new { SPAdminUrl = mySite }, instance);
-                await Ok("SetUserPhoto", new { Url = "http://127.0.0.1:8766/bob.png", User = Bob }, instance);
+                await Ok("SetUserPhoto", new { Url = photoUrl + "bob.png", User = Bob }, instance);
                 await served;
             }
             var picture = Read(c => new PeopleManager(c).GetUserProfilePropertyFor(Bob, "PictureURL")).Value;
