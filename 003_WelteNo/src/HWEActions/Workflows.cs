@@ -67,7 +67,9 @@ namespace WelteNo
 
 		protected override async Task<GetWorkflowStatusOutput> ActionBody()
 		{
+			ValidateArguments();
 			var SP = new SharePoint(this);
+			var wa = SP;
 			WorkflowInstance instance = null;
 			var wfInstanceService = new WorkflowInstanceService(SP.cnt);
 			await wa.PExec(() =>

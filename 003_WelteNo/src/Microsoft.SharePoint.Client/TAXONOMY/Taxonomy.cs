@@ -4,10 +4,12 @@ using Microsoft.SharePoint.Client.Taxonomy;
 
 namespace WelteNo.Common.Taxonomy
 {
+    using SharePoint = global::WelteNo.SharePoint;
+
     /// <summary>
     /// Interacts with taxonomy services to expose taxonomy services such as MMS
     /// </summary>
-    class Taxonomy
+    partial class Taxonomy
     {
         protected readonly SharePoint SP;
         

@@ -36,9 +36,10 @@ namespace WelteNo
         }
 
         /// <summary>
-        /// A site for an action, opened by Connect.
+        /// The workflow's site for an action, with the credentials SetAuthentication saved; Connect opens another.
         /// </summary>
         public SharePoint(IDirectActionWF action)
+            : this(action, null, null)
         {
             this.action = action;
         }

@@ -7,6 +7,8 @@ using System.Linq;
 
 namespace WelteNo.Common.Permissions
 {
+    using SharePoint = global::WelteNo.SharePoint;
+
     /// <summary>
     /// Provides methods for working with permissions in SharePoint REST API.
     /// </summary>

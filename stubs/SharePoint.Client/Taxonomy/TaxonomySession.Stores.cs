@@ -1,4 +1,5 @@
 // Stand-in for Microsoft.SharePoint.Client.Taxonomy (CSOM): the term stores of the in-memory managed metadata service.
+using System;
 using Microsoft.SharePoint.Client.Farm;
 
 namespace Microsoft.SharePoint.Client.Taxonomy
@@ -7,7 +8,7 @@ namespace Microsoft.SharePoint.Client.Taxonomy
     {
         public TermStoreCollection TermStores
         {
-            get { return new TermStoreCollection(Context, () => new[] { new TermStore(Context, () => TermNode.Store) }); }
+            get { return new TermStoreCollection(Context); }
         }
     }
 }
