@@ -18,7 +18,7 @@ namespace Microsoft.SharePoint.Client.Farm
             BaseType = templateType == 101 || templateType == 109 || templateType == 116 ? 1 : 0;
             urlPath = urlPath ?? (BaseType == 1 ? "" : "Lists/") + new string(title.Where(char.IsLetterOrDigit).ToArray());
             var parent = web.RootFolder;
-            foreach (var folder in urlPath.Split('/').Reverse().Skip(1).Reverse()) parent = parent.EnsureFolder(folder, null);
+            foreach (var folder in Enumerable.Reverse(urlPath.Split('/')).Skip(1).Reverse()) parent = parent.EnsureFolder(folder, null);
             var urlName = urlPath.Substring(urlPath.LastIndexOf('/') + 1);
             RootFolder = new FolderNode(web, this, parent, urlName, UrlUtility.Combine(parent.ServerRelativeUrl, urlName));
             parent.Folders.Add(RootFolder);
