@@ -1,6 +1,6 @@
-// Stand-in for Rebex.Security.Certificates.CertificateRequestHandler (Rebex is paid and not to be used): where a
+// Stand-in for Rebex.Net.CertificateRequestHandler (Rebex is paid and not to be used): where a
 // client certificate that a server asks for comes from.
-namespace Rebex.Security.Certificates
+namespace Rebex.Net
 {
     public class CertificateRequestHandler
     {

@@ -1,6 +1,6 @@
-// Stand-in for Rebex.Security.Certificates.CertificateVerifier (Rebex is paid and not to be used): whether a server's
+// Stand-in for Rebex.Net.CertificateVerifier (Rebex is paid and not to be used): whether a server's
 // certificate is checked (Default) or taken as it is (AcceptAll).
-namespace Rebex.Security.Certificates
+namespace Rebex.Net
 {
     public class CertificateVerifier
     {

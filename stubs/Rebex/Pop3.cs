@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using MailKit.Net.Pop3;
 using MailKit.Security;
-using Rebex.Security.Certificates;
 
 namespace Rebex.Net
 {

@@ -1,5 +1,4 @@
 // Stand-in for Rebex.Net.Pop3Settings (Rebex is paid and not to be used): the TLS settings of a POP3 connection.
-using Rebex.Security.Certificates;
 
 namespace Rebex.Net
 {

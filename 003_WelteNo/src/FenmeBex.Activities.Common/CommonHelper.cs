@@ -220,5 +220,39 @@ namespace FenmeBex.Activities.Common
         public delegate void LogToHistory(string message);
 
         public delegate void LogToHistoryException(Exception message);
+
+        /// <summary>
+        /// The e-mail addresses of a recipients input: a list, a dictionary (its values), or text; each entry may hold
+        /// several addresses separated by ';'.
+        /// </summary>
+        public static List<System.Net.Mail.MailAddress> ParseMailAddresses(object addresses, WelteNo.Common.Email.EmailSender sender)
+        {
+            return GetMailAddressTexts(addresses).Select(sender.CreateMailAddress).ToList();
+        }
+
+        /// <summary>
+        /// How the send actions name a message in the log: its subject, body length and recipients.
+        /// </summary>
+        public static string LogMessageSubject(string subject, string body, IEnumerable<string> to, IEnumerable<string> cc, object bcc)
+        {
+            return string.Format("'{0}' ({1} characters) to {2}; cc: {3}; bcc: {4}", subject, (body ?? string.Empty).Length,
+                string.Join(", ", GetMailAddressTexts(to)), string.Join(", ", GetMailAddressTexts(cc)), string.Join(", ", GetMailAddressTexts(bcc)));
+        }
+
+        private static IEnumerable<string> GetMailAddressTexts(object addresses)
+        {
+            if (addresses == null)
+            {
+                return Enumerable.Empty<string>();
+            }
+
+            var entries = addresses is string ? new[] { addresses }
+                : addresses is Newtonsoft.Json.Linq.JObject ? ((Newtonsoft.Json.Linq.JObject)addresses).Properties().Select(p => (object)p.Value)
+                : ((System.Collections.IEnumerable)addresses).Cast<object>();
+            return entries
+                .SelectMany(e => e.ToString().Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                .Where(a => !string.IsNullOrWhiteSpace(a))
+                .Select(a => a.Trim());
+        }
     }
 }

@@ -584,5 +584,30 @@ namespace WelteNo.Common.Email
             }
             return attachments.ToArray();
         }
+
+        /// <summary>
+        /// The custom headers that AddCustomHeadersToEmail saved: one "Name: value" a line.
+        /// </summary>
+        public static System.Collections.Specialized.NameValueCollection ParseHeaders(string headers)
+        {
+            var result = new System.Collections.Specialized.NameValueCollection();
+            if (string.IsNullOrWhiteSpace(headers))
+            {
+                return result;
+            }
+
+            foreach (var line in headers.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Where(l => !string.IsNullOrWhiteSpace(l)))
+            {
+                var colon = line.IndexOf(':');
+                if (colon <= 0)
+                {
+                    throw new FenmeBex.Activities.Common.ParameterException("The e-mail header '" + line + "' is not in the form 'Name: value'.");
+                }
+
+                result.Add(line.Substring(0, colon).Trim(), line.Substring(colon + 1).Trim());
+            }
+
+            return result;
+        }
     }
 }

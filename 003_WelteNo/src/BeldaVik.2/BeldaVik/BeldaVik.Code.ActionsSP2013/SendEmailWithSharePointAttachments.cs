@@ -1,4 +1,3 @@
-using DevDefined.OAuth.Framework;
 using DocumentFormat.OpenXml.Packaging;
 using FenmeBex.Activities.Common;
 using WelteNo.Common.Email;
@@ -118,7 +117,7 @@ namespace WelteNo
             throw new Exception("Invalid dictionary variable");
         }
 
-        Microsoft.SharePoint.Client.ClientContext ISPWF.GetClientContext(Uri uri)
+        private Microsoft.SharePoint.Client.ClientContext GetClientContext(Uri uri)
         {
             return GetClientContextByTokenOrLoginPass(uri, this, this.TokenOrLoginPass);
         }

@@ -1,8 +1,6 @@
 using System.Threading.Tasks;
 using FenmeBex.Activities.Common;
-using FenmeBex.Activities.Common.Extensions;
 using FenmeBex.Activities.DTO;
-using HWE2013Common.Extensions;
 
 namespace WelteNo
 {
