@@ -5,13 +5,10 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
 using Microsoft.SharePoint.Client;
-using Microsoft.SharePoint.Client.Utilities;
 using FenmeBex.Activities.Common;
 using FenmeBex.Activities.Common.Exchange;
-using FenmeBex.Activities.Common.Settings;
 using ExchangeAutoDiscover;
 using System.DirectoryServices;
-using DevDefined.OAuth.Consumer;
 
 namespace WelteNo.Common.Exchange
 {

@@ -83,6 +83,7 @@ namespace WelteNo
 
         protected override async Task<UpdateCalendarItemAdvancedPropertiesOutput> ActionBody()
         {
+            ValidateArguments();
             var exchangeDestination = ExchangeDestinationHelper.GetExchangeDestination(this, EwsUrl, LoginPassExchange, TokenExchange);
             var exchangeService = ExchangeServiceHelper.GetExchangeService(exchangeDestination);
             var categories = Categories.Values.ToList();

@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using DeleteMode = Microsoft.Exchange.WebServices.Data.DeleteMode;
+
+namespace WelteNo.Common.Exchange
+{
+    /// <summary>
+    /// What the calendar actions do in a mailbox.
+    /// </summary>
+    public static class Operations
+    {
+        public static class Appointment
+        {
+            /// <summary>
+            /// Creates the calendar item; its id.
+            /// </summary>
+            public static Task<string> Create(IClient destination, ExchangeAppointment appointment)
+            {
+                return destination.CreateCalendarItem(appointment.Subject, appointment.Location, appointment.Body, appointment.Start, appointment.End, appointment.IsAllDayEvent);
+            }
+
+            public static Task UpdateAppointment(IClient destination, string itemId, ExchangeAppointmentModel model)
+            {
+                var categories = (model.Categories ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Cast<object>();
+                return destination.UpdateCalendarItemAdvancedProperties(itemId, model.Reminder, model.Importance, model.IsResponseRequested ? 1 : 0, model.AllowNewTimeProposal ? 1 : 0, categories);
+            }
+
+            /// <summary>
+            /// Deletes the calendar item to Deleted Items (and sends its cancellations).
+            /// </summary>
+            public static Task Delete(IClient destination, string itemId)
+            {
+                return destination.DeleteCalendarItem(itemId, (int)DeleteMode.MoveToDeletedItems);
+            }
+
+            /// <summary>
+            /// Cancels the meeting with the message (ASCII text) to its attendees.
+            /// </summary>
+            public static Task Cancel(IClient destination, string itemId, byte[] message)
+            {
+                return destination.CancelCalendarItem(itemId, Encoding.ASCII.GetString(message));
+            }
+        }
+    }
+}
