@@ -14,7 +14,7 @@ namespace FenmeBex.Tests
         private static async Task<JObject> Ok(string className, object fields, Guid instance)
         {
             var output = await Actions.Run(className, fields, instance);
-            Assert.True((bool)output["Succeded"], className + ": " + output.ToString());
+            Assert.True((bool)output["Succeded"], className + ": " + (string)output["Error"]);
             return output;
         }
 

@@ -29,13 +29,8 @@ namespace FenmeBex.Tests
 
         public (List<string> Recipients, MimeMessage Message) Next()
         {
-            Assert(Received.TryTake(out var mail, TimeSpan.FromSeconds(10)));
+            if (!Received.TryTake(out var mail, TimeSpan.FromSeconds(10))) throw new TimeoutException("No message reached the SMTP sink.");
             return mail;
-        }
-
-        private static void Assert(bool taken)
-        {
-            if (!taken) throw new TimeoutException("No message reached the SMTP sink.");
         }
 
         private async Task Accept()
