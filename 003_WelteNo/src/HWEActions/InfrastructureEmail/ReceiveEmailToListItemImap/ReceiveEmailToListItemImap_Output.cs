@@ -4,6 +4,6 @@ namespace WelteNo
 {
     public class ReceiveEmailToListItemImapOutput : WFActionOutput
     {
-
+        public int MessagesProcessed { get; set; }
     }
 }
