@@ -7,6 +7,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Security.Principal;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Microsoft.SharePoint.Client;
@@ -24,7 +25,7 @@ namespace WelteNo
     public class ReceiveEmailToListItemPop : DirectActionWF<ReceiveEmailToListItemPopInput, ReceiveEmailToListItemPopOutput>, ISPWF
     {
         public Common.Email.PopReceiver receiver;
-        private WelteNo.Common.SharePoint SP;
+        private SharePoint SP;
 
         /*Properties of Arguments*/
 
@@ -118,6 +119,35 @@ namespace WelteNo
             {
                 throw new ParameterException("Folder Url is invalid: " + InlineFolderUrl);
             }
+        }
+
+        protected override async Task<ReceiveEmailToListItemPopOutput> ActionBody()
+        {
+            SP = new SharePoint(GetClientContextByTokenOrLoginPass(TargetUri, this, TokenOrLoginPass));
+            SP.WriteToLog += WriteToLog;
+            SP.WriteToServerLog += WriteToServerLog;
+            ValidateArguments();
+
+            receiver = new Common.Email.PopReceiver(input.Server, LoginPassEmail, input.SecureConnection) { AutoDownloadMessages = false };
+            receiver.WriteToLog += WriteToLog;
+            receiver.WriteToServerLog += WriteToServerLog;
+            receiver.Connect();
+            try
+            {
+                bool hasNewMessages;
+                var messages = receiver.GetUnreadMessages(int.MaxValue, true, out hasNewMessages);
+                RecieveMail(messages);
+                receiver.DeleteMessages(messages);
+                receiver.Disconnect(false);
+            }
+            catch
+            {
+                receiver.Disconnect(true);
+                throw;
+            }
+
+            WriteToLog(string.Format("{0} e-mail message(s) have been added to the list.", messagesProcessed));
+            return new ReceiveEmailToListItemPopOutput { Succeded = true };
         }
 
         public void RecieveMail(Common.Email.EmailHelper.MessageInfoCollection messages)
@@ -448,6 +478,51 @@ namespace WelteNo
             return false;
         }
 
+        /// <summary>
+        /// Saves the attachments of the message whose names match the mask (wildcards * and ?, several masks separated
+        /// by ';'; none: all) into the folder at Url; the output maps each file name to its URL.
+        /// </summary>
+        protected override async Task<SaveEmailAttachmentsOutput> ActionBody()
+        {
+            ValidateArguments();
+            var message = new Rebex.Mail.MailMessage();
+            try
+            {
+                message.Load(new MemoryStream(System.Text.Encoding.Default.GetBytes(MimeBody)));
+            }
+            catch (Exception exc)
+            {
+                throw new HweException("Could not parse MIME body.", exc);
+            }
+
+            var output = new SaveEmailAttachmentsOutput { Succeded = true, OutputDictionary = new Dictionary<string, object>() };
+            if (!IsMessageContainsAttachments(message))
+            {
+                WriteToLog("The e-mail message has no attachments.");
+                return output;
+            }
+
+            var masks = (string.IsNullOrWhiteSpace(Mask) ? "*" : Mask).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(m => new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(m.Trim()).Replace("\\*", ".*").Replace("\\?", ".") + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+                .ToList();
+            using (var sp = new SharePoint(GetClientContextByTokenOrLoginPass(new Uri(Url), this, TokenOrLoginPass)))
+            {
+                sp.WriteToLog += WriteToLog;
+                sp.WriteToServerLog += WriteToServerLog;
+                var folder = sp.GetFolderByAbsoluteUrl(Url);
+                foreach (var att in message.Attachments.Where(IsNotInline).Where(a => masks.Any(m => m.IsMatch(a.FileName))))
+                {
+                    var file = sp.AddFile(folder, sp.ReplaceInvalidFilenameChars(att.FileName), att.GetContentStream());
+                    sp.Load(file, f => f.ServerRelativeUrl);
+                    await sp.ExecuteQueryAsync();
+                    output.OutputDictionary[att.FileName] = sp.MakeAbsoluteUrlFromServerRelativeUrl(file.ServerRelativeUrl);
+                }
+            }
+
+            WriteToLog(string.Format("{0} attachment(s) have been saved to {1}.", output.OutputDictionary.Count, Url));
+            return output;
+        }
+
 
     }
     #endregion SaveEmailAttachments
@@ -546,6 +621,27 @@ namespace WelteNo
         private void ValidateArguments()
         {
             if (string.IsNullOrWhiteSpace(ItemUrl)) { throw new ParameterEmptyException("ItemUrl"); }
+        }
+
+        protected override async Task<SendEmailWithDocumentAsAttachmentOutput> ActionBody()
+        {
+            ValidateArguments();
+            sender = new Common.Email.EmailSender(CurrentWeb, CurrentWeb.Url, TokenSharePoint, LoginPassSharePoint, TokenSPAutoLogon,
+                SmtpOptions, EmailDeliveryOptions, Headers, LoginPassEmail);
+            sender.WriteToLog += WriteToLog;
+            sender.WriteToServerLog += WriteToServerLog;
+
+            var attachments = Common.Email.EmailHelper.GetAttachmentsByUrls(new[] { ItemUrl },
+                uri => GetClientContextByTokenOrLoginPass(uri, TokenSharePoint, LoginPassSharePoint, TokenSPAutoLogon), WriteToLog);
+            var addressFrom = sender.CreateMailAddress(FromEmailHeader);
+            var addressesTo = ToEmailHeader.Select(i => sender.CreateMailAddress(i)).ToList();
+            var messageSubject = CommonHelper.LogMessageSubject(Subject, Body, ToEmailHeader, CcEmailHeader, BccEmailHeader);
+
+            sender.LoginToEmail();
+            sender.InternalSendEmail(messageSubject, addressFrom, addressesTo, CommonHelper.ParseMailAddresses(CcEmailHeader, sender),
+                CommonHelper.ParseMailAddresses(BccEmailHeader, sender), Subject, Body, Priority, attachments);
+
+            return new SendEmailWithDocumentAsAttachmentOutput { Succeded = true };
         }
     }
     #endregion SendEmailWithDocumentAsAttachment
