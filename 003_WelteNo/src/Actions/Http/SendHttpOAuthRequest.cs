@@ -1,6 +1,7 @@
 using DevDefined.OAuth.Consumer;
 using DevDefined.OAuth.Framework;
 using FenmeBex.Activities.Common;
+using PecuniaCommunication.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;

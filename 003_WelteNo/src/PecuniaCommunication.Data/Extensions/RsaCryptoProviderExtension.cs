@@ -10,7 +10,7 @@ namespace PecuniaCommunication.Data
     public static void ImportPrivateKey(this RSACryptoServiceProvider provider, string keyBase64)
     {
       keyBase64 = keyBase64.Replace("\r\n", "").Replace("\r", "").Replace("\n", "");
-      RsaPrivateKeyStructure asn1PrivateKey = new RsaPrivateKeyStructure((Asn1Sequence)Asn1Object.FromByteArray(Convert.FromBase64String(keyBase64)));
+      RsaPrivateKeyStructure asn1PrivateKey = RsaPrivateKeyStructure.GetInstance((Asn1Sequence)Asn1Object.FromByteArray(Convert.FromBase64String(keyBase64)));
 
       RSAParameters parameters = new RSAParameters();
       parameters.Modulus = asn1PrivateKey.Modulus.ToByteArrayUnsigned();

@@ -1,0 +1,10 @@
+// Stand-in for DevDefined.OAuth (OAuth 1.0a consumer library; not served): a consumer's token and its secret.
+namespace DevDefined.OAuth.Framework
+{
+    public interface IToken
+    {
+        string ConsumerKey { get; }
+        string Token { get; }
+        string TokenSecret { get; }
+    }
+}
