@@ -107,6 +107,10 @@ namespace DevDefined.OAuth.Consumer
                 using (var stream = request.GetRequestStream())
                     stream.Write(bytes, 0, bytes.Length);
             }
+            else if (method == "POST" || method == "PUT")
+            {
+                request.ContentLength = 0;
+            }
             using (var response = request.GetResponse())
             using (var reader = new StreamReader(response.GetResponseStream()))
                 return reader.ReadToEnd();

@@ -1,6 +1,7 @@
 using FenmeBex.Activities.Common;
 using WelteNo.Common.Network;
 using System;
+using System.Threading.Tasks;
 
 // ReSharper disable once CheckNamespace
 namespace WelteNo
@@ -37,6 +38,17 @@ namespace WelteNo
 			{
 				RemotePath = "/";
 			}
+		}
+
+		protected override async Task<FtpCreateDirectoryOutput> ActionBody()
+		{
+			ValidateArguments();
+			using (IFtpClient client = FtpClientFactory.Create(FtpOptions, LoginPassFTP, RemotePath))
+			{
+				client.CreateDirectory(DirectoryName);
+			}
+			WriteToLog(String.Format("The directory '{0}' has been created in '{1}'.", DirectoryName, RemotePath));
+			return new FtpCreateDirectoryOutput { Succeded = true };
 		}
 	}
 }

@@ -1,6 +1,9 @@
 using FenmeBex.Activities.Common;
 using WelteNo.Common.Network;
 using System;
+using PecuniaCommunication.Data;
+using System.Threading.Tasks;
+using System.Linq;
 
 // ReSharper disable once CheckNamespace
 namespace WelteNo
@@ -36,6 +39,24 @@ namespace WelteNo
 			{
 				RemotePath = "/";
 			}
+		}
+
+		protected override async Task<FtpDeleteFileOutput> ActionBody()
+		{
+			RestoreStoreProperties();
+			ValidateArguments();
+			var mask = Pattern.MaskToRegex(FileMask, Pattern.RxOptions);
+			int deleted = 0;
+			using (IFtpClient client = FtpClientFactory.Create(FtpOptions, LoginPassFTP, RemotePath))
+			{
+				foreach (string name in client.GetFileNames().Where(n => mask.IsMatch(n)))
+				{
+					client.DeleteFile(name);
+					deleted++;
+				}
+			}
+			WriteToLog(String.Format("{0} file(s) matching '{1}' have been deleted from '{2}'.", deleted, FileMask, RemotePath));
+			return new FtpDeleteFileOutput { Succeded = true };
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using FenmeBex.Activities.Common;
 using WelteNo.Common.Network;
 using System;
+using System.Threading.Tasks;
 
 // ReSharper disable once CheckNamespace
 namespace WelteNo
@@ -33,6 +34,22 @@ namespace WelteNo
 			{
 				RemotePath = "/";
 			}
+		}
+
+		protected override async Task<FtpDeleteFolderOutput> ActionBody()
+		{
+			RestoreStoreProperties();
+			ValidateArguments();
+			using (IFtpClient client = FtpClientFactory.Create(FtpOptions, LoginPassFTP, RemotePath))
+			{
+				if (DirectoryNotEmptyOption == 0 && !client.IsDirectoryEmpty())
+				{
+					throw new HweException(String.Format("The directory '{0}' is not empty.", RemotePath));
+				}
+				client.DeleteDirectory();
+			}
+			WriteToLog(String.Format("The directory '{0}' has been deleted.", RemotePath));
+			return new FtpDeleteFolderOutput { Succeded = true };
 		}
 	}
 }

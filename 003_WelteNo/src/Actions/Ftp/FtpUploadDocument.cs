@@ -2,12 +2,14 @@ using FenmeBex.Activities.Common;
 using WelteNo.Common.Network;
 using Microsoft.SharePoint.Client;
 using System;
+using System.Threading.Tasks;
+using System.IO;
 
 // ReSharper disable once CheckNamespace
 namespace WelteNo
 {
 	[WFAction(ID = "{A3678621-B91E-404E-AD19-07173A6CDBA2}")]
-	public class FtpUploadDocument : DirectActionWF<FtpUploadDocumentInput, FtpUploadDocumentOutput>
+	public class FtpUploadDocument : DirectActionWF<FtpUploadDocumentInput, FtpUploadDocumentOutput>, ISPWF
 	{
 		public string ItemUrl { get; protected set; }
 		public int FileExistsOption { get; protected set; }
@@ -52,6 +54,21 @@ namespace WelteNo
 			{
 				throw new ParameterEmptyException("ItemUrl");
 			}
+		}
+
+		protected override async Task<FtpUploadDocumentOutput> ActionBody()
+		{
+			RestoreStoreProperties();
+			ValidateArguments();
+			SharePoint sp = SharePoint.Create(ItemUrl, null);
+			var file = sp.GetFileByUrl(ItemUrl, f => f.Name);
+			using (Stream content = (await sp.DownloadFileAsync(file)).ToDownloadStream())
+			using (IFtpClient client = FtpClientFactory.Create(FtpOptions, LoginPassFTP, RemotePath))
+			{
+				client.UploadFile(file.Name, content, (Common.Network.FileExistsOption)FileExistsOption);
+			}
+			WriteToLog(String.Format("The document '{0}' has been uploaded to '{1}'.", file.Name, RemotePath));
+			return new FtpUploadDocumentOutput { Succeded = true };
 		}
 	}
 }

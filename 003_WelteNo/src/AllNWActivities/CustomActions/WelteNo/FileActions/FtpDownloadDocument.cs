@@ -1,7 +1,8 @@
 using FenmeBex.Activities.Common;
-using FenmeBex.Activities.Common.Attributes;
 using WelteNo.Common.DocumentLibrary;
 using Microsoft.SharePoint.Client;
+using WelteNo.Common.Network;
+using System.Threading.Tasks;
 
 namespace WelteNo
 {
@@ -18,7 +19,7 @@ namespace WelteNo
     }
 
     [WFAction(ID = "{4B7CDAAE-25E5-4C3A-BE9F-300D01225E70}")]
-    public class FtpDownloadDocument : DirectActionWF<FtpDownloadDocumentInput, FtpDownloadDocumentOutput>
+    public class FtpDownloadDocument : DirectActionWF<FtpDownloadDocumentInput, FtpDownloadDocumentOutput>, ISPWF
     {
         #region ActionProperties
         public string FtpServerRelativeUrl { get; set; }
@@ -54,6 +55,25 @@ namespace WelteNo
         {
             if (string.IsNullOrWhiteSpace(DocumentLibraryUrl))
                 throw new ParameterEmptyException(nameof(DocumentLibraryUrl));
+        }
+
+        protected override async Task<FtpDownloadDocumentOutput> ActionBody()
+        {
+            RestoreStoreProperties();
+            ValidateArguments();
+            var ftpPath = FtpServerRelativeUrl ?? "";
+            var separator = ftpPath.LastIndexOf('/');
+            var remoteFolder = separator > 0 ? ftpPath.Substring(0, separator) : "/";
+            var remoteName = ftpPath.Substring(separator + 1);
+            var fileName = string.IsNullOrWhiteSpace(FileName) ? remoteName : FileName;
+            var sp = SharePoint.Create(DocumentLibraryUrl, null);
+            var folder = sp.GetFolderByAbsoluteUrl(DocumentLibraryUrl);
+            using (IFtpClient client = FtpClientFactory.Create(FtpOptions, LoginPassFTP, remoteFolder))
+            {
+                sp.AddFile(folder, fileName, () => client.DownloadFile(remoteName), IsOverwrite);
+            }
+            WriteToLog(string.Format("The file '{0}' has been downloaded to '{1}'.", FtpServerRelativeUrl, DocumentLibraryUrl.TrimEnd('/') + "/" + fileName));
+            return new FtpDownloadDocumentOutput { Succeded = true };
         }
     }
 }

@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace WelteNo.Common.Network
+{
+    /// <summary>
+    /// A connection to an FTP, FTPS or SFTP server that works in a remote folder: relative paths are taken below it.
+    /// </summary>
+    public interface IFtpClient : IDisposable
+    {
+        string Host { get; }
+
+        void CreateDirectory(string path);
+
+        /// <summary>
+        /// The names of the files (not folders) in the remote folder.
+        /// </summary>
+        IEnumerable<string> GetFileNames();
+
+        bool IsDirectoryEmpty();
+
+        /// <summary>
+        /// Deletes the remote folder with all it holds.
+        /// </summary>
+        void DeleteDirectory();
+
+        void DeleteFile(string path);
+
+        void UploadFile(string path, Stream content, FileExistsOption fileExistsOption);
+
+        Stream DownloadFile(string path);
+    }
+}

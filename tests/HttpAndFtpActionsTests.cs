@@ -1,0 +1,279 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using FenmeBex.Activities.Common;
+using FenmeBex.Activities.DTO;
+using Microsoft.SharePoint.Client;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace FenmeBex.Tests
+{
+    public class HttpAndFtpActionsTests
+    {
+        /// <summary>
+        /// Answers each request on 127.0.0.1 with the text the answer function gives, and keeps what it was sent.
+        /// </summary>
+        private class Listener : IDisposable
+        {
+            private readonly HttpListener listener = new HttpListener();
+            public readonly string Url = "http://127.0.0.1:" + CoreTests.FreePort() + "/";
+            public readonly List<(string Method, string Url, NameValueHeaders Headers, string Body)> Requests = new List<(string, string, NameValueHeaders, string)>();
+
+            public Listener(Func<HttpListenerRequest, string> answer)
+            {
+                listener.Prefixes.Add(Url);
+                listener.Start();
+                Task.Run(() =>
+                {
+                    while (listener.IsListening)
+                    {
+                        var context = listener.GetContext();
+                        var body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                        lock (Requests) Requests.Add((context.Request.HttpMethod, context.Request.Url.AbsoluteUri, new NameValueHeaders(context.Request.Headers), body));
+                        var bytes = Encoding.UTF8.GetBytes(answer(context.Request));
+                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        context.Response.Close();
+                    }
+                });
+            }
+
+            public void Dispose()
+            {
+                listener.Close();
+            }
+        }
+
+        private class NameValueHeaders : Dictionary<string, string>
+        {
+            public NameValueHeaders(System.Collections.Specialized.NameValueCollection headers) : base(StringComparer.OrdinalIgnoreCase)
+            {
+                foreach (string name in headers) this[name] = headers[name];
+            }
+        }
+
+        /// <summary>
+        /// The store values a workflow's earlier "set options" steps leave for an instance.
+        /// </summary>
+        private class SavedOptions
+        {
+            [WFStoreProperty] public string FtpOptions { get; set; }
+            [WFStoreProperty] public WelteNo.OAuthAuthenticationOptions OAuthOptions { get; set; }
+        }
+
+        private static void Save(Guid instance, SavedOptions options)
+        {
+            new WFStateStore(options, instance).SaveStorePropertiesFromAction(null);
+        }
+
+        [Fact]
+        public async Task SendHTTPGetRequestSendsTheHeadersAndReturnsTheAnswer()
+        {
+            using (var listener = new Listener(r => "pong"))
+            {
+                var output = await Actions.Run("SendHTTPGetRequest", new { Url = listener.Url + "ping?x=1", Headers = "Accept: text/plain\r\nX-Trace: 42" });
+                Assert.Equal("pong", (string)output["Response"]);
+                Assert.Equal(200, (int)output["StatusCode"]);
+                var request = listener.Requests.Single();
+                Assert.Equal(("GET", listener.Url + "ping?x=1", "text/plain", "42"), (request.Method, request.Url, request.Headers["Accept"], request.Headers["X-Trace"]));
+            }
+        }
+
+        [Fact]
+        public async Task SendHTTPPostRequestDeliversTheBodyAndReturnsTheAnswer()
+        {
+            using (var listener = new Listener(r => "{\"ok\":true}"))
+            {
+                var output = await Actions.Run("SendHTTPPostRequest", new { Url = listener.Url + "orders", Headers = "Content-Type: application/json", Request = "{\"id\":7}" });
+                Assert.Equal("{\"ok\":true}", (string)output["Response"]);
+                var request = listener.Requests.Single();
+                Assert.Equal(("POST", "application/json", "{\"id\":7}"), (request.Method, request.Headers["Content-Type"], request.Body));
+            }
+        }
+
+        /// <summary>
+        /// The OAuth parameters of an Authorization header, and whether its HMAC-SHA1 signature is right for the secrets.
+        /// </summary>
+        private static bool HmacSignatureHolds(string method, string url, string authorization, string consumerSecret, string tokenSecret)
+        {
+            var parameters = authorization.Substring("OAuth ".Length).Split(',')
+                .Select(p => p.Split(new[] { '=' }, 2)).ToDictionary(p => Uri.UnescapeDataString(p[0]), p => Uri.UnescapeDataString(p[1].Trim('"')));
+            var uri = new Uri(url);
+            var all = parameters.Where(p => p.Key != "oauth_signature")
+                .Concat(uri.Query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=')).Select(p => new KeyValuePair<string, string>(p[0], Uri.UnescapeDataString(p[1]))))
+                .Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value)).OrderBy(p => p, StringComparer.Ordinal);
+            var baseString = method + "&" + Uri.EscapeDataString(uri.GetLeftPart(UriPartial.Path)) + "&" + Uri.EscapeDataString(string.Join("&", all));
+            using (var hmac = new HMACSHA1(Encoding.ASCII.GetBytes(consumerSecret + "&" + tokenSecret)))
+                return Convert.ToBase64String(hmac.ComputeHash(Encoding.ASCII.GetBytes(baseString))) == parameters["oauth_signature"];
+        }
+
+        [Fact]
+        public async Task SendHttpOAuthRequestGetsTheTokensAndSignsTheRequestWithTheAccessToken()
+        {
+            using (var listener = new Listener(r => r.Url.AbsolutePath == "/request" ? "oauth_token=rt&oauth_token_secret=rts"
+                : r.Url.AbsolutePath == "/access" ? "oauth_token=at&oauth_token_secret=ats" : "the resource"))
+            {
+                var instance = Guid.NewGuid();
+                Save(instance, new SavedOptions { OAuthOptions = new WelteNo.OAuthAuthenticationOptions
+                {
+                    AppId = "app", AppSecret = "s3cret", SignatureMethod = WelteNo.OAuthAuthenticationOptions.SignatureMethodKind.HmacSha1,
+                    RequestTokenUrl = listener.Url + "request", AccessTokenUrl = listener.Url + "access"
+                } });
+
+                var output = await Actions.Run("SendHttpOAuthRequest", new { Url = listener.Url + "data", Verb = 0, Request = "q=a b&n=1", Headers = "X-Trace: 42" }, instance);
+
+                Assert.True((bool)output["Succeded"], (string)output["Error"]);
+                Assert.Equal("the resource", (string)output["Response"]);
+                var requests = listener.Requests;
+                Assert.Equal(new[] { "POST /request", "POST /access", "GET /data" }, requests.Select(r => r.Method + " " + new Uri(r.Url).AbsolutePath));
+                Assert.Contains("oauth_callback=\"oob\"", requests[0].Headers["Authorization"]);
+                Assert.Contains("oauth_token=\"rt\"", requests[1].Headers["Authorization"]);
+                Assert.True(HmacSignatureHolds("POST", requests[1].Url, requests[1].Headers["Authorization"], "s3cret", "rts"));
+                Assert.Equal(("q=a%20b&n=1", "42"), (new Uri(requests[2].Url).Query.TrimStart('?'), requests[2].Headers["X-Trace"]));
+                Assert.True(HmacSignatureHolds("GET", requests[2].Url, requests[2].Headers["Authorization"], "s3cret", "ats"));
+            }
+        }
+
+        [Fact]
+        public async Task OAuthRequestsNeedSavedOptionsAndXeroSignsWithTheAppAsToken()
+        {
+            var missing = await Actions.Run("SendHttpOAuthRequest", new { Url = "http://127.0.0.1:1/", Verb = 0 });
+            Assert.Equal("You must use 'Set OAuth Authentication' activity to set OAuth authentication options before sending request.", (string)missing["Error"]);
+
+            using (var listener = new Listener(r => "done"))
+            {
+                var instance = Guid.NewGuid();
+                Save(instance, new SavedOptions { OAuthOptions = new WelteNo.OAuthAuthenticationOptions
+                {
+                    OAuthProvider = WelteNo.OAuthAuthenticationOptions.OAuthProviderKind.XeroCom, AppId = "key", AppSecret = "a&b",
+                    SignatureMethod = WelteNo.OAuthAuthenticationOptions.SignatureMethodKind.PlainText
+                } });
+                var output = await Actions.Run("SendHttpOAuthRequest", new { Url = listener.Url + "invoices", Verb = 1, Request = "<Invoice/>", Headers = "Content-Type: text/xml" }, instance);
+
+                Assert.Equal("done", (string)output["Response"]);
+                var request = listener.Requests.Single();
+                Assert.Equal(("POST", "<Invoice/>", "text/xml"), (request.Method, request.Body, request.Headers["Content-Type"]));
+                Assert.Contains("oauth_token=\"key\"", request.Headers["Authorization"]);
+                Assert.Contains("oauth_signature=\"a%2526b%26a%2526b\"", request.Headers["Authorization"]);
+            }
+        }
+
+        /// <summary>
+        /// An FTP server (pyftpdlib, the Debian package python3-pyftpdlib) on a loopback port, serving a new folder.
+        /// </summary>
+        private class FtpServer : IDisposable
+        {
+            public readonly int Port = CoreTests.FreePort();
+            public readonly string Folder = Path.Combine(Path.GetTempPath(), "ftp-" + Guid.NewGuid().ToString("N"));
+            private readonly Process process;
+
+            public FtpServer()
+            {
+                Directory.CreateDirectory(Folder);
+                process = Process.Start(new ProcessStartInfo("/usr/bin/python3", string.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -w -d \"{1}\" -u ftpuser -P secret", Port, Folder))
+                {
+                    UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true
+                });
+                process.BeginErrorReadLine();
+                process.BeginOutputReadLine();
+                for (var attempt = 0; ; attempt++)
+                {
+                    try
+                    {
+                        using (new TcpClient("127.0.0.1", Port)) return;
+                    }
+                    catch (SocketException) when (attempt < 100 && !process.HasExited)
+                    {
+                        Thread.Sleep(100);
+                    }
+                }
+            }
+
+            /// <summary>
+            /// Signs the workflow instance in to this server as SetAuthentication and an FTP options step would.
+            /// </summary>
+            public async Task<Guid> SignIn()
+            {
+                var instance = Guid.NewGuid();
+                var loginPass = new HPContainer { Type = ContainerType.LoginPass, Data = "{\"Login\":\"ftpuser\",\"Password\":\"secret\"}" }.ToBase64();
+                Assert.True((bool)(await Actions.Run("SetAuthentication", new { TokenOrLoginPass = loginPass, AuthTarget = 4 }, instance))["Succeded"]);
+                Save(instance, new SavedOptions { FtpOptions = "{\"ServerAddress\":\"127.0.0.1:" + Port + "\",\"IsEnableSsl\":1}" });
+                return instance;
+            }
+
+            public void Dispose()
+            {
+                process.Kill();
+                process.WaitForExit();
+                Directory.Delete(Folder, true);
+            }
+        }
+
+        private static async Task<JObject> Ok(string className, object fields, Guid instance)
+        {
+            var output = await Actions.Run(className, fields, instance);
+            Assert.True((bool)output["Succeded"], className + ": " + (string)output["Error"]);
+            return output;
+        }
+
+        private static string SiteFileText(string serverRelativeUrl)
+        {
+            using (var context = new ClientContext(Actions.Site))
+            {
+                var content = context.Web.GetFileByServerRelativeUrl(serverRelativeUrl).OpenBinaryStream();
+                context.ExecuteQuery();
+                return new StreamReader(content.Value).ReadToEnd();
+            }
+        }
+
+        [Fact]
+        public async Task FtpUploadDocumentFtpDownloadDocumentAndFtpDeleteFileMoveADocumentThroughTheServer()
+        {
+            using (var ftp = new FtpServer())
+            {
+                var instance = await ftp.SignIn();
+                var library = (string)(await Ok("CreateList", new { Title = "FtpDocs", TemplateName = "Document Library" }, instance))["ListUrl"];
+                var libraryPath = new Uri(library).AbsolutePath;
+                using (var context = new ClientContext(Actions.Site))
+                {
+                    context.Web.GetFolderByServerRelativeUrl(libraryPath).Files.Add(new FileCreationInformation { Url = "report.txt", Content = Encoding.UTF8.GetBytes("Quarterly report") });
+                    context.ExecuteQuery();
+                }
+
+                await Ok("FtpUploadDocument", new { ItemUrl = library + "/report.txt", RemotePath = "/", FileExistsOption = 0 }, instance);
+                Assert.Equal("Quarterly report", System.IO.File.ReadAllText(Path.Combine(ftp.Folder, "report.txt")));
+
+                await Ok("FtpDownloadDocument", new { FtpServerRelativeUrl = "/report.txt", DocumentLibraryUrl = library, FileName = "copy.txt", FileExistsOption = 0 }, instance);
+                Assert.Equal("Quarterly report", SiteFileText(libraryPath + "/copy.txt"));
+
+                await Ok("FtpDeleteFile", new { FileMask = "*.TXT", RemotePath = "/" }, instance);
+                Assert.Empty(Directory.GetFiles(ftp.Folder));
+            }
+        }
+
+        [Fact]
+        public async Task FtpCreateDirectoryAndFtpDeleteFolderWorkInTheRemotePath()
+        {
+            using (var ftp = new FtpServer())
+            {
+                var instance = await ftp.SignIn();
+                await Ok("FtpCreateDirectory", new { DirectoryName = "inbox", RemotePath = "/" }, instance);
+                await Ok("FtpCreateDirectory", new { DirectoryName = "2024", RemotePath = "/inbox" }, instance);
+                Assert.True(Directory.Exists(Path.Combine(ftp.Folder, "inbox", "2024")));
+
+                var notEmpty = await Actions.Run("FtpDeleteFolder", new { RemotePath = "/inbox", DirectoryNotEmptyOption = 0 }, instance);
+                Assert.Equal("The directory '/inbox' is not empty.", (string)notEmpty["Error"]);
+                await Ok("FtpDeleteFolder", new { RemotePath = "/inbox", DirectoryNotEmptyOption = 1 }, instance);
+                Assert.False(Directory.Exists(Path.Combine(ftp.Folder, "inbox")));
+            }
+        }
+    }
+}
