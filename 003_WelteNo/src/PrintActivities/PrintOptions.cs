@@ -8,6 +8,7 @@ namespace WelteNo.Common.CloudPrinting
         public enum Color
         {
             STANDARD_COLOR = 0,
+            COLOR = STANDARD_COLOR,
             STANDARD_MONOCHROME = 1,
             AUTO = 4
         }
@@ -21,6 +22,7 @@ namespace WelteNo.Common.CloudPrinting
         public enum Duplex
         {
             NO_DUPLEX,
+            SINGLE_SIDED = NO_DUPLEX,
             LONG_EDGE,
             SHORT_EDGE,
         }

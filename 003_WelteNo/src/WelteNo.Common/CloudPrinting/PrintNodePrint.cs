@@ -15,9 +15,9 @@ namespace WelteNo.Common.CloudPrinting
             PNP = new Client(token);
         }
 
-        private async Task<Printer> GetPrinter(string printerId)
+        private async Task<PrintNode.Models.Printer> GetPrinter(string printerId)
         {
-            Printer printer = null;
+            PrintNode.Models.Printer printer = null;
             try
             {
                 printer = await PNP.GetPrinterById(int.Parse(printerId));
@@ -76,7 +76,7 @@ namespace WelteNo.Common.CloudPrinting
 
         public async Task<string> GetPrinterStatus(string printerId)
         {
-            Printer printer = null;
+            PrintNode.Models.Printer printer = null;
             string printerStatus = "NotFound";
             try
             {

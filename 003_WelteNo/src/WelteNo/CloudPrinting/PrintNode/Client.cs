@@ -5,11 +5,12 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
-using WelteNo.Common.CloudPrinting.PrintNode.Models;
 using Newtonsoft.Json;
 
 namespace WelteNo.Common.CloudPrinting.PrintNode
 {
+    using WelteNo.Common.CloudPrinting.PrintNode.Models;
+
     public class Client
     {
         private HttpClient HttpClient { get; set; }

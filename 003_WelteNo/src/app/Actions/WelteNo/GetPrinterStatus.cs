@@ -1,12 +1,7 @@
 using FenmeBex.Activities.Common;
-using FenmeBex.Activities.Common.Batching;
-using FenmeBex.Activities.Common.WKFHelpers;
 using WelteNo.Common;
-using WelteNo.Common.AzureBlob;
 using WelteNo.Common.CloudPrinting;
 using WelteNo.Common.Email;
-using WelteNo.Common.ExchangeOnline;
-using WelteNo.Common.ExchangeWeb;
 using Microsoft.SharePoint.Client;
 using System;
 using System.Threading.Tasks;

@@ -1,10 +1,5 @@
 using FenmeBex.Activities.Common;
 using WelteNo.Common.CloudPrinting;
-using WelteNo.Common.DocumentProcessing;
-using WelteNo.Common.Exceptions;
-using WelteNo.Common.Office365;
-using WelteNo.Common.SfenmeBex;
-using WelteNo.Common.Web;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Threading.Tasks;
-using WelteNo.Common.Web;
 using System;
 
 namespace WelteNo.Common.CloudPrinting
