@@ -35,7 +35,7 @@ namespace WelteNo.Common.Social
         }
     }
 
-    public class YammerClient
+    public partial class YammerClient
     {
         protected readonly string AccessToken;
 

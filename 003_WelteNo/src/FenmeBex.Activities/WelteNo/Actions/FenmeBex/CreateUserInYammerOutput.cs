@@ -1,0 +1,8 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo
+{
+    public class CreateUserInYammerOutput : WFActionOutput
+    {
+    }
+}
