@@ -1,0 +1,16 @@
+// Stand-in for Microsoft.SharePoint.Client.Social (CSOM): the social features of the in-memory SharePoint; posts to the feed; a post is
+// kept at ExecuteQuery.
+namespace Microsoft.SharePoint.Client.Social
+{
+    public class SocialFeedManager : ClientObject
+    {
+        public SocialFeedManager(ClientRuntimeContext context) : base(context)
+        {
+        }
+
+        public void CreatePost(string targetId, SocialPostCreationData creationData)
+        {
+            Context.AddQuery(() => SocialStore.Posts.Add(creationData));
+        }
+    }
+}
