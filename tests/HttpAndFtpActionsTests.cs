@@ -250,6 +250,8 @@ namespace FenmeBex.Tests
 
                 await Ok("FtpUploadDocument", new { ItemUrl = library + "/report.txt", RemotePath = "/", FileExistsOption = 0 }, instance);
                 Assert.Equal("Quarterly report", System.IO.File.ReadAllText(Path.Combine(ftp.Folder, "report.txt")));
+                var again = await Actions.Run("FtpUploadDocument", new { ItemUrl = library + "/report.txt", RemotePath = "/", FileExistsOption = 0 }, instance);
+                Assert.Equal("The file '/report.txt' already exists on the FTP server.", (string)again["Error"]);
 
                 await Ok("FtpDownloadDocument", new { FtpServerRelativeUrl = "/report.txt", DocumentLibraryUrl = library, FileName = "copy.txt", FileExistsOption = 0 }, instance);
                 Assert.Equal("Quarterly report", SiteFileText(libraryPath + "/copy.txt"));
