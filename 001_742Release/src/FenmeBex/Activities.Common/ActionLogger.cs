@@ -3,7 +3,8 @@ using System;
 namespace FenmeBex.Activities.Common
 {
     /// <summary>
-    /// The log of the running action, for helpers that act on its behalf.
+    /// The log of the running action, for helpers that act on its behalf; the social actions' console tool also set
+    /// whether the workflow history list is there and its console colour.
     /// </summary>
     public class ActionLogger
     {
@@ -13,6 +14,10 @@ namespace FenmeBex.Activities.Common
         {
             this.writeToServerLog = writeToServerLog;
         }
+
+        public bool WorkflowHistoryListAvailable { get; set; }
+
+        public ConsoleColor ConsoleDefaultColor { get; set; }
 
         public void WriteToServerLog(string message)
         {
