@@ -64,6 +64,17 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task DateConstantsFollowTheSiteCalendar()
+        {
+            async Task<System.DateTime> Constant(int kind) => (System.DateTime)(await Actions.Run("SetDateConstant", new { DateChoose = kind }))["OutputDate"];
+            var today = System.DateTime.UtcNow.Date;
+            Assert.Equal(today, await Constant(2));
+            var week = await Constant(5);
+            Assert.True(week.DayOfWeek == System.DayOfWeek.Sunday && week <= today && today < week.AddDays(7));
+            Assert.Equal(new System.DateTime(today.Year, today.Month, 1).AddDays(-1), await Constant(20));
+        }
+
+        [Fact]
         public async Task AddDictionaryItemKeepsOrReplacesAnExistingName()
         {
             var refused = await Actions.Run("AddDictionaryItem", JObject.Parse("{InputDictionary:{a:'1'},ItemName:'a',Item:'2',Type:3,ItemNameExists:0}"));
