@@ -131,6 +131,7 @@ namespace WelteNo
                     };
                     documentToUpdateStream.Position = 0;
                     SP.Web.RootFolder.Files.Add(fileCreateInfo);
+                    SP.cnt.ExecuteQuery();
 
                 }
 

@@ -189,6 +189,7 @@ namespace WelteNo {
 						SP.Web.RootFolder.Files.Add(fileCreateInfo);
 						file.CheckIn(string.Empty, CheckinType.OverwriteCheckIn);
 					}
+					SP.cnt.ExecuteQuery();
 				}
 
 

@@ -65,6 +65,7 @@ namespace WelteNo {
 					};
 					wordDocument.Position = 0;
 					SP.Web.RootFolder.Files.Add(fileCreateInfo);
+					SP.cnt.ExecuteQuery();
 
 
 				}//using wordDocument

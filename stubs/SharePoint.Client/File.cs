@@ -32,7 +32,13 @@ namespace Microsoft.SharePoint.Client
         public ClientResult<Stream> OpenBinaryStream()
         {
             var result = new ClientResult<Stream>();
-            Context.AddQuery(() => result.Value = new MemoryStream(Node.Content, false));
+            Context.AddQuery(() =>
+            {
+                var stream = new MemoryStream();
+                stream.Write(Node.Content, 0, Node.Content.Length);
+                stream.Position = 0;
+                result.Value = stream;
+            });
             return result;
         }
 

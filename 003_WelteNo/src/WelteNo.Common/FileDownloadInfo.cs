@@ -35,6 +35,40 @@ namespace WelteNo.Common
             return Task.FromResult(ToMemoryStream());
         }
 
+        /// <summary>
+        /// The content as a new stream, read from its start.
+        /// </summary>
+        public Stream Content
+        {
+            get { return ToMemoryStream(); }
+        }
+
+        public Stream Stream
+        {
+            get { return ToMemoryStream(); }
+        }
+
+        public async Task<Stream> GetStream()
+        {
+            return await GetMemoryStreamAsync().ConfigureAwait(false);
+        }
+
+        public async Task<Stream> GetStreamAsync()
+        {
+            return await GetMemoryStreamAsync().ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// A writable copy of the content, for documents that are changed and uploaded again.
+        /// </summary>
+        public Task<MemoryStream> GetMemoryStreamAsync()
+        {
+            var copy = new MemoryStream();
+            copy.Write(content, 0, content.Length);
+            copy.Position = 0;
+            return Task.FromResult(copy);
+        }
+
         public void Dispose()
         {
         }

@@ -52,9 +52,7 @@ namespace WelteNo
         {
             this.ValidateArguments();
 
-            SharePoint sp = Iter == 0
-                ? SharePoint.Initialize(base.ConnectionName, base.LoginSharePoint, LoginPassSharePoint, TokenSharePoint, TokenSPAutoLogon)
-                : SharePoint.Reload(base.ConnectionName, TokenSharePoint, TokenSPAutoLogon);
+            SharePoint sp = EnsureSharePoint();
 
 
             var file = await sp.cnt.Web.GetFileByUrlAsync( ItemUrl ).ConfigureAwait(false);

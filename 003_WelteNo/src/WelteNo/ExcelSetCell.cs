@@ -68,9 +68,7 @@ namespace WelteNo
         {
             ValidateArguments();
 
-            SharePoint sp = Iter == 0
-                ? SharePoint.Initialize(base.ConnectionName, base.LoginSharePoint, LoginPassSharePoint, TokenSharePoint, TokenSPAutoLogon)
-                : SharePoint.Reload(base.ConnectionName, TokenSharePoint, TokenSPAutoLogon);
+            SharePoint sp = EnsureSharePoint();
            
 
             var file = await sp.cnt.Web.GetFileByUrlAsync(ItemUrl).ConfigureAwait(false);
@@ -92,6 +90,7 @@ namespace WelteNo
 
                 //Update cell
                 outputSheet.SetCellText(CellName, TextVariable);
+                document.Close();
 
                 //upload back the updated document
                 FileCreationInformation info = new FileCreationInformation()
@@ -103,6 +102,7 @@ namespace WelteNo
 
                 excelDocument.Position = 0;
                 sp.cnt.Web.RootFolder.Files.Add(info);
+                sp.cnt.ExecuteQuery();
             }
 
             return new ExcelSetCellOutput();

@@ -48,9 +48,7 @@ namespace WelteNo
         {
             ValidateArguments();
 
-            var SPSite = Iter == 0
-                         ? SharePoint.Initialize(base.ConnectionName, base.LoginSharePoint, LoginPassSharePoint, TokenSharePoint, TokenSPAutoLogon)
-                         : SharePoint.Reload(base.ConnectionName, TokenSharePoint, TokenSPAutoLogon);
+            var SPSite = EnsureSharePoint();
 
             var file = await SPSite.cnt.Web.GetFileByUrlAsync(ItemUrl).ConfigureAwait(false);
             if (file == null)

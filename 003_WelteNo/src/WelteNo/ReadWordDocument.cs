@@ -48,9 +48,7 @@ namespace WelteNo
         {
             ValidateArguments();
 
-            SharePoint sp = Iter == 0
-                            ? SharePoint.Initialize(base.ConnectionName, base.LoginSharePoint, LoginPassSharePoint, TokenSharePoint, TokenSPAutoLogon)
-                            : SharePoint.Reload(base.ConnectionName, TokenSharePoint, TokenSPAutoLogon);
+            SharePoint sp = EnsureSharePoint();
                             
             try
             {

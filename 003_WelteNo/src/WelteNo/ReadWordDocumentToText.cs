@@ -49,9 +49,7 @@ namespace WelteNo
         {
             ValidateArguments();
 
-            SharePoint SP = Iter == 0
-                            ? SharePoint.Initialize(base.ConnectionName, base.LoginSharePoint, LoginPassSharePoint, TokenSharePoint, TokenSPAutoLogon)
-                            : SharePoint.Reload(base.ConnectionName, TokenSharePoint, TokenSPAutoLogon);
+            SharePoint SP = EnsureSharePoint();
                 
 
             try

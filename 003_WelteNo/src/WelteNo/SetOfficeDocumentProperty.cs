@@ -55,9 +55,7 @@ namespace WelteNo
         {
             this.ValidateArguments();
 
-            SharePoint SP = Iter == 0
-                            ? SharePoint.Initialize(base.ConnectionName, base.LoginSharePoint, LoginPassSharePoint, TokenSharePoint, TokenSPAutoLogon)
-                            : SharePoint.Reload(base.ConnectionName, TokenSharePoint, TokenSPAutoLogon);
+            SharePoint SP = EnsureSharePoint();
                 
 
             var file = await SP.cnt.Web.GetFileByUrlAsync(ItemUrl).ConfigureAwait(false);
@@ -109,6 +107,7 @@ namespace WelteNo
                             // Save changes
                             wordprocessingDocument.CoreFilePropertiesPart.SaveXDocument(coreProperties);
                             wordprocessingDocument.ExtendedFilePropertiesPart.SaveXDocument(extendedProperties);
+                            wordprocessingDocument.Close();
 
 
                             // Update file
@@ -123,6 +122,7 @@ namespace WelteNo
 
                             Microsoft.SharePoint.Client.File Uploadfile = SP.cnt.Web.RootFolder.Files.Add(info);
                             SP.cnt.Load(Uploadfile);
+                            SP.cnt.ExecuteQuery();
                         }
                         break;
 

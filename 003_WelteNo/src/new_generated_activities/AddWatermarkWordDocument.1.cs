@@ -77,9 +77,10 @@ namespace WelteNo {
                     };
                     var file = SP.cnt.Web.RootFolder.Files.Add(info);
                     SP.cnt.Load(file);
+                    SP.cnt.ExecuteQuery();
                 }
             }
-            return new AddWatermarkWordDocumentOutput() { Success = true, ItemUrl = itemurl };
+            return new AddWatermarkWordDocumentOutput() { Succeded = true, ItemUrl = itemurl };
         }
 
         private static void GenerateHeaderPart1Content(HeaderPart headerPart1, string imageId) {

@@ -65,9 +65,8 @@ namespace WelteNo
 
             ValidateArguments();
 
-            SP = GetSPManagerAppOnly(request, TokenSharePoint, TokenSPAutoLogon, LoginPassSharePoint);
-            SP.WebUrl = GetWebUrlFromSPAbsoluteUrl(ItemUrl);
-            var file = await GetItemFromSPAbsoluteUrl(SP, ItemUrl).File.GetAsync().ConfigureAwait(false);
+            SP = EnsureSharePoint();
+            var file = await SP.GetFileByUrlAsync(ItemUrl).ConfigureAwait(false);
             delimiter = InputValues.Trim().Substring(0, 2);
             comparison = StringComparison.CurrentCultureIgnoreCase | StringComparison.InvariantCultureIgnoreCase;
             if (delimiter.Equals(@"<?", comparison))

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 
 namespace WelteNo
 {
-    public abstract class DirectActionWF<T, V> : FenmeBex.Activities.Common.HWE2013.DirectActionWF<T, V>
+    public abstract partial class DirectActionWF<T, V> : FenmeBex.Activities.Common.HWE2013.DirectActionWF<T, V>
             where T : WFActionInput, new()
             where V : WFActionOutput, new()
     {

@@ -44,9 +44,9 @@ namespace WelteNo.Common.OnPremise
         public async Task<IEnumerable<string>> ConversionJobErrors(string siteUrl, Guid jobId)
         {
             var resultString = await (await ExecuteMethod("/ConversionJob/Errors", new { siteUrl, jobId })).ReadAsStringAsync();
-            var anonymousResult = new { ConversionJobErrors = new string[0] };
+            var anonymousResult = new { ConversionJobErrorsResult = new string[0] };
             anonymousResult = JsonConvert.DeserializeAnonymousType(resultString, anonymousResult);
-            return anonymousResult.ConversionJobErrors;
+            return anonymousResult.ConversionJobErrorsResult;
         }
 
         protected async Task<T> ExecuteMethod<T>(string method, object payload)
@@ -83,9 +83,9 @@ namespace WelteNo.Common.OnPremise
             }
         }
 
-        public async Task<int> Pang(string payload)
+        public async Task<bool> Ping()
         {
-            return await ExecuteMethod<int>("Pang", new { payload });
+            return await ExecuteMethod<bool>("Ping", new { });
         }
     }
 }

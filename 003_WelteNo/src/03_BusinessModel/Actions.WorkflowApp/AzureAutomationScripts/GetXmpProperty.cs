@@ -73,7 +73,7 @@ namespace WelteNo
                 throw new HweException($"The source file doesn't exist at {FileUrl}");
             IFileDownloadInfo dwnFIleInfo = await SP.DownloadFileAsync(FileUrl).ConfigureAwait(false);
 
-            using (NoCloseStreamDecorator stream = new NoCloseStreamDecorator(dwnFIleInfo.File.OriginalStream))
+            using (NoCloseStreamDecorator stream = new NoCloseStreamDecorator(dwnFIleInfo.Content))
             {
                 using (MemoryStream memStream = await CloneStreamAsync(stream).ConfigureAwait(false))
                 {

@@ -74,7 +74,7 @@ namespace WelteNo
                 throw new HweException($"The source file doesn't exist at {FileUrl}");
             IFileDownloadInfo dwnFIleInfo = await SP.DownloadFileAsync(FileUrl).ConfigureAwait(false);
 
-            using (NoCloseStreamDecorator stream = new NoCloseStreamDecorator(dwnFIleInfo.File.OriginalStream))
+            using (NoCloseStreamDecorator stream = new NoCloseStreamDecorator(dwnFIleInfo.Content))
             {
                 using (MemoryStream memStream = await CloneStreamAsync(stream).ConfigureAwait(false))
                 {
@@ -95,6 +95,7 @@ namespace WelteNo
 
                             Microsoft.SharePoint.Client.File newFile = SP.cnt.Web.RootFolder.Files.Add(fileInfo);
                             SP.cnt.Load(newFile, f => f.Name);
+                            SP.cnt.ExecuteQuery();
                         }
 
                         return new SetXmpPropertyOutput() { Succeded = true };

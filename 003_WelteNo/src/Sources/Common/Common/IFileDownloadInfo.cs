@@ -9,5 +9,10 @@ namespace WelteNo.Common
         Task<Stream> ToDownloadStreamAsync();
         MemoryStream ToMemoryStream();
         Task<MemoryStream> ToMemoryStreamAsync();
+        Stream Content { get; }
+        Stream Stream { get; }
+        Task<Stream> GetStream();
+        Task<Stream> GetStreamAsync();
+        Task<MemoryStream> GetMemoryStreamAsync();
     }
 }

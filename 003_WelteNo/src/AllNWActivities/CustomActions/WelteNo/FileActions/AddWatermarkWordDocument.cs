@@ -17,5 +17,6 @@ namespace WelteNo
 
     public class AddWatermarkWordDocumentOutput : WFActionOutput
     {
+        public string ItemUrl { get; set; }
     }
 }

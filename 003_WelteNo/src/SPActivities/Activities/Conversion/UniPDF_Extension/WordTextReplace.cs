@@ -106,7 +106,7 @@ namespace WelteNo
     protected override async Task<WordTextReplaceOutput> ActionBody()
     {
 
-      using (SharePoint SP = GetSharePointContext(TokenOrLoginPass))
+      using (SharePoint SP = GetSharePointContext(null))
       {
 
 
@@ -137,6 +137,7 @@ namespace WelteNo
               xmlDoc.XmlResolver = null;
               xmlDoc.LoadXml(result);
               doc.MainDocumentPart.Document.InnerXml = xmlDoc.InnerXml;
+              doc.Close();
 
               FileCreationInformation newFile = new FileCreationInformation()
               {
@@ -148,6 +149,7 @@ namespace WelteNo
               wordDocument.Position = 0;
 
               SP.cnt.Web.RootFolder.Files.Add(newFile);
+              SP.cnt.ExecuteQuery();
             }
 
           }

@@ -1,0 +1,9 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo
+{
+    public class ExcelGetCellOutput : WFActionOutput
+    {
+        public string OutputVariable { get; set; }
+    }
+}

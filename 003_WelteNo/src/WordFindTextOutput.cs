@@ -1,0 +1,9 @@
+using FenmeBex.Activities.Common;
+
+namespace WelteNo
+{
+    public class WordFindTextOutput : WFActionOutput
+    {
+        public int Result { get; set; }
+    }
+}
