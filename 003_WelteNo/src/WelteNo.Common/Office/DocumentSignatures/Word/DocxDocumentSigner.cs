@@ -48,10 +48,9 @@ namespace WelteNo.Common.Office.DocumentSignatures.Word
                 var pageSize = main.Document.Body.Elements<SectionProperties>().LastOrDefault()?.GetFirstChild<PageSize>();
                 var pageWidth = (long)(pageSize?.Width?.Value ?? 12240) * EmusPerTwip;
                 var pageHeight = (long)(pageSize?.Height?.Value ?? 15840) * EmusPerTwip;
-                var column = (int)position % 3;
-                var row = position == Position.MiddleRight || position == Position.MiddleCenter ? 1 : (int)position / 3;
-                if (position == Position.MiddleRight || position == Position.BottomRight) column = 2;
-                if (position == Position.MiddleCenter || position == Position.BottomCenter) column = 1;
+                var place = position.ToString();
+                var column = place.EndsWith("Left") ? 0 : place.EndsWith("Center") ? 1 : 2;
+                var row = place.StartsWith("Top") ? 0 : place.StartsWith("Middle") ? 1 : 2;
                 var x = (pageWidth - width) * column / 2 + (long)(leftIndent * EmusPerPoint);
                 var y = (pageHeight - height) * row / 2 + (long)(topIndent * EmusPerPoint);
 
