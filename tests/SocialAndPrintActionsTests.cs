@@ -128,6 +128,17 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task PostToSocialMediaPostsAndNotesItInTheHistoryList()
+        {
+            var historyList = (string)(await Actions.Run("CreateList", new { TargetUrl = Actions.Site + "/social", Title = "Workflow History", TemplateName = "Custom List" }))["ListUrl"];
+            var posted = await Actions.Run("PostToSocialMedia", new { TargetUrl = Actions.Site + "/social", MessageText = "Hello", MessageTitle = "news", ApiKey = "key" });
+            Assert.True((bool)posted["Succeded"], (string)posted["Error"]);
+            var history = await Actions.Run("FindListItemCaml", new { Url = historyList, CamlQuery = "<Where><Eq><FieldRef Name='Title'/><Value Type='Text'>Social Media Message Sent with Message Text as Hello</Value></Eq></Where>" });
+            Assert.Single((JObject)history["Output"]);
+            Assert.Equal("Parameter 'ApiKey' is empty.", (string)(await Actions.Run("PostToSocialMedia", new { MessageText = "Hello", MessageTitle = "news" }))["Error"]);
+        }
+
+        [Fact]
         public async Task StopFollowingStopsFollowingASite()
         {
             var site = new SocialActorInfo { ActorType = SocialActorType.Site, ContentUri = Actions.Site + "/news" };
