@@ -3,6 +3,7 @@ using WelteNo.Common.Administration;
 
 namespace WelteNo.Common.Email
 {
+    using SharePoint = global::WelteNo.SharePoint;
     public class EmailMacroExpander
     {
         private readonly EmailMacroReplacer replacer = EmailMacroReplacerFactory.CreateForPersonal();

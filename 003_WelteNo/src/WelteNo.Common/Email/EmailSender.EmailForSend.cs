@@ -44,6 +44,11 @@ namespace WelteNo.Common.Email
             public MailContentType MailContentType { get; set; }
             public bool AreMacrosExpanded { get; set; }
 
+            /// <summary>
+            /// Expands the macros of each message sent, where AreMacrosExpanded.
+            /// </summary>
+            public EmailMacroExpander MacroExpander { get; set; }
+
             private static List<MailAddress> Addresses(IEnumerable<string> addresses)
             {
                 return (addresses ?? Enumerable.Empty<string>()).Select(a => new MailAddress(a)).ToList();

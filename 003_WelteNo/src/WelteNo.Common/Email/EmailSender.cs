@@ -96,6 +96,11 @@ namespace WelteNo.Common.Email
                 Priority = (MailPriority)priority
             };
 
+            if (email.AreMacrosExpanded)
+            {
+                email.MacroExpander = CreateMacroExpander();
+            }
+
             if (smtp.ConvertToPlainText)
             {
                 EmailTextConverter.Convert(email);
@@ -155,8 +160,8 @@ namespace WelteNo.Common.Email
             var message = new MailMessage
             {
                 From = email.From,
-                Subject = email.Subject,
-                Body = email.Body,
+                Subject = ExpandMacros(email, email.Subject, to),
+                Body = ExpandMacros(email, email.Body, to),
                 IsBodyHtml = email.IsBodyHtml,
                 Priority = email.Priority
             };

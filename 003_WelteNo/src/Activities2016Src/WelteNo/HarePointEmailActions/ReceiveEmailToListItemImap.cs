@@ -53,7 +53,7 @@ namespace WelteNo
 
         protected override async Task<ReceiveEmailToListItemImapOutput> ActionBody()
         {
-
+            SP = new SharePoint(GetClientContextByTokenOrLoginPass(TargetUri, this, null));
             if (SP.HasCredentials)
                 LoginPassSharePoint = SP.LoginPass;
             ValidateArguments();
@@ -82,7 +82,7 @@ namespace WelteNo
             }
 
             if (LoginPassEmail != null || TokenSPAutoLogon != null)
-                RecieveMail(ImapReceiver.GetAllMail(MaxEmails));
+                RecieveMail((receiver = new ImapReceiver(input.Server, LoginPassEmail, input.SecureConnection)).GetAllMail(MaxEmails));
 
             output.MessagesProcessed = messagesProcessed;
             return output;

@@ -27,6 +27,7 @@ namespace WelteNo
 
         protected override async Task<ReceiveEmailImapOutput> ActionBody()
         {
+            receiver = new ImapReceiver(input.Server, LoginPassEmail, input.SecureConnection);
             var result = receiver.GetEmails(true, Logger);
             return new ReceiveEmailImapOutput() {OutputBody = "", OutputRecipients = "", OutputSender = result.LastOrDefault()?.From?.Count > 0 ? result.LastOrDefault()?.From[0].Address + " " + result.LastOrDefault()?.From[0].DisplayName : "", OutputSubject = "", Succeded = true};
         }

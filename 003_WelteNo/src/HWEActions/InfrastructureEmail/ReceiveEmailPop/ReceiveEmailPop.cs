@@ -28,6 +28,7 @@ namespace WelteNo
 
         protected override async Task<ReceiveEmailPopOutput> ActionBody()
         {
+            receiver = new PopReceiver(input.Server, LoginPassEmail, input.SecureConnection);
             var result = receiver.GetEmails(true, Logger);
             return new ReceiveEmailPopOutput() { OutputBody = "", OutputRecipients = "", OutputSender = result.LastOrDefault()?.From?.Count > 0 ? result.LastOrDefault()?.From[0].Address + " " + result.LastOrDefault()?.From[0].DisplayName : "", OutputSubject = "", Succeded = true };
         }

@@ -11,7 +11,7 @@ using Rebex.Net;
 
 namespace WelteNo.Common.Email
 {
-    public class PopReceiver : ICanWriteToLog
+    public partial class PopReceiver : ICanWriteToLog
     {
         #region Constructors
         public PopReceiver(string Server, string loginPassEmail, int SecureConnection)
