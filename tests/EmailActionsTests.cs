@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Threading.Tasks;
-using Microsoft.SharePoint.Client;
 using MimeKit;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -50,30 +50,107 @@ namespace FenmeBex.Tests
             }
         }
 
+        private static async Task<string> Document(string library, string name, string text)
+        {
+            var url = (string)(await Ok("CreateList", new { Title = library, TemplateName = "Document Library" }, Guid.NewGuid()))["ListUrl"] + "/" + name;
+            await Ok("CreateDocumentFromText", new { FileUrl = url, Text = text, Overwrite = 1 }, Guid.NewGuid());
+            return url;
+        }
+
+        private static void AssertAttachment(MimeMessage message, string fileName, string text)
+        {
+            var attachment = (TextPart)message.Attachments.Single();
+            Assert.Equal(fileName, attachment.FileName);
+            Assert.Equal(text, attachment.Text);
+        }
+
+        private static JObject Mail(string subject, object attachments)
+        {
+            var mail = JObject.FromObject(new { FromEmailHeader = "wf@contoso.test", ToEmailHeader = new[] { "bob@contoso.test" }, Subject = subject, Body = "See it." });
+            mail.Merge(JObject.FromObject(attachments));
+            return mail;
+        }
+
         [Fact]
         public async Task SendEmailWithSharePointAttachmentsAttachesTheDocument()
         {
-            var library = (string)(await Ok("CreateList", new { Title = "Mail Documents", TemplateName = "Document Library" }, Guid.NewGuid()))["ListUrl"];
-            using (var context = new ClientContext(Actions.Site))
-            {
-                context.Web.GetList(library).RootFolder.Files.Add(new FileCreationInformation { Url = "offer.txt", Content = Encoding.UTF8.GetBytes("Offer text") });
-                context.ExecuteQuery();
-            }
-
+            var document = await Document("Mail Documents", "offer.txt", "Offer text");
             using (var smtp = new SmtpSink())
             {
-                await Ok("SendEmailWithSharePointAttachments", new
-                {
-                    FromEmailHeader = "wf@contoso.test", ToEmailHeader = new[] { "bob@contoso.test" }, Subject = "Offer", Body = "See the offer.",
-                    AttachmentFiles = new JObject { ["0"] = library + "/offer.txt" }
-                }, await Workflow(smtp));
+                await Ok("SendEmailWithSharePointAttachments", Mail("Offer", new { AttachmentFiles = new JObject { ["0"] = document } }), await Workflow(smtp));
 
                 var (recipients, message) = smtp.Next();
                 Assert.Equal(new[] { "bob@contoso.test" }, recipients);
                 Assert.Equal("Offer", message.Subject);
-                var attachment = (MimePart)message.Attachments.Single();
-                Assert.Equal("offer.txt", attachment.FileName);
-                Assert.Equal("Offer text", ((TextPart)attachment).Text);
+                AssertAttachment(message, "offer.txt", "Offer text");
+            }
+        }
+
+        [Fact]
+        public async Task SendEmailWithDocumentAsAttachmentAttachesTheDocument()
+        {
+            var document = await Document("Mail Contracts", "contract.txt", "Contract text");
+            using (var smtp = new SmtpSink())
+            {
+                await Ok("SendEmailWithDocumentAsAttachment", Mail("Contract", new { ItemUrl = document }), await Workflow(smtp));
+                AssertAttachment(smtp.Next().Message, "contract.txt", "Contract text");
+            }
+        }
+
+        [Fact]
+        public async Task SendEmailWithListItemAttachmentsAttachesTheItemsFiles()
+        {
+            var document = await Document("Mail Item Sources", "plan.txt", "Plan text");
+            var list = (string)(await Ok("CreateList", new { Title = "Mail Items", TemplateName = "Custom List" }, Guid.NewGuid()))["ListUrl"];
+            await Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Plan</Value></Values>" }, Guid.NewGuid());
+            await Ok("CopyDocumentToListItemAttachment", new { DocumentUrl = new Uri(document).AbsolutePath, ListItemUrl = list + "/DispForm.aspx?ID=1", OverwriteType = 0 }, Guid.NewGuid());
+            using (var smtp = new SmtpSink())
+            {
+                await Ok("SendEmailWithListItemAttachments", Mail("Plan", new { ItemUrl = list + "/1_.000" }), await Workflow(smtp));
+                AssertAttachment(smtp.Next().Message, "plan.txt", "Plan text");
+            }
+        }
+
+        [Fact]
+        public async Task SendEmailWithHttpFileAttachmentsAttachesTheDownloadedFiles()
+        {
+            var url = "http://127.0.0.1:" + CoreTests.FreePort() + "/";
+            using (var server = new HttpListener())
+            using (var smtp = new SmtpSink())
+            {
+                server.Prefixes.Add(url);
+                server.Start();
+                var served = Task.Run(async () =>
+                {
+                    var request = await server.GetContextAsync();
+                    var content = Encoding.UTF8.GetBytes("Price list");
+                    request.Response.OutputStream.Write(content, 0, content.Length);
+                    request.Response.Close();
+                });
+                await Ok("SendEmailWithHttpFileAttachments", Mail("Prices", new { AttachmentFiles = url + "prices.txt" }), await Workflow(smtp));
+                await served;
+                AssertAttachment(smtp.Next().Message, "prices.txt", "Price list");
+            }
+        }
+
+        [Fact]
+        public async Task ExpandedMacrosComeFromTheRecipientsProfile()
+        {
+            using (var smtp = new SmtpSink())
+            {
+                var instance = await Workflow(smtp);
+                await Ok("SetSPAdminUrl", new { SPAdminUrl = Actions.Site }, instance);
+                await Ok("SetSiteUserSingleValueProperty", new { User = "i:0#.f|membership|kim@contoso.test", WellKnownField = "Department", Value = "Sales" }, instance);
+                await Ok("SetEmailDeliveryOptions", new { SendPersonalEmail = 1, ExpandMacros = 1 }, instance);
+                await Ok("SendEmailWithoutAttachments", new
+                {
+                    FromEmailHeader = "wf@contoso.test", ToEmailHeader = new[] { "kim@contoso.test", "lee@contoso.test" }, Subject = "For %Name%", Body = "<p>%Name% of %Department%</p>"
+                }, instance);
+
+                var messages = new[] { smtp.Next(), smtp.Next() }.ToDictionary(m => m.Recipients.Single(), m => m.Message);
+                Assert.Equal("For kim@contoso.test", messages["kim@contoso.test"].Subject);
+                Assert.Contains("<p>kim@contoso.test of Sales</p>", messages["kim@contoso.test"].HtmlBody);
+                Assert.Equal("For %Name%", messages["lee@contoso.test"].Subject);
             }
         }
 

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Microsoft.SharePoint.Client.Farm
 {
-    internal class WebNode : ISecurableNode
+    internal partial class WebNode : ISecurableNode
     {
         private int nextPrincipalId = 1;
 
@@ -99,7 +99,7 @@ namespace Microsoft.SharePoint.Client.Farm
 
         public FileNode FindFile(string serverRelativeUrl)
         {
-            return RootFolder.Find(UrlUtility.Normalize(serverRelativeUrl)) as FileNode;
+            return RootFolder.Find(UrlUtility.Normalize(serverRelativeUrl)) as FileNode ?? ItemFile(UrlUtility.Normalize(serverRelativeUrl));
         }
     }
 }

@@ -1,0 +1,102 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using FenmeBex.Activities.DTO;
+using Microsoft.SharePoint.Client;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace FenmeBex.Tests
+{
+    /// <summary>
+    /// Receiving: POP3 against a POP3 server the test starts on 127.0.0.1; IMAP (no server here) on a closed port.
+    /// </summary>
+    public class EmailReceiveTests
+    {
+        private const string Invoice = "From: \"Bob Stone\" <bob@contoso.test>\r\nTo: ann@contoso.test\r\nSubject: Invoice 7\r\nMIME-Version: 1.0\r\n" +
+            "Content-Type: multipart/mixed; boundary=\"b\"\r\n\r\n--b\r\nContent-Type: text/plain\r\n\r\nPlease pay.\r\n" +
+            "--b\r\nContent-Type: application/pdf\r\nContent-Disposition: attachment; filename=\"invoice.pdf\"\r\n\r\nPDF\r\n" +
+            "--b\r\nContent-Type: text/plain\r\nContent-Disposition: attachment; filename=\"note.txt\"\r\n\r\nNote\r\n--b--\r\n";
+
+        private static async Task<JObject> Run(string className, object fields, Guid instance, bool succeeds = true)
+        {
+            var output = await Actions.Run(className, fields, instance);
+            Assert.True(succeeds == (bool)output["Succeded"], className + ": " + (string)output["Error"]);
+            return output;
+        }
+
+        private static async Task<Guid> Mailbox()
+        {
+            var instance = Guid.NewGuid();
+            var login = new HPContainer { Type = ContainerType.LoginPass, Data = "{\"Login\":\"ann\",\"Password\":\"pw\"}" }.ToBase64();
+            await Run("SetAuthentication", new { TokenOrLoginPass = login, AuthTarget = 1 }, instance);
+            return instance;
+        }
+
+        private static async Task<string> NewList(string title, string template)
+        {
+            return (string)(await Run("CreateList", new { Title = title, TemplateName = template }, Guid.NewGuid()))["ListUrl"];
+        }
+
+        [Fact]
+        public async Task ReceiveEmailToListItemPopAddsEachMessageWithItsAttachments()
+        {
+            var list = await NewList("Received Invoices", "Custom List");
+            using (var pop = new Pop3Sink(Invoice))
+            {
+                await Run("ReceiveEmailToListItemPop", new { Server = pop.Server, SecureConnection = 0, IncludeAttachments = 1, ListUrl = list }, await Mailbox());
+                Assert.Empty(pop.Messages);
+            }
+
+            using (var context = new ClientContext(Actions.Site))
+            {
+                var item = context.Web.GetListItem(list + "/DispForm.aspx?ID=1");
+                context.Load(item);
+                context.Load(item.AttachmentFiles);
+                context.ExecuteQuery();
+                Assert.Equal("Invoice 7", item["Title"]);
+                Assert.Equal(new[] { "invoice.pdf", "note.txt" }, item.AttachmentFiles.Select(a => a.FileName).OrderBy(n => n));
+            }
+        }
+
+        [Fact]
+        public async Task ReceiveEmailPopAnswersTheSenderOfTheLastMessage()
+        {
+            using (var pop = new Pop3Sink(Invoice.Replace("Bob Stone\" <bob", "Eve Park\" <eve"), Invoice))
+            {
+                var output = await Run("ReceiveEmailPop", new { Server = pop.Server, SecureConnection = 0, Body = 0 }, await Mailbox());
+                Assert.Equal("bob@contoso.test Bob Stone", (string)output["OutputSender"]);
+                Assert.Empty(pop.Messages);
+            }
+        }
+
+        [Fact]
+        public async Task SaveEmailAttachmentsSavesTheAttachmentsMatchingTheMask()
+        {
+            var library = await NewList("Saved Attachments", "Document Library");
+            var output = await Run("SaveEmailAttachments", new { Mask = "*.PDF;*.docx", MimeBody = Invoice, Url = library }, Guid.NewGuid());
+            Assert.Equal(library + "/invoice.pdf", (string)((JObject)output["OutputDictionary"]).Properties().Single(p => p.Name == "invoice.pdf").Value);
+            Assert.Single(((JObject)output["OutputDictionary"]).Properties());
+        }
+
+        [Fact]
+        public async Task ImapReceivingFromAClosedPortFails()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var server = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var imap = await Run("ReceiveEmailImap", new { Server = server, SecureConnection = 0, Body = 0 }, await Mailbox(), false);
+            Assert.StartsWith("Cannot connect to the IMAP server.", (string)imap["Error"]);
+
+            var token = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"Subject\":\"alice\"}"));
+            var list = await NewList("Imap Inbox", "Custom List");
+            var toList = await Run("ReceiveEmailToListItemImap", new { Server = server, SecureConnection = 0, ListUrl = list, TokenOrLoginPass = token + "/posteingang" }, Guid.NewGuid(), false);
+            Assert.StartsWith("Cannot connect to the IMAP server.", (string)toList["Error"]);
+        }
+    }
+}
