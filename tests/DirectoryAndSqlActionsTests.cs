@@ -1,6 +1,8 @@
 using System;
+using System.Data;
 using System.Threading.Tasks;
 using FenmeBex.Activities.DTO;
+using Microsoft.SharePoint.Client;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -110,6 +112,38 @@ namespace FenmeBex.Tests
         public async Task ExecuteSqlCommandChecksTheConnectionString(string fields, string error)
         {
             AssertFails(await Run("ExecuteSqlCommand", fields), error);
+        }
+
+        [Fact]
+        public async Task ExecuteSqlCommandInListNeedsTheListAndFailsOnAnAbsentServer()
+        {
+            AssertFails(await Run("ExecuteSqlCommandInList", "{SqlCode:'select 1',ConnectionString:'" + ClosedSqlServer + "'}"), "Incorrect parameter: ListUrl is NULL or Empty");
+            AssertFails(await Run("ExecuteSqlCommandInList", "{SqlCode:'select 1',ConnectionString:'" + ClosedSqlServer + "',ListUrl:'" + Actions.Site + "/Lists/Orders'}"), "Error connecting to database, ");
+        }
+
+        [Fact]
+        public async Task ExecuteSqlCommandInListPutsEachColumnIntoItsMappedOrSameNamedField()
+        {
+            var listUrl = (string)(await Actions.Run("CreateList", new { Title = "SqlRows", TemplateName = "Custom List" }))["ListUrl"];
+            var table = new DataTable();
+            foreach (var column in new[] { "Customer", "City", "Region", "Phone" }) table.Columns.Add(column);
+            table.Rows.Add("Contoso", "Oslo", "3;#North", "555");
+            var action = new WelteNo.ExecuteSqlCommandInList(new WelteNo.ExecuteSqlCommandInListInput { TargetUrl = Actions.Site, ColumnMapping = "customer = Title\r\nPhone=Telephone" });
+            using (var context = new ClientContext(Actions.Site))
+            using (var row = table.CreateDataReader())
+            {
+                var list = context.Web.GetList(listUrl);
+                list.Fields.AddFieldAsXml("<Field Type='Text' Name='City' />", true, AddFieldOptions.DefaultValue);
+                list.Fields.AddFieldAsXml("<Field Type='Lookup' Name='Region' />", true, AddFieldOptions.DefaultValue);
+                context.ExecuteQuery();
+                var item = list.AddItem(new ListItemCreationInformation());
+                row.Read();
+                action.SetFieldValues(item, list.Fields, row, true);
+                item.Update();
+                context.ExecuteQuery();
+
+                Assert.Equal(("Contoso", "Oslo", 3, false), ((string)item["Title"], (string)item["City"], ((FieldLookupValue)item["Region"]).LookupId, item.FieldValues.ContainsKey("Telephone")));
+            }
         }
 
         [Fact]

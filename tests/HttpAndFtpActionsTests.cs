@@ -262,6 +262,28 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task FtpUploadListItemAttachmentPutsTheItemsAttachmentsOnTheServer()
+        {
+            using (var ftp = new FtpServer())
+            {
+                var instance = await ftp.SignIn();
+                var list = (string)(await Ok("CreateList", new { Title = "FtpRequests", TemplateName = "Custom List" }, instance))["ListUrl"];
+                var item = list + "/DispForm.aspx?ID=" + (await Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Order</Value></Values>" }, instance))["Variable"];
+                using (var context = new ClientContext(Actions.Site))
+                {
+                    var attachments = context.Web.GetListItem(item).AttachmentFiles;
+                    attachments.Add(new AttachmentCreationInformation { FileName = "order.txt", ContentStream = new MemoryStream(Encoding.UTF8.GetBytes("2 chairs")) });
+                    attachments.Add(new AttachmentCreationInformation { FileName = "note.txt", ContentStream = new MemoryStream(Encoding.UTF8.GetBytes("deliver friday")) });
+                    context.ExecuteQuery();
+                }
+
+                await Ok("FtpUploadListItemAttachment", new { ItemUrl = item, RemotePath = "/", FileExistsOption = 0 }, instance);
+
+                Assert.Equal(("2 chairs", "deliver friday"), (System.IO.File.ReadAllText(Path.Combine(ftp.Folder, "order.txt")), System.IO.File.ReadAllText(Path.Combine(ftp.Folder, "note.txt"))));
+            }
+        }
+
+        [Fact]
         public async Task FtpCreateDirectoryAndFtpDeleteFolderWorkInTheRemotePath()
         {
             using (var ftp = new FtpServer())

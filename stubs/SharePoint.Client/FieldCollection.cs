@@ -11,7 +11,7 @@ namespace Microsoft.SharePoint.Client
         private readonly Func<List<FieldNode>> fields;
 
         internal FieldCollection(ClientRuntimeContext context, Func<List<FieldNode>> fields)
-            : base(context, () => fields().Select(f => new Field(context, () => f)).ToList())
+            : base(context, () => fields().Select(f => f.TypeKind == FieldType.Lookup ? new FieldLookup(context, () => f) : new Field(context, () => f)).ToList())
         {
             this.fields = fields;
         }

@@ -1,11 +1,13 @@
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Client;
 using FenmeBex.Activities.Common;
-using WelteNo.Common.Primitives;
-using WelteNo.Common.RichString;
 using WelteNo.Common.Development;
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Linq;
+using System.Threading.Tasks;
 using WelteNo.Common.Dictionary;
 
 namespace WelteNo
@@ -102,6 +104,72 @@ namespace WelteNo
 			else
 			{
 				item[spField.Title] = dbValue;
+			}
+		}
+
+		protected override async Task<ExecuteSqlCommandInListOutput> ActionBody()
+		{
+			RestoreStoreProperties();
+			ValidateArguments();
+			int recordsAffected = 0;
+
+			SqlManager sqlManager = new SqlManager(SqlCode, ConnectionString, 0);
+
+			using (ImpersonationContext impersonation = SqlImpersonation.ImpersonateIfNeeded(sqlManager, LoginPassSqlServer))
+			{
+				if (impersonation != null)
+				{
+					this.WriteToServerLog("SQL Server login and password for integrated security have been applied.");
+				}
+
+				using (DbConnection connection = sqlManager.GetConnection())
+				using (IDataReader dataReader = sqlManager.GetDataReader(connection))
+				using (SharePoint sp = SharePoint.Create(ListUrl, TokenOrLoginPass))
+				{
+					List list = sp.GetListByUrl(ListUrl, l => l.Fields);
+					while (dataReader.Read())
+					{
+						ListItem item = list.AddItem(new ListItemCreationInformation());
+						SetFieldValues(item, list.Fields, dataReader, recordsAffected == 0);
+						item.Update();
+						await sp.ExecuteQueryAsync();
+						recordsAffected++;
+					}
+				}
+			}
+
+			WriteToLog("SQL command has been executed, list items created: " + recordsAffected.ToString());
+			return new ExecuteSqlCommandInListOutput { Succeded = true, RecordsAffected = recordsAffected };
+		}
+
+		private Dictionary<string, string> columnMapping;
+
+		/// <summary>
+		/// Puts each column of a record into the list field the column mapping names for it (Column=Field), else into
+		/// the field titled like the column; a column without such a field is left out.
+		/// </summary>
+		internal void SetFieldValues(ListItem item, FieldCollection fields, IDataRecord record, bool isLogError)
+		{
+			columnMapping = columnMapping ?? ParseColumnMapping();
+			for (int i = 0; i < record.FieldCount; i++)
+			{
+				string fieldTitle;
+				if (!columnMapping.TryGetValue(record.GetName(i), out fieldTitle))
+				{
+					fieldTitle = record.GetName(i);
+				}
+
+				Field spField = fields.FirstOrDefault(f => string.Equals(f.Title, fieldTitle, StringComparison.OrdinalIgnoreCase));
+				if (spField == null)
+				{
+					if (isLogError)
+					{
+						this.WriteToLog("SharePoint field '{0}' was not found, so column '{1}' was not copied", fieldTitle, record.GetName(i));
+					}
+					continue;
+				}
+
+				SetFieldValue(item, spField, record.IsDBNull(i) ? null : record.GetValue(i), isLogError);
 			}
 		}
 

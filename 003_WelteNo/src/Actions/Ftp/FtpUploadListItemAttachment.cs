@@ -2,6 +2,8 @@ using FenmeBex.Activities.Common;
 using WelteNo.Common.Network;
 using Microsoft.SharePoint.Client;
 using System;
+using System.Threading.Tasks;
+using System.IO;
 
 // ReSharper disable once CheckNamespace
 namespace WelteNo
@@ -48,6 +50,28 @@ namespace WelteNo
 			{
 				RemotePath = "/";
 			}
+		}
+
+		protected override async Task<FtpUploadListItemAttachmentOutput> ActionBody()
+		{
+			RestoreStoreProperties();
+			ValidateArguments();
+			SharePoint sp = SharePoint.Create(ItemUrl, null);
+			var item = sp.web.GetListItemByUrl(ItemUrl);
+			sp.Load(item, i => i.AttachmentFiles);
+			await sp.ExecuteQueryAsync();
+			using (IFtpClient client = FtpClientFactory.Create(FtpOptions, LoginPassFTP, RemotePath))
+			{
+				foreach (Attachment attachment in item.AttachmentFiles)
+				{
+					using (Stream content = (await sp.DownloadFileAsync(attachment.ServerRelativeUrl)).ToDownloadStream())
+					{
+						client.UploadFile(attachment.FileName, content, (Common.Network.FileExistsOption)FileExistsOption);
+					}
+					WriteToLog(String.Format("The attachment '{0}' has been uploaded to '{1}'.", attachment.FileName, RemotePath));
+				}
+			}
+			return new FtpUploadListItemAttachmentOutput { Succeded = true };
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Net.Mime;
 using FenmeBex.Activities.Common;
-using FenmeBex.Activities.Common.Batching;
 using Microsoft.SharePoint.Client;
 namespace WelteNo
 {

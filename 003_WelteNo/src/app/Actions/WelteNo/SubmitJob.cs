@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using WelteNo.Common;
 using WelteNo.Common.CloudPrinting;
-using WelteNo.Common.SharePointRest;
 namespace WelteNo
 {
   public class SubmitJobInput : WFActionInput
@@ -59,7 +58,7 @@ namespace WelteNo
     private async Task<Document> CreatePrintingDocument()
     {
       var printDocument = new Document();
-      var sp = new SharePoint(Site, LoginName, Password);
+      var sp = SharePoint.Create(DocumentUrl, null);
 
       var downloadResult = await sp.DownloadFile(DocumentUrl).ConfigureAwait(false);
       var bytes = await downloadResult.Stream.ConfigureAwait(false);
