@@ -284,6 +284,32 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task UploadDocumentsToFtpFolderAndDownloadDocumentsFromFtpFolderCopyTheMatchingDocumentsWithTheirFolders()
+        {
+            using (var ftp = new FtpServer())
+            {
+                var instance = await ftp.SignIn();
+                var source = new Uri((string)(await Ok("CreateList", new { Title = "FtpOut", TemplateName = "Document Library" }, instance))["ListUrl"]).AbsolutePath;
+                using (var context = new ClientContext(Actions.Site))
+                {
+                    var root = context.Web.GetFolderByServerRelativeUrl(source);
+                    root.Files.Add(new FileCreationInformation { Url = "a.txt", Content = Encoding.UTF8.GetBytes("alpha") });
+                    root.Files.Add(new FileCreationInformation { Url = "b.pdf", Content = Encoding.UTF8.GetBytes("beta") });
+                    root.Folders.Add("sub").Files.Add(new FileCreationInformation { Url = "c.txt", Content = Encoding.UTF8.GetBytes("gamma") });
+                    context.ExecuteQuery();
+                }
+
+                var uploaded = await Ok("UploadDocumentsToFtpFolder", new { FilesMask = "*.txt", FtpFolder = "/out", FolderUrlForDownload = source, Recursive = 1, Overwrite = 0 }, instance);
+                Assert.Equal((2, 10L), ((int)uploaded["FilesAffected"], (long)uploaded["TotalBytesAffected"]));
+                Assert.Equal(new[] { "out/a.txt", "out/sub/c.txt" }, Directory.GetFiles(ftp.Folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(ftp.Folder.Length + 1)).OrderBy(f => f));
+
+                var target = (string)(await Ok("CreateList", new { Title = "FtpIn", TemplateName = "Document Library" }, instance))["ListUrl"];
+                await Ok("DownloadDocumentsFromFtpFolder", new { FilesMask = "*.txt", FtpFolder = "/out", FolderUrlToUpload = target, Recursive = 1, Overwrite = 0 }, instance);
+                Assert.Equal(("alpha", "gamma"), (SiteFileText(new Uri(target).AbsolutePath + "/a.txt"), SiteFileText(new Uri(target).AbsolutePath + "/sub/c.txt")));
+            }
+        }
+
+        [Fact]
         public async Task FtpCreateDirectoryAndFtpDeleteFolderWorkInTheRemotePath()
         {
             using (var ftp = new FtpServer())

@@ -52,6 +52,7 @@ namespace Microsoft.SharePoint.Client.Farm
                 case "GUID":
                 case "UniqueId": return UniqueId;
                 case "Attachments": return Attachments.Count > 0;
+                case "_UIVersion": return FileNode != null ? FileNode.MajorVersion * 512 + FileNode.MinorVersion : 512;
                 case "ContentTypeId": return Values.ContainsKey(field) ? new ContentTypeId(Convert.ToString(Values[field])) : null;
                 case "ContentType":
                     var id = Convert.ToString(Get("ContentTypeId"));

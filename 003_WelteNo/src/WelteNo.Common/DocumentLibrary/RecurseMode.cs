@@ -13,6 +13,11 @@ namespace WelteNo.Common.DocumentLibrary
         /// <summary>
         /// Part of the tree: a move then leaves the source folders in place.
         /// </summary>
-        SomeLevels
+        SomeLevels,
+
+        /// <summary>
+        /// For the FTP folder copies, whose Recursive input is 1 for yes: the subfolders too.
+        /// </summary>
+        Yes = 1
     }
 }

@@ -9,7 +9,7 @@ namespace WelteNo.Common.Network
     /// <summary>
     /// FTP, or FTPS with explicit TLS, over FluentFTP. It connects at its first operation.
     /// </summary>
-    public class FluentFtpClient : IFtpClient
+    public partial class FluentFtpClient : IFtpClient
     {
         private readonly FtpServerAddress address;
         private readonly string remotePath;

@@ -7,7 +7,7 @@ namespace WelteNo.Common.Network
     /// <summary>
     /// A connection to an FTP, FTPS or SFTP server that works in a remote folder: relative paths are taken below it.
     /// </summary>
-    public interface IFtpClient : IDisposable
+    public partial interface IFtpClient : IDisposable
     {
         string Host { get; }
 

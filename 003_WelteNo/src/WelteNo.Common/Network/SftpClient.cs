@@ -8,7 +8,7 @@ namespace WelteNo.Common.Network
     /// <summary>
     /// SFTP over SSH.NET, with a login and password. It connects at its first operation.
     /// </summary>
-    public class SftpClient : IFtpClient
+    public partial class SftpClient : IFtpClient
     {
         private readonly FtpServerAddress address;
         private readonly string remotePath;

@@ -10,7 +10,7 @@ namespace PecuniaCommunication.Data
   /// <summary>
   /// Represents a collection of Patterns indexed by its mask.
   /// </summary>
-  public class PatternSet : Set<string, Pattern>, ICloneable
+  public partial class PatternSet : Set<string, Pattern>, ICloneable
   {
     /// <summary>
     /// Convenience method to add new plain mask

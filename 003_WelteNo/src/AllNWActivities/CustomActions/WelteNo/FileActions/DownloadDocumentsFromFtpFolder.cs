@@ -1,5 +1,4 @@
 using FenmeBex.Activities.Common;
-using FenmeBex.Activities.Common.Attributes;
 using WelteNo.Common;
 using WelteNo.Common.DocumentLibrary;
 using WelteNo.Common.Extensions;
@@ -7,6 +6,7 @@ using WelteNo.Common.Lists;
 using WelteNo.Common.Network;
 using Microsoft.SharePoint.Client;
 using System;
+using System.Threading.Tasks;
 
 namespace WelteNo
 {
@@ -69,6 +69,35 @@ namespace WelteNo
                 FtpFolder = "/";
             if (string.IsNullOrWhiteSpace(FolderUrlToUpload))
                 throw new ParameterEmptyException(nameof(FolderUrlToUpload));
+        }
+
+        protected override async Task<DownloadDocumentsFromFtpFolderOutput> ActionBody()
+        {
+            RestoreStoreProperties();
+            ValidateArguments();
+            var targetSite = SharePoint.Create(FolderUrlToUpload, null);
+            var target = new TargetSiteInfo
+            {
+                targetSite = targetSite,
+                parentFolderService = new SharePointFolderCreationService(targetSite),
+                rootFolder = targetSite.GetFolderByAbsoluteUrl(FolderUrlToUpload, f => f.ServerRelativeUrl)
+            };
+            var filesCounter = 0;
+            using (IFtpClient ftpClient = FtpClientFactory.Create(FtpOptions, LoginPassFTP, FtpFolder))
+            {
+                var folderWorker = CreateFolderWorker(ftpClient);
+                while (folderWorker.HasMoreItems)
+                {
+                    folderWorker.DownloadNextPage();
+                    foreach (var item in folderWorker.Items)
+                    {
+                        UploadFtpItem(ftpClient, item, target);
+                        filesCounter += IncrementFileCounter(item);
+                    }
+                }
+            }
+            WriteToLog(string.Format("{0} file(s) have been downloaded from '{1}' to '{2}'.", filesCounter, FtpFolder, FolderUrlToUpload));
+            return new DownloadDocumentsFromFtpFolderOutput { Succeded = true };
         }
 
         private FtpRecursiveFolder CreateFolderWorker(IFtpClient client)

@@ -1,6 +1,6 @@
 using FenmeBex.Activities.Common;
 using WelteNo.Common;
-using WelteNo.Common.Conversions;
+using PecuniaCommunication.Data;
 using WelteNo.Common.DocumentLibrary;
 using WelteNo.Common.Lists;
 using WelteNo.Common.Network;
@@ -23,6 +23,9 @@ namespace WelteNo
 
     public class UploadDocumentsToFtpFolderOutput : WFActionOutput
     {
+        public int FilesAffected { get; set; }
+        public long TotalBytesAffected { get; set; }
+        public string AdditionalInformation { get; set; }
     }
 
     [WFAction(ID = "{8AE153E2-F842-44C5-B7BC-651A7BD4B150}")]
@@ -75,6 +78,7 @@ namespace WelteNo
         protected override async Task<UploadDocumentsToFtpFolderOutput> ActionBody()
         {
             var clock = Stopwatch.StartNew();
+            ValidateArguments();
 
             if (await CheckSharePointTokenIncludedAsync())
                 return new UploadDocumentsToFtpFolderOutput();
@@ -181,6 +185,11 @@ namespace WelteNo
             }
 
             return fileRef.Substring(rootFolder.ServerRelativeUrl.Length);
+        }
+
+        private string GetFtpItemPath(Folder rootFolder, ListItem item)
+        {
+            return FtpFolder.TrimEnd('/') + GetFolderRelativePath(rootFolder, item);
         }
 
         private string GetPreviousPageInfo()
