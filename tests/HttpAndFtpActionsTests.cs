@@ -262,6 +262,54 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task FtpUploadListItemAttachmentPutsTheItemsAttachmentsOnTheServer()
+        {
+            using (var ftp = new FtpServer())
+            {
+                var instance = await ftp.SignIn();
+                var list = (string)(await Ok("CreateList", new { Title = "FtpRequests", TemplateName = "Custom List" }, instance))["ListUrl"];
+                var item = list + "/DispForm.aspx?ID=" + (await Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Order</Value></Values>" }, instance))["Variable"];
+                using (var context = new ClientContext(Actions.Site))
+                {
+                    var attachments = context.Web.GetListItem(item).AttachmentFiles;
+                    attachments.Add(new AttachmentCreationInformation { FileName = "order.txt", ContentStream = new MemoryStream(Encoding.UTF8.GetBytes("2 chairs")) });
+                    attachments.Add(new AttachmentCreationInformation { FileName = "note.txt", ContentStream = new MemoryStream(Encoding.UTF8.GetBytes("deliver friday")) });
+                    context.ExecuteQuery();
+                }
+
+                await Ok("FtpUploadListItemAttachment", new { ItemUrl = item, RemotePath = "/", FileExistsOption = 0 }, instance);
+
+                Assert.Equal(("2 chairs", "deliver friday"), (System.IO.File.ReadAllText(Path.Combine(ftp.Folder, "order.txt")), System.IO.File.ReadAllText(Path.Combine(ftp.Folder, "note.txt"))));
+            }
+        }
+
+        [Fact]
+        public async Task UploadDocumentsToFtpFolderAndDownloadDocumentsFromFtpFolderCopyTheMatchingDocumentsWithTheirFolders()
+        {
+            using (var ftp = new FtpServer())
+            {
+                var instance = await ftp.SignIn();
+                var source = new Uri((string)(await Ok("CreateList", new { Title = "FtpOut", TemplateName = "Document Library" }, instance))["ListUrl"]).AbsolutePath;
+                using (var context = new ClientContext(Actions.Site))
+                {
+                    var root = context.Web.GetFolderByServerRelativeUrl(source);
+                    root.Files.Add(new FileCreationInformation { Url = "a.txt", Content = Encoding.UTF8.GetBytes("alpha") });
+                    root.Files.Add(new FileCreationInformation { Url = "b.pdf", Content = Encoding.UTF8.GetBytes("beta") });
+                    root.Folders.Add("sub").Files.Add(new FileCreationInformation { Url = "c.txt", Content = Encoding.UTF8.GetBytes("gamma") });
+                    context.ExecuteQuery();
+                }
+
+                var uploaded = await Ok("UploadDocumentsToFtpFolder", new { FilesMask = "*.txt", FtpFolder = "/out", FolderUrlForDownload = source, Recursive = 1, Overwrite = 0 }, instance);
+                Assert.Equal((2, 10L), ((int)uploaded["FilesAffected"], (long)uploaded["TotalBytesAffected"]));
+                Assert.Equal(new[] { "out/a.txt", "out/sub/c.txt" }, Directory.GetFiles(ftp.Folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(ftp.Folder.Length + 1)).OrderBy(f => f));
+
+                var target = (string)(await Ok("CreateList", new { Title = "FtpIn", TemplateName = "Document Library" }, instance))["ListUrl"];
+                await Ok("DownloadDocumentsFromFtpFolder", new { FilesMask = "*.txt", FtpFolder = "/out", FolderUrlToUpload = target, Recursive = 1, Overwrite = 0 }, instance);
+                Assert.Equal(("alpha", "gamma"), (SiteFileText(new Uri(target).AbsolutePath + "/a.txt"), SiteFileText(new Uri(target).AbsolutePath + "/sub/c.txt")));
+            }
+        }
+
+        [Fact]
         public async Task FtpCreateDirectoryAndFtpDeleteFolderWorkInTheRemotePath()
         {
             using (var ftp = new FtpServer())
