@@ -9,6 +9,7 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using FenmeBex.Activities.Common;
 using Microsoft.SharePoint.Client;
+using WelteNo.Common;
 using WelteNo.Common.Pdf;
 
 namespace WelteNo
@@ -66,14 +67,9 @@ namespace WelteNo
         /// <summary>
         /// A copy of the whole stream in memory, positioned at its start.
         /// </summary>
-        protected async Task<MemoryStream> CloneStreamAsync(Stream stream)
+        protected Task<MemoryStream> CloneStreamAsync(Stream stream)
         {
-            if (stream.CanSeek)
-                stream.Position = 0;
-            var copy = new MemoryStream();
-            await stream.CopyToAsync(copy).ConfigureAwait(false);
-            copy.Position = 0;
-            return copy;
+            return stream.ToMemoryStreamAsync();
         }
 
         /// <summary>
