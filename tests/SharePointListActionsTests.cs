@@ -124,6 +124,15 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task AListIsDeletedByTheTitleInItsUrl()
+        {
+            var library = (string)(await Ok("CreateList", new { Title = "Docs", TemplateName = "Document Library", SiteUrl = "http://delete.test" }))["ListUrl"];
+            Assert.Equal("http://delete.test/Docs", library);
+            await Ok("DeleteEntireSharePointList", new { SpecifiedUrl = library });
+            Assert.Equal("List not found at " + library, (string)(await Actions.Run("CreateListItem", new { ListUrl = library, SpecifiedValues = "<Values/>" }))["Error"]);
+        }
+
+        [Fact]
         public async Task SiteSettingsAreChanged()
         {
             using (new ClientContext(Actions.Site + "/team")) { }
