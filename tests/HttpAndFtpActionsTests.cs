@@ -60,20 +60,6 @@ namespace FenmeBex.Tests
             }
         }
 
-        /// <summary>
-        /// The store values a workflow's earlier "set options" steps leave for an instance.
-        /// </summary>
-        private class SavedOptions
-        {
-            [WFStoreProperty] public string FtpOptions { get; set; }
-            [WFStoreProperty] public WelteNo.OAuthAuthenticationOptions OAuthOptions { get; set; }
-        }
-
-        private static void Save(Guid instance, SavedOptions options)
-        {
-            new WFStateStore(options, instance).SaveStorePropertiesFromAction(null);
-        }
-
         [Fact]
         public async Task SendHTTPGetRequestSendsTheHeadersAndReturnsTheAnswer()
         {
@@ -122,11 +108,10 @@ namespace FenmeBex.Tests
                 : r.Url.AbsolutePath == "/access" ? "oauth_token=at&oauth_token_secret=ats" : "the resource"))
             {
                 var instance = Guid.NewGuid();
-                Save(instance, new SavedOptions { OAuthOptions = new WelteNo.OAuthAuthenticationOptions
+                await Ok("SetOAuthAuthentication", new
                 {
-                    AppId = "app", AppSecret = "s3cret", SignatureMethod = WelteNo.OAuthAuthenticationOptions.SignatureMethodKind.HmacSha1,
-                    RequestTokenUrl = listener.Url + "request", AccessTokenUrl = listener.Url + "access"
-                } });
+                    AppId = "app", AppSecret = "s3cret", SignatureMethod = 1, RequestTokenUrl = listener.Url + "request", AccessTokenUrl = listener.Url + "access"
+                }, instance);
 
                 var output = await Actions.Run("SendHttpOAuthRequest", new { Url = listener.Url + "data", Verb = 0, Request = "q=a b&n=1", Headers = "X-Trace: 42" }, instance);
 
@@ -151,11 +136,7 @@ namespace FenmeBex.Tests
             using (var listener = new Listener(r => "done"))
             {
                 var instance = Guid.NewGuid();
-                Save(instance, new SavedOptions { OAuthOptions = new WelteNo.OAuthAuthenticationOptions
-                {
-                    OAuthProvider = WelteNo.OAuthAuthenticationOptions.OAuthProviderKind.XeroCom, AppId = "key", AppSecret = "a&b",
-                    SignatureMethod = WelteNo.OAuthAuthenticationOptions.SignatureMethodKind.PlainText
-                } });
+                await Ok("SetOAuthAuthentication", new { OAuthProvider = 1, AppId = "key", AppSecret = "a&b", SignatureMethod = 0 }, instance);
                 var output = await Actions.Run("SendHttpOAuthRequest", new { Url = listener.Url + "invoices", Verb = 1, Request = "<Invoice/>", Headers = "Content-Type: text/xml" }, instance);
 
                 Assert.Equal("done", (string)output["Response"]);
@@ -198,14 +179,14 @@ namespace FenmeBex.Tests
             }
 
             /// <summary>
-            /// Signs the workflow instance in to this server as SetAuthentication and an FTP options step would.
+            /// Signs a new workflow instance in to this server: SetAuthentication, then SetFtpServerOptions.
             /// </summary>
             public async Task<Guid> SignIn()
             {
                 var instance = Guid.NewGuid();
                 var loginPass = new HPContainer { Type = ContainerType.LoginPass, Data = "{\"Login\":\"ftpuser\",\"Password\":\"secret\"}" }.ToBase64();
                 Assert.True((bool)(await Actions.Run("SetAuthentication", new { TokenOrLoginPass = loginPass, AuthTarget = 4 }, instance))["Succeded"]);
-                Save(instance, new SavedOptions { FtpOptions = "{\"ServerAddress\":\"127.0.0.1:" + Port + "\",\"IsEnableSsl\":1}" });
+                await Ok("SetFtpServerOptions", new { ServerAddress = "127.0.0.1:" + Port, IsEnableSsl = 1 }, instance);
                 return instance;
             }
 
