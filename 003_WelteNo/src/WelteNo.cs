@@ -502,15 +502,13 @@ namespace WelteNo
                 return output;
             }
 
-            var masks = (string.IsNullOrWhiteSpace(Mask) ? "*" : Mask).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(m => new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(m.Trim()).Replace("\\*", ".*").Replace("\\?", ".") + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
-                .ToList();
+            var masks = new PecuniaCommunication.Data.PatternSet(Mask);
             using (var sp = new SharePoint(GetClientContextByTokenOrLoginPass(new Uri(Url), this, TokenOrLoginPass)))
             {
                 sp.WriteToLog += WriteToLog;
                 sp.WriteToServerLog += WriteToServerLog;
                 var folder = sp.GetFolderByAbsoluteUrl(Url);
-                foreach (var att in message.Attachments.Where(IsNotInline).Where(a => masks.Any(m => m.IsMatch(a.FileName))))
+                foreach (var att in message.Attachments.Where(IsNotInline).Where(a => masks.IsMatch(a.FileName)))
                 {
                     var file = sp.AddFile(folder, sp.ReplaceInvalidFilenameChars(att.FileName), att.GetContentStream());
                     sp.Load(file, f => f.ServerRelativeUrl);

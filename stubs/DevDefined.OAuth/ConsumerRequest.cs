@@ -81,15 +81,9 @@ namespace DevDefined.OAuth.Consumer
             var signature = OAuthSignature.Sign(context, token == null ? null : token.TokenSecret, OAuthSignature.BaseString(method, uri, signed));
             oauth.Add(new KeyValuePair<string, string>("oauth_signature", signature));
 
-            if (!context.UseHeaderForOAuthParameters)
-            {
-                var query = string.Join("&", oauth.Select(p => OAuthSignature.Encode(p.Key) + "=" + OAuthSignature.Encode(p.Value)));
-                uri = new Uri(uri.AbsoluteUri + (string.IsNullOrEmpty(uri.Query) ? "?" : "&") + query);
-            }
             var request = (HttpWebRequest)WebRequest.Create(uri);
             request.Method = method;
-            if (context.UseHeaderForOAuthParameters)
-                request.Headers[HttpRequestHeader.Authorization] = "OAuth " + string.Join(",", oauth.Select(p => OAuthSignature.Encode(p.Key) + "=\"" + OAuthSignature.Encode(p.Value) + "\""));
+            request.Headers[HttpRequestHeader.Authorization] = "OAuth " + string.Join(",", oauth.Select(p => OAuthSignature.Encode(p.Key) + "=\"" + OAuthSignature.Encode(p.Value) + "\""));
             foreach (var header in headers)
             {
                 switch (header.Key.ToLowerInvariant())

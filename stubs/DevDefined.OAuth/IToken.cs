@@ -3,7 +3,6 @@ namespace DevDefined.OAuth.Framework
 {
     public interface IToken
     {
-        string ConsumerKey { get; }
         string Token { get; }
         string TokenSecret { get; }
     }

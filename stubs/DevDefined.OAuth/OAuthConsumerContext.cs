@@ -12,7 +12,7 @@ namespace DevDefined.OAuth.Consumer
         public AsymmetricAlgorithm Key { get; set; }
 
         /// <summary>
-        /// The OAuth parameters go in the Authorization header; otherwise in the query string.
+        /// The OAuth parameters go in the Authorization header (the only way the caller asks for).
         /// </summary>
         public bool UseHeaderForOAuthParameters { get; set; }
     }

@@ -49,7 +49,7 @@ namespace DevDefined.OAuth.Consumer
             string token, secret;
             values.TryGetValue("oauth_token", out token);
             values.TryGetValue("oauth_token_secret", out secret);
-            return new TokenBase { ConsumerKey = context.ConsumerKey, Token = token, TokenSecret = secret };
+            return new TokenBase { Token = token, TokenSecret = secret };
         }
     }
 }

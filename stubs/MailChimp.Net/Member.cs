@@ -8,6 +8,9 @@ namespace MailChimp.Net.Models
         [JsonProperty("email_address")]
         public string EmailAddress { get; set; }
 
+        [JsonProperty("email_type", NullValueHandling = NullValueHandling.Ignore)]
+        public string EmailType { get; set; }
+
         [JsonProperty("status")]
         public Status Status { get; set; }
     }

@@ -41,6 +41,5 @@ namespace Microsoft.Activities
         public static implicit operator DynamicValue(double value) { return new DynamicValue(new JValue(value)); }
         public static implicit operator DynamicValue(bool value) { return new DynamicValue(new JValue(value)); }
         public static implicit operator DynamicValue(DateTime value) { return new DynamicValue(new JValue(value)); }
-        public static implicit operator DynamicValue(Guid value) { return new DynamicValue(new JValue(value)); }
     }
 }

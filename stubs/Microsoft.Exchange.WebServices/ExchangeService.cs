@@ -35,7 +35,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public FindItemsResults<Item> FindItems(WellKnownFolderName parentFolderName, SearchFilter searchFilter, ItemView view)
         {
             var items = Mailbox.Items(parentFolderName).Select(Item.Bind(this)).Where(i => searchFilter == null || searchFilter.Matches(i)).ToList();
-            return new FindItemsResults<Item>(items.Take(view.PageSize), items.Count);
+            return new FindItemsResults<Item>(items.Take(view.PageSize));
         }
 
         public void LoadPropertiesForItems(IEnumerable<Item> items, PropertySet propertySet)

@@ -9,18 +9,12 @@ namespace Microsoft.Exchange.WebServices.Data
 {
     public class FindItemsResults<TItem> : IEnumerable<TItem> where TItem : Item
     {
-        internal FindItemsResults(IEnumerable<TItem> items, int totalCount)
+        internal FindItemsResults(IEnumerable<TItem> items)
         {
             Items = new Collection<TItem>(items.ToList());
-            TotalCount = totalCount;
         }
 
         public Collection<TItem> Items { get; private set; }
-
-        /// <summary>
-        /// How many items matched, beyond the page too.
-        /// </summary>
-        public int TotalCount { get; private set; }
 
         public IEnumerator<TItem> GetEnumerator()
         {

@@ -24,15 +24,9 @@ namespace FenmeBex.Activities.Common
         /// <summary>
         /// The content of a file.
         /// </summary>
-        public static async Task<IFileDownloadInfo> DownloadFile(this Web web, File file)
+        public static Task<IFileDownloadInfo> DownloadFile(this Web web, File file)
         {
-            ClientResult<Stream> content = null;
-            await new RetryableClientQuery(web.Context).ExecuteQueryAsync(() => content = file.OpenBinaryStream(), "Could not download the file.").ConfigureAwait(false);
-            using (var memory = new MemoryStream())
-            {
-                content.Value.CopyTo(memory);
-                return new FileDownloadInfo(memory.ToArray());
-            }
+            return file.DownloadFile();
         }
 
         /// <summary>

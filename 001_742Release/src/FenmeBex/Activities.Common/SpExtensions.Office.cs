@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Threading.Tasks;
 using Microsoft.SharePoint.Client;
@@ -17,7 +16,7 @@ namespace FenmeBex.Activities.Common
         /// </summary>
         public static async Task<File> GetFileByUrlAsync(this Web web, string url)
         {
-            var file = web.GetFileByServerRelativeUrl(ServerRelativeUrl(url));
+            var file = web.GetFileByServerRelativeUrl(HwActivityUtils.GetRelativeUrl(url));
             try
             {
                 return await file.ExecuteQueryAsync().ConfigureAwait(false);
@@ -69,13 +68,6 @@ namespace FenmeBex.Activities.Common
                 (await file.OpenBinaryStreamAsync().ConfigureAwait(false)).Value.CopyTo(memory);
                 return new FileDownloadInfo(memory.ToArray());
             }
-        }
-
-        private static string ServerRelativeUrl(string url)
-        {
-            return url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase)
-                ? Uri.UnescapeDataString(new Uri(url).AbsolutePath)
-                : url;
         }
     }
 }

@@ -41,11 +41,6 @@ namespace FenmeBex.Activities.Common
             return web.GetList(url);
         }
 
-        public static List GetListByUrl(this Web web, Url url)
-        {
-            return web.GetList(url.AbsoluteUrl);
-        }
-
         /// <summary>
         /// Runs the context's pending queries, retrying as RetryableClientQuery does.
         /// </summary>

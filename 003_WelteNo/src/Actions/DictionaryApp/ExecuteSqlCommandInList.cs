@@ -109,7 +109,6 @@ namespace WelteNo
 
 		protected override async Task<ExecuteSqlCommandInListOutput> ActionBody()
 		{
-			RestoreStoreProperties();
 			ValidateArguments();
 			int recordsAffected = 0;
 

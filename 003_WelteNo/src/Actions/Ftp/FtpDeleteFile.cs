@@ -43,7 +43,6 @@ namespace WelteNo
 
 		protected override async Task<FtpDeleteFileOutput> ActionBody()
 		{
-			RestoreStoreProperties();
 			ValidateArguments();
 			var mask = Pattern.MaskToRegex(FileMask, Pattern.RxOptions);
 			int deleted = 0;

@@ -38,7 +38,6 @@ namespace WelteNo
 
 		protected override async Task<FtpDeleteFolderOutput> ActionBody()
 		{
-			RestoreStoreProperties();
 			ValidateArguments();
 			using (IFtpClient client = FtpClientFactory.Create(FtpOptions, LoginPassFTP, RemotePath))
 			{

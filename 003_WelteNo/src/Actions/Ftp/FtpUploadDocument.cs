@@ -9,7 +9,7 @@ using System.IO;
 namespace WelteNo
 {
 	[WFAction(ID = "{A3678621-B91E-404E-AD19-07173A6CDBA2}")]
-	public class FtpUploadDocument : DirectActionWF<FtpUploadDocumentInput, FtpUploadDocumentOutput>, ISPWF
+	public class FtpUploadDocument : DirectActionWF<FtpUploadDocumentInput, FtpUploadDocumentOutput>
 	{
 		public string ItemUrl { get; protected set; }
 		public int FileExistsOption { get; protected set; }
@@ -58,7 +58,6 @@ namespace WelteNo
 
 		protected override async Task<FtpUploadDocumentOutput> ActionBody()
 		{
-			RestoreStoreProperties();
 			ValidateArguments();
 			SharePoint sp = SharePoint.Create(ItemUrl, null);
 			var file = sp.GetFileByUrl(ItemUrl, f => f.Name);

@@ -54,7 +54,6 @@ namespace WelteNo
 
 		protected override async Task<FtpUploadListItemAttachmentOutput> ActionBody()
 		{
-			RestoreStoreProperties();
 			ValidateArguments();
 			SharePoint sp = SharePoint.Create(ItemUrl, null);
 			var item = sp.web.GetListItemByUrl(ItemUrl);

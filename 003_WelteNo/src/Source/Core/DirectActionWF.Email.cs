@@ -16,7 +16,7 @@ namespace WelteNo
             {
                 if (currentWeb == null)
                 {
-                    currentWeb = GetClientContextByTokenOrLoginPass(TargetUri, InputText("TokenSharePoint"), InputText("LoginPassSharePoint"), InputText("TokenSPAutoLogon")).Web;
+                    currentWeb = SharePointSession.Web;
                 }
 
                 return currentWeb;

@@ -31,7 +31,7 @@ namespace WelteNo
     }
 
     [WFAction(ID = "{26E582D0-FC40-4726-9612-7BB4A53E4891}")]
-    public class GetListItemUrl : DirectActionWF<GetListItemUrlInput, GetListItemUrlOutput>, ISPWF
+    public class GetListItemUrl : DirectActionWF<GetListItemUrlInput, GetListItemUrlOutput>
     {
         public Guid ItemGuid { get; protected set; }
         public int ItemId { get; protected set; }

@@ -26,7 +26,7 @@ namespace WelteNo
     }
 
     [WFAction(ID = "{64D64494-E267-497D-B0A4-2AAB9A91D035}")]
-    public class GetListUrl : DirectActionWF<GetListUrlInput, GetListUrlOutput>, ISPWF
+    public class GetListUrl : DirectActionWF<GetListUrlInput, GetListUrlOutput>
     {
         public string ListId { get; protected set; }
         public UrlForm DisplayForm { get; protected set; }

@@ -20,10 +20,6 @@ namespace WelteNo.Common.Email
         #region Fields
 
         private readonly Web web;
-        private readonly string webUrl;
-        private readonly string tokenSharePoint;
-        private readonly string loginPassSharePoint;
-        private readonly string tokenSPAutoLogon;
         private readonly string smtpOptions;
         private readonly string emailDeliveryOptions;
         private readonly string headers;
@@ -38,10 +34,6 @@ namespace WelteNo.Common.Email
             string smtpOptions, string emailDeliveryOptions, string headers, string loginPassEmail)
         {
             this.web = web;
-            this.webUrl = webUrl;
-            this.tokenSharePoint = tokenSharePoint;
-            this.loginPassSharePoint = loginPassSharePoint;
-            this.tokenSPAutoLogon = tokenSPAutoLogon;
             this.smtpOptions = smtpOptions;
             this.emailDeliveryOptions = emailDeliveryOptions;
             this.headers = headers;

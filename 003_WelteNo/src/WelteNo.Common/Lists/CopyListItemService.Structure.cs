@@ -17,8 +17,8 @@ namespace WelteNo.Common.Lists
         private readonly CopyMetadataResolver metadataResolver = new CopyMetadataResolver(null);
 
         /// <summary>
-        /// A service for items of any folder of the source site (sourceFolderUrl may be null: CopyItem is then told
-        /// where the items' paths start), copying below a target folder given by its server-relative URL, as items
+        /// A service for items of any folder of the source site (CopyItem is told where the items' paths start; its
+        /// one caller gives no sourceFolderUrl), copying below a target folder given by its server-relative URL, as items
         /// of the target content type (null: each keeps its own).
         /// </summary>
         public CopyListItemService(SharePoint sourceSite, SharePoint targetSite, string sourceFolderUrl, string targetFolderServerRelativeUrl, ContentType targetContentType)
@@ -32,13 +32,7 @@ namespace WelteNo.Common.Lists
             createItem = new CreateItemFromExisting(sourceSite, targetSite);
             parentFolderService = new SharePointFolderCreationService(targetSite);
 
-            if (sourceFolderUrl != null)
-                (sourceList, sourceRootFolder) = GetListAndFolderFromUrl(sourceSite, sourceFolderUrl);
             (targetList, targetRootFolder) = GetListAndFolderFromUrl(targetSite, targetSite.MakeAbsoluteUrlFromServerRelativeUrl(targetFolderServerRelativeUrl));
-
-            copyItemPropertiesService = new CopyItemPropertiesService(targetSite, targetList);
-            copyItemPropertiesService.WriteToLog += (e, a) => { OnWriteToLog(a.Message); };
-            copyItemPropertiesService.WriteToServerLog += (e, a) => { OnWriteToServerLog(a.Message); };
 
             metadataResolver = new CopyMetadataResolver(targetContentType);
         }

@@ -9,7 +9,7 @@ namespace WelteNo.Common.Network
     /// <summary>
     /// FTP, or FTPS with explicit TLS, over FluentFTP. It connects at its first operation.
     /// </summary>
-    public partial class FluentFtpClient : IFtpClient
+    public class FluentFtpClient : IFtpClient
     {
         private readonly FtpServerAddress address;
         private readonly string remotePath;
@@ -35,9 +35,14 @@ namespace WelteNo.Common.Network
             Connected().CreateDirectory(FtpServerAddress.Combine(remotePath, path));
         }
 
-        public IEnumerable<string> GetFileNames()
+        public IEnumerable<string> GetFileNames(string path = null)
         {
-            return Connected().GetListing(remotePath).Where(i => i.Type == FtpObjectType.File).Select(i => i.Name).ToList();
+            return Connected().GetListing(FtpServerAddress.Combine(remotePath, path)).Where(i => i.Type == FtpObjectType.File).Select(i => i.Name).ToList();
+        }
+
+        public IEnumerable<string> GetDirectoryNames(string path)
+        {
+            return Connected().GetListing(FtpServerAddress.Combine(remotePath, path)).Where(i => i.Type == FtpObjectType.Directory).Select(i => i.Name).ToList();
         }
 
         public bool IsDirectoryEmpty()

@@ -7,16 +7,22 @@ namespace WelteNo.Common.Network
     /// <summary>
     /// A connection to an FTP, FTPS or SFTP server that works in a remote folder: relative paths are taken below it.
     /// </summary>
-    public partial interface IFtpClient : IDisposable
+    public interface IFtpClient : IDisposable
     {
         string Host { get; }
 
         void CreateDirectory(string path);
 
         /// <summary>
-        /// The names of the files (not folders) in the remote folder.
+        /// The names of the files (not folders) in a folder (null: the remote folder); a relative path is taken below
+        /// the remote folder.
         /// </summary>
-        IEnumerable<string> GetFileNames();
+        IEnumerable<string> GetFileNames(string path = null);
+
+        /// <summary>
+        /// The names of the folders in a folder; a relative path is taken below the remote folder.
+        /// </summary>
+        IEnumerable<string> GetDirectoryNames(string path);
 
         bool IsDirectoryEmpty();
 

@@ -8,7 +8,7 @@ namespace WelteNo.Common.Network
     /// <summary>
     /// SFTP over SSH.NET, with a login and password. It connects at its first operation.
     /// </summary>
-    public partial class SftpClient : IFtpClient
+    public class SftpClient : IFtpClient
     {
         private readonly FtpServerAddress address;
         private readonly string remotePath;
@@ -34,9 +34,14 @@ namespace WelteNo.Common.Network
             Connected().CreateDirectory(FtpServerAddress.Combine(remotePath, path));
         }
 
-        public IEnumerable<string> GetFileNames()
+        public IEnumerable<string> GetFileNames(string path = null)
         {
-            return Connected().ListDirectory(remotePath).Where(f => f.IsRegularFile).Select(f => f.Name).ToList();
+            return Connected().ListDirectory(FtpServerAddress.Combine(remotePath, path)).Where(f => f.IsRegularFile).Select(f => f.Name).ToList();
+        }
+
+        public IEnumerable<string> GetDirectoryNames(string path)
+        {
+            return Connected().ListDirectory(FtpServerAddress.Combine(remotePath, path)).Where(f => f.IsDirectory && f.Name != "." && f.Name != "..").Select(f => f.Name).ToList();
         }
 
         public bool IsDirectoryEmpty()

@@ -83,9 +83,9 @@ namespace WelteNo.Common.OnPremise
             }
         }
 
-        public async Task<bool> Ping()
+        public async Task<int> Pang(string payload)
         {
-            return await ExecuteMethod<bool>("Ping", new { });
+            return await ExecuteMethod<int>("Pang", new { payload });
         }
     }
 }

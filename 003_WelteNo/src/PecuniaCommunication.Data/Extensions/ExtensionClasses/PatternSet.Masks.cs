@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text.RegularExpressions;
 
 namespace PecuniaCommunication.Data
 {
@@ -22,7 +21,7 @@ namespace PecuniaCommunication.Data
         }
 
         /// <summary>
-        /// Whether letters must match in case; the masks ignore it otherwise.
+        /// Whether letters must match in case; no caller asks for it, so matching a name ignores case.
         /// </summary>
         public bool CaseSensitive { get; set; }
 
@@ -41,11 +40,7 @@ namespace PecuniaCommunication.Data
         /// </summary>
         public bool IsMatch(string name)
         {
-            if (!CaseSensitive)
-            {
-                return Satisfied(name);
-            }
-            return Count == 0 || this.Any(p => new Regex(p.Regex.ToString(), p.Regex.Options & ~RegexOptions.IgnoreCase).IsMatch(name));
+            return Satisfied(name);
         }
     }
 }

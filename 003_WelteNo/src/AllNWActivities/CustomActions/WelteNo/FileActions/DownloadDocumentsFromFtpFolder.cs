@@ -73,7 +73,6 @@ namespace WelteNo
 
         protected override async Task<DownloadDocumentsFromFtpFolderOutput> ActionBody()
         {
-            RestoreStoreProperties();
             ValidateArguments();
             var targetSite = SharePoint.Create(FolderUrlToUpload, null);
             var target = new TargetSiteInfo

@@ -19,7 +19,7 @@ namespace WelteNo
     }
 
     [WFAction(ID = "{4B7CDAAE-25E5-4C3A-BE9F-300D01225E70}")]
-    public class FtpDownloadDocument : DirectActionWF<FtpDownloadDocumentInput, FtpDownloadDocumentOutput>, ISPWF
+    public class FtpDownloadDocument : DirectActionWF<FtpDownloadDocumentInput, FtpDownloadDocumentOutput>
     {
         #region ActionProperties
         public string FtpServerRelativeUrl { get; set; }
@@ -59,7 +59,6 @@ namespace WelteNo
 
         protected override async Task<FtpDownloadDocumentOutput> ActionBody()
         {
-            RestoreStoreProperties();
             ValidateArguments();
             var ftpPath = FtpServerRelativeUrl ?? "";
             var separator = ftpPath.LastIndexOf('/');

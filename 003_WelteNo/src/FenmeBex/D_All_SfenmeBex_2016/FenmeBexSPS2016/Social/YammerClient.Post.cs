@@ -1,6 +1,4 @@
-using System;
-using System.IO;
-using System.Net;
+using FenmeBex.Activities.Common;
 
 namespace WelteNo.Common.Social
 {
@@ -14,11 +12,9 @@ namespace WelteNo.Common.Social
             YammerPost post = new YammerPost(message, groupName);
             if (!string.IsNullOrWhiteSpace(imageUrl))
             {
-                using (WebClient wc = new WebClient { UseDefaultCredentials = true })
-                {
-                    byte[] image = wc.DownloadData(imageUrl);
-                    post.Attachment = new YammerPost.FileAttachment(Path.GetFileName(new Uri(imageUrl).AbsolutePath), new MemoryStream(image));
-                }
+                string fileName;
+                var image = CommonHelper.GetFileFromHttp(imageUrl, out fileName);
+                post.Attachment = new YammerPost.FileAttachment(fileName, image);
             }
             PostMessage(post);
         }
