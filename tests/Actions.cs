@@ -1,8 +1,14 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using FenmeBex.Activities.Common;
 using FenmeBex.Activities.Common.HWE2013;
+using FenmeBex.Activities.DTO;
+using Microsoft.SharePoint.Client;
 using Newtonsoft.Json.Linq;
+using Xunit;
 
 namespace FenmeBex.Tests
 {
@@ -24,6 +30,70 @@ namespace FenmeBex.Tests
             ActionRequestContext.UserId = ActionRequestContext.UserId ?? User;
             var result = await ActionExecutor.RunDirectAction(body.ToString(), typeof(WelteNo.DirectActionWF<,>).Assembly);
             return JObject.Parse(result);
+        }
+
+        /// <summary>
+        /// Runs an action that must succeed, and gives its output.
+        /// </summary>
+        public static async Task<JObject> Ok(string className, object fields, Guid? instance = null)
+        {
+            var output = await Run(className, fields, instance);
+            Assert.True((bool)output["Succeded"], className + ": " + (string)output["Error"]);
+            return output;
+        }
+
+        /// <summary>
+        /// Runs an action that must fail, and gives its error.
+        /// </summary>
+        public static async Task<string> Fails(string className, object fields, Guid? instance = null)
+        {
+            var output = await Run(className, fields, instance);
+            Assert.False((bool)output["Succeded"], className);
+            return (string)output["Error"];
+        }
+
+        /// <summary>
+        /// Signs a workflow instance (a new one unless given) in with SetAuthentication: a token or login of the
+        /// container type, for the action group that authTarget names.
+        /// </summary>
+        public static async Task<Guid> SignIn(ContainerType type, string data, int authTarget, Guid? instance = null)
+        {
+            var signedIn = instance ?? Guid.NewGuid();
+            await Ok("SetAuthentication", new { TokenOrLoginPass = Container(type, data), AuthTarget = authTarget }, signedIn);
+            return signedIn;
+        }
+
+        /// <summary>
+        /// A token or login as the actions take it: an HPContainer in base 64.
+        /// </summary>
+        public static string Container(ContainerType type, string data)
+        {
+            return new HPContainer { Type = type, Data = data }.ToBase64();
+        }
+
+        /// <summary>
+        /// The content of a file of a site, read through the client object model.
+        /// </summary>
+        public static byte[] SiteFile(string serverRelativeUrl, string site = Site)
+        {
+            using (var context = new ClientContext(site))
+            {
+                var content = context.Web.GetFileByServerRelativeUrl(serverRelativeUrl).OpenBinaryStream();
+                context.ExecuteQuery();
+                return ((MemoryStream)content.Value).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// A loopback port that nothing listens on.
+        /// </summary>
+        public static int FreePort()
+        {
+            var socket = new TcpListener(IPAddress.Loopback, 0);
+            socket.Start();
+            var port = ((IPEndPoint)socket.LocalEndpoint).Port;
+            socket.Stop();
+            return port;
         }
     }
 }

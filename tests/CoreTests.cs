@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using FenmeBex.Activities.Common.HWE2013;
@@ -14,19 +13,10 @@ namespace FenmeBex.Tests
 {
     public class CoreTests
     {
-        internal static int FreePort()
-        {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
-            return port;
-        }
-
         [Fact]
         public async Task HostRunsLicensedCallsAndRefusesOthers()
         {
-            var prefix = "http://127.0.0.1:" + FreePort() + "/";
+            var prefix = "http://127.0.0.1:" + Actions.FreePort() + "/";
             using (var host = new ActionsHost(prefix))
             using (var client = new HttpClient())
             {

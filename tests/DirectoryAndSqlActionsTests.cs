@@ -18,26 +18,9 @@ namespace FenmeBex.Tests
         private const string ClosedDirectory = "Could not search LDAP://127.0.0.1:1 for ";
         private const string ClosedSqlServer = "Server=127.0.0.1,1;User Id=sa;Password=p;Connect Timeout=1";
 
-        private static async Task<JObject> Run(string className, string fields, object setup = null, string setupClass = null)
+        private static async Task AssertFails(string className, string fields, string error, Guid? instance = null)
         {
-            var instance = Guid.NewGuid();
-            if (setup != null)
-            {
-                Assert.True((bool)(await Actions.Run(setupClass, setup, instance))["Succeded"]);
-            }
-
-            return await Actions.Run(className, JObject.Parse(fields), instance);
-        }
-
-        private static void AssertFails(JObject result, string error)
-        {
-            Assert.False((bool)result["Succeded"]);
-            Assert.StartsWith(error, (string)result["Error"]);
-        }
-
-        private static object Authentication(ContainerType type, string data, int target)
-        {
-            return new { TokenOrLoginPass = new HPContainer { Type = type, Data = data }.ToBase64(), AuthTarget = target };
+            Assert.StartsWith(error, await Actions.Fails(className, JObject.Parse(fields), instance));
         }
 
         [Theory]
@@ -64,14 +47,15 @@ namespace FenmeBex.Tests
         [InlineData("RemoveGroupFromActiveDirectory", "{LogonName:'Sales (old)'}", ClosedDirectory + "(&(|(objectClass=group))(sAMAccountName=Sales \\28old\\29)).")]
         public async Task ActiveDirectoryActions(string className, string fields, string error)
         {
-            var result = await Run(className, fields, new { ForestOption = 2, ForestName = "127.0.0.1:1" }, "SetADOptions");
+            var instance = Guid.NewGuid();
+            await Actions.Ok("SetADOptions", new { ForestOption = 2, ForestName = "127.0.0.1:1" }, instance);
             if (error == null)
             {
-                Assert.True((bool)result["Succeded"], (string)result["Error"]);
+                await Actions.Ok(className, JObject.Parse(fields), instance);
                 return;
             }
 
-            AssertFails(result, error);
+            await AssertFails(className, fields, error, instance);
         }
 
         [Theory]
@@ -91,19 +75,19 @@ namespace FenmeBex.Tests
         [InlineData("SetUserManagerInAzureActiveDirectory", "{UserPrincipalName:'j@dom.test',ManagerPrincipalName:''}", "Parameter 'ManagerPrincipalName' is empty.")]
         public async Task AzureActiveDirectoryActionsCheckBeforeCallingGraph(string className, string fields, string error)
         {
-            AssertFails(await Run(className, fields, Authentication(ContainerType.AAD, "refresh-token", 9), "SetAuthentication"), error);
+            await AssertFails(className, fields, error, await Actions.SignIn(ContainerType.AAD, "refresh-token", 9));
         }
 
         [Fact]
         public async Task AzureActiveDirectoryActionsNeedTheToken()
         {
-            AssertFails(await Run("FindUserInAzureActiveDirectory", "{UserName:'j@dom.test'}"), "For using this action you need specify token for Azure Active Directory");
+            await AssertFails("FindUserInAzureActiveDirectory", "{UserName:'j@dom.test'}", "For using this action you need specify token for Azure Active Directory");
         }
 
         [Fact]
         public async Task ExecuteSqlCommandFailsOnAnAbsentServer()
         {
-            AssertFails(await Run("ExecuteSqlCommand", "{SqlCode:'select 1',ConnectionString:'" + ClosedSqlServer + "'}"), "Error connecting to database, ");
+            await AssertFails("ExecuteSqlCommand", "{SqlCode:'select 1',ConnectionString:'" + ClosedSqlServer + "'}", "Error connecting to database, ");
         }
 
         [Theory]
@@ -111,14 +95,14 @@ namespace FenmeBex.Tests
         [InlineData("{SqlCode:'select 1',ConnectionString:'Server=db;Integrated Security=true'}", "You must specify SQL Server login and password to use integrated security mode.")]
         public async Task ExecuteSqlCommandChecksTheConnectionString(string fields, string error)
         {
-            AssertFails(await Run("ExecuteSqlCommand", fields), error);
+            await AssertFails("ExecuteSqlCommand", fields, error);
         }
 
         [Fact]
         public async Task ExecuteSqlCommandInListNeedsTheListAndFailsOnAnAbsentServer()
         {
-            AssertFails(await Run("ExecuteSqlCommandInList", "{SqlCode:'select 1',ConnectionString:'" + ClosedSqlServer + "'}"), "Incorrect parameter: ListUrl is NULL or Empty");
-            AssertFails(await Run("ExecuteSqlCommandInList", "{SqlCode:'select 1',ConnectionString:'" + ClosedSqlServer + "',ListUrl:'" + Actions.Site + "/Lists/Orders'}"), "Error connecting to database, ");
+            await AssertFails("ExecuteSqlCommandInList", "{SqlCode:'select 1',ConnectionString:'" + ClosedSqlServer + "'}", "Incorrect parameter: ListUrl is NULL or Empty");
+            await AssertFails("ExecuteSqlCommandInList", "{SqlCode:'select 1',ConnectionString:'" + ClosedSqlServer + "',ListUrl:'" + Actions.Site + "/Lists/Orders'}", "Error connecting to database, ");
         }
 
         [Fact]
@@ -149,8 +133,9 @@ namespace FenmeBex.Tests
         [Fact]
         public async Task ExecutePowerShellScriptReachesThePowerShellStandIn()
         {
-            var result = await Run("ExecutePowerShellScript", "{Script:'Get-Date'}");
-            AssertFails(result, "Script was executed with errors. System.Management.Automation.RuntimeException: PowerShell does not run on this machine");
+            var result = await Actions.Run("ExecutePowerShellScript", JObject.Parse("{Script:'Get-Date'}"));
+            Assert.False((bool)result["Succeded"]);
+            Assert.StartsWith("Script was executed with errors. System.Management.Automation.RuntimeException: PowerShell does not run on this machine", (string)result["Error"]);
             Assert.Contains(result["Log"], line => ((string)line).Contains("Script failed."));
         }
     }

@@ -15,26 +15,25 @@ namespace FenmeBex.Tests
     {
         private const string Site = "http://docs.test/sites/docs";
 
-        private static Task<JObject> Run(string className, object fields)
+        /// <summary>
+        /// The action's fields for this site, run by this file's user.
+        /// </summary>
+        private static JObject AtSite(object fields)
         {
             var body = JObject.FromObject(fields);
             body["TargetUrl"] = Site;
             ActionRequestContext.UserId = "i:0#.w|contoso\\docs";
-            return Actions.Run(className, body);
+            return body;
         }
 
-        private static async Task<JObject> Ok(string className, object fields)
+        private static Task<JObject> Ok(string className, object fields)
         {
-            var result = await Run(className, fields);
-            Assert.True((bool)result["Succeded"], className + ": " + result["Error"]);
-            return result;
+            return Actions.Ok(className, AtSite(fields));
         }
 
-        private static async Task<string> Refused(string className, object fields)
+        private static Task<string> Refused(string className, object fields)
         {
-            var result = await Run(className, fields);
-            Assert.False((bool)result["Succeded"], className);
-            return (string)result["Error"];
+            return Actions.Fails(className, AtSite(fields));
         }
 
         private static async Task<string> NewList(string title, string template = "Document Library")

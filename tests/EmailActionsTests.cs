@@ -11,17 +11,10 @@ namespace FenmeBex.Tests
 {
     public class EmailActionsTests
     {
-        private static async Task<JObject> Ok(string className, object fields, Guid instance)
-        {
-            var output = await Actions.Run(className, fields, instance);
-            Assert.True((bool)output["Succeded"], className + ": " + (string)output["Error"]);
-            return output;
-        }
-
         private static async Task<Guid> Workflow(SmtpSink smtp, int convertToPlainText = 0)
         {
             var instance = Guid.NewGuid();
-            await Ok("SetSmtpServerOptions", new { Server = smtp.Server, SecureConnection = 0, ConvertToPlainText = convertToPlainText }, instance);
+            await Actions.Ok("SetSmtpServerOptions", new { Server = smtp.Server, SecureConnection = 0, ConvertToPlainText = convertToPlainText }, instance);
             return instance;
         }
 
@@ -31,8 +24,8 @@ namespace FenmeBex.Tests
             using (var smtp = new SmtpSink())
             {
                 var instance = await Workflow(smtp);
-                await Ok("AddCustomHeadersToEmail", new { Headers = "X-Order: 42\r\nX-Source: workflow" }, instance);
-                await Ok("SendEmailWithoutAttachments", new
+                await Actions.Ok("AddCustomHeadersToEmail", new { Headers = "X-Order: 42\r\nX-Source: workflow" }, instance);
+                await Actions.Ok("SendEmailWithoutAttachments", new
                 {
                     FromEmailHeader = "wf@contoso.test", ToEmailHeader = new[] { "bob@contoso.test" }, CcEmailHeader = new[] { "carol@contoso.test" },
                     BccEmailHeader = new JObject { ["0"] = "dave@contoso.test;erin@contoso.test" }, Subject = "Order 42", Body = "<p>Shipped</p>", Priority = 2
@@ -52,8 +45,8 @@ namespace FenmeBex.Tests
 
         private static async Task<string> Document(string library, string name, string text)
         {
-            var url = (string)(await Ok("CreateList", new { Title = library, TemplateName = "Document Library" }, Guid.NewGuid()))["ListUrl"] + "/" + name;
-            await Ok("CreateDocumentFromText", new { FileUrl = url, Text = text, Overwrite = 1 }, Guid.NewGuid());
+            var url = (string)(await Actions.Ok("CreateList", new { Title = library, TemplateName = "Document Library" }))["ListUrl"] + "/" + name;
+            await Actions.Ok("CreateDocumentFromText", new { FileUrl = url, Text = text, Overwrite = 1 });
             return url;
         }
 
@@ -77,7 +70,7 @@ namespace FenmeBex.Tests
             var document = await Document("Mail Documents", "offer.txt", "Offer text");
             using (var smtp = new SmtpSink())
             {
-                await Ok("SendEmailWithSharePointAttachments", Mail("Offer", new { AttachmentFiles = new JObject { ["0"] = document } }), await Workflow(smtp));
+                await Actions.Ok("SendEmailWithSharePointAttachments", Mail("Offer", new { AttachmentFiles = new JObject { ["0"] = document } }), await Workflow(smtp));
 
                 var (recipients, message) = smtp.Next();
                 Assert.Equal(new[] { "bob@contoso.test" }, recipients);
@@ -92,7 +85,7 @@ namespace FenmeBex.Tests
             var document = await Document("Mail Contracts", "contract.txt", "Contract text");
             using (var smtp = new SmtpSink())
             {
-                await Ok("SendEmailWithDocumentAsAttachment", Mail("Contract", new { ItemUrl = document }), await Workflow(smtp));
+                await Actions.Ok("SendEmailWithDocumentAsAttachment", Mail("Contract", new { ItemUrl = document }), await Workflow(smtp));
                 AssertAttachment(smtp.Next().Message, "contract.txt", "Contract text");
             }
         }
@@ -101,12 +94,12 @@ namespace FenmeBex.Tests
         public async Task SendEmailWithListItemAttachmentsAttachesTheItemsFiles()
         {
             var document = await Document("Mail Item Sources", "plan.txt", "Plan text");
-            var list = (string)(await Ok("CreateList", new { Title = "Mail Items", TemplateName = "Custom List" }, Guid.NewGuid()))["ListUrl"];
-            await Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Plan</Value></Values>" }, Guid.NewGuid());
-            await Ok("CopyDocumentToListItemAttachment", new { DocumentUrl = new Uri(document).AbsolutePath, ListItemUrl = list + "/DispForm.aspx?ID=1", OverwriteType = 0 }, Guid.NewGuid());
+            var list = (string)(await Actions.Ok("CreateList", new { Title = "Mail Items", TemplateName = "Custom List" }))["ListUrl"];
+            await Actions.Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Plan</Value></Values>" });
+            await Actions.Ok("CopyDocumentToListItemAttachment", new { DocumentUrl = new Uri(document).AbsolutePath, ListItemUrl = list + "/DispForm.aspx?ID=1", OverwriteType = 0 });
             using (var smtp = new SmtpSink())
             {
-                await Ok("SendEmailWithListItemAttachments", Mail("Plan", new { ItemUrl = list + "/1_.000" }), await Workflow(smtp));
+                await Actions.Ok("SendEmailWithListItemAttachments", Mail("Plan", new { ItemUrl = list + "/1_.000" }), await Workflow(smtp));
                 AssertAttachment(smtp.Next().Message, "plan.txt", "Plan text");
             }
         }
@@ -114,7 +107,7 @@ namespace FenmeBex.Tests
         [Fact]
         public async Task SendEmailWithHttpFileAttachmentsAttachesTheDownloadedFiles()
         {
-            var url = "http://127.0.0.1:" + CoreTests.FreePort() + "/";
+            var url = "http://127.0.0.1:" + Actions.FreePort() + "/";
             using (var server = new HttpListener())
             using (var smtp = new SmtpSink())
             {
@@ -127,7 +120,7 @@ namespace FenmeBex.Tests
                     request.Response.OutputStream.Write(content, 0, content.Length);
                     request.Response.Close();
                 });
-                await Ok("SendEmailWithHttpFileAttachments", Mail("Prices", new { AttachmentFiles = url + "prices.txt" }), await Workflow(smtp));
+                await Actions.Ok("SendEmailWithHttpFileAttachments", Mail("Prices", new { AttachmentFiles = url + "prices.txt" }), await Workflow(smtp));
                 await served;
                 AssertAttachment(smtp.Next().Message, "prices.txt", "Price list");
             }
@@ -139,10 +132,10 @@ namespace FenmeBex.Tests
             using (var smtp = new SmtpSink())
             {
                 var instance = await Workflow(smtp);
-                await Ok("SetSPAdminUrl", new { SPAdminUrl = Actions.Site }, instance);
-                await Ok("SetSiteUserSingleValueProperty", new { User = "i:0#.f|membership|kim@contoso.test", WellKnownField = "Department", Value = "Sales" }, instance);
-                await Ok("SetEmailDeliveryOptions", new { SendPersonalEmail = 1, ExpandMacros = 1 }, instance);
-                await Ok("SendEmailWithoutAttachments", new
+                await Actions.Ok("SetSPAdminUrl", new { SPAdminUrl = Actions.Site }, instance);
+                await Actions.Ok("SetSiteUserSingleValueProperty", new { User = "i:0#.f|membership|kim@contoso.test", WellKnownField = "Department", Value = "Sales" }, instance);
+                await Actions.Ok("SetEmailDeliveryOptions", new { SendPersonalEmail = 1, ExpandMacros = 1 }, instance);
+                await Actions.Ok("SendEmailWithoutAttachments", new
                 {
                     FromEmailHeader = "wf@contoso.test", ToEmailHeader = new[] { "kim@contoso.test", "lee@contoso.test" }, Subject = "For %Name%", Body = "<p>%Name% of %Department%</p>"
                 }, instance);
@@ -160,8 +153,8 @@ namespace FenmeBex.Tests
             using (var smtp = new SmtpSink())
             {
                 var instance = await Workflow(smtp, convertToPlainText: 1);
-                await Ok("SetEmailDeliveryOptions", new { SendPersonalEmail = 1, ExpandMacros = 0 }, instance);
-                await Ok("SendEmailWithoutAttachments", new
+                await Actions.Ok("SetEmailDeliveryOptions", new { SendPersonalEmail = 1, ExpandMacros = 0 }, instance);
+                await Actions.Ok("SendEmailWithoutAttachments", new
                 {
                     FromEmailHeader = "wf@contoso.test", ToEmailHeader = new[] { "bob@contoso.test", "carol@contoso.test" }, Subject = "News", Body = "<b>Hello</b>"
                 }, instance);
@@ -179,9 +172,8 @@ namespace FenmeBex.Tests
         {
             using (var smtp = new SmtpSink())
             {
-                var output = await Actions.Run("SendEmailWithoutAttachments", new { FromEmailHeader = "wf@contoso.test", ToEmailHeader = new string[0], Subject = "Nobody" }, await Workflow(smtp));
-                Assert.False((bool)output["Succeded"]);
-                Assert.Equal("The e-mail message has no recipients.", (string)output["Error"]);
+                var error = await Actions.Fails("SendEmailWithoutAttachments", new { FromEmailHeader = "wf@contoso.test", ToEmailHeader = new string[0], Subject = "Nobody" }, await Workflow(smtp));
+                Assert.Equal("The e-mail message has no recipients.", error);
                 Assert.Empty(smtp.Received);
             }
         }
@@ -191,7 +183,7 @@ namespace FenmeBex.Tests
         {
             var mime = "From: \"Bob Stone\" <bob@contoso.test>\r\nTo: ann@contoso.test, carl@contoso.test\r\nSubject: Invoice\r\nImportance: low\r\n" +
                 "Content-Type: text/plain\r\n\r\nPlease pay.\r\n";
-            async Task<string> Property(int header) => (string)(await Ok("GetEmailProperty", new { MimeBody = mime, Header = header }, Guid.NewGuid()))["OutputVariable"];
+            async Task<string> Property(int header) => (string)(await Actions.Ok("GetEmailProperty", new { MimeBody = mime, Header = header }))["OutputVariable"];
 
             Assert.Equal("Invoice", await Property(2));
             Assert.Equal("Bob Stone", await Property(3));

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using FenmeBex.Activities.DTO;
@@ -21,24 +19,14 @@ namespace FenmeBex.Tests
             "--b\r\nContent-Type: application/pdf\r\nContent-Disposition: attachment; filename=\"invoice.pdf\"\r\n\r\nPDF\r\n" +
             "--b\r\nContent-Type: text/plain\r\nContent-Disposition: attachment; filename=\"note.txt\"\r\n\r\nNote\r\n--b--\r\n";
 
-        private static async Task<JObject> Run(string className, object fields, Guid instance, bool succeeds = true)
+        private static Task<Guid> Mailbox()
         {
-            var output = await Actions.Run(className, fields, instance);
-            Assert.True(succeeds == (bool)output["Succeded"], className + ": " + (string)output["Error"]);
-            return output;
-        }
-
-        private static async Task<Guid> Mailbox()
-        {
-            var instance = Guid.NewGuid();
-            var login = new HPContainer { Type = ContainerType.LoginPass, Data = "{\"Login\":\"ann\",\"Password\":\"pw\"}" }.ToBase64();
-            await Run("SetAuthentication", new { TokenOrLoginPass = login, AuthTarget = 1 }, instance);
-            return instance;
+            return Actions.SignIn(ContainerType.LoginPass, "{\"Login\":\"ann\",\"Password\":\"pw\"}", 1);
         }
 
         private static async Task<string> NewList(string title, string template)
         {
-            return (string)(await Run("CreateList", new { Title = title, TemplateName = template }, Guid.NewGuid()))["ListUrl"];
+            return (string)(await Actions.Ok("CreateList", new { Title = title, TemplateName = template }))["ListUrl"];
         }
 
         [Fact]
@@ -47,7 +35,7 @@ namespace FenmeBex.Tests
             var list = await NewList("Received Invoices", "Custom List");
             using (var pop = new Pop3Sink(Invoice))
             {
-                await Run("ReceiveEmailToListItemPop", new { Server = pop.Server, SecureConnection = 0, IncludeAttachments = 1, ListUrl = list }, await Mailbox());
+                await Actions.Ok("ReceiveEmailToListItemPop", new { Server = pop.Server, SecureConnection = 0, IncludeAttachments = 1, ListUrl = list }, await Mailbox());
                 Assert.Empty(pop.Messages);
             }
 
@@ -67,7 +55,7 @@ namespace FenmeBex.Tests
         {
             using (var pop = new Pop3Sink(Invoice.Replace("Bob Stone\" <bob", "Eve Park\" <eve"), Invoice))
             {
-                var output = await Run("ReceiveEmailPop", new { Server = pop.Server, SecureConnection = 0, Body = 0 }, await Mailbox());
+                var output = await Actions.Ok("ReceiveEmailPop", new { Server = pop.Server, SecureConnection = 0, Body = 0 }, await Mailbox());
                 Assert.Equal("bob@contoso.test Bob Stone", (string)output["OutputSender"]);
                 Assert.Empty(pop.Messages);
             }
@@ -77,7 +65,7 @@ namespace FenmeBex.Tests
         public async Task SaveEmailAttachmentsSavesTheAttachmentsMatchingTheMask()
         {
             var library = await NewList("Saved Attachments", "Document Library");
-            var output = await Run("SaveEmailAttachments", new { Mask = "*.PDF;*.docx", MimeBody = Invoice, Url = library }, Guid.NewGuid());
+            var output = await Actions.Ok("SaveEmailAttachments", new { Mask = "*.PDF;*.docx", MimeBody = Invoice, Url = library });
             Assert.Equal(library + "/invoice.pdf", (string)((JObject)output["OutputDictionary"]).Properties().Single(p => p.Name == "invoice.pdf").Value);
             Assert.Single(((JObject)output["OutputDictionary"]).Properties());
         }
@@ -85,18 +73,14 @@ namespace FenmeBex.Tests
         [Fact]
         public async Task ImapReceivingFromAClosedPortFails()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var server = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            var imap = await Run("ReceiveEmailImap", new { Server = server, SecureConnection = 0, Body = 0 }, await Mailbox(), false);
-            Assert.StartsWith("Cannot connect to the IMAP server.", (string)imap["Error"]);
+            var server = "127.0.0.1:" + Actions.FreePort();
+            var imap = await Actions.Fails("ReceiveEmailImap", new { Server = server, SecureConnection = 0, Body = 0 }, await Mailbox());
+            Assert.StartsWith("Cannot connect to the IMAP server.", imap);
 
             var token = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"Subject\":\"alice\"}"));
             var list = await NewList("Imap Inbox", "Custom List");
-            var toList = await Run("ReceiveEmailToListItemImap", new { Server = server, SecureConnection = 0, ListUrl = list, TokenOrLoginPass = token + "/posteingang" }, Guid.NewGuid(), false);
-            Assert.StartsWith("Cannot connect to the IMAP server.", (string)toList["Error"]);
+            var toList = await Actions.Fails("ReceiveEmailToListItemImap", new { Server = server, SecureConnection = 0, ListUrl = list, TokenOrLoginPass = token + "/posteingang" });
+            Assert.StartsWith("Cannot connect to the IMAP server.", toList);
         }
     }
 }

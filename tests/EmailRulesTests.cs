@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using FenmeBex.Activities.Shared.Email;
 using WelteNo.Common.Email;
 using WelteNo.Common.Email.MacroFinderStateMachine;
@@ -47,12 +45,7 @@ namespace FenmeBex.Tests
         [Fact]
         public void ReceivingFromAnUnreachablePop3ServerFails()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            var error = Assert.Throws<Exception>(() => new PopReceiver("127.0.0.1:" + closedPort, "{Login:'u',Password:'p'}", 0).Connect());
+            var error = Assert.Throws<Exception>(() => new PopReceiver("127.0.0.1:" + Actions.FreePort(), "{Login:'u',Password:'p'}", 0).Connect());
             Assert.StartsWith("Cannot connect to the POP3 server.", error.Message);
             Assert.Equal("Cannot receive e-mail. Incorrect POP3 server address.", Assert.Throws<Exception>(() => new PopReceiver("", null, 0)).Message);
         }

@@ -168,7 +168,7 @@ namespace FenmeBex.Tests
             Assert.Equal(ContainerType.LoginPass, login.Type);
             Assert.Equal("{\"Login\":\"alice\",\"Password\":\"secret\"}", login.Data);
 
-            var address = new Uri("http://127.0.0.1:" + CoreTests.FreePort() + "/_vti_bin/HWE2013/token.svc");
+            var address = new Uri("http://127.0.0.1:" + Actions.FreePort() + "/_vti_bin/HWE2013/token.svc");
             var host = new TokenServiceHost(typeof(TokenService), address);
             host.Open();
             try

@@ -26,20 +26,6 @@ namespace FenmeBex.Tests
         private const string Site = "http://sp.test/sites/groups";
         private const string Bob = "i:0#.w|contoso\\bob";
 
-        private static async Task<JObject> Ok(string className, object fields, Guid? instance = null)
-        {
-            var output = await Actions.Run(className, fields, instance);
-            Assert.True((bool)output["Succeded"], className + ": " + (string)output["Error"]);
-            return output;
-        }
-
-        private static async Task<string> Error(string className, object fields)
-        {
-            var output = await Actions.Run(className, fields);
-            Assert.False((bool)output["Succeded"]);
-            return (string)output["Error"];
-        }
-
         private static T Read<T>(Func<ClientContext, T> read)
         {
             using (var context = new ClientContext(Site))
@@ -55,7 +41,7 @@ namespace FenmeBex.Tests
         /// </summary>
         private static async Task<JObject> ThroughHost(string className, object fields)
         {
-            var prefix = "http://127.0.0.1:" + CoreTests.FreePort() + "/";
+            var prefix = "http://127.0.0.1:" + Actions.FreePort() + "/";
             using (var host = new ActionsHost(prefix))
             using (var client = new HttpClient())
             {
@@ -75,7 +61,7 @@ namespace FenmeBex.Tests
         private static async Task<Guid> AsAdministrator()
         {
             var instance = Guid.NewGuid();
-            await Ok("SetSPAdminUrl", new { SPAdminUrl = Site }, instance);
+            await Actions.Ok("SetSPAdminUrl", new { SPAdminUrl = Site }, instance);
             return instance;
         }
 
@@ -83,80 +69,80 @@ namespace FenmeBex.Tests
         public async Task GroupSettingsAndOwnerChange()
         {
             var group = Read(c => c.Web.SiteGroups.GetByName("groups Members"));
-            await Ok("ChangeSharePointGroupSettings", new { Url = Site, GroupName = "groups Members", AboutMe = "Approves requests", ViewMembership = 1, EditMembership = 2, AllowJoinRequests = 1, AutoAcceptRequests = 2, RequestEmail = "approvers@contoso.com" });
+            await Actions.Ok("ChangeSharePointGroupSettings", new { Url = Site, GroupName = "groups Members", AboutMe = "Approves requests", ViewMembership = 1, EditMembership = 2, AllowJoinRequests = 1, AutoAcceptRequests = 2, RequestEmail = "approvers@contoso.com" });
             Assert.Equal(new object[] { "Approves requests", true, true, true, false, "approvers@contoso.com" },
                 new object[] { group.Description, group.OnlyAllowMembersViewMembership, group.AllowMembersEditMembership, group.AllowRequestToJoinLeave, group.AutoAcceptRequestToJoinLeave, group.RequestToJoinLeaveEmailSetting });
             Assert.Equal("Approves requests", Read(c => c.Web.SiteUserInfoList.GetItemById(group.Id))["Notes"]);
 
-            await Ok("SetSiteUserSingleValueProperty", new { User = Bob, WellKnownField = "Department", Value = "Sales" }, await AsAdministrator());
-            await Ok("ChangeGroupOwner", new { Url = Site, GroupName = "groups Members", Owner = Bob });
+            await Actions.Ok("SetSiteUserSingleValueProperty", new { User = Bob, WellKnownField = "Department", Value = "Sales" }, await AsAdministrator());
+            await Actions.Ok("ChangeGroupOwner", new { Url = Site, GroupName = "groups Members", Owner = Bob });
             Assert.Equal(Bob, group.Owner.LoginName);
 
-            Assert.Equal("Group 'Auditors' cannot be found.", await Error("ChangeSharePointGroupSettings", new { Url = Site, GroupName = "Auditors", AboutMe = "x" }));
+            Assert.Equal("Group 'Auditors' cannot be found.", await Actions.Fails("ChangeSharePointGroupSettings", new { Url = Site, GroupName = "Auditors", AboutMe = "x" }));
         }
 
         [Fact]
         public async Task WorkflowsStartReportAndTerminate()
         {
-            var list = (string)(await Ok("CreateList", new { Title = "Leave requests", TemplateName = "Custom List", SiteUrl = Site }))["ListUrl"];
-            var item = list + "/DispForm.aspx?ID=" + (await Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Holiday</Value></Values>" }))["Variable"];
+            var list = (string)(await Actions.Ok("CreateList", new { Title = "Leave requests", TemplateName = "Custom List", SiteUrl = Site }))["ListUrl"];
+            var item = list + "/DispForm.aspx?ID=" + (await Actions.Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Holiday</Value></Values>" }))["Variable"];
             Read(c => new WorkflowServicesManager(c, c.Web).GetWorkflowSubscriptionService().PublishSubscription(new WorkflowSubscription(c) { Name = "Approval", DefinitionId = Guid.NewGuid() }));
 
             var started = await ThroughHost("StartWorkflow", new { WorkflowName = "Approval", Url = item, Type = 1, WorkflowParameters = new { Reason = "rest" } });
             var id = (string)started["OutputVariable"];
             Assert.Equal("Started", (string)(await ThroughHost("GetWorkflowStatus", new { WorkflowID = id }))["Status"]);
-            await Ok("TerminateWorkflow", new { InstanceId = id, Type = 1, Url = item });
-            Assert.Equal("Terminated", (string)(await Ok("GetWorkflowStatus", new { WorkflowID = id }))["Status"]);
-            Assert.Equal("Could not terminate SharePoint V2013 workflow. Workflow with '" + Guid.Empty + "' ID not found.", await Error("TerminateWorkflow", new { InstanceId = Guid.Empty, Type = 1, Url = item }));
+            await Actions.Ok("TerminateWorkflow", new { InstanceId = id, Type = 1, Url = item });
+            Assert.Equal("Terminated", (string)(await Actions.Ok("GetWorkflowStatus", new { WorkflowID = id }))["Status"]);
+            Assert.Equal("Could not terminate SharePoint V2013 workflow. Workflow with '" + Guid.Empty + "' ID not found.", await Actions.Fails("TerminateWorkflow", new { InstanceId = Guid.Empty, Type = 1, Url = item }));
 
             var quiet = Guid.NewGuid();
-            await Ok("SetWorkflowOptions", new { LogToWorkflowHistory = false }, quiet);
-            Assert.Empty((JArray)(await Ok("StartWorkflow", new { WorkflowName = "Approval", Url = item, Type = 1 }, quiet))["Log"]);
-            Assert.Equal("Sent to the approvers", (string)(await Ok("LogToHistory", new { Text = "Sent to the approvers" }, quiet))["Log"].Single());
+            await Actions.Ok("SetWorkflowOptions", new { LogToWorkflowHistory = false }, quiet);
+            Assert.Empty((JArray)(await Actions.Ok("StartWorkflow", new { WorkflowName = "Approval", Url = item, Type = 1 }, quiet))["Log"]);
+            Assert.Equal("Sent to the approvers", (string)(await Actions.Ok("LogToHistory", new { Text = "Sent to the approvers" }, quiet))["Log"].Single());
         }
 
         [Fact]
         public async Task TermStoreGroupsTermSetsAndTerms()
         {
             var names = new { TermStoreName = "Default", GroupName = "Products", Language = 1033 };
-            await Ok("CreateTaxonomyGroup", names);
-            await Ok("UpdateTaxonomyGroup", new { names.TermStoreName, names.GroupName, Description = "What we sell" });
-            var termSet = (string)(await Ok("CreateTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", names.Language }))["TermSetGuid"];
-            await Ok("UpdateTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", Contact = "alice", IsOpen = true, names.Language });
-            await Ok("CreateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = termSet, TermName = "Red", names.Language });
-            await Ok("UpdateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", TermName = "Red", NewTermName = "Crimson", Description = "A deep red", IsTagging = true, names.Language });
+            await Actions.Ok("CreateTaxonomyGroup", names);
+            await Actions.Ok("UpdateTaxonomyGroup", new { names.TermStoreName, names.GroupName, Description = "What we sell" });
+            var termSet = (string)(await Actions.Ok("CreateTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", names.Language }))["TermSetGuid"];
+            await Actions.Ok("UpdateTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", Contact = "alice", IsOpen = true, names.Language });
+            await Actions.Ok("CreateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = termSet, TermName = "Red", names.Language });
+            await Actions.Ok("UpdateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", TermName = "Red", NewTermName = "Crimson", Description = "A deep red", IsTagging = true, names.Language });
 
             var group = Read(c => TaxonomySession.GetTaxonomySession(c).GetDefaultSiteCollectionTermStore().Groups.GetByName("Products"));
             var set = group.TermSets.Single();
             Assert.Equal(new object[] { "What we sell", termSet, "alice", true, "Crimson" }, new object[] { group.Description, set.Id.ToString(), set.Contact, set.IsOpenForTermCreation, set.Terms.Single().Name });
 
-            await Ok("DeleteTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", TermName = "Crimson", names.Language });
-            await Ok("DeleteTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", names.Language });
-            await Ok("DeleteTaxonomyGroup", new { names.TermStoreName, names.GroupName });
-            Assert.Equal("Taxonomy term group 'Products' not found.", await Error("DeleteTaxonomyGroup", new { names.TermStoreName, names.GroupName }));
+            await Actions.Ok("DeleteTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", TermName = "Crimson", names.Language });
+            await Actions.Ok("DeleteTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", names.Language });
+            await Actions.Ok("DeleteTaxonomyGroup", new { names.TermStoreName, names.GroupName });
+            Assert.Equal("Taxonomy term group 'Products' not found.", await Actions.Fails("DeleteTaxonomyGroup", new { names.TermStoreName, names.GroupName }));
         }
 
         [Fact]
         public async Task TermSetsNeedTheirGroupTermsTheirSetAndLabelsAStoreLanguage()
         {
-            Assert.Equal("Term group 'Services' does not exist.", await Error("CreateTaxonomyTermSet", new { TermStoreName = "Default", GroupName = "Services", TermSetName = "Plans", Language = 1033 }));
-            await Ok("CreateTaxonomyGroup", new { TermStoreName = "Default", GroupName = "Regions" });
-            await Ok("CreateTaxonomyTermSet", new { TermStoreName = "Default", GroupName = "Regions", TermSetName = "Europe", Language = 1033 });
-            Assert.Equal("Term set 'Asia' not found.", await Error("DeleteTaxonomyTermSet", new { TermStoreName = "Default", GroupName = "Regions", TermSetName = "Asia", Language = 1033 }));
-            Assert.Equal("The parent term 'Spain' doesn't exist.", await Error("DeleteTaxonomyTerm", new { TermStoreName = "Default", GroupName = "Regions", TermSetName = "Europe", TermName = "Spain", Language = 1033 }));
+            Assert.Equal("Term group 'Services' does not exist.", await Actions.Fails("CreateTaxonomyTermSet", new { TermStoreName = "Default", GroupName = "Services", TermSetName = "Plans", Language = 1033 }));
+            await Actions.Ok("CreateTaxonomyGroup", new { TermStoreName = "Default", GroupName = "Regions" });
+            await Actions.Ok("CreateTaxonomyTermSet", new { TermStoreName = "Default", GroupName = "Regions", TermSetName = "Europe", Language = 1033 });
+            Assert.Equal("Term set 'Asia' not found.", await Actions.Fails("DeleteTaxonomyTermSet", new { TermStoreName = "Default", GroupName = "Regions", TermSetName = "Asia", Language = 1033 }));
+            Assert.Equal("The parent term 'Spain' doesn't exist.", await Actions.Fails("DeleteTaxonomyTerm", new { TermStoreName = "Default", GroupName = "Regions", TermSetName = "Europe", TermName = "Spain", Language = 1033 }));
 
             var german = new { TermStoreName = "Default", GroupName = "Regions", TermSetName = "Europe", Description = "Europa", Language = 1031 };
-            Assert.Equal("The language 1031 is not a working language of the term store.", await Error("UpdateTaxonomyTermSet", german));
-            await Ok("AddLanguageToTermStore", new { TermStoreName = "Default", Language = 1031 });
-            await Ok("UpdateTaxonomyTermSet", german);
+            Assert.Equal("The language 1031 is not a working language of the term store.", await Actions.Fails("UpdateTaxonomyTermSet", german));
+            await Actions.Ok("AddLanguageToTermStore", new { TermStoreName = "Default", Language = 1031 });
+            await Actions.Ok("UpdateTaxonomyTermSet", german);
         }
 
         [Fact]
         public async Task UserProfileProperties()
         {
             var admin = await AsAdministrator();
-            await Ok("SetSiteUserSingleValueProperty", new { User = Bob, WellKnownField = "Department", Value = "Sales" }, admin);
-            await Ok("SetSiteUserMultiValuedProperty", new { User = Bob, WellKnownField = "!Custom", Property = "SPS-Skills", Values = new { a = "C#", b = "SQL" } }, admin);
+            await Actions.Ok("SetSiteUserSingleValueProperty", new { User = Bob, WellKnownField = "Department", Value = "Sales" }, admin);
+            await Actions.Ok("SetSiteUserMultiValuedProperty", new { User = Bob, WellKnownField = "!Custom", Property = "SPS-Skills", Values = new { a = "C#", b = "SQL" } }, admin);
             Assert.Equal("Sales C#|SQL", Read(c => new PeopleManager(c).GetUserProfilePropertyFor(Bob, "Department")).Value + " " + Read(c => new PeopleManager(c).GetUserProfilePropertyFor(Bob, "SPS-Skills")).Value);
         }
 
@@ -169,7 +155,7 @@ namespace FenmeBex.Tests
                 context.Web.RootFolder.Folders.Add("User Photos/Profile Pictures");
                 context.ExecuteQuery();
             }
-            var photoUrl = "http://127.0.0.1:" + CoreTests.FreePort() + "/";
+            var photoUrl = "http://127.0.0.1:" + Actions.FreePort() + "/";
             using (var server = new HttpListener())
             {
                 server.Prefixes.Add(photoUrl);
@@ -185,8 +171,8 @@ namespace FenmeBex.Tests
                     }
                 });
                 var instance = Guid.NewGuid();
-                await Ok("SetSPAdminUrl", new { SPAdminUrl = mySite }, instance);
-                await Ok("SetUserPhoto", new { Url = photoUrl + "bob.png", User = Bob }, instance);
+                await Actions.Ok("SetSPAdminUrl", new { SPAdminUrl = mySite }, instance);
+                await Actions.Ok("SetUserPhoto", new { Url = photoUrl + "bob.png", User = Bob }, instance);
                 await served;
             }
             var picture = Read(c => new PeopleManager(c).GetUserProfilePropertyFor(Bob, "PictureURL")).Value;

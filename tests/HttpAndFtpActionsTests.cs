@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -25,8 +26,8 @@ namespace FenmeBex.Tests
         private class Listener : IDisposable
         {
             private readonly HttpListener listener = new HttpListener();
-            public readonly string Url = "http://127.0.0.1:" + CoreTests.FreePort() + "/";
-            public readonly List<(string Method, string Url, NameValueHeaders Headers, string Body)> Requests = new List<(string, string, NameValueHeaders, string)>();
+            public readonly string Url = "http://127.0.0.1:" + Actions.FreePort() + "/";
+            public readonly List<(string Method, string Url, NameValueCollection Headers, string Body)> Requests = new List<(string, string, NameValueCollection, string)>();
 
             public Listener(Func<HttpListenerRequest, string> answer)
             {
@@ -38,7 +39,7 @@ namespace FenmeBex.Tests
                     {
                         var context = listener.GetContext();
                         var body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                        lock (Requests) Requests.Add((context.Request.HttpMethod, context.Request.Url.AbsoluteUri, new NameValueHeaders(context.Request.Headers), body));
+                        lock (Requests) Requests.Add((context.Request.HttpMethod, context.Request.Url.AbsoluteUri, context.Request.Headers, body));
                         var bytes = Encoding.UTF8.GetBytes(answer(context.Request));
                         context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                         context.Response.Close();
@@ -49,14 +50,6 @@ namespace FenmeBex.Tests
             public void Dispose()
             {
                 listener.Close();
-            }
-        }
-
-        private class NameValueHeaders : Dictionary<string, string>
-        {
-            public NameValueHeaders(System.Collections.Specialized.NameValueCollection headers) : base(StringComparer.OrdinalIgnoreCase)
-            {
-                foreach (string name in headers) this[name] = headers[name];
             }
         }
 
@@ -108,14 +101,13 @@ namespace FenmeBex.Tests
                 : r.Url.AbsolutePath == "/access" ? "oauth_token=at&oauth_token_secret=ats" : "the resource"))
             {
                 var instance = Guid.NewGuid();
-                await Ok("SetOAuthAuthentication", new
+                await Actions.Ok("SetOAuthAuthentication", new
                 {
                     AppId = "app", AppSecret = "s3cret", SignatureMethod = 1, RequestTokenUrl = listener.Url + "request", AccessTokenUrl = listener.Url + "access"
                 }, instance);
 
-                var output = await Actions.Run("SendHttpOAuthRequest", new { Url = listener.Url + "data", Verb = 0, Request = "q=a b&n=1", Headers = "X-Trace: 42" }, instance);
+                var output = await Actions.Ok("SendHttpOAuthRequest", new { Url = listener.Url + "data", Verb = 0, Request = "q=a b&n=1", Headers = "X-Trace: 42" }, instance);
 
-                Assert.True((bool)output["Succeded"], (string)output["Error"]);
                 Assert.Equal("the resource", (string)output["Response"]);
                 var requests = listener.Requests;
                 Assert.Equal(new[] { "POST /request", "POST /access", "GET /data" }, requests.Select(r => r.Method + " " + new Uri(r.Url).AbsolutePath));
@@ -136,7 +128,7 @@ namespace FenmeBex.Tests
             using (var listener = new Listener(r => "done"))
             {
                 var instance = Guid.NewGuid();
-                await Ok("SetOAuthAuthentication", new { OAuthProvider = 1, AppId = "key", AppSecret = "a&b", SignatureMethod = 0 }, instance);
+                await Actions.Ok("SetOAuthAuthentication", new { OAuthProvider = 1, AppId = "key", AppSecret = "a&b", SignatureMethod = 0 }, instance);
                 var output = await Actions.Run("SendHttpOAuthRequest", new { Url = listener.Url + "invoices", Verb = 1, Request = "<Invoice/>", Headers = "Content-Type: text/xml" }, instance);
 
                 Assert.Equal("done", (string)output["Response"]);
@@ -152,7 +144,7 @@ namespace FenmeBex.Tests
         /// </summary>
         private class FtpServer : IDisposable
         {
-            public readonly int Port = CoreTests.FreePort();
+            public readonly int Port = Actions.FreePort();
             public readonly string Folder = Path.Combine(Path.GetTempPath(), "ftp-" + Guid.NewGuid().ToString("N"));
             private readonly Process process;
 
@@ -183,10 +175,8 @@ namespace FenmeBex.Tests
             /// </summary>
             public async Task<Guid> SignIn()
             {
-                var instance = Guid.NewGuid();
-                var loginPass = new HPContainer { Type = ContainerType.LoginPass, Data = "{\"Login\":\"ftpuser\",\"Password\":\"secret\"}" }.ToBase64();
-                Assert.True((bool)(await Actions.Run("SetAuthentication", new { TokenOrLoginPass = loginPass, AuthTarget = 4 }, instance))["Succeded"]);
-                await Ok("SetFtpServerOptions", new { ServerAddress = "127.0.0.1:" + Port, IsEnableSsl = 1 }, instance);
+                var instance = await Actions.SignIn(ContainerType.LoginPass, "{\"Login\":\"ftpuser\",\"Password\":\"secret\"}", 4);
+                await Actions.Ok("SetFtpServerOptions", new { ServerAddress = "127.0.0.1:" + Port, IsEnableSsl = 1 }, instance);
                 return instance;
             }
 
@@ -198,30 +188,13 @@ namespace FenmeBex.Tests
             }
         }
 
-        private static async Task<JObject> Ok(string className, object fields, Guid instance)
-        {
-            var output = await Actions.Run(className, fields, instance);
-            Assert.True((bool)output["Succeded"], className + ": " + (string)output["Error"]);
-            return output;
-        }
-
-        private static string SiteFileText(string serverRelativeUrl)
-        {
-            using (var context = new ClientContext(Actions.Site))
-            {
-                var content = context.Web.GetFileByServerRelativeUrl(serverRelativeUrl).OpenBinaryStream();
-                context.ExecuteQuery();
-                return new StreamReader(content.Value).ReadToEnd();
-            }
-        }
-
         [Fact]
         public async Task FtpUploadDocumentFtpDownloadDocumentAndFtpDeleteFileMoveADocumentThroughTheServer()
         {
             using (var ftp = new FtpServer())
             {
                 var instance = await ftp.SignIn();
-                var library = (string)(await Ok("CreateList", new { Title = "FtpDocs", TemplateName = "Document Library" }, instance))["ListUrl"];
+                var library = (string)(await Actions.Ok("CreateList", new { Title = "FtpDocs", TemplateName = "Document Library" }, instance))["ListUrl"];
                 var libraryPath = new Uri(library).AbsolutePath;
                 using (var context = new ClientContext(Actions.Site))
                 {
@@ -229,15 +202,15 @@ namespace FenmeBex.Tests
                     context.ExecuteQuery();
                 }
 
-                await Ok("FtpUploadDocument", new { ItemUrl = library + "/report.txt", RemotePath = "/", FileExistsOption = 0 }, instance);
+                await Actions.Ok("FtpUploadDocument", new { ItemUrl = library + "/report.txt", RemotePath = "/", FileExistsOption = 0 }, instance);
                 Assert.Equal("Quarterly report", System.IO.File.ReadAllText(Path.Combine(ftp.Folder, "report.txt")));
                 var again = await Actions.Run("FtpUploadDocument", new { ItemUrl = library + "/report.txt", RemotePath = "/", FileExistsOption = 0 }, instance);
                 Assert.Equal("The file '/report.txt' already exists on the FTP server.", (string)again["Error"]);
 
-                await Ok("FtpDownloadDocument", new { FtpServerRelativeUrl = "/report.txt", DocumentLibraryUrl = library, FileName = "copy.txt", FileExistsOption = 0 }, instance);
-                Assert.Equal("Quarterly report", SiteFileText(libraryPath + "/copy.txt"));
+                await Actions.Ok("FtpDownloadDocument", new { FtpServerRelativeUrl = "/report.txt", DocumentLibraryUrl = library, FileName = "copy.txt", FileExistsOption = 0 }, instance);
+                Assert.Equal("Quarterly report", Encoding.UTF8.GetString(Actions.SiteFile(libraryPath + "/copy.txt")));
 
-                await Ok("FtpDeleteFile", new { FileMask = "*.TXT", RemotePath = "/" }, instance);
+                await Actions.Ok("FtpDeleteFile", new { FileMask = "*.TXT", RemotePath = "/" }, instance);
                 Assert.Empty(Directory.GetFiles(ftp.Folder));
             }
         }
@@ -248,8 +221,8 @@ namespace FenmeBex.Tests
             using (var ftp = new FtpServer())
             {
                 var instance = await ftp.SignIn();
-                var list = (string)(await Ok("CreateList", new { Title = "FtpRequests", TemplateName = "Custom List" }, instance))["ListUrl"];
-                var item = list + "/DispForm.aspx?ID=" + (await Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Order</Value></Values>" }, instance))["Variable"];
+                var list = (string)(await Actions.Ok("CreateList", new { Title = "FtpRequests", TemplateName = "Custom List" }, instance))["ListUrl"];
+                var item = list + "/DispForm.aspx?ID=" + (await Actions.Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Order</Value></Values>" }, instance))["Variable"];
                 using (var context = new ClientContext(Actions.Site))
                 {
                     var attachments = context.Web.GetListItem(item).AttachmentFiles;
@@ -258,7 +231,7 @@ namespace FenmeBex.Tests
                     context.ExecuteQuery();
                 }
 
-                await Ok("FtpUploadListItemAttachment", new { ItemUrl = item, RemotePath = "/", FileExistsOption = 0 }, instance);
+                await Actions.Ok("FtpUploadListItemAttachment", new { ItemUrl = item, RemotePath = "/", FileExistsOption = 0 }, instance);
 
                 Assert.Equal(("2 chairs", "deliver friday"), (System.IO.File.ReadAllText(Path.Combine(ftp.Folder, "order.txt")), System.IO.File.ReadAllText(Path.Combine(ftp.Folder, "note.txt"))));
             }
@@ -270,7 +243,7 @@ namespace FenmeBex.Tests
             using (var ftp = new FtpServer())
             {
                 var instance = await ftp.SignIn();
-                var source = new Uri((string)(await Ok("CreateList", new { Title = "FtpOut", TemplateName = "Document Library" }, instance))["ListUrl"]).AbsolutePath;
+                var source = new Uri((string)(await Actions.Ok("CreateList", new { Title = "FtpOut", TemplateName = "Document Library" }, instance))["ListUrl"]).AbsolutePath;
                 using (var context = new ClientContext(Actions.Site))
                 {
                     var root = context.Web.GetFolderByServerRelativeUrl(source);
@@ -280,13 +253,13 @@ namespace FenmeBex.Tests
                     context.ExecuteQuery();
                 }
 
-                var uploaded = await Ok("UploadDocumentsToFtpFolder", new { FilesMask = "*.txt", FtpFolder = "/out", FolderUrlForDownload = source, Recursive = 1, Overwrite = 0 }, instance);
+                var uploaded = await Actions.Ok("UploadDocumentsToFtpFolder", new { FilesMask = "*.txt", FtpFolder = "/out", FolderUrlForDownload = source, Recursive = 1, Overwrite = 0 }, instance);
                 Assert.Equal((2, 10L), ((int)uploaded["FilesAffected"], (long)uploaded["TotalBytesAffected"]));
                 Assert.Equal(new[] { "out/a.txt", "out/sub/c.txt" }, Directory.GetFiles(ftp.Folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(ftp.Folder.Length + 1)).OrderBy(f => f));
 
-                var target = (string)(await Ok("CreateList", new { Title = "FtpIn", TemplateName = "Document Library" }, instance))["ListUrl"];
-                await Ok("DownloadDocumentsFromFtpFolder", new { FilesMask = "*.txt", FtpFolder = "/out", FolderUrlToUpload = target, Recursive = 1, Overwrite = 0 }, instance);
-                Assert.Equal(("alpha", "gamma"), (SiteFileText(new Uri(target).AbsolutePath + "/a.txt"), SiteFileText(new Uri(target).AbsolutePath + "/sub/c.txt")));
+                var target = (string)(await Actions.Ok("CreateList", new { Title = "FtpIn", TemplateName = "Document Library" }, instance))["ListUrl"];
+                await Actions.Ok("DownloadDocumentsFromFtpFolder", new { FilesMask = "*.txt", FtpFolder = "/out", FolderUrlToUpload = target, Recursive = 1, Overwrite = 0 }, instance);
+                Assert.Equal(("alpha", "gamma"), (Encoding.UTF8.GetString(Actions.SiteFile(new Uri(target).AbsolutePath + "/a.txt")), Encoding.UTF8.GetString(Actions.SiteFile(new Uri(target).AbsolutePath + "/sub/c.txt"))));
             }
         }
 
@@ -296,13 +269,13 @@ namespace FenmeBex.Tests
             using (var ftp = new FtpServer())
             {
                 var instance = await ftp.SignIn();
-                await Ok("FtpCreateDirectory", new { DirectoryName = "inbox", RemotePath = "/" }, instance);
-                await Ok("FtpCreateDirectory", new { DirectoryName = "2024", RemotePath = "/inbox" }, instance);
+                await Actions.Ok("FtpCreateDirectory", new { DirectoryName = "inbox", RemotePath = "/" }, instance);
+                await Actions.Ok("FtpCreateDirectory", new { DirectoryName = "2024", RemotePath = "/inbox" }, instance);
                 Assert.True(Directory.Exists(Path.Combine(ftp.Folder, "inbox", "2024")));
 
                 var notEmpty = await Actions.Run("FtpDeleteFolder", new { RemotePath = "/inbox", DirectoryNotEmptyOption = 0 }, instance);
                 Assert.Equal("The directory '/inbox' is not empty.", (string)notEmpty["Error"]);
-                await Ok("FtpDeleteFolder", new { RemotePath = "/inbox", DirectoryNotEmptyOption = 1 }, instance);
+                await Actions.Ok("FtpDeleteFolder", new { RemotePath = "/inbox", DirectoryNotEmptyOption = 1 }, instance);
                 Assert.False(Directory.Exists(Path.Combine(ftp.Folder, "inbox")));
             }
         }

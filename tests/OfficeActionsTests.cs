@@ -34,28 +34,27 @@ namespace FenmeBex.Tests
         private const string Site = "http://office.test/sites/office";
         private const string Library = "/sites/office/Docs";
         private static readonly Lazy<Task<JObject>> LibraryCreated = new Lazy<Task<JObject>>(() =>
-            Run("CreateList", new { Title = "Docs", TemplateName = "Document Library", SiteUrl = Site }));
+            Actions.Run("CreateList", AtSite(new { Title = "Docs", TemplateName = "Document Library", SiteUrl = Site })));
 
-        private static Task<JObject> Run(string className, object fields, Guid? instance = null)
+        /// <summary>
+        /// The action's fields for this site, run by this file's user.
+        /// </summary>
+        private static JObject AtSite(object fields)
         {
             var body = JObject.FromObject(fields);
             body["TargetUrl"] = Site;
             ActionRequestContext.UserId = "i:0#.w|contoso\\office";
-            return Actions.Run(className, body, instance);
+            return body;
         }
 
-        private static async Task<JObject> Ok(string className, object fields)
+        private static Task<JObject> Ok(string className, object fields)
         {
-            var result = await Run(className, fields);
-            Assert.True((bool)result["Succeded"], className + ": " + result["Error"]);
-            return result;
+            return Actions.Ok(className, AtSite(fields));
         }
 
-        private static async Task<string> Refused(string className, object fields, Guid? instance = null)
+        private static Task<string> Refused(string className, object fields, Guid? instance = null)
         {
-            var result = await Run(className, fields, instance);
-            Assert.False((bool)result["Succeded"], className);
-            return (string)result["Error"];
+            return Actions.Fails(className, AtSite(fields), instance);
         }
 
         private static async Task<string> Upload(string name, byte[] content)
@@ -67,16 +66,6 @@ namespace FenmeBex.Tests
                 context.ExecuteQuery();
             }
             return Library + "/" + name;
-        }
-
-        private static byte[] Download(string url)
-        {
-            using (var context = new ClientContext(Site))
-            {
-                var content = context.Web.GetFileByServerRelativeUrl(url).OpenBinaryStream();
-                context.ExecuteQuery();
-                return ((MemoryStream)content.Value).ToArray();
-            }
         }
 
         private static byte[] Docx(Action<MainDocumentPart> build)
@@ -108,7 +97,7 @@ namespace FenmeBex.Tests
 
         private static T ReadDocx<T>(string url, Func<WordprocessingDocument, T> read)
         {
-            using (var document = WordprocessingDocument.Open(new MemoryStream(Download(url)), false))
+            using (var document = WordprocessingDocument.Open(new MemoryStream(Actions.SiteFile(url, Site)), false))
             {
                 return read(document);
             }
@@ -144,7 +133,7 @@ namespace FenmeBex.Tests
 
         private static PdfDocument ReadPdf(string url)
         {
-            return PdfReader.Open(new MemoryStream(Download(url)), PdfDocumentOpenMode.Import);
+            return PdfReader.Open(new MemoryStream(Actions.SiteFile(url, Site)), PdfDocumentOpenMode.Import);
         }
 
         private static byte[] Png(int width, int height)
@@ -292,13 +281,12 @@ namespace FenmeBex.Tests
         public async Task DocumentsOfAnotherKindAreRefused()
         {
             var text = await Upload("note.txt", System.Text.Encoding.UTF8.GetBytes("Hello"));
-            Assert.False((bool)(await Run("WordTextReplace", new { ItemUrl = Site + "/Docs/note.txt", ReplacePattern = "Hello", ReplaceText = "Bye" }))["Succeded"]);
+            await Refused("WordTextReplace", new { ItemUrl = Site + "/Docs/note.txt", ReplacePattern = "Hello", ReplaceText = "Bye" });
             Assert.Equal("Error: The document format is not supported. Use a Word document (.docx).", await Refused("GetWordDocumentPageCount", new { ItemUrl = text }));
             Assert.StartsWith("The file is not an image", await Refused("GetXmpProperty", new { FileUrl = Site + "/Docs/note.txt", MetadataSchema = "http://ns.example.com/photo/1.0/Place" }));
 
-            var instance = Guid.NewGuid();
             var token = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { Subject = "i:0#.w|contoso\\office" })));
-            await Run("SetAuthentication", new { TokenOrLoginPass = new HPContainer { Type = ContainerType.SPAccess, Data = token }.ToBase64(), AuthTarget = 0 }, instance);
+            var instance = await Actions.SignIn(ContainerType.SPAccess, token, 0);
             Assert.Equal("The file format '.txt' is not supported.",
                 await Refused("ConvertWordDocument", new { Url = Site + "/Docs/note.txt", OutputFileFormat = "pdf", FolderUrl = Site + "/Docs" }, instance));
         }
@@ -431,7 +419,7 @@ namespace FenmeBex.Tests
                 await Ok("SetXmpProperty", new { fields.FileUrl, fields.MetadataSchema, Value = place });
                 Assert.Equal(place, (string)(await Ok("GetXmpProperty", fields))["Output"]);
             }
-            using (var image = Image.FromStream(new MemoryStream(Download(Library + "/photo.png"))))
+            using (var image = Image.FromStream(new MemoryStream(Actions.SiteFile(Library + "/photo.png", Site))))
                 Assert.Equal(4, image.Width);
         }
 

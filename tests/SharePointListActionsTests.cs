@@ -8,27 +8,20 @@ namespace FenmeBex.Tests
 {
     public class SharePointListActionsTests
     {
-        private static async Task<JObject> Ok(string className, object fields)
-        {
-            var output = await Actions.Run(className, fields);
-            Assert.True((bool)output["Succeded"], className + ": " + (string)output["Error"]);
-            return output;
-        }
-
         private static async Task<string> NewList(string title, string template = "Custom List")
         {
-            return (string)(await Ok("CreateList", new { Title = title, TemplateName = template }))["ListUrl"];
+            return (string)(await Actions.Ok("CreateList", new { Title = title, TemplateName = template }))["ListUrl"];
         }
 
         private static async Task<string> NewItem(string listUrl, string title)
         {
-            var id = (string)(await Ok("CreateListItem", new { ListUrl = listUrl, SpecifiedValues = "<Values><Value Name='Title'>" + title + "</Value></Values>" }))["Variable"];
+            var id = (string)(await Actions.Ok("CreateListItem", new { ListUrl = listUrl, SpecifiedValues = "<Values><Value Name='Title'>" + title + "</Value></Values>" }))["Variable"];
             return listUrl + "/DispForm.aspx?ID=" + id;
         }
 
         private static async Task<string> FieldValue(string itemUrl, string field)
         {
-            return (string)(await Ok("GetFieldValue", new { ListItemUrl = itemUrl, Field = field }))["Variable"];
+            return (string)(await Actions.Ok("GetFieldValue", new { ListItemUrl = itemUrl, Field = field }))["Variable"];
         }
 
         [Fact]
@@ -39,15 +32,15 @@ namespace FenmeBex.Tests
             await NewItem(list, "First");
             var second = await NewItem(list, "Second");
 
-            var found = (JObject)(await Ok("FindListItemCaml", new { Url = list, CamlQuery = "<Where><Eq><FieldRef Name='Title'/><Value Type='Text'>Second</Value></Eq></Where>" }))["Output"];
+            var found = (JObject)(await Actions.Ok("FindListItemCaml", new { Url = list, CamlQuery = "<Where><Eq><FieldRef Name='Title'/><Value Type='Text'>Second</Value></Eq></Where>" }))["Output"];
             Assert.Equal(second, (string)found.Properties().Single().Value);
             Assert.Equal("Second", await FieldValue(second, "Title"));
 
-            await Ok("LoopAndUpdateListItems", new { ListUrl = list, CamlQuery = "<View/>", SpecifiedValues = "<Values><Value Name='Title'>Renamed</Value></Values>" });
+            await Actions.Ok("LoopAndUpdateListItems", new { ListUrl = list, CamlQuery = "<View/>", SpecifiedValues = "<Values><Value Name='Title'>Renamed</Value></Values>" });
             Assert.Equal("Renamed", await FieldValue(second, "Title"));
 
-            await Ok("DeleteListItemAtUrl", new { SpecifiedUrl = second });
-            Assert.False((bool)(await Actions.Run("GetFieldValue", new { ListItemUrl = second, Field = "Title" }))["Succeded"]);
+            await Actions.Ok("DeleteListItemAtUrl", new { SpecifiedUrl = second });
+            await Actions.Fails("GetFieldValue", new { ListItemUrl = second, Field = "Title" });
             var missing = await Actions.Run("CreateListItem", new { ListUrl = Actions.Site + "/Lists/Missing", SpecifiedValues = "<Values/>" });
             Assert.Equal("List not found at " + Actions.Site + "/Lists/Missing", (string)missing["Error"]);
         }
@@ -56,12 +49,12 @@ namespace FenmeBex.Tests
         public async Task ItemsAreRejectedApprovedAndCopied()
         {
             var item = await NewItem(await NewList("Requests"), "Leave");
-            await Ok("RejectItem", new { ListItemUrl = item, SpecifiedComment = "No" });
+            await Actions.Ok("RejectItem", new { ListItemUrl = item, SpecifiedComment = "No" });
             Assert.Equal("1", await FieldValue(item, "_ModerationStatus"));
-            await Ok("ApproveItem", new { ListItemUrl = item, SpecifiedComment = "Fine" });
+            await Actions.Ok("ApproveItem", new { ListItemUrl = item, SpecifiedComment = "Fine" });
             Assert.Equal("0", await FieldValue(item, "_ModerationStatus"));
 
-            var copy = (string)(await Ok("CopyListItem", new { ListItemUrl = item, TargetListUrl = await NewList("Archive") }))["OutputUrl"];
+            var copy = (string)(await Actions.Ok("CopyListItem", new { ListItemUrl = item, TargetListUrl = await NewList("Archive") }))["OutputUrl"];
             Assert.Equal(Actions.Site + "/Lists/Archive/1_.000", copy);
             Assert.Equal("Fine", await FieldValue(copy, "_ModerationComments"));
         }
@@ -75,7 +68,7 @@ namespace FenmeBex.Tests
 
             async Task<string> Ids(string caml, int rowLimit = 0)
             {
-                var found = (JObject)(await Ok("FindListItemCaml", new { Url = list, CamlQuery = caml, RowLimit = rowLimit }))["Output"];
+                var found = (JObject)(await Actions.Ok("FindListItemCaml", new { Url = list, CamlQuery = caml, RowLimit = rowLimit }))["Output"];
                 return string.Join(",", found.Properties().Select(p => p.Name));
             }
 
@@ -96,8 +89,8 @@ namespace FenmeBex.Tests
                 var node = context.Web.GetList(list);
                 context.Load(node);
                 context.ExecuteQuery();
-                Assert.Equal("/sites/wf/Lists/Links/NewForm.aspx", (string)(await Ok("GetListUrl", new { ListId = node.Id.ToString(), DisplayForm = 2 }))["Variable"]);
-                Assert.Equal("/sites/wf/Lists/Links/1_.000", (string)(await Ok("GetListItemUrl", new { ListId = node.Id.ToString(), ItemId = 1, DisplayForm = 3 }))["Variable"]);
+                Assert.Equal("/sites/wf/Lists/Links/NewForm.aspx", (string)(await Actions.Ok("GetListUrl", new { ListId = node.Id.ToString(), DisplayForm = 2 }))["Variable"]);
+                Assert.Equal("/sites/wf/Lists/Links/1_.000", (string)(await Actions.Ok("GetListItemUrl", new { ListId = node.Id.ToString(), ItemId = 1, DisplayForm = 3 }))["Variable"]);
             }
             Assert.Equal("Home", await FieldValue(item, "Title"));
         }
@@ -105,12 +98,12 @@ namespace FenmeBex.Tests
         [Fact]
         public async Task SiteColumnsAndContentTypesReachLists()
         {
-            await Ok("CreateSiteColumn", new { FieldCaml = "<Field Type='Number' Name='Budget' DisplayName='Budget' Group='Finance'/>" });
+            await Actions.Ok("CreateSiteColumn", new { FieldCaml = "<Field Type='Number' Name='Budget' DisplayName='Budget' Group='Finance'/>" });
             Assert.Contains("duplicate field name", (string)(await Actions.Run("CreateSiteColumn", new { FieldCaml = "<Field Type='Text' Name='Budget'/>" }))["Error"]);
-            await Ok("CreateContentType", new { Title = "Project", ParentName = "0x01", GroupName = "Finance", Description = "Projects" });
-            await Ok("AddExistingColumnToContentType", new { Title = "Budget", ContentTypeName = "Project" });
+            await Actions.Ok("CreateContentType", new { Title = "Project", ParentName = "0x01", GroupName = "Finance", Description = "Projects" });
+            await Actions.Ok("AddExistingColumnToContentType", new { Title = "Budget", ContentTypeName = "Project" });
             var list = await NewList("Projects");
-            await Ok("AddListContentType", new { ListUrl = list, ContentTypeName = "Project" });
+            await Actions.Ok("AddListContentType", new { ListUrl = list, ContentTypeName = "Project" });
 
             using (var context = new ClientContext(Actions.Site))
             {
@@ -126,9 +119,9 @@ namespace FenmeBex.Tests
         [Fact]
         public async Task AListIsDeletedByTheTitleInItsUrl()
         {
-            var library = (string)(await Ok("CreateList", new { Title = "Docs", TemplateName = "Document Library", SiteUrl = "http://delete.test" }))["ListUrl"];
+            var library = (string)(await Actions.Ok("CreateList", new { Title = "Docs", TemplateName = "Document Library", SiteUrl = "http://delete.test" }))["ListUrl"];
             Assert.Equal("http://delete.test/Docs", library);
-            await Ok("DeleteEntireSharePointList", new { SpecifiedUrl = library });
+            await Actions.Ok("DeleteEntireSharePointList", new { SpecifiedUrl = library });
             Assert.Equal("List not found at " + library, (string)(await Actions.Run("CreateListItem", new { ListUrl = library, SpecifiedValues = "<Values/>" }))["Error"]);
         }
 
@@ -136,12 +129,12 @@ namespace FenmeBex.Tests
         public async Task SiteSettingsAreChanged()
         {
             using (new ClientContext(Actions.Site + "/team")) { }
-            await Ok("SetSPAdminUrl", new { SPAdminUrl = "http://sp.test/admin" });
-            await Ok("RenameSiteAtUrl", new { Url = Actions.Site + "/team", Title = "Team" });
-            await Ok("SetMasterPage", new { SiteUrl = Actions.Site + "/team", PageUrl = "/_catalogs/masterpage/oslo.master" });
-            await Ok("SetSharePointWebNavOptions", new { Url = Actions.Site + "/team", DisplayOnTopLinkBar = 0, DisplayOnQuickLaunch = 0, InheritTopLinkBar = 0 });
-            await Ok("CreateListItem", new { ListUrl = Actions.Site + "/team/_catalogs/design", SpecifiedValues = "<Values><Value Name='Name'>Sunset</Value><Value Name='ThemeUrl'>/_catalogs/theme/15/sunset.spcolor</Value></Values>" });
-            await Ok("SetSiteThemeBasedOnName", new { Url = Actions.Site + "/team", Theme = "Sunset" });
+            await Actions.Ok("SetSPAdminUrl", new { SPAdminUrl = "http://sp.test/admin" });
+            await Actions.Ok("RenameSiteAtUrl", new { Url = Actions.Site + "/team", Title = "Team" });
+            await Actions.Ok("SetMasterPage", new { SiteUrl = Actions.Site + "/team", PageUrl = "/_catalogs/masterpage/oslo.master" });
+            await Actions.Ok("SetSharePointWebNavOptions", new { Url = Actions.Site + "/team", DisplayOnTopLinkBar = 0, DisplayOnQuickLaunch = 0, InheritTopLinkBar = 0 });
+            await Actions.Ok("CreateListItem", new { ListUrl = Actions.Site + "/team/_catalogs/design", SpecifiedValues = "<Values><Value Name='Name'>Sunset</Value><Value Name='ThemeUrl'>/_catalogs/theme/15/sunset.spcolor</Value></Values>" });
+            await Actions.Ok("SetSiteThemeBasedOnName", new { Url = Actions.Site + "/team", Theme = "Sunset" });
             Assert.Equal("Theme 'Dusk' was not found.", (string)(await Actions.Run("SetSiteThemeBasedOnName", new { Url = Actions.Site + "/team", Theme = "Dusk" }))["Error"]);
             using (var context = new ClientContext(Actions.Site + "/team"))
             {

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
@@ -12,22 +11,6 @@ namespace FenmeBex.Tests
 {
     public class SocialAndPrintActionsTests
     {
-        private static string Container(ContainerType type, string data)
-        {
-            return new HPContainer { Type = type, Data = data }.ToBase64();
-        }
-
-        /// <summary>
-        /// A workflow instance that saved a token for Yammer (2) or cloud printing (3) with SetAuthentication.
-        /// </summary>
-        private static async Task<Guid> SignedIn(ContainerType type, string data, int authTarget)
-        {
-            var instance = Guid.NewGuid();
-            var output = await Actions.Run("SetAuthentication", new { TokenOrLoginPass = Container(type, data), AuthTarget = authTarget }, instance);
-            Assert.True((bool)output["Succeded"], (string)output["Error"]);
-            return instance;
-        }
-
         [Theory]
         [InlineData("CreateUserInYammer", "{'EmailAddress':'bob@contoso.com','FullName':'Bob'}")]
         [InlineData("CreateYammerGroup", "{'GroupName':'Sales','GroupPrivate':1}")]
@@ -42,7 +25,7 @@ namespace FenmeBex.Tests
             var withoutToken = await Actions.Run(className, JObject.Parse(fields));
             Assert.Equal("You must specify a valid Yammer authentication token.", (string)withoutToken["Error"]);
 
-            var instance = await SignedIn(ContainerType.Yammer, "yammer-token", 2);
+            var instance = await Actions.SignIn(ContainerType.Yammer, "yammer-token", 2);
             var output = await Actions.Run(className, JObject.Parse(fields), instance);
             Assert.Equal((false, "Error: NameResolutionFailure"), ((bool)output["Succeded"], (string)output["Error"]));
         }
@@ -65,29 +48,28 @@ namespace FenmeBex.Tests
         [InlineData("DeleteJob", "{'JobId':'17'}")]
         public async Task PrintActionsNeedAPrintServiceTokenAndTheService(string className, string fields)
         {
-            var instance = await SignedIn(ContainerType.PrintNode, "printnode-key", 3);
+            var instance = await Actions.SignIn(ContainerType.PrintNode, "printnode-key", 3);
             var output = await Actions.Run(className, JObject.Parse(fields), instance);
             Assert.Equal((false, "No such host is known"), ((bool)output["Succeded"], (string)output["Error"]));
-            var gcp = await SignedIn(ContainerType.GoogleCloudPrint, "refresh-token", 3);
+            var gcp = await Actions.SignIn(ContainerType.GoogleCloudPrint, "refresh-token", 3);
             output = await Actions.Run(className, JObject.Parse(fields), gcp);
             Assert.Equal((false, "No such host is known"), ((bool)output["Succeded"], (string)output["Error"]));
-            var withoutToken = await Actions.Run(className, JObject.Parse(fields));
-            Assert.False((bool)withoutToken["Succeded"]);
+            await Actions.Fails(className, JObject.Parse(fields));
         }
 
         [Fact]
         public async Task SendTwitterMessageNeedsTheService()
         {
-            var output = await Actions.Run("SendTwitterMessage", new { MessageText = "Hello", AccountAuthToken = Container(ContainerType.TWITTER, "{\"Token\":\"t\",\"TokenSecret\":\"s\"}") });
+            var output = await Actions.Run("SendTwitterMessage", new { MessageText = "Hello", AccountAuthToken = Actions.Container(ContainerType.TWITTER, "{\"Token\":\"t\",\"TokenSecret\":\"s\"}") });
             Assert.Equal((false, "Error: NameResolutionFailure"), ((bool)output["Succeded"], (string)output["Error"]));
-            var notTwitter = await Actions.Run("SendTwitterMessage", new { MessageText = "Hello", AccountAuthToken = Container(ContainerType.Yammer, "x") });
+            var notTwitter = await Actions.Run("SendTwitterMessage", new { MessageText = "Hello", AccountAuthToken = Actions.Container(ContainerType.Yammer, "x") });
             Assert.Equal("The specified token is not valid Twitter authentication token.", (string)notTwitter["Error"]);
         }
 
         [Fact]
         public async Task SendMailChimpCampaignChecksItsInputsOnly()
         {
-            Assert.True((bool)(await Actions.Run("SendMailChimpCampaign", new { CampaignId = "c1", ApiKey = "key-us1" }))["Succeded"]);
+            await Actions.Ok("SendMailChimpCampaign", new { CampaignId = "c1", ApiKey = "key-us1" });
         }
 
         [Fact]
@@ -100,7 +82,7 @@ namespace FenmeBex.Tests
         [Fact]
         public async Task SetPrintingOptionsReadsPageRanges()
         {
-            Assert.True((bool)(await Actions.Run("SetPrintingOptions", new { Copies = 2, Pages = "1-3,5", Duplex = 1, Color = 0 }))["Succeded"]);
+            await Actions.Ok("SetPrintingOptions", new { Copies = 2, Pages = "1-3,5", Duplex = 1, Color = 0 });
             Assert.Equal("Wrong format for page range.", (string)(await Actions.Run("SetPrintingOptions", new { Pages = "3-1" }))["Error"]);
         }
 
@@ -118,21 +100,18 @@ namespace FenmeBex.Tests
         public async Task FollowFindsTheUserOrGroupAndNotesItInTheHistoryList()
         {
             var historyList = (string)(await Actions.Run("CreateList", new { Title = "Workflow History", TemplateName = "Custom List" }))["ListUrl"];
-            var user = await Actions.Run("Follow", new { FollowSubject = "contoso\\bob", FollowType = 0 });
-            Assert.True((bool)user["Succeded"], (string)user["Error"]);
+            await Actions.Ok("Follow", new { FollowSubject = "contoso\\bob", FollowType = 0 });
             var history = await Actions.Run("FindListItemCaml", new { Url = historyList, CamlQuery = "<Where><Eq><FieldRef Name='Title'/><Value Type='Text'>User contoso\\bob is being followed</Value></Eq></Where>" });
             Assert.Single((JObject)history["Output"]);
 
-            var missingGroup = await Actions.Run("Follow", new { FollowSubject = "Nobody", FollowType = 1 });
-            Assert.False((bool)missingGroup["Succeded"]);
+            await Actions.Fails("Follow", new { FollowSubject = "Nobody", FollowType = 1 });
         }
 
         [Fact]
         public async Task PostToSocialMediaPostsAndNotesItInTheHistoryList()
         {
             var historyList = (string)(await Actions.Run("CreateList", new { TargetUrl = Actions.Site + "/social", Title = "Workflow History", TemplateName = "Custom List" }))["ListUrl"];
-            var posted = await Actions.Run("PostToSocialMedia", new { TargetUrl = Actions.Site + "/social", MessageText = "Hello", MessageTitle = "news", ApiKey = "key" });
-            Assert.True((bool)posted["Succeded"], (string)posted["Error"]);
+            await Actions.Ok("PostToSocialMedia", new { TargetUrl = Actions.Site + "/social", MessageText = "Hello", MessageTitle = "news", ApiKey = "key" });
             var history = await Actions.Run("FindListItemCaml", new { Url = historyList, CamlQuery = "<Where><Eq><FieldRef Name='Title'/><Value Type='Text'>Social Media Message Sent with Message Text as Hello</Value></Eq></Where>" });
             Assert.Single((JObject)history["Output"]);
             Assert.Equal("Parameter 'ApiKey' is empty.", (string)(await Actions.Run("PostToSocialMedia", new { MessageText = "Hello", MessageTitle = "news" }))["Error"]);
@@ -147,8 +126,7 @@ namespace FenmeBex.Tests
                 new SocialFollowingManager(context).Follow(site);
                 context.ExecuteQuery();
             }
-            var output = await Actions.Run("StopFollowing", new { FollowSubject = Actions.Site + "/news", FollowType = 2 });
-            Assert.True((bool)output["Succeded"], (string)output["Error"]);
+            await Actions.Ok("StopFollowing", new { FollowSubject = Actions.Site + "/news", FollowType = 2 });
             Assert.False(IsFollowed(site));
             Assert.Equal("'x' is not a whole number.", (string)(await Actions.Run("StopFollowing", new { FollowSubject = "x", FollowType = 0 }))["Error"]);
         }

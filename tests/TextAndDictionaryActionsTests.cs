@@ -9,8 +9,7 @@ namespace FenmeBex.Tests
     {
         private static async Task AssertOutput(string className, string fields, string output, string expected)
         {
-            var result = await Actions.Run(className, JObject.Parse(fields));
-            Assert.True((bool)result["Succeded"], (string)result["Error"]);
+            var result = await Actions.Ok(className, JObject.Parse(fields));
             Assert.Equal(expected, result[output].ToString(Formatting.None));
         }
 
