@@ -1,6 +1,5 @@
 // Stand-in for Microsoft.SharePoint.Client (CSOM): the attachments of an in-memory list item.
 using System;
-using System.IO;
 using System.Linq;
 using Microsoft.SharePoint.Client.Farm;
 
@@ -21,8 +20,7 @@ namespace Microsoft.SharePoint.Client
         /// </summary>
         public Attachment Add(AttachmentCreationInformation attachmentCreationInfo)
         {
-            var content = new MemoryStream();
-            attachmentCreationInfo.ContentStream.CopyTo(content);
+            var content = FileNode.Read(attachmentCreationInfo.ContentStream);
             var name = attachmentCreationInfo.FileName;
             FileNode created = null;
             Context.AddQuery(() =>
@@ -31,7 +29,7 @@ namespace Microsoft.SharePoint.Client
                 if (node.Attachments.Any(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase)))
                     throw ServerErrors.FileExists(name);
                 var folder = AttachmentFolder(node);
-                created = new FileNode(folder, name, content.ToArray());
+                created = new FileNode(folder, name, content);
                 folder.Files.Add(created);
                 node.Attachments.Add(created);
             });

@@ -9,6 +9,7 @@ namespace Microsoft.SharePoint.Client
     {
         private readonly Func<object> resolver;
         private object node;
+        private Action changes;
 
         internal ClientObject(ClientRuntimeContext context, Func<object> resolver)
         {
@@ -64,6 +65,21 @@ namespace Microsoft.SharePoint.Client
                 ServerObjectIsNull = node == null;
             }
             return node;
+        }
+
+        /// <summary>
+        /// Keeps a change of the node; the next Update queues the changes kept, to be made at ExecuteQuery.
+        /// </summary>
+        internal void Change<T>(Action<T> change) where T : class
+        {
+            changes += () => change(NodeAs<T>());
+        }
+
+        internal void QueueChanges()
+        {
+            var pending = changes;
+            changes = null;
+            Context.AddQuery(() => pending?.Invoke());
         }
 
         internal T NodeAs<T>() where T : class

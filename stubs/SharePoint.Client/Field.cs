@@ -17,13 +17,11 @@ namespace Microsoft.SharePoint.Client
 
         public Guid Id { get { return Node.Id; } }
         public string InternalName { get { return Node.InternalName; } }
-        public string StaticName { get { return Node.InternalName; } }
         public string Title { get { return Node.Title; } }
         public FieldType FieldTypeKind { get { return Node.TypeKind; } }
         public string TypeAsString { get { return Node.TypeAsString; } }
         public bool ReadOnlyField { get { return Node.ReadOnly; } }
         public bool Hidden { get { return Node.Hidden; } }
-        public string Group { get { return Node.Group; } }
         public string SchemaXml { get { return Node.SchemaXml; } }
     }
 }

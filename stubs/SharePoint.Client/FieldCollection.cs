@@ -19,13 +19,7 @@ namespace Microsoft.SharePoint.Client
 
         public Field GetByInternalNameOrTitle(string strName)
         {
-            return new Field(Context, () =>
-            {
-                var field = fields().FirstOrDefault(f => f.InternalName == strName)
-                    ?? fields().FirstOrDefault(f => string.Equals(f.Title, strName, StringComparison.OrdinalIgnoreCase));
-                if (field == null) throw ServerErrors.Argument(string.Format("Column '{0}' does not exist. It may have been deleted by another user.", strName));
-                return field;
-            });
+            return new Field(Context, () => FieldNode.Find(fields(), strName));
         }
 
         public Field GetById(Guid id)

@@ -12,10 +12,9 @@ namespace Microsoft.SharePoint.Client
         /// </summary>
         public static void SaveBinaryDirect(ClientContext context, string serverRelativeUrl, Stream stream, bool overwriteIfExists)
         {
-            var content = new MemoryStream();
-            stream.CopyTo(content);
+            var content = FileNode.Read(stream);
             lock (FarmStore.Sync)
-                FileCollection.Save(context.Web.Node.RootFolder, UrlUtility.Normalize(serverRelativeUrl), content.ToArray(), overwriteIfExists, context.UserLogin);
+                FileCollection.Save(context.Web.Node.RootFolder, UrlUtility.Normalize(serverRelativeUrl), content, overwriteIfExists, context.UserLogin);
         }
     }
 }

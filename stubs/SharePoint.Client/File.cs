@@ -19,9 +19,6 @@ namespace Microsoft.SharePoint.Client
         public string Name { get { return Node.Name; } }
         public string ServerRelativeUrl { get { return Node.ServerRelativeUrl; } }
         public bool Exists { get { return ResolveNode() != null; } }
-        public Guid UniqueId { get { return Node.UniqueId; } }
-        public DateTime TimeCreated { get { return Node.TimeCreated; } }
-        public DateTime TimeLastModified { get { return Node.TimeLastModified; } }
         public long Length { get { return Node.Content.LongLength; } }
 
         public ListItem ListItemAllFields
@@ -52,13 +49,8 @@ namespace Microsoft.SharePoint.Client
         /// </summary>
         public ClientResult<Guid> Recycle()
         {
-            var result = new ClientResult<Guid>();
-            Context.AddQuery(() =>
-            {
-                Node.Delete();
-                result.Value = Node.UniqueId;
-            });
-            return result;
+            DeleteObject();
+            return new ClientResult<Guid>();
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for Microsoft.SharePoint.Client (CSOM): the files of an in-memory folder.
 using System;
-using System.IO;
 using System.Linq;
 using Microsoft.SharePoint.Client.Farm;
 
@@ -21,13 +20,7 @@ namespace Microsoft.SharePoint.Client
         /// </summary>
         public File Add(FileCreationInformation parameters)
         {
-            var content = parameters.Content;
-            if (content == null && parameters.ContentStream != null)
-            {
-                var copy = new MemoryStream();
-                parameters.ContentStream.CopyTo(copy);
-                content = copy.ToArray();
-            }
+            var content = parameters.Content ?? (parameters.ContentStream == null ? null : FileNode.Read(parameters.ContentStream));
             FileNode created = null;
             Context.AddQuery(() => created = Save(folder.Node, parameters.Url, content ?? new byte[0], parameters.Overwrite, Context.UserLogin));
             return new File(Context, () => created);
@@ -49,8 +42,7 @@ namespace Microsoft.SharePoint.Client
             else
             {
                 file.Content = content;
-                file.TimeLastModified = DateTime.UtcNow;
-                if (file.Item != null) file.Item.Values["Modified"] = file.TimeLastModified;
+                if (file.Item != null) file.Item.Values["Modified"] = DateTime.UtcNow;
             }
             return file;
         }

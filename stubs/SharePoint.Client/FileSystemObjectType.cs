@@ -3,7 +3,6 @@ namespace Microsoft.SharePoint.Client
 {
     public enum FileSystemObjectType
     {
-        Invalid = -1,
         File = 0,
         Folder = 1,
     }

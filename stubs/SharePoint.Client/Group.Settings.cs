@@ -1,26 +1,21 @@
 // Stand-in for Microsoft.SharePoint.Client (CSOM): the owner and settings of a SharePoint group of an in-memory web;
 // what is set is written by Update at ExecuteQuery.
-using System;
-using System.Collections.Generic;
-using System.Linq;
 using Microsoft.SharePoint.Client.Farm;
 
 namespace Microsoft.SharePoint.Client
 {
     public partial class Group
     {
-        private readonly List<Action<PrincipalNode>> changes = new List<Action<PrincipalNode>>();
-
         public Principal Owner
         {
             get { return new Principal(Context, () => Node.Owner); }
-            set { changes.Add(n => n.Owner = value.Node); }
+            set { Change<PrincipalNode>(n => n.Owner = value.Node); }
         }
 
         public string Description
         {
             get { return Node.Description; }
-            set { changes.Add(n => n.Description = value); }
+            set { Change<PrincipalNode>(n => n.Description = value); }
         }
 
         public bool OnlyAllowMembersViewMembership
@@ -61,14 +56,12 @@ namespace Microsoft.SharePoint.Client
 
         private void Set(string name, object value)
         {
-            changes.Add(n => n.Settings[name] = value);
+            Change<PrincipalNode>(n => n.Settings[name] = value);
         }
 
         public void Update()
         {
-            var pending = changes.ToList();
-            changes.Clear();
-            Context.AddQuery(() => pending.ForEach(change => change(Node)));
+            QueueChanges();
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for Microsoft.SharePoint.Client (CSOM): a list or library of the in-memory SharePoint.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Microsoft.SharePoint.Client.Farm;
 
@@ -8,8 +7,6 @@ namespace Microsoft.SharePoint.Client
 {
     public partial class List : SecurableObject
     {
-        private readonly List<Action<ListNode>> changes = new List<Action<ListNode>>();
-
         internal List(ClientRuntimeContext context, Func<object> resolver) : base(context, resolver)
         {
         }
@@ -21,7 +18,6 @@ namespace Microsoft.SharePoint.Client
 
         public Guid Id { get { return Node.Id; } }
         public string Title { get { return Node.Title; } }
-        public string Description { get { return Node.Description; } }
         public BaseType BaseType { get { return (BaseType)Node.BaseType; } }
         public int ItemCount { get { return Node.Items.Count; } }
         public string DefaultViewUrl { get { return Node.RootFolder.ServerRelativeUrl + (Node.BaseType == 1 ? "/Forms/AllItems.aspx" : "/AllItems.aspx"); } }
@@ -32,7 +28,7 @@ namespace Microsoft.SharePoint.Client
         public bool ContentTypesEnabled
         {
             get { return Node.ContentTypesEnabled; }
-            set { changes.Add(n => n.ContentTypesEnabled = value); }
+            set { Change<ListNode>(n => n.ContentTypesEnabled = value); }
         }
 
         public Folder RootFolder
@@ -67,9 +63,7 @@ namespace Microsoft.SharePoint.Client
 
         public void Update()
         {
-            var pending = changes.ToList();
-            changes.Clear();
-            Context.AddQuery(() => pending.ForEach(change => change(Node)));
+            QueueChanges();
         }
 
         public void DeleteObject()
@@ -82,13 +76,8 @@ namespace Microsoft.SharePoint.Client
         /// </summary>
         public ClientResult<Guid> Recycle()
         {
-            var result = new ClientResult<Guid>();
-            Context.AddQuery(() =>
-            {
-                Node.Delete();
-                result.Value = Guid.NewGuid();
-            });
-            return result;
+            DeleteObject();
+            return new ClientResult<Guid>();
         }
 
         public ListItem GetItemById(int id)

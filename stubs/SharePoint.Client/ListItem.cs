@@ -26,9 +26,7 @@ namespace Microsoft.SharePoint.Client
             {
                 var folder = string.IsNullOrEmpty(parameters.FolderUrl) ? list.Node.RootFolder : list.Node.Web.FindFolder(parameters.FolderUrl);
                 if (folder == null) throw ServerErrors.NotFound(parameters.FolderUrl);
-                created = parameters.UnderlyingObjectType == FileSystemObjectType.Folder
-                    ? folder.EnsureFolder(parameters.LeafName, context.UserLogin).Item
-                    : list.Node.NewItem(folder, 0, context.UserLogin, null, null);
+                created = list.Node.NewItem(folder, 0, context.UserLogin, null, null);
             };
             return item;
         }
@@ -99,15 +97,14 @@ namespace Microsoft.SharePoint.Client
                 var node = Node;
                 foreach (var value in values)
                 {
-                    var field = node.List.FindField(value.Key);
-                    if (field == null) throw ServerErrors.Argument(string.Format("Column '{0}' does not exist. It may have been deleted by another user.", value.Key));
+                    var field = FieldNode.Find(node.List.Fields, value.Key);
                     if (field.InternalName == "FileLeafRef") Rename(node, Convert.ToString(value.Value));
                     else node.Values[field.InternalName] = field.Coerce(value.Value, node.List.Web);
                 }
                 if (touch)
                 {
                     node.Values["Modified"] = DateTime.UtcNow;
-                    node.Values["Editor"] = node.List.Web.UserValue(Context.UserLogin);
+                    node.Values["Editor"] = node.List.Web.EnsureUser(Context.UserLogin).UserValue;
                 }
             });
         }
@@ -128,14 +125,8 @@ namespace Microsoft.SharePoint.Client
         /// </summary>
         public ClientResult<Guid> Recycle()
         {
-            var result = new ClientResult<Guid>();
-            Context.AddQuery(() =>
-            {
-                var node = Node;
-                Delete(node);
-                result.Value = node.UniqueId;
-            });
-            return result;
+            DeleteObject();
+            return new ClientResult<Guid>();
         }
 
         private static void Delete(ItemNode node)

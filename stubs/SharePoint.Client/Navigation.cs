@@ -19,7 +19,7 @@ namespace Microsoft.SharePoint.Client
         public bool UseShared
         {
             get { return web.Node.UseSharedNavigation; }
-            set { web.AddChange(n => n.UseSharedNavigation = value); }
+            set { web.Change<WebNode>(n => n.UseSharedNavigation = value); }
         }
 
         public NavigationNodeCollection TopNavigationBar

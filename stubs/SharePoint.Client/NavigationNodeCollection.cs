@@ -21,7 +21,7 @@ namespace Microsoft.SharePoint.Client
         /// </summary>
         public NavigationNode Add(NavigationNodeCreationInformation parameters)
         {
-            var node = new NavigationNodeData { Title = parameters.Title, Url = parameters.Url, IsExternal = parameters.IsExternal };
+            var node = new NavigationNodeData { Title = parameters.Title, Url = parameters.Url };
             Context.AddQuery(() => nodes().Insert(parameters.AsLastNode ? nodes().Count : 0, node));
             return new NavigationNode(Context, node, nodes());
         }

@@ -4,8 +4,6 @@ namespace Microsoft.SharePoint.Client
 {
     public enum QuickLaunchOptions
     {
-        Off = 0,
-        On = 1,
         Default = 2,
     }
 }

@@ -28,7 +28,7 @@ namespace Microsoft.SharePoint.Client
             var list = web.Lists.FirstOrDefault(l => l.TemplateType == UserInformationTemplate);
             if (list == null)
             {
-                list = new ListNode(web, "User Information List", null, UserInformationTemplate, "_catalogs/users");
+                list = new ListNode(web, "User Information List", UserInformationTemplate, "_catalogs/users");
                 list.Fields.Add(new FieldNode("Name", "Account", FieldType.Text));
                 list.Fields.Add(new FieldNode("Notes", "About me", FieldType.Note) { Id = NotesFieldId });
                 web.Lists.Add(list);

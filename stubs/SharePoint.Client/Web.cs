@@ -1,6 +1,5 @@
 // Stand-in for Microsoft.SharePoint.Client (CSOM): a web of the in-memory SharePoint.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Microsoft.SharePoint.Client.Farm;
 
@@ -8,8 +7,6 @@ namespace Microsoft.SharePoint.Client
 {
     public partial class Web : SecurableObject
     {
-        private readonly List<Action<WebNode>> changes = new List<Action<WebNode>>();
-
         internal Web(ClientRuntimeContext context, Func<object> resolver) : base(context, resolver)
         {
         }
@@ -26,19 +23,19 @@ namespace Microsoft.SharePoint.Client
         public string Title
         {
             get { return Node.Title; }
-            set { changes.Add(n => n.Title = value); }
+            set { Change<WebNode>(n => n.Title = value); }
         }
 
         public string MasterUrl
         {
             get { return Node.MasterUrl; }
-            set { changes.Add(n => n.MasterUrl = value); }
+            set { Change<WebNode>(n => n.MasterUrl = value); }
         }
 
         public string CustomMasterUrl
         {
             get { return Node.CustomMasterUrl; }
-            set { changes.Add(n => n.CustomMasterUrl = value); }
+            set { Change<WebNode>(n => n.CustomMasterUrl = value); }
         }
 
         public Folder RootFolder
@@ -104,16 +101,9 @@ namespace Microsoft.SharePoint.Client
             get { return new WebInformation(Context, () => FarmStore.FindParent(Node)); }
         }
 
-        internal void AddChange(Action<WebNode> change)
-        {
-            changes.Add(change);
-        }
-
         public void Update()
         {
-            var pending = changes.ToList();
-            changes.Clear();
-            Context.AddQuery(() => pending.ForEach(change => change(Node)));
+            QueueChanges();
         }
 
         /// <summary>
@@ -156,21 +146,19 @@ namespace Microsoft.SharePoint.Client
         {
             return new ListItem(Context, () =>
             {
-                var found = Node.RootFolder.Find(UrlUtility.Normalize(strUrl.Split('?')[0]));
-                var item = (found as FileNode)?.Item ?? (found as FolderNode)?.Item ?? FindItemByUrl(strUrl);
+                var path = UrlUtility.Normalize(strUrl.Split('?')[0]);
+                var item = (Node.RootFolder.Find(path) as FolderNode)?.Item ?? Node.FindFile(path)?.Item ?? FindItemById(path, strUrl);
                 if (item == null) throw ServerErrors.NotFound(strUrl);
                 return item;
             });
         }
 
-        private ItemNode FindItemByUrl(string url)
+        private ItemNode FindItemById(string path, string url)
         {
-            var path = UrlUtility.Normalize(url.Split('?')[0]);
             var list = Node.FindListByUrl(path);
-            if (list == null) return null;
             var query = url.Contains("?") ? url.Substring(url.IndexOf('?') + 1) : "";
             var id = query.Split('&').Where(p => p.StartsWith("ID=", StringComparison.OrdinalIgnoreCase)).Select(p => p.Substring(3)).FirstOrDefault();
-            return list.Items.FirstOrDefault(i => id != null ? i.Id.ToString() == id : string.Equals(i.ServerRelativeUrl, path, StringComparison.OrdinalIgnoreCase));
+            return list == null ? null : list.Items.FirstOrDefault(i => i.Id.ToString() == id);
         }
 
         /// <summary>
@@ -187,16 +175,10 @@ namespace Microsoft.SharePoint.Client
         }
 
         /// <summary>
-        /// Applies a composed look: its color palette, font scheme and background image.
+        /// The in-memory farm draws no pages: a composed look applied changes nothing.
         /// </summary>
         public void ApplyTheme(string colorPaletteUrl, string fontSchemeUrl, string backgroundImageUrl, bool shareGenerated)
         {
-            Context.AddQuery(() =>
-            {
-                Node.ThemeUrl = colorPaletteUrl;
-                Node.FontSchemeUrl = fontSchemeUrl;
-                Node.BackgroundImageUrl = backgroundImageUrl;
-            });
         }
 
         public User EnsureUser(string logonName)

@@ -152,8 +152,6 @@ namespace Microsoft.SharePoint.Client.Farm
                     break;
                 default:
                     var text = Convert.ToString(actual, CultureInfo.InvariantCulture);
-                    if (op == "Contains") return text.IndexOf(expectedText, StringComparison.OrdinalIgnoreCase) >= 0;
-                    if (op == "BeginsWith") return text.StartsWith(expectedText, StringComparison.OrdinalIgnoreCase);
                     order = string.Compare(text, expectedText, StringComparison.OrdinalIgnoreCase);
                     break;
             }
@@ -166,8 +164,8 @@ namespace Microsoft.SharePoint.Client.Farm
                 case "Lt": return order < 0;
                 case "Geq": return order >= 0;
                 case "Leq": return order <= 0;
-                case "Contains": return Convert.ToString(actual).IndexOf(expectedText, StringComparison.OrdinalIgnoreCase) >= 0;
-                case "BeginsWith": return Convert.ToString(actual).StartsWith(expectedText, StringComparison.OrdinalIgnoreCase);
+                case "Contains": return Convert.ToString(actual, CultureInfo.InvariantCulture).IndexOf(expectedText, StringComparison.OrdinalIgnoreCase) >= 0;
+                case "BeginsWith": return Convert.ToString(actual, CultureInfo.InvariantCulture).StartsWith(expectedText, StringComparison.OrdinalIgnoreCase);
                 default: throw ServerErrors.Argument(string.Format("Unknown CAML operator <{0}>.", op));
             }
         }

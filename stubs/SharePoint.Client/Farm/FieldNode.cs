@@ -38,6 +38,17 @@ namespace Microsoft.SharePoint.Client.Farm
         }
 
         /// <summary>
+        /// The field with this internal name, else this title; a missing one is an error.
+        /// </summary>
+        public static FieldNode Find(List<FieldNode> fields, string internalNameOrTitle)
+        {
+            var field = fields.FirstOrDefault(f => f.InternalName == internalNameOrTitle)
+                ?? fields.FirstOrDefault(f => string.Equals(f.Title, internalNameOrTitle, StringComparison.OrdinalIgnoreCase));
+            if (field == null) throw ServerErrors.Argument(string.Format("Column '{0}' does not exist. It may have been deleted by another user.", internalNameOrTitle));
+            return field;
+        }
+
+        /// <summary>
         /// A field from its schema: Type, Name (or StaticName, else DisplayName without spaces), DisplayName, ID, Group.
         /// </summary>
         public static FieldNode FromSchema(string schemaXml)
@@ -107,12 +118,7 @@ namespace Microsoft.SharePoint.Client.Farm
                 : int.TryParse(Convert.ToString(value), out id) ? web.Principals.FirstOrDefault(p => p.Id == id)
                 : web.EnsureUser(Convert.ToString(value));
             if (user == null) throw ServerErrors.PrincipalNotFound(Convert.ToString(lookup != null ? lookup.LookupId : value));
-            return new FieldUserValue { LookupId = user.Id, LookupValue = user.Title, Email = user.Email };
-        }
-
-        public FieldNode Copy()
-        {
-            return new FieldNode(InternalName, Title, TypeKind, ReadOnly, Hidden) { Id = Id, TypeAsString = TypeAsString, Group = Group };
+            return user.UserValue;
         }
 
         public static IEnumerable<FieldNode> SiteColumns()

@@ -1,5 +1,5 @@
 // Stand-in for SharePoint itself (the server behind Microsoft.SharePoint.Client): a file of the in-memory farm.
-using System;
+using System.IO;
 
 namespace Microsoft.SharePoint.Client.Farm
 {
@@ -15,14 +15,21 @@ namespace Microsoft.SharePoint.Client.Farm
         public FolderNode Folder { get; set; }
         public string Name { get; set; }
         public byte[] Content { get; set; }
-        public Guid UniqueId { get; } = Guid.NewGuid();
         public ItemNode Item { get; set; }
         public PrincipalNode CheckedOutBy { get; set; }
         public int MajorVersion { get; set; } = 1;
         public int MinorVersion { get; set; }
         public bool Published { get; set; } = true;
-        public DateTime TimeCreated { get; } = DateTime.UtcNow;
-        public DateTime TimeLastModified { get; set; } = DateTime.UtcNow;
+
+        /// <summary>
+        /// The content of a stream, read to its end.
+        /// </summary>
+        public static byte[] Read(Stream stream)
+        {
+            var content = new MemoryStream();
+            stream.CopyTo(content);
+            return content.ToArray();
+        }
 
         public string ServerRelativeUrl
         {

@@ -71,11 +71,6 @@ namespace Microsoft.SharePoint.Client.Farm
             foreach (var folder in Folders) folder.Rebase(UrlUtility.Combine(url, folder.Name));
         }
 
-        public IEnumerable<FolderNode> AllFolders()
-        {
-            return Folders.Concat(Folders.SelectMany(f => f.AllFolders()));
-        }
-
         public void Delete()
         {
             foreach (var folder in Folders.ToList()) folder.Delete();

@@ -9,11 +9,10 @@ namespace Microsoft.SharePoint.Client.Farm
     {
         private int nextItemId = 1;
 
-        public ListNode(WebNode web, string title, string description, int templateType, string urlPath = null)
+        public ListNode(WebNode web, string title, int templateType, string urlPath = null)
         {
             Web = web;
             Title = title;
-            Description = description;
             TemplateType = templateType;
             BaseType = templateType == 101 || templateType == 109 || templateType == 116 ? 1 : 0;
             urlPath = urlPath ?? (BaseType == 1 ? "" : "Lists/") + new string(title.Where(char.IsLetterOrDigit).ToArray());
@@ -32,7 +31,6 @@ namespace Microsoft.SharePoint.Client.Farm
         public Guid Id { get; } = Guid.NewGuid();
         public bool HasUniqueRoleAssignments { get; set; }
         public string Title { get; set; }
-        public string Description { get; set; }
         public int TemplateType { get; }
         public int BaseType { get; }
         public bool ContentTypesEnabled { get; set; }
@@ -47,19 +45,12 @@ namespace Microsoft.SharePoint.Client.Farm
         public ItemNode NewItem(FolderNode folder, int fileSystemObjectType, string user, FolderNode ownFolder, FileNode ownFile)
         {
             var item = new ItemNode(this, nextItemId++, folder, fileSystemObjectType) { FolderNode = ownFolder, FileNode = ownFile };
-            var author = Web.UserValue(user ?? "SHAREPOINT\\system");
+            var author = Web.EnsureUser(user ?? "SHAREPOINT\\system").UserValue;
             item.Values["Created"] = item.Values["Modified"] = DateTime.UtcNow;
             item.Values["Author"] = item.Values["Editor"] = author;
             item.Values["ContentTypeId"] = ContentTypes[fileSystemObjectType == 1 ? 1 : 0].Id;
-            item.Values["ContentType"] = ContentTypes[fileSystemObjectType == 1 ? 1 : 0].Name;
             Items.Add(item);
             return item;
-        }
-
-        public FieldNode FindField(string internalNameOrTitle)
-        {
-            return Fields.FirstOrDefault(f => f.InternalName == internalNameOrTitle)
-                ?? Fields.FirstOrDefault(f => string.Equals(f.Title, internalNameOrTitle, StringComparison.OrdinalIgnoreCase));
         }
 
         public void Delete()

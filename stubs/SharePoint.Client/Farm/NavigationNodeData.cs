@@ -7,7 +7,6 @@ namespace Microsoft.SharePoint.Client.Farm
     {
         public string Title { get; set; }
         public string Url { get; set; }
-        public bool IsExternal { get; set; }
         public List<NavigationNodeData> Children { get; } = new List<NavigationNodeData>();
     }
 }

@@ -22,5 +22,10 @@ namespace Microsoft.SharePoint.Client.Farm
         public PrincipalNode Owner { get; set; }
         public List<PrincipalNode> Users { get; } = new List<PrincipalNode>();
         public Dictionary<string, object> Settings { get; } = new Dictionary<string, object>();
+
+        public FieldUserValue UserValue
+        {
+            get { return new FieldUserValue { LookupId = Id, LookupValue = Title, Email = Email }; }
+        }
     }
 }

@@ -15,7 +15,6 @@ namespace Microsoft.SharePoint.Client.Farm
         public string Contact { get; set; }
         public bool IsOpenForTermCreation { get; set; }
         public bool IsAvailableForTagging { get; set; } = true;
-        public Dictionary<int, string> Descriptions { get; } = new Dictionary<int, string>();
 
         /// <summary>
         /// The labels of a term by language, its default label first.

@@ -24,7 +24,7 @@ namespace Microsoft.SharePoint.Client.Farm
             ContentTypes.Add(new ContentTypeNode("0x0101", "Document", "Document Content Types", ContentTypes[0]));
             ContentTypes.Add(new ContentTypeNode("0x0120", "Folder", "Folder Content Types", ContentTypes[0]));
             RoleDefinitions.AddRange(new[] { "Full Control", "Design", "Edit", "Contribute", "Read" });
-            var designCatalog = new ListNode(this, "Composed Looks", null, 124, "_catalogs/design");
+            var designCatalog = new ListNode(this, "Composed Looks", 124, "_catalogs/design");
             designCatalog.Fields.Add(new FieldNode("Name", "Name", FieldType.Text));
             foreach (var link in new[] { "MasterPageUrl", "ThemeUrl", "ImageUrl", "FontSchemeUrl" })
                 designCatalog.Fields.Add(new FieldNode(link, link, FieldType.URL));
@@ -38,9 +38,6 @@ namespace Microsoft.SharePoint.Client.Farm
         public string Title { get; set; }
         public string MasterUrl { get; set; } = "/_catalogs/masterpage/seattle.master";
         public string CustomMasterUrl { get; set; } = "/_catalogs/masterpage/seattle.master";
-        public string ThemeUrl { get; set; }
-        public string FontSchemeUrl { get; set; }
-        public string BackgroundImageUrl { get; set; }
         public FolderNode RootFolder { get; }
         public List<ListNode> Lists { get; } = new List<ListNode>();
         public List<FieldNode> Fields { get; } = new List<FieldNode>();
@@ -68,12 +65,6 @@ namespace Microsoft.SharePoint.Client.Farm
                 Principals.Add(user);
             }
             return user;
-        }
-
-        public FieldUserValue UserValue(string login)
-        {
-            var user = EnsureUser(login);
-            return new FieldUserValue { LookupId = user.Id, LookupValue = user.Title, Email = user.Email };
         }
 
         public PrincipalNode AddGroup(string name)

@@ -1,5 +1,5 @@
-// Stand-in for Microsoft.SharePoint.Client.Social (CSOM): the social features of the in-memory SharePoint; posts to the feed; a post is
-// kept at ExecuteQuery.
+// Stand-in for Microsoft.SharePoint.Client.Social (CSOM): the social features of the in-memory SharePoint; posts to the feed,
+// which the in-memory farm does not keep.
 namespace Microsoft.SharePoint.Client.Social
 {
     public class SocialFeedManager : ClientObject
@@ -10,7 +10,6 @@ namespace Microsoft.SharePoint.Client.Social
 
         public void CreatePost(string targetId, SocialPostCreationData creationData)
         {
-            Context.AddQuery(() => SocialStore.Posts.Add(creationData));
         }
     }
 }

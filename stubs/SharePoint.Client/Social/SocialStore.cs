@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.SharePoint.Client.Social (CSOM): the social features of the in-memory SharePoint; who follows what,
-// and the posts, by user login, for the whole process.
+// by user login, for the whole process.
 using System.Collections.Generic;
 
 namespace Microsoft.SharePoint.Client.Social
@@ -7,7 +7,6 @@ namespace Microsoft.SharePoint.Client.Social
     internal static class SocialStore
     {
         public static readonly Dictionary<string, HashSet<string>> Following = new Dictionary<string, HashSet<string>>();
-        public static readonly List<SocialPostCreationData> Posts = new List<SocialPostCreationData>();
 
         public static HashSet<string> FollowedBy(string login)
         {

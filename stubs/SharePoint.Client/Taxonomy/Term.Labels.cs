@@ -10,13 +10,12 @@ namespace Microsoft.SharePoint.Client.Taxonomy
             set { Context.AddQuery(() => Node.IsAvailableForTagging = value); }
         }
 
+        /// <summary>
+        /// The in-memory term store keeps no descriptions of terms; the language must be a working one.
+        /// </summary>
         public void SetDescription(string description, int lcid)
         {
-            Context.AddQuery(() =>
-            {
-                Node.StoreNode.EnsureLanguage(lcid);
-                Node.Descriptions[lcid] = description;
-            });
+            Context.AddQuery(() => Node.StoreNode.EnsureLanguage(lcid));
         }
 
         public void CreateLabel(string labelName, int lcid, bool isDefault)

@@ -1,6 +1,5 @@
 // Stand-in for Microsoft.SharePoint.Client.WorkflowServices (CSOM): a running workflow of an in-memory web.
 using System;
-using System.Collections.Generic;
 
 namespace Microsoft.SharePoint.Client.WorkflowServices
 {
@@ -12,10 +11,5 @@ namespace Microsoft.SharePoint.Client.WorkflowServices
         }
 
         public Guid Id { get; private set; }
-
-        /// <summary>
-        /// Custom events published to this instance, name and payload.
-        /// </summary>
-        internal List<KeyValuePair<string, string>> Events { get; } = new List<KeyValuePair<string, string>>();
     }
 }

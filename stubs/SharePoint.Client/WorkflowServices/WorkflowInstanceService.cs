@@ -8,25 +8,17 @@ namespace Microsoft.SharePoint.Client.WorkflowServices
     {
         internal static readonly ConcurrentDictionary<Guid, WorkflowInstance> Instances = new ConcurrentDictionary<Guid, WorkflowInstance>();
 
-        internal WorkflowInstanceService(ClientRuntimeContext context, Web web) : base(context)
-        {
-        }
-
         public WorkflowInstance GetInstance(Guid instanceId)
         {
             return new WorkflowInstance(Context, instanceId);
         }
 
+        /// <summary>
+        /// The in-memory farm runs no workflow that waits for an event: the instance must be there, the event goes nowhere.
+        /// </summary>
         public void PublishCustomEvent(WorkflowInstance instance, string eventName, string payload)
         {
-            Context.AddQuery(() =>
-            {
-                WorkflowInstance running;
-                if (!Instances.TryGetValue(instance.Id, out running))
-                    throw new ServerException("The workflow instance was not found.", "System.ArgumentException", -2146233086);
-                lock (running.Events)
-                    running.Events.Add(new System.Collections.Generic.KeyValuePair<string, string>(eventName, payload));
-            });
+            Context.AddQuery(() => WorkflowInstance.Find(instance.Id));
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Microsoft.SharePoint.Client.WorkflowServices
 
         public WorkflowInstanceService GetWorkflowInstanceService()
         {
-            return new WorkflowInstanceService(Context, web);
+            return new WorkflowInstanceService(Context);
         }
     }
 }
