@@ -11,7 +11,7 @@ namespace Microsoft.SharePoint.Client
         {
             var node = FarmStore.OpenWeb(Url);
             Web = new Web(this, () => node);
-            Site = new Site(this, node);
+            Site = new Site(this, FarmStore.TopWeb(node));
         }
 
         public ClientContext(Uri webFullUrl) : this(webFullUrl.AbsoluteUri)

@@ -53,6 +53,15 @@ namespace Microsoft.SharePoint.Client.Farm
                 return FindParentOf(web.Url);
         }
 
+        /// <summary>
+        /// The top web of the site collection a web belongs to.
+        /// </summary>
+        public static WebNode TopWeb(WebNode web)
+        {
+            var parent = FindParent(web);
+            return parent == null ? web : TopWeb(parent);
+        }
+
         private static WebNode FindParentOf(string url)
         {
             return webs.Where(w => url.StartsWith(w.Url + "/", StringComparison.OrdinalIgnoreCase)).OrderByDescending(w => w.Url.Length).FirstOrDefault();
