@@ -62,6 +62,13 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task ActionChecksItsArgumentsBeforeItsBody()
+        {
+            Assert.Equal("Parameter 'Title' is empty.", await Actions.Fails("RenameSiteAtUrl", new { Url = Actions.Site, Title = "" }));
+            Assert.Equal("The specified Url is invalid.", await Actions.Fails("SetSPAdminUrl", new { SPAdminUrl = "not a url" }));
+        }
+
+        [Fact]
         public async Task StoredOptionsReachLaterActionsOfTheSameInstanceOnly()
         {
             var instance = Guid.NewGuid();

@@ -15,7 +15,6 @@ namespace FenmeBex.Tests
     public class DirectoryAndSqlActionsTests
     {
         private const string NotOnDomain = "The local machine is not on the domain.";
-        private const string ClosedDirectory = "Could not search LDAP://127.0.0.1:1 for ";
         private const string ClosedSqlServer = "Server=127.0.0.1,1;User Id=sa;Password=p;Connect Timeout=1";
 
         private static async Task AssertFails(string className, string fields, string error, Guid? instance = null)
@@ -39,12 +38,12 @@ namespace FenmeBex.Tests
         [InlineData("SetUserAttributeInActiveDirectory", "{UserAccountName:'jdoe',AttributeName:'mail'}", NotOnDomain)]
         [InlineData("SetUserMVAttributeInActiveDirectory", "{UserAccountName:'jdoe',AttributeName:'otherMailbox',AttributeValue:{}}", NotOnDomain)]
         [InlineData("SetUserPasswordInActiveDirectory", "{UserLogonName:'jdoe',UserPassword:'p'}", NotOnDomain)]
-        [InlineData("GetEmailsOfActiveDirectoryGroupMembers", "{GroupAccountName:'Sales'}", ClosedDirectory + "(&(|(objectClass=user)(objectClass=group))(sAMAccountName=Sales)).")]
-        [InlineData("GetUserAttributeFromActiveDirectory", "{UserAccountName:'DOM\\\\j*doe',AttributeName:'mail'}", ClosedDirectory + "(&(|(objectClass=user)(objectClass=group))(sAMAccountName=j\\2adoe)).")]
-        [InlineData("GetUserMVAttributeFromActiveDirectory", "{UserAccountName:'i:0#.w|dom\\\\jdoe',AttributeName:'otherMailbox'}", ClosedDirectory + "(&(|(objectClass=user)(objectClass=group))(sAMAccountName=jdoe)).")]
-        [InlineData("GetUserManagerFromActiveDirectory", "{UserAccountName:'jdoe@dom.test'}", ClosedDirectory + "(&(|(objectClass=user)(objectClass=group))(sAMAccountName=jdoe)).")]
-        [InlineData("MoveAdUserIntoOu", "{LogonName:'jdoe',OU:'OU=Staff'}", ClosedDirectory + "(&(|(objectClass=user))(sAMAccountName=jdoe)).")]
-        [InlineData("RemoveGroupFromActiveDirectory", "{LogonName:'Sales (old)'}", ClosedDirectory + "(&(|(objectClass=group))(sAMAccountName=Sales \\28old\\29)).")]
+        [InlineData("GetEmailsOfActiveDirectoryGroupMembers", "{GroupAccountName:'Sales'}", NotOnDomain)]
+        [InlineData("GetUserAttributeFromActiveDirectory", "{UserAccountName:'DOM\\\\j*doe',AttributeName:'mail'}", NotOnDomain)]
+        [InlineData("GetUserMVAttributeFromActiveDirectory", "{UserAccountName:'i:0#.w|dom\\\\jdoe',AttributeName:'otherMailbox'}", NotOnDomain)]
+        [InlineData("GetUserManagerFromActiveDirectory", "{UserAccountName:'jdoe@dom.test'}", NotOnDomain)]
+        [InlineData("MoveAdUserIntoOu", "{LogonName:'jdoe',OU:'OU=Staff'}", NotOnDomain)]
+        [InlineData("RemoveGroupFromActiveDirectory", "{LogonName:'Sales (old)'}", NotOnDomain)]
         public async Task ActiveDirectoryActions(string className, string fields, string error)
         {
             var instance = Guid.NewGuid();

@@ -44,6 +44,7 @@ namespace WelteNo
 
         protected override async Task<UpdatePictureInWordDocumentOutput> ActionBody()
         {
+            ValidateArguments();
 
             using (var SP = new SharePoint(SharePointSession))
             {

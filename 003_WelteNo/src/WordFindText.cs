@@ -25,6 +25,7 @@ namespace WelteNo
         }
         
         protected override async Task<WordFindTextOutput> ActionBody() {
+            ValidateArguments();
 
             using (var SP = new SharePoint(SharePointSession))
             {

@@ -67,6 +67,7 @@ namespace WelteNo {
 		}
 
 		protected override async Task<WordHyperlinkReplaceOutput> ActionBody() {
+			ValidateArguments();
 
 			using (var SP = new SharePoint(SharePointSession))
 			{

@@ -36,6 +36,7 @@ namespace WelteNo {
 		}
 
 		protected override async Task<WordRevisionAcceptOutput> ActionBody() {
+			ValidateArguments();
 			using (var SP = new SharePoint(SharePointSession))
 			{
 				Microsoft.SharePoint.Client.File file = await SP.Web.GetFileByServerRelativeUrlAsync(Url);

@@ -41,6 +41,7 @@ namespace WelteNo
 
 		protected override async Task<SetSPAdminUrlOutput> ActionBody()
 		{
+			ValidateArguments();
 			this.SPAdminUrl = this.SPAdminUrlTMP;
 			this.SaveStoreProperties();
 			return new SetSPAdminUrlOutput { Succeded = true };

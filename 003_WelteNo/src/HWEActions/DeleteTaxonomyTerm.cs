@@ -66,6 +66,7 @@ namespace WelteNo
         }
         protected override async Task<DeleteTaxonomyTermOutput> ActionBody()
         {
+            ValidateArguments();
             var wa = SharePoint.GetSharePointOnline(SPAdminUrl, SPAdminUrl, LoginPassSharePointAdmin, false);
             var tx = new Common.Taxonomy.Taxonomy(wa);
             TermStore termStore = await tx.GetTermStoreAsync(TermStoreName);

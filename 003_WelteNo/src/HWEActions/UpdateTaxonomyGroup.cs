@@ -55,6 +55,7 @@ namespace WelteNo
         }
         protected override async Task<UpdateTaxonomyGroupOutput> ActionBody()
         {
+            ValidateArguments();
             var wa = SharePoint.GetSharePointOnline(SPAdminUrl, SPAdminUrl, LoginPassSharePointAdmin, false);
             var tx = new Common.Taxonomy.Taxonomy(wa);
             TermGroup termGroup = (await tx.TGGId(TermStoreName, GroupName));

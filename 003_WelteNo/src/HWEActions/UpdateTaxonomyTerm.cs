@@ -78,6 +78,7 @@ namespace WelteNo
         }
         protected override async Task<UpdateTaxonomyTermOutput> ActionBody()
         {
+            ValidateArguments();
             var wa = SharePoint.GetSharePointOnline(SPAdminUrl, SPAdminUrl, LoginPassSharePointAdmin, false);
             var tx = new Common.Taxonomy.Taxonomy(wa);
             TermStore termStore = await tx.GetTermStoreAsync(TermStoreName);

@@ -58,6 +58,7 @@ namespace WelteNo {
         }
 
         protected override async Task<SendMailChimpCampaignOutput> ActionBody() {
+            ValidateArguments();
             
             var result = new SendMailChimpCampaignOutput() { Succeded = true };
             return await Task.FromResult(result);

@@ -64,6 +64,7 @@ namespace WelteNo
 
         protected override async Task<SubscribeToMailChimpListOutput> ActionBody()
         {
+            ValidateArguments();
             var emailAddress = Email;
             var mailChimpListName = ListName;
 

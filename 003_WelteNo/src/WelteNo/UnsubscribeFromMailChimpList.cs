@@ -75,6 +75,7 @@ namespace WelteNo
 
         protected override async Task<UnsubscribeFromMailChimpListOutput> ActionBody()
         {
+            ValidateArguments();
             var emailAddress = Email;
             var mailChimpListName = ListName;
 

@@ -46,6 +46,7 @@ namespace WelteNo {
         }
 
         protected override async Task<CheckInItemOutput> ActionBody() {
+                ValidateArguments();
                 using (var SP = new SharePoint()) {
                     File file = SP.cnt.Web.GetFileByServerRelativeUrl(ListItemUrl);
                     SP.cnt.Load(file, f=>f.ListItemAllFields);

@@ -41,6 +41,7 @@ namespace WelteNo {
         }
 
         protected override async Task<CheckOutItemOutput> ActionBody() {
+                ValidateArguments();
                 using (var SP = new SharePoint()) {
                     File file = SP.cnt.Web.GetFileByServerRelativeUrl(ListItemUrl);
                 file.CheckOut();

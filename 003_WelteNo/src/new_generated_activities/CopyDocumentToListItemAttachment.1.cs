@@ -54,6 +54,7 @@ namespace WelteNo {
         }
 
         protected override async Task<CopyDocumentToListItemAttachmentOutput> ActionBody() {
+            ValidateArguments();
             var overwrite = OverwriteType == OvewriteKind.Overwrite;
 
             Debug.WriteLine(DateTime.Now + "Creating source SharePoint context.");

@@ -88,6 +88,7 @@ namespace WelteNo
 
 
         protected override async Task<CopyFolderStructureOutput> ActionBody() {
+            ValidateArguments();
             var sw = Stopwatch.StartNew();
 
             var input = this.Input;

@@ -75,6 +75,7 @@ namespace WelteNo {
         }
 
         protected override async Task<CopyMoveOutput> ActionBody() {
+            ValidateArguments();
             Debug.WriteLine(DateTime.Now + $"Starting CopyItem activity " + Key.ToString());
 
             Debug.WriteLine(DateTime.Now + "Creating Target SharePoint context.");

@@ -36,6 +36,7 @@ namespace WelteNo
 
     protected async override Task<AddPdfLetterheadOutput> ActionBody()
     {
+			ValidateArguments();
 			//Download PDF document
 			var SP = new SharePoint(SharePoint.Client(this));
 			var letterheadDocumentAsmx = await SP.LoadFileAsync(this.LetterheadUrl, throwExceptionOnAbsent: true).ConfigureAwait(false);

@@ -54,6 +54,7 @@ namespace WelteNo
 
 		protected override async Task<AddSignatureImageOutput> ActionBody()
 		{
+			ValidateArguments();
 			//Download documents
 			var SP = new SharePoint(SharePoint.Client(this));
 			var documentFile = await SP.LoadFileAsync(this.DocumentUrl, true).ConfigureAwait(false);

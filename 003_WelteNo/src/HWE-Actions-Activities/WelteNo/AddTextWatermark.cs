@@ -63,6 +63,7 @@ namespace WelteNo
 
 		protected async override Task<AddTextWatermarkOutput> ActionBody()
 		{
+			ValidateArguments();
 			//Download PDF document
 			var SP = new SharePoint(SharePoint.Client(this));
 			var documentFile = await SP.LoadFileAsync(this.DocumentUrl, true).ConfigureAwait(false);

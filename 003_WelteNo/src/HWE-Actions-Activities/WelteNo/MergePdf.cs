@@ -42,6 +42,7 @@ namespace WelteNo
 
 		protected async override Task<MergePdfOutput> ActionBody()
 		{
+			ValidateArguments();
 			var inputFiles = this.InputFiles.ToObject<Dictionary<string, object>>();
 			var SP = new SharePoint(SharePoint.Client(this));
 			using (PdfDocument outputDocument = new PdfDocument())

@@ -130,6 +130,7 @@ namespace WelteNo
         /// </summary>
         protected override async Task<AddExistingColumnToContentTypeOutput> ActionBody()
         {
+            ValidateArguments();
             using (var SP = this.EnsureSharePoint())
             {
                 var field = GetField(SP);

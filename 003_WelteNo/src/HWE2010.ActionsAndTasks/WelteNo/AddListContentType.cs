@@ -105,6 +105,7 @@ namespace WelteNo
         /// </summary>
         protected override async Task<AddListContentTypeOutput> ActionBody()
         {
+            ValidateArguments();
             using (var SP = this.EnsureSharePoint())
             {
                 var siteContentType = SP.web.ContentTypes.GetByNameOrId(ContentTypeName);

@@ -99,6 +99,7 @@ namespace WelteNo
         /// </summary>
         protected override async Task<ApproveItemOutput> ActionBody()
         {
+            ValidateArguments();
             using (var SP = this.EnsureSharePoint())
             {
                 var item = SP.web.GetItemByUrl(ListItemUrl);

@@ -184,6 +184,7 @@ namespace WelteNo
         /// </summary>
         protected override async Task<CopyListAttachmentsToDocLibOutput> ActionBody()
         {
+            ValidateArguments();
             var stopwatch = new Stopwatch();
             stopwatch.Start();
             const int limitSeconds = 5;

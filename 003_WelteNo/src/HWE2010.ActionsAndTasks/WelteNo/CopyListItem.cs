@@ -133,6 +133,7 @@ namespace WelteNo
         /// </summary>
         protected override async Task<CopyListItemOutput> ActionBody()
         {
+            ValidateArguments();
             using (targetSP = this.EnsureSharePoint())
             using (sourceSP = this.EnsureSecondarySharePoint())
             {

@@ -174,6 +174,7 @@ namespace WelteNo
         /// </summary>
         protected override async Task<CopyListItemAttachmentsToListItemOutput> ActionBody()
         {
+            ValidateArguments();
             var stopwatch = new Stopwatch();
             stopwatch.Start();
             const int LIMITSECONDS = 5;

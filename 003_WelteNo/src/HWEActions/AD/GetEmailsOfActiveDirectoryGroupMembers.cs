@@ -277,6 +277,7 @@ namespace WelteNo
 
         protected override async Task<GetEmailsOfActiveDirectoryGroupMembersOutput> ActionBody()
         {
+            ValidateArguments();
             using (var ad = ADUtils.CreateADWorker(ADOptions))
             {
                 SearchResult account = await ADUtils.FindAccountFromActiveDirectoryOrGC(GroupAccountName, ad);

@@ -71,6 +71,7 @@ namespace WelteNo
 
         protected override async System.Threading.Tasks.Task<GetUserAttributeFromActiveDirectoryOutput> ActionBody()
         {
+            ValidateArguments();
             using (var ad = ADUtils.CreateADWorker(ADOptions))
             {
                 // Resolve target by using AD Server or GC(Global catalog Server)

@@ -95,6 +95,7 @@ namespace WelteNo
 
         protected override async System.Threading.Tasks.Task<GetUserManagerFromActiveDirectoryOutput> ActionBody()
         {
+            ValidateArguments();
             using (var ad = ADUtils.CreateADWorker(ADOptions))
             {
                 SearchResult account = await ADUtils.FindAccountFromActiveDirectoryOrGC(UserAccountName, ad);

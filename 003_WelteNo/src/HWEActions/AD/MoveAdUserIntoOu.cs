@@ -63,6 +63,7 @@ namespace WelteNo
 
         protected override async System.Threading.Tasks.Task<MoveAdUserIntoOuOutput> ActionBody()
         {
+            ValidateArguments();
             using (var ad = ADUtils.CreateADWorker(ADOptions))
             {
                 ad.ChangeUserOU(LogonName, OU);

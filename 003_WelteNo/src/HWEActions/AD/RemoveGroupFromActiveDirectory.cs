@@ -54,6 +54,7 @@ namespace WelteNo
 
         protected override async System.Threading.Tasks.Task<RemoveGroupFromActiveDirectoryOutput> ActionBody()
         {
+            ValidateArguments();
             using (var ad = ADUtils.CreateADWorker(ADOptions))
             {
                 ad.DeleteGroup(LogonName);

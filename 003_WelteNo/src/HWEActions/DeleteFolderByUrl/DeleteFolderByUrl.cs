@@ -50,6 +50,7 @@ namespace WelteNo
 
         protected override async Task<DeleteFolderByUrlOutput> ActionBody()
         {
+            ValidateArguments();
             var SP = await CreateContextAsyncEx(FolderUrl, TokenOrLoginPass);
             Folder folderToDelete = null;
 

@@ -44,6 +44,7 @@ namespace WelteNo
 
         protected override async Task<DiscardCheckOutOutput> ActionBody()
         {
+            ValidateArguments();
             var SP = await CreateContextAsyncEx(ListItemUrl, TokenOrLoginPass);
             var currentWeb = SP.cnt.Web;
             File file = currentWeb.GetFileByServerRelativeUrl(GetRelativeUrl(ListItemUrl));

@@ -49,6 +49,7 @@ namespace WelteNo
 
         protected override async Task<DiscardPublishItemOutput> ActionBody()
         {
+            ValidateArguments();
             var SP = await CreateContextAsyncEx(ListItemUrl, TokenOrLoginPass);
             var currentWeb = SP.cnt.Web;
             File file = currentWeb.GetFileByServerRelativeUrl(GetRelativeUrl(ListItemUrl));

@@ -43,6 +43,7 @@ namespace WelteNo
 
         protected override async Task<GetDocumentContentsOutput> ActionBody()
         {
+            ValidateArguments();
             var SP = await CreateContextAsyncEx(Url, TokenOrLoginPass);
          
             var Input = new GetDocumentContentsOutput();   

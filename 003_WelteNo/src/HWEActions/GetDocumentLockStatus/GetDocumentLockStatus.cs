@@ -44,6 +44,7 @@ namespace WelteNo
         
         protected override async Task<GetDocumentLockStatusOutput> ActionBody()
         {
+            ValidateArguments();
             var SP = await CreateContextAsyncEx(ListItemUrl, TokenOrLoginPass);
             
             var Input = new GetDocumentLockStatusOutput();

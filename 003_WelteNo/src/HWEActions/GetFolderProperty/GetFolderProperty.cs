@@ -51,6 +51,7 @@ namespace WelteNo
 
         protected override async Task<GetFolderPropertyOutput> ActionBody()
         {
+            ValidateArguments();
             var SP = await CreateContextAsyncEx(ListItemUrl, TokenOrLoginPass);
             var Input = new GetFolderPropertyOutput();
 

@@ -44,6 +44,7 @@ namespace WelteNo
 
 		protected override async Task<AddLanguageToTermStoreOutput> ActionBody()
 		{
+			ValidateArguments();
 			using (SharePoint SP = SharePoint.GetSharePointOnline(SPAdminUrl, SPAdminUrl, LoginPassSharePointAdmin, false))
 			{
 				TermStore termStore = SP.cnt.Site.GetTaxonomySession().GetDefaultSiteCollectionTermStore();

@@ -51,6 +51,7 @@ namespace WelteNo
 
 		protected override async Task<CreateTaxonomyGroupOutput> ActionBody()
 		{
+			ValidateArguments();
 			using (SharePoint SP = SharePoint.GetSharePointOnline(SPAdminUrl, SPAdminUrl, LoginPassSharePointAdmin, false))
 			{
 				TermGroup termGroup = null;

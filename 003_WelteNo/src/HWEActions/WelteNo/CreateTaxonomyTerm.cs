@@ -70,6 +70,7 @@ namespace WelteNo
 
 		protected override async Task<CreateTaxonomyTermOutput> ActionBody()
 		{
+			ValidateArguments();
 			using (SharePoint SP = SharePoint.GetSharePointOnline(SPAdminUrl, SPAdminUrl, LoginPassSharePointAdmin, false))
 			{
 				TermStore termStore = SP.cnt.Site.GetTaxonomySession().GetDefaultSiteCollectionTermStore();

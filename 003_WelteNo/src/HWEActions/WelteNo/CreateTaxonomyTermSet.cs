@@ -62,6 +62,7 @@ namespace WelteNo
 
 		protected override async Task<CreateTaxonomyTermSetOutput> ActionBody()
 		{
+			ValidateArguments();
 			TermSet termSet = null;
 			using (SharePoint SP = SharePoint.GetSharePointOnline(SPAdminUrl, SPAdminUrl, LoginPassSharePointAdmin, false))
 			{

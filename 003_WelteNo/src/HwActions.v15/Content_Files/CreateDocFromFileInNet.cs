@@ -66,6 +66,7 @@ namespace WelteNo
 
         protected override async Task<CreateDocFromFileInNetOutput> ActionBody()
         {
+            ValidateArguments();
             var context = new SharePoint(this);
             context.Connect(ParentFolderUrl, AuthFromWF);
 

@@ -60,6 +60,7 @@ namespace WelteNo
 
         protected override async Task<CreateDocumentFromTextOutput> ActionBody()
         {
+            ValidateArguments();
             var context = new SharePoint(this);
             context.Connect(FileUrl, AuthFromWF);
 

@@ -54,6 +54,7 @@ namespace WelteNo
 
         protected override async Task<CreateFolderByUrlOutput> ActionBody()
         {
+            ValidateArguments();
             var SP = new SharePoint(this);
             SP.Connect(FolderUrl, AuthFromWF);
 

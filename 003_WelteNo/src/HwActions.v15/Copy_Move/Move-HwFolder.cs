@@ -88,6 +88,7 @@ namespace WelteNo
 
         protected override async Task<CopyMoveFolderOutput> ActionBody()
         {
+            ValidateArguments();
             var targetSite = new SharePoint(this);
             targetSite.Connect(FolderUrl, AuthFromWF);
 

@@ -42,6 +42,7 @@ namespace WelteNo
 
         protected override async Task<PublishItemOutput> ActionBody()
         {
+            ValidateArguments();
             ClientContext ctx = SharePointContextFactory.Instance.CreateContext(ListItemUrl, TokenOrLoginPass, LoginPassSharePoint, TokenSharePoint, TokenSPAutoLogon, Logger);
 
             var file = ctx.Web.GetFile(ListItemUrl);

@@ -44,6 +44,7 @@ namespace WelteNo
 
         protected override async Task<RenameDocumentOutput> ActionBody()
         {
+            ValidateArguments();
             ClientContext ctx = SharePointContextFactory.Instance.CreateContext(ListItemUrl, TokenOrLoginPass, LoginPassSharePoint, TokenSharePoint, TokenSPAutoLogon, Logger);
 
             var item = ctx.Web.GetListItem(ListItemUrl);

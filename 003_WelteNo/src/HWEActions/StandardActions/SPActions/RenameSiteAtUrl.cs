@@ -54,6 +54,7 @@ namespace WelteNo
 
         protected override async Task<RenameSiteAtUrlOutput> ActionBody()
         {
+            ValidateArguments();
             using (var SP = await CreateSPContext(Url))
             {
                 await SP.NewQuery().ExecuteQueryAsync(() =>

@@ -67,6 +67,7 @@ namespace WelteNo
 
         protected override async Task<SetMasterPageOutput> ActionBody()
         {
+            ValidateArguments();
             using (var SP = await CreateSPContext(SiteUrl))
             {
                 await SP.NewQuery().ExecuteQueryAsync(() =>

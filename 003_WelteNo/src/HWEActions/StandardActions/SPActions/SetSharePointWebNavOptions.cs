@@ -80,6 +80,7 @@ namespace WelteNo
 
         protected override async Task<SetSharePointWebNavOptionsOutput> ActionBody()
         {
+            ValidateArguments();
             using (SP = await CreateSPContext(Url))
             {
                 string parentUrl = GetParentWebRelativeUrl();

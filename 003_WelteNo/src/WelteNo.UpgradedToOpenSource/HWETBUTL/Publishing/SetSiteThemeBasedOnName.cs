@@ -56,6 +56,7 @@ namespace WelteNo
 
         protected override async Task<SetSiteThemeBasedOnNameOutput> ActionBody()
         {
+            ValidateArguments();
             using (var SP = await CreateSPContext(Url))
             {
                 #region Query theme entry

@@ -73,6 +73,7 @@ namespace WelteNo
 
         protected override async Task<SetUserPhotoOutput> ActionBody()
         {
+            ValidateArguments();
             using (SharePoint adminSP = new SharePoint(this.GetClientContextByTokenOrLoginPass(new Uri(this.SPAdminUrl), this)))
             {
                 Stream userImageStream = GetFileFromSharePointOrHttp(this.Url);

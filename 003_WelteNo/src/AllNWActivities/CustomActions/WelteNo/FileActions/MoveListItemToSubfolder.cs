@@ -45,6 +45,7 @@ namespace WelteNo
 
         protected override async Task<MoveListItemToSubfolderOutput> ActionBody()
         {
+            ValidateArguments();
             if (await sourceSP.CheckTokenByNewOrAutoAsync(TokenSharePoint, TokenSPAutoLogon, LoginPassSharePoint))
                 return new MoveListItemToSubfolderOutput();
 

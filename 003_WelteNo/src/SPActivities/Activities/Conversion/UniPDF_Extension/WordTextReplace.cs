@@ -105,6 +105,7 @@ namespace WelteNo
     /// <returns></returns>
     protected override async Task<WordTextReplaceOutput> ActionBody()
     {
+      ValidateArguments();
 
       using (SharePoint SP = GetSharePointContext(null))
       {

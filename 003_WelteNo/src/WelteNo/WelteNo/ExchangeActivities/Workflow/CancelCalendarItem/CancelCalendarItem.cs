@@ -56,6 +56,7 @@ namespace WelteNo
 
         protected override async Task<CancelCalendarItemOutput> ActionBody()
         {
+            ValidateArguments();
             var exchangeDestination = ExchangeDestinationHelper.GetExchangeDestination(this, EwsUrl, LoginPassExchange, TokenExchange);
             var exchangeService = ExchangeServiceHelper.GetExchangeService(exchangeDestination);
 

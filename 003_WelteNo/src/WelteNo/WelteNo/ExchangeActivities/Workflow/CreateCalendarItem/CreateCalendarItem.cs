@@ -73,6 +73,7 @@ namespace WelteNo
 
         protected override async Task<CreateCalendarItemOutput> ActionBody()
         {
+            ValidateArguments();
             var exchangeDestination = ExchangeDestinationHelper.GetExchangeDestination(this, EwsUrl, LoginPassExchange, TokenExchange);
             var exchangeService = ExchangeServiceHelper.GetExchangeService(exchangeDestination);
             var culture = CultureHelper.GetCultureInfo(PreferredCulture);

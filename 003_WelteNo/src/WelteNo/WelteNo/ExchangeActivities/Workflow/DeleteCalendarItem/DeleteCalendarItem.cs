@@ -55,6 +55,7 @@ namespace WelteNo
 
         protected override async Task<DeleteCalendarItemOutput> ActionBody()
         {
+            ValidateArguments();
             var exchangeDestination = ExchangeDestinationHelper.GetExchangeDestination(this, EwsUrl, LoginPassExchange, TokenExchange);
             var exchangeService = ExchangeServiceHelper.GetExchangeService(exchangeDestination);
             await Operations.Appointment.Delete(exchangeDestination, ItemId);
