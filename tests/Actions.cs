@@ -1,7 +1,9 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading.Tasks;
 using FenmeBex.Activities.Common;
 using FenmeBex.Activities.Common.HWE2013;
@@ -82,6 +84,18 @@ namespace FenmeBex.Tests
                 context.ExecuteQuery();
                 return ((MemoryStream)content.Value).ToArray();
             }
+        }
+
+        /// <summary>
+        /// Sets an appSettings value of this process, as the host reads it from its App.config (Mono's configuration
+        /// system keeps the loaded file, whose settings are changed in place).
+        /// </summary>
+        public static void SetAppSetting(string key, string value)
+        {
+            var system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var configuration = (Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
+            configuration.AppSettings.Settings.Remove(key);
+            configuration.AppSettings.Settings.Add(key, value);
         }
 
         /// <summary>
