@@ -1,11 +1,37 @@
-// Stand-in server for TokenServices (see README): not served yet.
+// Stand-in for the maker's token services (a sign-in service, not rebuilt): POST {Service}/AccessToken with a refresh
+// token ({"refresh_token":…} or {"refreshToken":…}) answers {"success":true,"message":<access token>}; any refresh
+// token that is not empty is taken. The other stand-ins accept the access tokens issued here.
+using System;
+using System.Collections.Generic;
+
 namespace StandIns.WebServices
 {
     public class TokenServices : WebService
     {
+        private static readonly HashSet<string> issued = new HashSet<string>();
+
+        /// <summary>
+        /// Whether a request's "Authorization: Bearer …" carries an access token issued here.
+        /// </summary>
+        public static bool Accepts(ServiceRequest request)
+        {
+            var authorization = request.Headers["Authorization"] ?? "";
+            lock (issued)
+                return authorization.StartsWith("Bearer ") && issued.Contains(authorization.Substring(7));
+        }
+
         public override ServiceResponse Handle(ServiceRequest request)
         {
-            return ServiceResponse.Empty(404);
+            if (request.Method != "POST" || request.Segments.Length != 2 || request.Segments[1] != "AccessToken")
+                return ServiceResponse.Json(new { Message = "No such token service." }, 404);
+            var body = request.Json;
+            var refreshToken = (string)(body?["refresh_token"] ?? body?["refreshToken"]);
+            if (string.IsNullOrWhiteSpace(refreshToken))
+                return ServiceResponse.Json(new { success = false, message = "The refresh token is empty." });
+            var accessToken = request.Segments[0] + "-" + Guid.NewGuid().ToString("N");
+            lock (issued)
+                issued.Add(accessToken);
+            return ServiceResponse.Json(new { success = true, message = accessToken });
         }
     }
 }
