@@ -10,12 +10,14 @@ namespace Microsoft.SharePoint.Client
     {
         private readonly Func<List<ContentTypeNode>> contentTypes;
         private readonly Func<List<ContentTypeNode>> webContentTypes;
+        private readonly Func<ListNode> list;
 
-        internal ContentTypeCollection(ClientRuntimeContext context, Func<List<ContentTypeNode>> contentTypes, Func<List<ContentTypeNode>> webContentTypes)
+        internal ContentTypeCollection(ClientRuntimeContext context, Func<List<ContentTypeNode>> contentTypes, Func<List<ContentTypeNode>> webContentTypes, Func<ListNode> list = null)
             : base(context, () => contentTypes().Select(c => new ContentType(context, () => c)).ToList())
         {
             this.contentTypes = contentTypes;
             this.webContentTypes = webContentTypes;
+            this.list = list;
         }
 
         public ContentType GetById(string contentTypeId)
@@ -44,7 +46,7 @@ namespace Microsoft.SharePoint.Client
         }
 
         /// <summary>
-        /// Adds a web content type to a list, as a child of it.
+        /// Adds a web content type to a list, as a child of it, and the type's columns to the list's fields.
         /// </summary>
         public ContentType AddExistingContentType(ContentType contentType)
         {
@@ -56,6 +58,9 @@ namespace Microsoft.SharePoint.Client
                 if (created != null) return;
                 created = new ContentTypeNode(source.Id + "00" + Guid.NewGuid().ToString("N").ToUpperInvariant(), source.Name, source.Group, source) { Description = source.Description };
                 contentTypes().Add(created);
+                var fields = list().Fields;
+                fields.AddRange(list().Web.Fields.Where(f => source.FieldLinks.Contains(f.InternalName) && !fields.Any(l => l.InternalName == f.InternalName))
+                    .Select(f => FieldNode.FromSchema(f.SchemaXml)).ToList());
             });
             return new ContentType(Context, () => created);
         }

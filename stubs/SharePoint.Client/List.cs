@@ -43,7 +43,7 @@ namespace Microsoft.SharePoint.Client
 
         public ContentTypeCollection ContentTypes
         {
-            get { return new ContentTypeCollection(Context, () => Node.ContentTypes, () => Node.Web.ContentTypes); }
+            get { return new ContentTypeCollection(Context, () => Node.ContentTypes, () => Node.Web.ContentTypes, () => Node); }
         }
 
         public FormCollection Forms

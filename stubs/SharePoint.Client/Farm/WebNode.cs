@@ -23,6 +23,10 @@ namespace Microsoft.SharePoint.Client.Farm
             ContentTypes.Add(new ContentTypeNode("0x01", "Item", "List Content Types", null));
             ContentTypes.Add(new ContentTypeNode("0x0101", "Document", "Document Content Types", ContentTypes[0]));
             ContentTypes.Add(new ContentTypeNode("0x0120", "Folder", "Folder Content Types", ContentTypes[0]));
+            // A link to a document: a page in a library whose URL column names the document.
+            Fields.Add(new FieldNode("URL", "URL", FieldType.URL) { Group = "Base Columns" });
+            ContentTypes.Add(new ContentTypeNode("0x01010A", "Link to a Document", "Document Content Types", ContentTypes[1]));
+            ContentTypes[3].FieldLinks.Add("URL");
             RoleDefinitions.AddRange(new[] { "Full Control", "Design", "Edit", "Contribute", "Read" });
             var designCatalog = new ListNode(this, "Composed Looks", 124, "_catalogs/design");
             designCatalog.Fields.Add(new FieldNode("Name", "Name", FieldType.Text));
