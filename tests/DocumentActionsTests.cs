@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using FenmeBex.Activities.Common.HWE2013;
+using Microsoft.SharePoint.Client;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -128,6 +129,10 @@ namespace FenmeBex.Tests
             await Ok("CopyListItemAttachmentsToListItem", new { ListItemUrl = list + "/DispForm.aspx?ID=1", Url = list + "/DispForm.aspx?ID=2", OverwriteType = "DoNotOverwrite" });
             var attachments = await Ok("GetListItemAttachments", new { ListItemUrl = list + "/DispForm.aspx?ID=2", InformationType = 0 });
             Assert.Equal("/sites/docs/Lists/AttachmentItems/Attachments/2/report.txt", (string)attachments["Variable"]["report.txt"]);
+            attachments = await Ok("GetListItemAttachments", new { ListItemUrl = list + "/DispForm.aspx?ID=2", InformationType = 1 });
+            Assert.Equal(Site + "/Lists/AttachmentItems/Attachments/2/report.txt", (string)attachments["Variable"]["report.txt"]);
+            attachments = await Ok("GetListItemAttachments", new { ListItemUrl = list + "/DispForm.aspx?ID=2", InformationType = 2 });
+            Assert.Equal(6, (int)attachments["Variable"]["report.txt"]);
 
             await Ok("CreateFolderByUrl", new { FolderUrl = library, FolderName = "FromItems" });
             await Ok("CopyListAttachmentsToDocLib", new { ListItemUrl = list + "/DispForm.aspx?ID=2", Url = "/sites/docs/AttachmentDocs/FromItems", OverwriteType = "DoNotOverwrite" });
@@ -158,17 +163,51 @@ namespace FenmeBex.Tests
             Assert.StartsWith("File Not Found.", await Refused("GetFolderProperty", new { ListItemUrl = library + "/Alpha/Plans", PropertyName = "vti_listname" }));
         }
 
-        /// <summary>
-        /// MoveListItemToSubfolder never opens its site (sourceSP stays null); CreateLinkToDocument looks for a list
-        /// titled after the first part of the file URL ("http:"). Both answer their own error.
-        /// </summary>
         [Fact]
-        public async Task ActionsThatCannotWorkAsWrittenAnswerTheirError()
+        public async Task AFolderMoveTakesThatFolderOnly()
+        {
+            var library = await NewList("Proj");
+            var target = await NewList("ProjMoved");
+            await Ok("CreateFolderByUrl", new { FolderUrl = library, FolderName = "Alpha/Plans" });
+            await Ok("CreateFolderByUrl", new { FolderUrl = library, FolderName = "Beta" });
+            await Ok("CreateDocumentFromText", new { FileUrl = library + "/Alpha/Plans/plan.txt", Text = "Plan", Overwrite = 0 });
+            await Ok("CreateDocumentFromText", new { FileUrl = library + "/Beta/b.txt", Text = "Beta", Overwrite = 0 });
+
+            await Ok("CopyMoveFolder", new { Url = library + "/Alpha", FolderUrl = target, OverwriteMode = "Overwrite", CopyMode = "Move", RootFolderCopyMode = "RootFolderAndAllItems" });
+            Assert.Equal("Plan", await Text(target + "/Alpha/Plans/plan.txt"));
+            Assert.Equal("Beta", await Text(library + "/Beta/b.txt"));
+            Assert.StartsWith("File Not Found.", await Refused("GetFolderProperty", new { ListItemUrl = library + "/Alpha", PropertyName = "vti_listname" }));
+            Assert.Equal("FolderUrl has wrong format.", await Refused("CopyMoveFolder", new { Url = library + "/Beta", FolderUrl = "Archive" }));
+        }
+
+        [Fact]
+        public async Task ALinkToADocumentPointsAtIt()
         {
             var library = await NewList("Links");
+            await Ok("CreateFolderByUrl", new { FolderUrl = library, FolderName = "Shortcuts" });
             await Ok("CreateDocumentFromText", new { FileUrl = library + "/a.txt", Text = "a", Overwrite = 0 });
-            Assert.NotNull(await Refused("MoveListItemToSubfolder", new { ListItemUrl = library + "/Forms/DispForm.aspx?ID=1", SubfolderName = "Sub" }));
-            Assert.StartsWith("cant get list", await Refused("CreateLinkToDocument", new { FileUrl = library + "/a.txt", FolderUrl = library }));
+
+            await Ok("CreateLinkToDocument", new { FileUrl = library + "/a.txt", FolderUrl = library + "/Shortcuts" });
+            using (var context = new ClientContext(Site))
+            {
+                var link = context.Web.GetFileByServerRelativeUrl("/sites/docs/Links/Shortcuts/a.txt.aspx").ListItemAllFields;
+                context.Load(link);
+                context.ExecuteQuery();
+                Assert.Equal("/sites/docs/Links/a.txt", ((FieldUrlValue)link["URL"]).Url);
+            }
+            Assert.Equal("Parameter 'FolderUrl' is empty.", await Refused("CreateLinkToDocument", new { FileUrl = library + "/a.txt" }));
+        }
+
+        [Fact]
+        public async Task AnItemMovesIntoASubfolder()
+        {
+            var list = await NewList("Tickets", "Custom List");
+            await Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Printer</Value></Values>" });
+            await Ok("CreateFolderByUrl", new { FolderUrl = list, FolderName = "Closed" });
+
+            await Ok("MoveListItemToSubfolder", new { ListItemUrl = list + "/DispForm.aspx?ID=1", SubfolderName = "Closed" });
+            Assert.Equal("/sites/docs/Lists/Tickets/Closed", (string)(await Ok("GetFieldValue", new { ListItemUrl = list + "/DispForm.aspx?ID=1", Field = "FileDirRef" }))["Variable"]);
+            Assert.Equal("Parameter 'SubfolderName' is empty.", await Refused("MoveListItemToSubfolder", new { ListItemUrl = list + "/DispForm.aspx?ID=1" }));
         }
     }
 }

@@ -76,7 +76,7 @@ namespace WelteNo
             List defectItemsList = null;
 
             folderSP.NewQuery().ExecuteQuery(() => {
-                defectItemsList = folderSP.cnt.Web.Lists.GetByTitle(FileUrl.Split('/').First());
+                defectItemsList = folderSP.cnt.Web.GetList(list);
                 folderSP.cnt.Load(defectItemsList, RootFolder => defectItemsList.RootFolder);
             }, "cant get list");
 
@@ -93,7 +93,7 @@ namespace WelteNo
 
             RemoteItem[] tamts = new RemoteItem[] { await folderSP.GetItemByUrl(FolderUrl), await fileSP.GetItemByUrl(FileUrl) };
 
-            string rootLink = "/" + FolderUrl.Split('/').Take(4).JoinStrings("/");
+            string rootLink = FolderUrl.Split('/').Take(3).JoinStrings("/");
 
 
             CreateDocumentLink(defectItemsList, FileUrl.Split('/').Last(), rootLink + fileRelativeUrl, tamts[0].Folder);

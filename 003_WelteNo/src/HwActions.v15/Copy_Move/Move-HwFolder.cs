@@ -140,18 +140,15 @@ namespace WelteNo
                 return true;
             }
 
-            if (RootFolderCopyMode== RootFolderCopyMode.RootFolderAndAllDocuments)
-            {
-                var rootFolder = sourceSite.GetFolderByAbsoluteUrl(Url, f => f.ListItemAllFields);
+            var rootFolder = sourceSite.GetFolderByAbsoluteUrl(Url, f => f.ListItemAllFields);
 
-                if (!rootFolder.ListItemAllFields.ServerObjectIsNull.Value)
+            if (!rootFolder.ListItemAllFields.ServerObjectIsNull.Value)
+            {
+                await sourceSite.NewQuery().ExecuteQueryAsync(() =>
                 {
-                    await sourceSite.NewQuery().ExecuteQueryAsync(() =>
-                    {
-                        rootFolder.ListItemAllFields.Recycle();
-                    });
-                    return true;
-                }
+                    rootFolder.ListItemAllFields.Recycle();
+                });
+                return true;
             }
             
             Microsoft.SharePoint.Client.List SourceList = sourceSite.GetListByUrl(Url);

@@ -86,8 +86,19 @@ namespace WelteNo
                  }
                  break;
               case InformationKind.Urls:
+                 foreach (var attachmentFile in contractItem.AttachmentFiles)
+                 {
+                    Variable.Add(attachmentFile.FileName.Replace(" ", ""), SP.MakeAbsoluteUrlFromServerRelativeUrl(attachmentFile.ServerRelativeUrl));
+                 }
                  break;
               case InformationKind.Sizes:
+                 foreach (var attachmentFile in contractItem.AttachmentFiles)
+                 {
+                    var file = SP.web.GetFileByServerRelativeUrl(attachmentFile.ServerRelativeUrl);
+                    SP.Load(file, f => f.Length);
+                    await SP.ExecuteQueryAsync();
+                    Variable.Add(attachmentFile.FileName.Replace(" ", ""), file.Length);
+                 }
                  break;
            }
 

@@ -14,7 +14,6 @@ namespace WelteNo
         public string SubfolderName { get; protected set; }
         #endregion
         #region StoredProperties
-        SharePoint sourceSP { get; set; }
         SharePoint targetSP { get; set; }
         public string SourceTokenOrLoginPass { get; protected set; }
         public string TargetTokenOrLoginPass { get; protected set; }
@@ -46,7 +45,7 @@ namespace WelteNo
         protected override async Task<MoveListItemToSubfolderOutput> ActionBody()
         {
             ValidateArguments();
-            if (await sourceSP.CheckTokenByNewOrAutoAsync(TokenSharePoint, TokenSPAutoLogon, LoginPassSharePoint))
+            if (await CheckSharePointTokenIncludedAsync())
                 return new MoveListItemToSubfolderOutput();
 
             var web = sourceSP.Web;
@@ -59,7 +58,7 @@ namespace WelteNo
     <ViewFields>
         <FieldRef Name='FileRef' />
     </ViewFields>
-        <Query> <Where><Eq><FieldRef Name='ID' /> <Value Type='Integer'>" + System.Security.SecurityElement.Escape(ListItemUrl) + @"</Value></Eq></Where> </Query>
+        <Query> <Where><Eq><FieldRef Name='ID' /> <Value Type='Integer'>" + sourceSP.GetItemId(ListItemUrl) + @"</Value></Eq></Where> </Query>
             <RowLimit> 1 </RowLimit></View>";
 
             var list = sourceSP.lists.GetByItemUrlIdIncluded(ListItemUrl);
@@ -72,7 +71,7 @@ namespace WelteNo
             if (list != null)
             {
                 camlQuery.FolderServerRelativeUrl = list.RootFolder.ServerRelativeUrl;
-                items = list.GetItems(camlQuery).GetById(ListItemUrl);
+                items = list.GetItems(camlQuery).GetById(sourceSP.GetItemId(ListItemUrl).ToString());
             }
 
             sourceSP.cnt.Load(list,
