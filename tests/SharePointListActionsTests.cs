@@ -114,15 +114,18 @@ namespace FenmeBex.Tests
                 Assert.StartsWith("0x0100", project.StringId);
                 Assert.Contains(project.FieldLinks, f => f.Name == "Budget");
             }
+            var item = (string)(await Actions.Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Bridge</Value><Value Name='Budget'>1200</Value></Values>" }))["Variable"];
+            Assert.Equal("1200", await FieldValue(list + "/DispForm.aspx?ID=" + item, "Budget"));
+            Assert.Equal("Parameter 'ContentTypeName' is empty.", await Actions.Fails("AddListContentType", new { ListUrl = list }));
         }
 
         [Fact]
-        public async Task AListIsDeletedByTheTitleInItsUrl()
+        public async Task AListIsDeletedByItsUrl()
         {
-            var library = (string)(await Actions.Ok("CreateList", new { Title = "Docs", TemplateName = "Document Library", SiteUrl = "http://delete.test" }))["ListUrl"];
-            Assert.Equal("http://delete.test/Docs", library);
-            await Actions.Ok("DeleteEntireSharePointList", new { SpecifiedUrl = library });
-            Assert.Equal("List not found at " + library, (string)(await Actions.Run("CreateListItem", new { ListUrl = library, SpecifiedValues = "<Values/>" }))["Error"]);
+            var list = await NewList("Outdated");
+            await Actions.Ok("DeleteEntireSharePointList", new { SpecifiedUrl = list });
+            Assert.Equal("List not found at " + list, (string)(await Actions.Run("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values/>" }))["Error"]);
+            Assert.Equal("Parameter 'SpecifiedUrl' is empty.", await Actions.Fails("DeleteEntireSharePointList", new { SpecifiedUrl = "" }));
         }
 
         [Fact]
@@ -132,7 +135,8 @@ namespace FenmeBex.Tests
             await Actions.Ok("SetSPAdminUrl", new { SPAdminUrl = "http://sp.test/admin" });
             await Actions.Ok("RenameSiteAtUrl", new { Url = Actions.Site + "/team", Title = "Team" });
             await Actions.Ok("SetMasterPage", new { SiteUrl = Actions.Site + "/team", PageUrl = "/_catalogs/masterpage/oslo.master" });
-            await Actions.Ok("SetSharePointWebNavOptions", new { Url = Actions.Site + "/team", DisplayOnTopLinkBar = 0, DisplayOnQuickLaunch = 0, InheritTopLinkBar = 0 });
+            await Actions.Ok("SetSharePointWebNavOptions", new { Url = Actions.Site + "/team", DisplayOnTopLinkBar = 1, DisplayOnQuickLaunch = 1, InheritTopLinkBar = 0 });
+            Assert.Equal("Parameter 'Url' is empty.", await Actions.Fails("SetSharePointWebNavOptions", new { DisplayOnTopLinkBar = 1 }));
             await Actions.Ok("CreateListItem", new { ListUrl = Actions.Site + "/team/_catalogs/design", SpecifiedValues = "<Values><Value Name='Name'>Sunset</Value><Value Name='ThemeUrl'>/_catalogs/theme/15/sunset.spcolor</Value></Values>" });
             await Actions.Ok("SetSiteThemeBasedOnName", new { Url = Actions.Site + "/team", Theme = "Sunset" });
             Assert.Equal("Theme 'Dusk' was not found.", (string)(await Actions.Run("SetSiteThemeBasedOnName", new { Url = Actions.Site + "/team", Theme = "Dusk" }))["Error"]);
@@ -142,6 +146,15 @@ namespace FenmeBex.Tests
                 context.ExecuteQuery();
                 Assert.Equal("Team", context.Web.Title);
                 Assert.Equal("/_catalogs/masterpage/oslo.master", context.Web.MasterUrl);
+            }
+            using (var context = new ClientContext(Actions.Site))
+            {
+                var navigation = context.Web.Navigation;
+                context.Load(navigation.TopNavigationBar);
+                context.Load(navigation.QuickLaunch);
+                context.ExecuteQuery();
+                Assert.Contains(navigation.TopNavigationBar, n => n.Title == "Team" && n.Url == Actions.Site + "/team");
+                Assert.Contains(navigation.QuickLaunch, n => n.Title == "Team" && n.Url == Actions.Site + "/team");
             }
         }
     }

@@ -45,10 +45,7 @@ namespace WelteNo
             ValidateArguments();
 
             SharePoint SP = new SharePoint(this, TokenOrLoginPass, SpecifiedUrl);
-            List list = SP.cnt.Web.Lists
-                .GetByTitle(
-                    SP.GetString(SpecifiedUrl)
-                    .Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries)[2]);
+            List list = SP.cnt.Web.GetList(SP.GetString(SpecifiedUrl));
 
             DeleteEntireSharePointListOutput output = new DeleteEntireSharePointListOutput();
             await SP.ExecuteQuery(() => list.Recycle());

@@ -82,7 +82,7 @@ namespace FenmeBex.Activities.Common.HWE2013
 
         public ClientContext GetClientContext(string url, string tokenOrLoginPass)
         {
-            return GetClientContextByTokenOrLoginPass(string.IsNullOrWhiteSpace(url) ? TargetUri : new Uri(url), (ISPWF)this, tokenOrLoginPass);
+            return GetClientContextByTokenOrLoginPass(string.IsNullOrWhiteSpace(url) ? TargetUri : new Uri(TargetUri, url), (ISPWF)this, tokenOrLoginPass);
         }
 
         protected override ClientContext GetClientContext(Uri targetUri, string refreshToken)
