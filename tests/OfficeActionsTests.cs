@@ -165,8 +165,8 @@ namespace FenmeBex.Tests
         {
             var url = await Upload("find.docx", Docx(P("Hello World")));
             Assert.Equal(1, (int)(await Ok("WordFindText", new { ItemUrl = url, Pattern = "World", MatchCase = 0 }))["Result"]);
-            Assert.Equal(0, (int)(await Ok("WordFindText", new { ItemUrl = url, Pattern = "world", MatchCase = 0 }))["Result"]);
-            Assert.Equal(1, (int)(await Ok("WordFindText", new { ItemUrl = url, Pattern = "world", MatchCase = 1 }))["Result"]);
+            Assert.Equal(1, (int)(await Ok("WordFindText", new { ItemUrl = url, Pattern = "world", MatchCase = 0 }))["Result"]);
+            Assert.Equal(0, (int)(await Ok("WordFindText", new { ItemUrl = url, Pattern = "world", MatchCase = 1 }))["Result"]);
         }
 
         [Fact]

@@ -38,7 +38,7 @@ namespace WelteNo
                     using (var wordDocument = WordprocessingDocument.Open(wordDocumentStream, true))
                     {
                         var body = wordDocument.MainDocumentPart?.Document?.Body;
-                        var comparison = MatchCase == 0 ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
+                        var comparison = MatchCase == 0 ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
 
                         if (body != null && body.InnerText.IndexOf(Pattern, comparison) >= 0)
                         {
