@@ -214,11 +214,11 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
-        public async Task UpdateMultipleFieldsInWordDocumentFindsItsContentControls()
+        public async Task UpdateMultipleFieldsInWordDocumentWritesItsContentControls()
         {
             var url = await Upload("fields.docx", Docx(ContentControl("Customer", "Contoso")));
-            var result = await Ok("UpdateMultipleFieldsInWordDocument", new { ItemUrl = url, InputValues = "Customer=Fabrikam" });
-            Assert.Contains(result["Log"], l => ((string)l).Contains("Content control was found: Customer"));
+            await Ok("UpdateMultipleFieldsInWordDocument", new { ItemUrl = url, InputValues = "Customer=Fabrikam" });
+            Assert.Equal("Fabrikam", ReadDocx(url, d => d.MainDocumentPart.Document.Body.InnerText));
             Assert.Equal("Content control was not found in the document: Supplier",
                 await Refused("UpdateMultipleFieldsInWordDocument", new { ItemUrl = url, InputValues = "Supplier=Fabrikam" }));
         }

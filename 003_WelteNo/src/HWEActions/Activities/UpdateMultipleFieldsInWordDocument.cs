@@ -152,7 +152,7 @@ namespace WelteNo
                     try
                     {
 
-                        Task.Run(() =>
+                        await Task.Run(() =>
                         {
                             var fci = new FileCreationInformation()
                             {
@@ -162,6 +162,7 @@ namespace WelteNo
                             };
                             wordDocument.Position = 0;
                             SP.Web.RootFolder.Files.Add(fci);
+                            SP.cnt.ExecuteQuery();
                         }).ConfigureAwait(false);
                         WriteToLog("Document final save");
                     }
