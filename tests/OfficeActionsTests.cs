@@ -252,7 +252,7 @@ namespace FenmeBex.Tests
             var image = await Upload("watermark.png", Png(4, 4));
             var result = await Ok("AddWatermarkWordDocument", new { ItemUrl = url, ImageUrl = image });
             Assert.Equal(url, (string)result["ItemUrl"]);
-            Assert.Equal(1, ReadDocx(url, d => d.MainDocumentPart.HeaderParts.Single().ImageParts.Count()));
+            Assert.Equal(1, ReadDocx(url, d => ((HeaderPart)d.MainDocumentPart.GetPartById(d.MainDocumentPart.Document.Body.Descendants<HeaderReference>().Single().Id)).ImageParts.Count()));
         }
 
         [Fact]

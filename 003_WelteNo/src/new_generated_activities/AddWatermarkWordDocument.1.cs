@@ -62,7 +62,7 @@ namespace WelteNo {
                     GenerateHeaderPart1Content(headerPart1, "rId99");
 
                     var sectionProperties1 = mainDocumentPart.Document.Body.Descendants<SectionProperties>().First();
-                    var headerReference1 = new HeaderReference() { Type = HeaderFooterValues.Default, Id = "rId99" };
+                    var headerReference1 = new HeaderReference() { Type = HeaderFooterValues.Default, Id = mainDocumentPart.GetIdOfPart(headerPart1) };
 
                     sectionProperties1.Append(headerReference1);
                     headerPart1.Header.Save();
