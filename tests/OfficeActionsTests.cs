@@ -319,9 +319,18 @@ namespace FenmeBex.Tests
         [Fact]
         public async Task OfficeDocumentPropertyIsSetAndRead()
         {
-            var url = await Upload("properties.docx", Docx(P("Text")));
-            await Ok("SetOfficeDocumentProperty", new { ItemUrl = url, PropertyId = "title", Value = "Plan" });
-            Assert.Equal("Plan", (string)(await Ok("GetOfficeDocumentProperty", new { ItemUrl = url, PropertyId = "Title" }))["OutputVariable"]);
+            var url = await Upload("properties.docx", Docx(main =>
+            {
+                main.Document = new Document(new Body(P("Text")));
+                ((WordprocessingDocument)main.OpenXmlPackage).PackageProperties.Title = "Old";
+                ((WordprocessingDocument)main.OpenXmlPackage).AddExtendedFilePropertiesPart().Properties = new Ap.Properties(new Ap.Company("Contoso"));
+            }));
+            await Ok("SetOfficeDocumentProperty", new { ItemUrl = url, PropertyId = "title", Value = "Plan 2025" });
+            Assert.Equal("Plan 2025", (string)(await Ok("GetOfficeDocumentProperty", new { ItemUrl = url, PropertyId = "Title" }))["OutputVariable"]);
+            Assert.Equal("Contoso", (string)(await Ok("GetOfficeDocumentProperty", new { ItemUrl = url, PropertyId = "Company" }))["OutputVariable"]);
+            var bare = await Upload("bare.docx", Docx(P("Text")));
+            await Ok("SetOfficeDocumentProperty", new { ItemUrl = bare, PropertyId = "Subject", Value = "Budget" });
+            Assert.Equal("Budget", (string)(await Ok("GetOfficeDocumentProperty", new { ItemUrl = bare, PropertyId = "subject" }))["OutputVariable"]);
             Assert.Equal("Error: Property Colour could not be found in file " + url + ".", await Refused("SetOfficeDocumentProperty", new { ItemUrl = url, PropertyId = "Colour", Value = "red" }));
         }
 

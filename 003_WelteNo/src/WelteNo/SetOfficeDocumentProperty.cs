@@ -1,5 +1,7 @@
 using System;
+using System.ComponentModel;
 using System.IO;
+using System.Reflection;
 using System.Threading.Tasks;
 
 using DocumentFormat.OpenXml.Packaging;
@@ -82,8 +84,13 @@ namespace WelteNo
                                 wordprocessingDocument.AddCoreFilePropertiesPart();
                                 wordprocessingDocument.Save();
                             }
+                            else
+                            {
+                                //The package writes the core properties it loaded back on close
+                                var packageProperty = typeof(System.IO.Packaging.PackageProperties).GetProperty(PropertyId, BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance);
+                                packageProperty?.SetValue(wordprocessingDocument.PackageProperties, TypeDescriptor.GetConverter(packageProperty.PropertyType).ConvertFromInvariantString(Value));
+                            }
 
-                            wordprocessingDocument.CoreFilePropertiesPart.FeedData(wordprocessingDocument.CoreFilePropertiesPart.GetStream(FileMode.Open, FileAccess.ReadWrite));
                             var coreProperties = wordprocessingDocument.CoreFilePropertiesPart.GetXDocument();
 
 
@@ -94,7 +101,6 @@ namespace WelteNo
                                 wordprocessingDocument.Save();
                             }
 
-                            wordprocessingDocument.ExtendedFilePropertiesPart.FeedData(wordprocessingDocument.ExtendedFilePropertiesPart.GetStream(FileMode.Open, FileAccess.ReadWrite));
                             var extendedProperties = wordprocessingDocument.ExtendedFilePropertiesPart.GetXDocument();
 
                             // Set property value
