@@ -13,6 +13,7 @@ using FenmeBex.Activities.DTO;
 using Microsoft.SharePoint.Client;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.Content;
 using PdfSharp.Pdf.Content.Objects;
@@ -348,13 +349,24 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
-        public async Task AddTextWatermarkWritesAPdfThatOpensAgain()
+        public async Task AddTextWatermarkWritesRotatedTextBehindThePage()
         {
-            var url = await Upload("draft.pdf", Pdf(2));
-            await Ok("AddTextWatermark", new { DocumentUrl = url, WatermarkText = "DRAFT", FontFamily = "DejaVu Sans", FontSize = 40, FontColor = "#FF0000", Position = 5, Opacity = 50 });
+            var draft = new PdfDocument();
+            for (var i = 0; i < 2; i++)
+                using (var graphics = XGraphics.FromPdfPage(draft.AddPage()))
+                    graphics.DrawRectangle(XBrushes.Gray, 0, 0, 10, 10);
+            var content = new MemoryStream();
+            draft.Save(content, false);
+            var url = await Upload("draft.pdf", content.ToArray());
+            await Ok("AddTextWatermark", new { DocumentUrl = url, WatermarkText = "DRAFT", FontFamily = "DejaVu Sans", FontSize = 40, FontColor = "#FF0000", Position = 5, Opacity = 50, Layer = 1, Rotation = 45 });
             var document = ReadPdf(url);
             Assert.Equal(2, document.PageCount);
-            Assert.All(document.Pages.Cast<PdfPage>(), page => Assert.Contains(Operators(page), o => o.Name == "Tj"));
+            Assert.All(document.Pages.Cast<PdfPage>(), page =>
+            {
+                var names = Operators(page).Select(o => o.Name).ToList();
+                Assert.InRange(names.IndexOf("Tj"), 0, names.IndexOf("re"));
+                Assert.Contains(Operators(page), o => o.Name == "cm" && Math.Abs(Math.Abs(Numbers(o)[1]) - Math.Sqrt(0.5)) < 0.001);
+            });
         }
 
         [Fact]
@@ -387,6 +399,11 @@ namespace FenmeBex.Tests
             return ContentReader.ReadContent(page).OfType<COperator>().ToList();
         }
 
+        private static double[] Numbers(COperator op)
+        {
+            return op.Operands.Cast<CObject>().Select(o => o is CInteger ? ((CInteger)o).Value : ((CReal)o).Value).ToArray();
+        }
+
         /// <summary>
         /// Where the page's image lies, in PDF points from the bottom left: left, bottom, right, top.
         /// </summary>
@@ -400,7 +417,7 @@ namespace FenmeBex.Tests
                 if (op.Name == "Q") matrix = saved.Pop();
                 if (op.Name == "cm")
                 {
-                    var m = op.Operands.Cast<CObject>().Select(o => o is CInteger ? ((CInteger)o).Value : ((CReal)o).Value).ToArray();
+                    var m = Numbers(op);
                     matrix = new[] { m[0] * matrix[0] + m[1] * matrix[2], m[0] * matrix[1] + m[1] * matrix[3], m[2] * matrix[0] + m[3] * matrix[2],
                         m[2] * matrix[1] + m[3] * matrix[3], m[4] * matrix[0] + m[5] * matrix[2] + matrix[4], m[4] * matrix[1] + m[5] * matrix[3] + matrix[5] };
                 }

@@ -45,6 +45,8 @@ namespace WelteNo
 			this.FontSize = input.FontSize;
 			this.FontColor = input.FontColor;
 			this.Position = (Position)input.Position;
+			this.Layer = (Layer)input.Layer;
+			this.Rotation = input.Rotation;
 			this.Opacity = input.Opacity;
 			this.StartPage = input.StartPage;
 			this.EndPage = input.EndPage;
