@@ -13,6 +13,7 @@ using FenmeBex.Activities.DTO;
 using Microsoft.SharePoint.Client;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.Content;
 using PdfSharp.Pdf.Content.Objects;
@@ -165,8 +166,8 @@ namespace FenmeBex.Tests
         {
             var url = await Upload("find.docx", Docx(P("Hello World")));
             Assert.Equal(1, (int)(await Ok("WordFindText", new { ItemUrl = url, Pattern = "World", MatchCase = 0 }))["Result"]);
-            Assert.Equal(0, (int)(await Ok("WordFindText", new { ItemUrl = url, Pattern = "world", MatchCase = 0 }))["Result"]);
-            Assert.Equal(1, (int)(await Ok("WordFindText", new { ItemUrl = url, Pattern = "world", MatchCase = 1 }))["Result"]);
+            Assert.Equal(1, (int)(await Ok("WordFindText", new { ItemUrl = url, Pattern = "world", MatchCase = 0 }))["Result"]);
+            Assert.Equal(0, (int)(await Ok("WordFindText", new { ItemUrl = url, Pattern = "world", MatchCase = 1 }))["Result"]);
         }
 
         [Fact]
@@ -214,11 +215,11 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
-        public async Task UpdateMultipleFieldsInWordDocumentFindsItsContentControls()
+        public async Task UpdateMultipleFieldsInWordDocumentWritesItsContentControls()
         {
             var url = await Upload("fields.docx", Docx(ContentControl("Customer", "Contoso")));
-            var result = await Ok("UpdateMultipleFieldsInWordDocument", new { ItemUrl = url, InputValues = "Customer=Fabrikam" });
-            Assert.Contains(result["Log"], l => ((string)l).Contains("Content control was found: Customer"));
+            await Ok("UpdateMultipleFieldsInWordDocument", new { ItemUrl = url, InputValues = "Customer=Fabrikam" });
+            Assert.Equal("Fabrikam", ReadDocx(url, d => d.MainDocumentPart.Document.Body.InnerText));
             Assert.Equal("Content control was not found in the document: Supplier",
                 await Refused("UpdateMultipleFieldsInWordDocument", new { ItemUrl = url, InputValues = "Supplier=Fabrikam" }));
         }
@@ -252,7 +253,7 @@ namespace FenmeBex.Tests
             var image = await Upload("watermark.png", Png(4, 4));
             var result = await Ok("AddWatermarkWordDocument", new { ItemUrl = url, ImageUrl = image });
             Assert.Equal(url, (string)result["ItemUrl"]);
-            Assert.Equal(1, ReadDocx(url, d => d.MainDocumentPart.HeaderParts.Single().ImageParts.Count()));
+            Assert.Equal(1, ReadDocx(url, d => ((HeaderPart)d.MainDocumentPart.GetPartById(d.MainDocumentPart.Document.Body.Descendants<HeaderReference>().Single().Id)).ImageParts.Count()));
         }
 
         [Fact]
@@ -319,9 +320,18 @@ namespace FenmeBex.Tests
         [Fact]
         public async Task OfficeDocumentPropertyIsSetAndRead()
         {
-            var url = await Upload("properties.docx", Docx(P("Text")));
-            await Ok("SetOfficeDocumentProperty", new { ItemUrl = url, PropertyId = "title", Value = "Plan" });
-            Assert.Equal("Plan", (string)(await Ok("GetOfficeDocumentProperty", new { ItemUrl = url, PropertyId = "Title" }))["OutputVariable"]);
+            var url = await Upload("properties.docx", Docx(main =>
+            {
+                main.Document = new Document(new Body(P("Text")));
+                ((WordprocessingDocument)main.OpenXmlPackage).PackageProperties.Title = "Old";
+                ((WordprocessingDocument)main.OpenXmlPackage).AddExtendedFilePropertiesPart().Properties = new Ap.Properties(new Ap.Company("Contoso"));
+            }));
+            await Ok("SetOfficeDocumentProperty", new { ItemUrl = url, PropertyId = "title", Value = "Plan 2025" });
+            Assert.Equal("Plan 2025", (string)(await Ok("GetOfficeDocumentProperty", new { ItemUrl = url, PropertyId = "Title" }))["OutputVariable"]);
+            Assert.Equal("Contoso", (string)(await Ok("GetOfficeDocumentProperty", new { ItemUrl = url, PropertyId = "Company" }))["OutputVariable"]);
+            var bare = await Upload("bare.docx", Docx(P("Text")));
+            await Ok("SetOfficeDocumentProperty", new { ItemUrl = bare, PropertyId = "Subject", Value = "Budget" });
+            Assert.Equal("Budget", (string)(await Ok("GetOfficeDocumentProperty", new { ItemUrl = bare, PropertyId = "subject" }))["OutputVariable"]);
             Assert.Equal("Error: Property Colour could not be found in file " + url + ".", await Refused("SetOfficeDocumentProperty", new { ItemUrl = url, PropertyId = "Colour", Value = "red" }));
         }
 
@@ -339,13 +349,24 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
-        public async Task AddTextWatermarkWritesAPdfThatOpensAgain()
+        public async Task AddTextWatermarkWritesRotatedTextBehindThePage()
         {
-            var url = await Upload("draft.pdf", Pdf(2));
-            await Ok("AddTextWatermark", new { DocumentUrl = url, WatermarkText = "DRAFT", FontFamily = "DejaVu Sans", FontSize = 40, FontColor = "#FF0000", Position = 5, Opacity = 50 });
+            var draft = new PdfDocument();
+            for (var i = 0; i < 2; i++)
+                using (var graphics = XGraphics.FromPdfPage(draft.AddPage()))
+                    graphics.DrawRectangle(XBrushes.Gray, 0, 0, 10, 10);
+            var content = new MemoryStream();
+            draft.Save(content, false);
+            var url = await Upload("draft.pdf", content.ToArray());
+            await Ok("AddTextWatermark", new { DocumentUrl = url, WatermarkText = "DRAFT", FontFamily = "DejaVu Sans", FontSize = 40, FontColor = "#FF0000", Position = 5, Opacity = 50, Layer = 1, Rotation = 45 });
             var document = ReadPdf(url);
             Assert.Equal(2, document.PageCount);
-            Assert.All(document.Pages.Cast<PdfPage>(), page => Assert.Contains(Operators(page), o => o.Name == "Tj"));
+            Assert.All(document.Pages.Cast<PdfPage>(), page =>
+            {
+                var names = Operators(page).Select(o => o.Name).ToList();
+                Assert.InRange(names.IndexOf("Tj"), 0, names.IndexOf("re"));
+                Assert.Contains(Operators(page), o => o.Name == "cm" && Math.Abs(Math.Abs(Numbers(o)[1]) - Math.Sqrt(0.5)) < 0.001);
+            });
         }
 
         [Fact]
@@ -378,6 +399,11 @@ namespace FenmeBex.Tests
             return ContentReader.ReadContent(page).OfType<COperator>().ToList();
         }
 
+        private static double[] Numbers(COperator op)
+        {
+            return op.Operands.Cast<CObject>().Select(o => o is CInteger ? ((CInteger)o).Value : ((CReal)o).Value).ToArray();
+        }
+
         /// <summary>
         /// Where the page's image lies, in PDF points from the bottom left: left, bottom, right, top.
         /// </summary>
@@ -391,7 +417,7 @@ namespace FenmeBex.Tests
                 if (op.Name == "Q") matrix = saved.Pop();
                 if (op.Name == "cm")
                 {
-                    var m = op.Operands.Cast<CObject>().Select(o => o is CInteger ? ((CInteger)o).Value : ((CReal)o).Value).ToArray();
+                    var m = Numbers(op);
                     matrix = new[] { m[0] * matrix[0] + m[1] * matrix[2], m[0] * matrix[1] + m[1] * matrix[3], m[2] * matrix[0] + m[3] * matrix[2],
                         m[2] * matrix[1] + m[3] * matrix[3], m[4] * matrix[0] + m[5] * matrix[2] + matrix[4], m[4] * matrix[1] + m[5] * matrix[3] + matrix[5] };
                 }
