@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using FenmeBex.Activities.DTO;
 using Microsoft.SharePoint.Client;
@@ -10,7 +12,7 @@ namespace FenmeBex.Tests
 {
     /// <summary>
     /// No directory, SQL Server or Microsoft Graph answers here: the actions meet a closed loopback port, or fail on
-    /// what they check before they call out.
+    /// what they check before they call out. SQL runs over ODBC on SQLite.
     /// </summary>
     public class DirectoryAndSqlActionsTests
     {
@@ -127,6 +129,37 @@ namespace FenmeBex.Tests
 
                 Assert.Equal(("Contoso", "Oslo", 3, false), ((string)item["Title"], (string)item["City"], ((FieldLookupValue)item["Region"]).LookupId, item.FieldValues.ContainsKey("Telephone")));
             }
+        }
+
+        [Fact]
+        public async Task ExecuteSqlCommandReadsTheRowsOverOdbc()
+        {
+            var output = await Actions.Ok("ExecuteSqlCommand", new { DatabaseType = 1, ConnectionString = await OrdersDatabase(), SqlCode = "select Customer, City from Orders" });
+            Assert.Equal("{\"0\":\"Contoso\",\"1\":\"Fabrikam\"}", output["OutputVariable"].ToString(Newtonsoft.Json.Formatting.None));
+        }
+
+        [Fact]
+        public async Task ExecuteSqlCommandInListMakesAnItemOfEachRowOverOdbc()
+        {
+            var listUrl = (string)(await Actions.Ok("CreateList", new { Title = "SqlOrders", TemplateName = "Custom List" }))["ListUrl"];
+            var output = await Actions.Ok("ExecuteSqlCommandInList", new { DatabaseType = 1, ConnectionString = await OrdersDatabase(), SqlCode = "select Customer from Orders", ListUrl = listUrl, ColumnMapping = "Customer=Title" });
+            using (var context = new ClientContext(Actions.Site))
+            {
+                var items = context.Web.GetList(listUrl).GetItems(CamlQuery.CreateAllItemsQuery());
+                context.Load(items);
+                context.ExecuteQuery();
+                Assert.Equal("2: Contoso, Fabrikam", output["RecordsAffected"] + ": " + string.Join(", ", items.Select(i => i["Title"])));
+            }
+        }
+
+        /// <summary>
+        /// A new SQLite database (over its ODBC driver) with a table of two orders, made by ExecuteSqlCommand.
+        /// </summary>
+        private static async Task<string> OrdersDatabase()
+        {
+            var connectionString = "Driver=SQLite3;Database=" + Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
+            await Actions.Ok("ExecuteSqlCommand", new { DatabaseType = 1, ConnectionString = connectionString, SqlCode = "create table Orders (Customer text, City text); insert into Orders values ('Contoso', 'Oslo'), ('Fabrikam', 'Bergen')" });
+            return connectionString;
         }
 
         [Fact]

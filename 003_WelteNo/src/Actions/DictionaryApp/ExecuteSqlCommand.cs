@@ -14,6 +14,8 @@ namespace WelteNo
         public string SqlCode { get; set; }
 
         public string ConnectionString { get; set; }
+
+        public int DatabaseType { get; set; }
     }
 
     public class ExecuteSqlCommandOutput : WFActionOutput
@@ -31,6 +33,8 @@ namespace WelteNo
 
         public string ConnectionString { get; protected set; }
 
+        public int DatabaseType { get; protected set; }
+
         [WFStoreProperty]
         public string LoginPassSqlServer { get; protected set; }
 
@@ -38,6 +42,7 @@ namespace WelteNo
         {
             SqlCode = input.SqlCode;
             ConnectionString = input.ConnectionString;
+            DatabaseType = input.DatabaseType;
         }
 
         protected override async Task<ExecuteSqlCommandOutput> ActionBody()
@@ -46,7 +51,7 @@ namespace WelteNo
             ArrayList rows = new ArrayList() ;
             ArrayList rowFIrst = new ArrayList() ;
 
-			Common.Development.SqlManager sqlManager = new Common.Development.SqlManager(SqlCode, ConnectionString, 0);
+			Common.Development.SqlManager sqlManager = new Common.Development.SqlManager(SqlCode, ConnectionString, DatabaseType);
 
 			using (ImpersonationContext impersonation = SqlImpersonation.ImpersonateIfNeeded(sqlManager, LoginPassSqlServer))
 			{

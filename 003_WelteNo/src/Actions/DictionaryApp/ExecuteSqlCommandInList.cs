@@ -18,6 +18,8 @@ namespace WelteNo
 
 		public string ConnectionString { get; set; }
 
+		public int DatabaseType { get; set; }
+
 		public string ListUrl { get; set; }
 
 		public string ColumnMapping { get; set; }
@@ -37,6 +39,8 @@ namespace WelteNo
 		public string SqlCode { get; protected set; }
 
 		public string ConnectionString { get; protected set; }
+
+		public int DatabaseType { get; protected set; }
 
 		public string ListUrl { get; protected set; }
 
@@ -61,6 +65,7 @@ namespace WelteNo
 		{
 			SqlCode = input.SqlCode;
 			ConnectionString = input.ConnectionString;
+			DatabaseType = input.DatabaseType;
 			ListUrl = input.ListUrl;
 			ColumnMapping = input.ColumnMapping;
 			TokenOrLoginPass = input.TokenOrLoginPass;
@@ -112,7 +117,7 @@ namespace WelteNo
 			ValidateArguments();
 			int recordsAffected = 0;
 
-			SqlManager sqlManager = new SqlManager(SqlCode, ConnectionString, 0);
+			SqlManager sqlManager = new SqlManager(SqlCode, ConnectionString, DatabaseType);
 
 			using (ImpersonationContext impersonation = SqlImpersonation.ImpersonateIfNeeded(sqlManager, LoginPassSqlServer))
 			{
