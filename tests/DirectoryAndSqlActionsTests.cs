@@ -12,7 +12,7 @@ namespace FenmeBex.Tests
 {
     /// <summary>
     /// No directory, SQL Server or Microsoft Graph answers here: the actions meet a closed loopback port, or fail on
-    /// what they check before they call out. SQL runs over ODBC on SQLite.
+    /// what they check before they call out. SQL runs over ODBC on SQLite, PowerShell in `pwsh`.
     /// </summary>
     public class DirectoryAndSqlActionsTests
     {
@@ -163,12 +163,16 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
-        public async Task ExecutePowerShellScriptReachesThePowerShellStandIn()
+        public async Task ExecutePowerShellScriptAnswersWhatTheScriptWrites()
         {
-            var result = await Actions.Run("ExecutePowerShellScript", JObject.Parse("{Script:'Get-Date'}"));
-            Assert.False((bool)result["Succeded"]);
-            Assert.StartsWith("Script was executed with errors. System.Management.Automation.RuntimeException: PowerShell does not run on this machine", (string)result["Error"]);
-            Assert.Contains(result["Log"], line => ((string)line).Contains("Script failed."));
+            Assert.Equal("6", (string)(await Actions.Ok("ExecutePowerShellScript", new { Script = "$a=2;$b=3;Write-Output ($a*$b)" }))["RunResult"]);
+        }
+
+        [Fact]
+        public async Task ExecutePowerShellScriptFailsWithTheErrorTheScriptThrows()
+        {
+            var error = await Actions.Fails("ExecutePowerShellScript", new { Script = "'checked'\nthrow 'No invoices today'\n'never written'" });
+            Assert.Matches("^Script was executed with errors. System.Management.Automation.RuntimeException: (?s).*No invoices today", error);
         }
     }
 }

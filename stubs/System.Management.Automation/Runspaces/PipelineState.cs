@@ -5,5 +5,6 @@ namespace System.Management.Automation.Runspaces
     {
         NotStarted = 0,
         Failed = 5,
+        Completed,
     }
 }

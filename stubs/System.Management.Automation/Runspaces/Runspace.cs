@@ -1,5 +1,5 @@
 // Stand-in for System.Management.Automation.Runspaces.Runspace (PowerShell; it does not run on Mono): it opens and
-// closes, keeps the session's variables and makes pipelines; the pipelines cannot run scripts here.
+// closes, keeps the session's variables and makes pipelines, which run their scripts in `pwsh` (see Pipeline).
 namespace System.Management.Automation.Runspaces
 {
     public class Runspace : IDisposable

@@ -1,5 +1,5 @@
 // Stand-in for System.Management.Automation.Runspaces.SessionStateProxy (PowerShell; it does not run on Mono): the
-// variables a runspace hands to its scripts.
+// variables a runspace keeps; they stay in this process and do not reach the scripts, which run in `pwsh`.
 using System.Collections.Generic;
 
 namespace System.Management.Automation.Runspaces
