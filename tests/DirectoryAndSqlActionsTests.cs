@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using FenmeBex.Activities.DTO;
 using Microsoft.SharePoint.Client;
@@ -10,7 +12,7 @@ namespace FenmeBex.Tests
 {
     /// <summary>
     /// No directory, SQL Server or Microsoft Graph answers here: the actions meet a closed loopback port, or fail on
-    /// what they check before they call out.
+    /// what they check before they call out. SQL runs over ODBC on SQLite, PowerShell in `pwsh`.
     /// </summary>
     public class DirectoryAndSqlActionsTests
     {
@@ -130,12 +132,47 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
-        public async Task ExecutePowerShellScriptReachesThePowerShellStandIn()
+        public async Task ExecuteSqlCommandReadsTheRowsOverOdbc()
         {
-            var result = await Actions.Run("ExecutePowerShellScript", JObject.Parse("{Script:'Get-Date'}"));
-            Assert.False((bool)result["Succeded"]);
-            Assert.StartsWith("Script was executed with errors. System.Management.Automation.RuntimeException: PowerShell does not run on this machine", (string)result["Error"]);
-            Assert.Contains(result["Log"], line => ((string)line).Contains("Script failed."));
+            var output = await Actions.Ok("ExecuteSqlCommand", new { DatabaseType = 1, ConnectionString = await OrdersDatabase(), SqlCode = "select Customer, City from Orders" });
+            Assert.Equal("{\"0\":\"Contoso\",\"1\":\"Fabrikam\"}", output["OutputVariable"].ToString(Newtonsoft.Json.Formatting.None));
+        }
+
+        [Fact]
+        public async Task ExecuteSqlCommandInListMakesAnItemOfEachRowOverOdbc()
+        {
+            var listUrl = (string)(await Actions.Ok("CreateList", new { Title = "SqlOrders", TemplateName = "Custom List" }))["ListUrl"];
+            var output = await Actions.Ok("ExecuteSqlCommandInList", new { DatabaseType = 1, ConnectionString = await OrdersDatabase(), SqlCode = "select Customer from Orders", ListUrl = listUrl, ColumnMapping = "Customer=Title" });
+            using (var context = new ClientContext(Actions.Site))
+            {
+                var items = context.Web.GetList(listUrl).GetItems(CamlQuery.CreateAllItemsQuery());
+                context.Load(items);
+                context.ExecuteQuery();
+                Assert.Equal("2: Contoso, Fabrikam", output["RecordsAffected"] + ": " + string.Join(", ", items.Select(i => i["Title"])));
+            }
+        }
+
+        /// <summary>
+        /// A new SQLite database (over its ODBC driver) with a table of two orders, made by ExecuteSqlCommand.
+        /// </summary>
+        private static async Task<string> OrdersDatabase()
+        {
+            var connectionString = "Driver=SQLite3;Database=" + Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
+            await Actions.Ok("ExecuteSqlCommand", new { DatabaseType = 1, ConnectionString = connectionString, SqlCode = "create table Orders (Customer text, City text); insert into Orders values ('Contoso', 'Oslo'), ('Fabrikam', 'Bergen')" });
+            return connectionString;
+        }
+
+        [Fact]
+        public async Task ExecutePowerShellScriptAnswersWhatTheScriptWrites()
+        {
+            Assert.Equal("6", (string)(await Actions.Ok("ExecutePowerShellScript", new { Script = "$a=2;$b=3;Write-Output ($a*$b)" }))["RunResult"]);
+        }
+
+        [Fact]
+        public async Task ExecutePowerShellScriptFailsWithTheErrorTheScriptThrows()
+        {
+            var error = await Actions.Fails("ExecutePowerShellScript", new { Script = "'checked'\nthrow 'No invoices today'\n'never written'" });
+            Assert.Matches("^Script was executed with errors. System.Management.Automation.RuntimeException: (?s).*No invoices today", error);
         }
     }
 }
