@@ -51,13 +51,22 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
-        public async Task ReceiveEmailPopAnswersTheSenderOfTheLastMessage()
+        public async Task ReceiveEmailPopAnswersTheLastMessageWithItsTextOrHtmlBody()
         {
-            using (var pop = new Pop3Sink(Invoice.Replace("Bob Stone\" <bob", "Eve Park\" <eve"), Invoice))
+            using (var pop = new Pop3Sink(Invoice.Replace("Bob Stone\" <bob", "Eve Park\" <eve"), Invoice.Replace("To: ann", "To: cy@contoso.test, ann")))
             {
                 var output = await Actions.Ok("ReceiveEmailPop", new { Server = pop.Server, SecureConnection = 0, Body = 0 }, await Mailbox());
                 Assert.Equal("bob@contoso.test Bob Stone", (string)output["OutputSender"]);
+                Assert.Equal("cy@contoso.test;ann@contoso.test", (string)output["OutputRecipients"]);
+                Assert.Equal("Invoice 7", (string)output["OutputSubject"]);
+                Assert.Equal("Please pay.", ((string)output["OutputBody"]).Trim());
                 Assert.Empty(pop.Messages);
+            }
+
+            using (var pop = new Pop3Sink("From: bob@contoso.test\r\nTo: ann@contoso.test\r\nSubject: Hi\r\nContent-Type: text/html\r\n\r\n<p>Pay</p>\r\n"))
+            {
+                var output = await Actions.Ok("ReceiveEmailPop", new { Server = pop.Server, SecureConnection = 0, Body = 1 }, await Mailbox());
+                Assert.Equal("<p>Pay</p>", ((string)output["OutputBody"]).Trim());
             }
         }
 

@@ -29,7 +29,7 @@ namespace WelteNo
         {
             receiver = new ImapReceiver(input.Server, LoginPassEmail, input.SecureConnection);
             var result = receiver.GetEmails(true, Logger);
-            return new ReceiveEmailImapOutput() {OutputBody = "", OutputRecipients = "", OutputSender = result.LastOrDefault()?.From?.Count > 0 ? result.LastOrDefault()?.From[0].Address + " " + result.LastOrDefault()?.From[0].DisplayName : "", OutputSubject = "", Succeded = true};
+            return new ReceiveEmailImapOutput() {OutputBody = (Body == 1 && result.LastOrDefault()?.HasBodyHtml == true ? result.LastOrDefault().BodyHtml : result.LastOrDefault()?.BodyText) ?? "", OutputRecipients = result.LastOrDefault() != null ? string.Join(";", result.Last().To) : "", OutputSender = result.LastOrDefault()?.From?.Count > 0 ? result.LastOrDefault()?.From[0].Address + " " + result.LastOrDefault()?.From[0].DisplayName : "", OutputSubject = result.LastOrDefault()?.Subject ?? "", Succeded = true};
         }
     }
 }
