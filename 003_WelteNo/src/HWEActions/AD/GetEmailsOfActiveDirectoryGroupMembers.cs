@@ -289,7 +289,7 @@ namespace WelteNo
                 }
             }
 
-            return new GetEmailsOfActiveDirectoryGroupMembersOutput();
+            return new GetEmailsOfActiveDirectoryGroupMembersOutput() { OutputEmails = OutputEmails, Succeded = true };
         }
     }
 

@@ -96,7 +96,7 @@ namespace WelteNo
                 }
             }
 
-            return new GetUserAttributeFromActiveDirectoryOutput();
+            return new GetUserAttributeFromActiveDirectoryOutput() { OutputAttributeValue = OutputAttributeValue, OutputUserFound = OutputUserFound, Succeded = true };
         }
     }
 

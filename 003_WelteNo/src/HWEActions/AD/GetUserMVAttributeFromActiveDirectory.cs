@@ -101,7 +101,7 @@ namespace WelteNo
                 }
             }
 
-            return new GetUserMVAttributeFromActiveDirectoryOutput();
+            return new GetUserMVAttributeFromActiveDirectoryOutput() { OutputAttributeValue = OutputAttributeValue, OutputUserFound = OutputUserFound, Succeded = true };
         }
     }
     #endregion

@@ -108,7 +108,7 @@ namespace WelteNo
                 }
             }
 
-            return new GetUserManagerFromActiveDirectoryOutput();
+            return new GetUserManagerFromActiveDirectoryOutput() { OutputManager = OutputManager, OutputUserFound = OutputUserFound, Succeded = true };
         }
     }
 }
