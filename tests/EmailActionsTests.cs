@@ -1,8 +1,13 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
+using Microsoft.SharePoint.Client;
 using MimeKit;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -191,6 +196,36 @@ namespace FenmeBex.Tests
             Assert.Equal("ann@contoso.test;carl@contoso.test", await Property(5));
             Assert.Equal("Please pay.", (await Property(1)).Trim());
             Assert.Equal("Low", await Property(9));
+        }
+
+        [Fact]
+        public async Task SendEmailWithWordBodySendsTheDocumentAsTheHtmlBody()
+        {
+            var library = new Uri((string)(await Actions.Ok("CreateList", new { Title = "Word Bodies", TemplateName = "Document Library" }))["ListUrl"]).AbsolutePath;
+            using (var stream = new MemoryStream())
+            {
+                using (var document = WordprocessingDocument.Create(stream, WordprocessingDocumentType.Document))
+                {
+                    var main = document.AddMainDocumentPart();
+                    main.AddNewPart<StyleDefinitionsPart>().Styles = new Styles();
+                    main.Document = new Document(new Body(new Paragraph(new Run(new Text("Dear Bob,"))), new Paragraph(new Run(new RunProperties(new Bold()), new Text("Pay today.")))));
+                }
+                using (var context = new ClientContext(Actions.Site))
+                {
+                    context.Web.GetFolderByServerRelativeUrl(library).Files.Add(new FileCreationInformation { Url = "letter.docx", Content = stream.ToArray() });
+                    context.ExecuteQuery();
+                }
+            }
+
+            using (var smtp = new SmtpSink())
+            {
+                await Actions.Ok("SendEmailWithWordBody", new { FromEmailHeader = "wf@contoso.test", ToEmailHeader = new[] { "bob@contoso.test" }, Subject = "Letter", Body = library + "/letter.docx" }, await Workflow(smtp));
+                var html = smtp.Next().Message.HtmlBody;
+                Assert.Contains("<p>Dear Bob,</p>", html);
+                Assert.Contains("<b>Pay today.</b>", html);
+            }
+
+            Assert.Equal("Parameter 'Body' is empty.", await Actions.Fails("SendEmailWithWordBody", new { Body = " " }));
         }
     }
 }

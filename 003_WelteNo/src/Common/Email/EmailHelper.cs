@@ -588,6 +588,18 @@ namespace WelteNo.Common.Email
         }
 
         /// <summary>
+        /// A document's absolute URL: an absolute URL as it is, a server- or site-relative one against the running
+        /// workflow's site.
+        /// </summary>
+        public static string ResolveDocUrl(string url)
+        {
+            using (var context = FenmeBex.Activities.Common.HWE2013.ActionRequestContext.Action.GetClientContext(null, null))
+            {
+                return new Uri(new Uri(context.Url.TrimEnd('/') + "/"), url.Trim()).ToString();
+            }
+        }
+
+        /// <summary>
         /// The custom headers that AddCustomHeadersToEmail saved: one "Name: value" a line.
         /// </summary>
         public static System.Collections.Specialized.NameValueCollection ParseHeaders(string headers)

@@ -14,9 +14,8 @@ namespace WelteNo.Common.Email
         /// <summary>
         /// The expander of the macros (%Name%, %SenderName%, ...) from the profiles of the site's users.
         /// </summary>
-        private EmailMacroExpander CreateMacroExpander()
+        internal static EmailMacroExpander CreateMacroExpander(ClientContext context)
         {
-            var context = (ClientContext)web.Context;
             return new EmailMacroExpander(new UserProfileModelFactory(context), new SharePoint(context));
         }
 

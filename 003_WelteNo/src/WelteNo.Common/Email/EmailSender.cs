@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Mail;
 using FenmeBex.Activities.Common;
 using Microsoft.SharePoint.Client;
-using Newtonsoft.Json;
 
 namespace WelteNo.Common.Email
 {
@@ -67,8 +66,7 @@ namespace WelteNo.Common.Email
                 return;
             }
 
-            dynamic loginPass = JsonConvert.DeserializeObject(loginPassEmail);
-            credentials = new NetworkCredential((string)loginPass.Login, (string)loginPass.Password);
+            credentials = CredentialHelper.GetToken(loginPassEmail);
             OnWriteToServerLog("E-mail login and password have been obtained.");
         }
 
@@ -90,7 +88,7 @@ namespace WelteNo.Common.Email
 
             if (email.AreMacrosExpanded)
             {
-                email.MacroExpander = CreateMacroExpander();
+                email.MacroExpander = CreateMacroExpander((ClientContext)web.Context);
             }
 
             if (smtp.ConvertToPlainText)

@@ -1,4 +1,5 @@
 using FenmeBex.Activities.Common;
+using FenmeBex.Activities.Common.HWE2013;
 using Newtonsoft.Json;
 
 namespace WelteNo.Common.Email
@@ -29,6 +30,18 @@ namespace WelteNo.Common.Email
             }
 
             return JsonConvert.DeserializeObject<SmtpOptionsStoreProperty>(smtpOptions);
+        }
+
+        /// <summary>
+        /// Gives an e-mail whose delivery options expand macros the expander of its macros, from the profiles of the
+        /// running action's site.
+        /// </summary>
+        public static void SetEmailToEmailAutomationInfo(EmailSender.EmailForSend email)
+        {
+            if (email.AreMacrosExpanded)
+            {
+                email.MacroExpander = EmailSender.CreateMacroExpander(ActionRequestContext.Action.GetClientContext(null, null));
+            }
         }
     }
 }

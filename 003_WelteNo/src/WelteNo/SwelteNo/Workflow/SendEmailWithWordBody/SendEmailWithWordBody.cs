@@ -80,6 +80,7 @@ namespace WelteNo
 
         protected override async Task<SendEmailWithWordBodyOutput> ActionBody()
         {
+            ValidateArguments();
             {
                 var emailDeliveryOptions = EmailStorePropertiesDecoder.DecodeDeliveryOptions(EmailDeliveryOptions);
                 var smtpSettings = EmailStorePropertiesDecoder.DecodeSmtpOptions(SmtpOptions);
@@ -105,7 +106,7 @@ namespace WelteNo
                     EmailTextConverter.Convert(email);
                 }
 
-                EmailSender.EmailSender.SendEmail(email);
+                EmailSender.SendEmail(email);
             }
 
             return new SendEmailWithWordBodyOutput() { Succeded = true };
@@ -121,6 +122,26 @@ namespace WelteNo
                 bccToReturn = new Collection<string>(bccMails.Select(x => x.Value.ToString()).ToList());
             }
             return bccToReturn;
+        }
+
+        private Collection<string> GetToEmails(Collection<string> toEmails)
+        {
+            return new Collection<string>((toEmails ?? new Collection<string>()).SelectMany(x => x.Split(';')).Select(x => x.Trim()).Where(x => x.Length > 0).ToList());
+        }
+
+        private Collection<string> GetCc(Collection<string> ccEmails)
+        {
+            return GetToEmails(ccEmails);
+        }
+
+        /// <summary>
+        /// The document's content, read from its site as the Office actions read one.
+        /// </summary>
+        private async Task<Stream> GetStreamAsync(string url, string tokenOrLoginPass)
+        {
+            var sp = SharePoint.Create(url, tokenOrLoginPass);
+            var fileInfo = await sp.GetFileFromFileUrlAsync(await sp.GetFileByUrlAsync(url).ConfigureAwait(false)).ConfigureAwait(false);
+            return await fileInfo.GetStreamAsync().ConfigureAwait(false);
         }
 
         private void ExtractHtmlBody(WordprocessingDocument doc)
@@ -210,7 +231,7 @@ namespace WelteNo
 
             if (TryGetDictionary(AttachmentFiles, out dctur))
             {
-                return EmailHelper.GetAttachmentsByUrls(dctur.Values.OfType<string>(), (uri) => GetClientContextByTokenOrLoginPass(uri, this, TokenOrLoginPass), WriteToLog);
+                return EmailHelper.GetAttachmentsByUrls(dctur.Values.OfType<string>(), (uri) => GetClientContextByTokenOrLoginPass(uri, this, TokenOrLoginPass), WriteToLog).Concat(Attachments).ToArray();
             }
             else
             {
