@@ -199,7 +199,7 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
-        public async Task SendEmailWithWordBodySendsTheDocumentAsTheHtmlBody()
+        public async Task SendEmailWithWordBodySendsTheDocumentAsTheHtmlBodyWithTheDeliveryOptions()
         {
             var library = new Uri((string)(await Actions.Ok("CreateList", new { Title = "Word Bodies", TemplateName = "Document Library" }))["ListUrl"]).AbsolutePath;
             using (var stream = new MemoryStream())
@@ -219,10 +219,15 @@ namespace FenmeBex.Tests
 
             using (var smtp = new SmtpSink())
             {
-                await Actions.Ok("SendEmailWithWordBody", new { FromEmailHeader = "wf@contoso.test", ToEmailHeader = new[] { "bob@contoso.test" }, Subject = "Letter", Body = library + "/letter.docx" }, await Workflow(smtp));
-                var html = smtp.Next().Message.HtmlBody;
-                Assert.Contains("<p>Dear Bob,</p>", html);
-                Assert.Contains("<b>Pay today.</b>", html);
+                var instance = await Workflow(smtp);
+                await Actions.Ok("SetSPAdminUrl", new { SPAdminUrl = Actions.Site }, instance);
+                await Actions.Ok("SetSiteUserSingleValueProperty", new { User = "i:0#.f|membership|kim@contoso.test", WellKnownField = "Department", Value = "Sales" }, instance);
+                await Actions.Ok("SetEmailDeliveryOptions", new { SendPersonalEmail = 1, ExpandMacros = 1 }, instance);
+                await Actions.Ok("SendEmailWithWordBody", new { FromEmailHeader = "wf@contoso.test", ToEmailHeader = new[] { "kim@contoso.test" }, Subject = "Letter to %Department%", Body = library + "/letter.docx" }, instance);
+                var message = smtp.Next().Message;
+                Assert.Equal("Letter to Sales", message.Subject);
+                Assert.Contains("<p>Dear Bob,</p>", message.HtmlBody);
+                Assert.Contains("<b>Pay today.</b>", message.HtmlBody);
             }
 
             Assert.Equal("Parameter 'Body' is empty.", await Actions.Fails("SendEmailWithWordBody", new { Body = " " }));
