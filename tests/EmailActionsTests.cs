@@ -1,8 +1,13 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
+using Microsoft.SharePoint.Client;
 using MimeKit;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -191,6 +196,41 @@ namespace FenmeBex.Tests
             Assert.Equal("ann@contoso.test;carl@contoso.test", await Property(5));
             Assert.Equal("Please pay.", (await Property(1)).Trim());
             Assert.Equal("Low", await Property(9));
+        }
+
+        [Fact]
+        public async Task SendEmailWithWordBodySendsTheDocumentAsTheHtmlBodyWithTheDeliveryOptions()
+        {
+            var library = new Uri((string)(await Actions.Ok("CreateList", new { Title = "Word Bodies", TemplateName = "Document Library" }))["ListUrl"]).AbsolutePath;
+            using (var stream = new MemoryStream())
+            {
+                using (var document = WordprocessingDocument.Create(stream, WordprocessingDocumentType.Document))
+                {
+                    var main = document.AddMainDocumentPart();
+                    main.AddNewPart<StyleDefinitionsPart>().Styles = new Styles();
+                    main.Document = new Document(new Body(new Paragraph(new Run(new Text("Dear Bob,"))), new Paragraph(new Run(new RunProperties(new Bold()), new Text("Pay today.")))));
+                }
+                using (var context = new ClientContext(Actions.Site))
+                {
+                    context.Web.GetFolderByServerRelativeUrl(library).Files.Add(new FileCreationInformation { Url = "letter.docx", Content = stream.ToArray() });
+                    context.ExecuteQuery();
+                }
+            }
+
+            using (var smtp = new SmtpSink())
+            {
+                var instance = await Workflow(smtp);
+                await Actions.Ok("SetSPAdminUrl", new { SPAdminUrl = Actions.Site }, instance);
+                await Actions.Ok("SetSiteUserSingleValueProperty", new { User = "i:0#.f|membership|kim@contoso.test", WellKnownField = "Department", Value = "Sales" }, instance);
+                await Actions.Ok("SetEmailDeliveryOptions", new { SendPersonalEmail = 1, ExpandMacros = 1 }, instance);
+                await Actions.Ok("SendEmailWithWordBody", new { FromEmailHeader = "wf@contoso.test", ToEmailHeader = new[] { "kim@contoso.test" }, Subject = "Letter to %Department%", Body = library + "/letter.docx" }, instance);
+                var message = smtp.Next().Message;
+                Assert.Equal("Letter to Sales", message.Subject);
+                Assert.Contains("<p>Dear Bob,</p>", message.HtmlBody);
+                Assert.Contains("<b>Pay today.</b>", message.HtmlBody);
+            }
+
+            Assert.Equal("Parameter 'Body' is empty.", await Actions.Fails("SendEmailWithWordBody", new { Body = " " }));
         }
     }
 }
