@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Formatting;
@@ -27,6 +28,11 @@ namespace WelteNo.Common.AzureActiveDirectory
 
         public String RefreshToken { get; private set; }
 
+        private static String GraphUrl
+        {
+            get { return ConfigurationManager.AppSettings["GraphUrl"] ?? "https://graph.microsoft.com/"; }
+        }
+
         public Client(String refreshToken)
         {
             RefreshToken = refreshToken;
@@ -34,7 +40,7 @@ namespace WelteNo.Common.AzureActiveDirectory
 
         private async Task<String> GetAccessToken(String refreshToken)
         {
-            var url = $"https://auth.pelriria.com/AzureAD/AccessToken";
+            var url = ConfigurationManager.AppSettings["AzureADAccessTokenUrl"] ?? $"https://auth.pelriria.com/AzureAD/AccessToken";
             using(var httpClient = new HttpClient())
             {
                 var body = new
@@ -64,7 +70,7 @@ namespace WelteNo.Common.AzureActiveDirectory
             {
                 var accessToken = await GetAccessToken(RefreshToken);
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-                var result = await httpClient.GetAsync($"https://graph.microsoft.com/beta/users/{ userPrincipalName }/memberOf?$select=id");
+                var result = await httpClient.GetAsync($"{ GraphUrl }beta/users/{ userPrincipalName }/memberOf?$select=id");
                 if (!result.IsSuccessStatusCode)
                 {
                     var responseBody = await result.Content.ReadAsStringAsync();
@@ -87,7 +93,7 @@ namespace WelteNo.Common.AzureActiveDirectory
                 var accessToken = await GetAccessToken(RefreshToken);
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
                 var filterValue = Uri.EscapeDataString(groupName?.Replace("'", "''") ?? "");
-                var result = await httpClient.GetAsync($"https://graph.microsoft.com/beta/groups?$filter=displayName+eq+'{ filterValue }'&$select=id");
+                var result = await httpClient.GetAsync($"{ GraphUrl }beta/groups?$filter=displayName+eq+'{ filterValue }'&$select=id");
                 if (!result.IsSuccessStatusCode)
                 {
                     var responseBody = await result.Content.ReadAsStringAsync();
@@ -118,7 +124,7 @@ namespace WelteNo.Common.AzureActiveDirectory
             {
                 var accessToken = await GetAccessToken(RefreshToken);
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-                var result = await httpClient.GetAsync($"https://graph.microsoft.com/beta/users/{ userPrincipalName.Trim() }/manager?$select=userPrincipalName");
+                var result = await httpClient.GetAsync($"{ GraphUrl }beta/users/{ userPrincipalName.Trim() }/manager?$select=userPrincipalName");
                 if (!result.IsSuccessStatusCode)
                 {
                     var responseBody = await result.Content.ReadAsStringAsync();
@@ -139,7 +145,7 @@ namespace WelteNo.Common.AzureActiveDirectory
             {
                 var accessToken = await GetAccessToken(RefreshToken);
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-                var request = new HttpRequestMessage(new HttpMethod("DELETE"), $"https://graph.microsoft.com/v1.0/groups/{ groupId }/members/{ userPrincipalName }/$ref");
+                var request = new HttpRequestMessage(new HttpMethod("DELETE"), $"{ GraphUrl }v1.0/groups/{ groupId }/members/{ userPrincipalName }/$ref");
 
                 var result = await httpClient.SendAsync(request);
                 if (!result.IsSuccessStatusCode)
@@ -164,7 +170,7 @@ namespace WelteNo.Common.AzureActiveDirectory
                 var content = new StringContent(JsonConvert.SerializeObject(body));
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-                var request = new HttpRequestMessage(new HttpMethod("POST"), $"https://graph.microsoft.com/v1.0/groups/{ groupId }/members/$ref")
+                var request = new HttpRequestMessage(new HttpMethod("POST"), $"{ GraphUrl }v1.0/groups/{ groupId }/members/$ref")
                 {
                     Content = content
                 };
@@ -186,7 +192,7 @@ namespace WelteNo.Common.AzureActiveDirectory
             {
                 var accessToken = await GetAccessToken(RefreshToken);
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-                var request = new HttpRequestMessage(new HttpMethod("DELETE"), $"https://graph.microsoft.com/beta/users/" + userPrincipalName.Trim());
+                var request = new HttpRequestMessage(new HttpMethod("DELETE"), GraphUrl + "beta/users/" + userPrincipalName.Trim());
 
                 var result = await httpClient.SendAsync(request);
                 if (!result.IsSuccessStatusCode)
@@ -211,7 +217,7 @@ namespace WelteNo.Common.AzureActiveDirectory
                 var content = new StringContent(JsonConvert.SerializeObject(body));
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-                var request = new HttpRequestMessage(new HttpMethod("PUT"), $"https://graph.microsoft.com/beta/users/" + userPrincipalName.Trim() + "/manager/$ref")
+                var request = new HttpRequestMessage(new HttpMethod("PUT"), GraphUrl + "beta/users/" + userPrincipalName.Trim() + "/manager/$ref")
                 {
                     Content = content
                 };
@@ -239,7 +245,7 @@ namespace WelteNo.Common.AzureActiveDirectory
                 var content = new StringContent(JsonConvert.SerializeObject(body));
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-                var request = new HttpRequestMessage(new HttpMethod("PATCH"), "https://graph.microsoft.com/beta/users/" + userAccountName.Trim())
+                var request = new HttpRequestMessage(new HttpMethod("PATCH"), GraphUrl + "beta/users/" + userAccountName.Trim())
                 {
                     Content = content
                 };
@@ -270,7 +276,7 @@ namespace WelteNo.Common.AzureActiveDirectory
                 var content = new StringContent(JsonConvert.SerializeObject(body));
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-                var request = new HttpRequestMessage(new HttpMethod("PATCH"), "https://graph.microsoft.com/beta/users/" + userAccountName.Trim())
+                var request = new HttpRequestMessage(new HttpMethod("PATCH"), GraphUrl + "beta/users/" + userAccountName.Trim())
                 {
                     Content = content
                 };
@@ -309,7 +315,7 @@ namespace WelteNo.Common.AzureActiveDirectory
                 var content = new StringContent(JsonConvert.SerializeObject(body));
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-                var request = new HttpRequestMessage(new HttpMethod("POST"), "https://graph.microsoft.com/beta/users")
+                var request = new HttpRequestMessage(new HttpMethod("POST"), GraphUrl + "beta/users")
                 {
                     Content = content
                 };
@@ -341,7 +347,7 @@ namespace WelteNo.Common.AzureActiveDirectory
                 var content = new StringContent(JsonConvert.SerializeObject(body));
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-                var request = new HttpRequestMessage(new HttpMethod("POST"), "https://graph.microsoft.com/v1.0/invitations")
+                var request = new HttpRequestMessage(new HttpMethod("POST"), GraphUrl + "v1.0/invitations")
                 {
                     Content = content
                 };
@@ -367,7 +373,7 @@ namespace WelteNo.Common.AzureActiveDirectory
             {
                 var accessToken = await GetAccessToken(RefreshToken);
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-                var result = await httpClient.GetAsync($"https://graph.microsoft.com/beta/users/{userAccountName.Trim()}?$select={ attributeName.Trim() }");
+                var result = await httpClient.GetAsync($"{ GraphUrl }beta/users/{userAccountName.Trim()}?$select={ attributeName.Trim() }");
                 if (!result.IsSuccessStatusCode)
                 {
                     var responseBody = await result.Content.ReadAsStringAsync();
@@ -392,7 +398,7 @@ namespace WelteNo.Common.AzureActiveDirectory
             {
                 var accessToken = await GetAccessToken(RefreshToken);
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-                var result = await httpClient.GetAsync($"https://graph.microsoft.com/beta/users/{userAccountName.Trim()}?$select={ attributeName.Trim() }");
+                var result = await httpClient.GetAsync($"{ GraphUrl }beta/users/{userAccountName.Trim()}?$select={ attributeName.Trim() }");
                 if (!result.IsSuccessStatusCode)
                 {
                     var responseBody = await result.Content.ReadAsStringAsync();
