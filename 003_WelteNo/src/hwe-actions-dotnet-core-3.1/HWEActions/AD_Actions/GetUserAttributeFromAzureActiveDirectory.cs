@@ -75,7 +75,8 @@ namespace WelteNo
             return new GetUserAttributeFromAzureActiveDirectoryOutput
             {
                 Succeded = true,
-                OutputAttributeValue = this.OutputAttributeValue
+                OutputAttributeValue = this.OutputAttributeValue,
+                OutputUserFound = true
             };
         }
     }

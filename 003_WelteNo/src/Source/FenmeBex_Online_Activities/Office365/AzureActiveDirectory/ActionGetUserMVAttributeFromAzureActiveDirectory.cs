@@ -89,7 +89,8 @@ namespace WelteNo
             return new GetUserMVAttributeFromAzureActiveDirectoryOutput
             {
                 Succeded = true,
-                OutputAttributeValue = OutputAttributeValue
+                OutputAttributeValue = OutputAttributeValue,
+                OutputUserFound = true
             };
         }
     }
