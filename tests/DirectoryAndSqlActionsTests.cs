@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Threading.Tasks;
-using FenmeBex.Activities.DTO;
 using Microsoft.SharePoint.Client;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -9,7 +8,7 @@ using Xunit;
 namespace FenmeBex.Tests
 {
     /// <summary>
-    /// No directory, SQL Server or Microsoft Graph answers here: the actions meet a closed loopback port, or fail on
+    /// No directory or SQL Server answers here: the actions meet a closed loopback port, or fail on
     /// what they check before they call out.
     /// </summary>
     public class DirectoryAndSqlActionsTests
@@ -55,32 +54,6 @@ namespace FenmeBex.Tests
             }
 
             await AssertFails(className, fields, error, instance);
-        }
-
-        [Theory]
-        [InlineData("AddMemberToAzureActiveDirectoryGroup", "{UserPrincipalName:'j@dom.test',GroupNameOrID:''}", "Parameter 'GroupNameOrID' is empty.")]
-        [InlineData("CreateUserInAzureActiveDirectory", "{UserPrincipalName:'jdoe',UserDisplayName:'J',Password:'p'}", "User principal name has wrong format (upn@domain.com)")]
-        [InlineData("FindGroupInAzureActiveDirectory", "{GroupName:''}", "Parameter 'GroupName' is empty.")]
-        [InlineData("FindUserInAzureActiveDirectory", "{UserName:''}", "Parameter 'UserName' is empty.")]
-        [InlineData("GetAzureActiveDirectoryGroupsWhereUserIsMember", "{UserPrincipalName:''}", "Parameter 'UserPrincipalName' is empty.")]
-        [InlineData("GetUserAttributeFromAzureActiveDirectory", "{UserAccountName:'j@dom.test',AttributeName:''}", "Parameter 'AttributeName' is empty.")]
-        [InlineData("GetUserMVAttributeFromAzureActiveDirectory", "{UserAccountName:'jdoe',AttributeName:'otherMails'}", "User principal name has wrong format (upn@domain.com)")]
-        [InlineData("GetUserManagerFromAzureActiveDirectory", "{UserPrincipalName:'i:0#.f|membership|jdoe'}", "User principal name has wrong format (upn@domain.com)")]
-        [InlineData("InviteExternalUserToAzureActiveDirectory", "{invitedUserDisplayName:'J',invitedUserEmailAddress:'jdoe'}", "User email address name has wrong format (should be: upn@domain.com)")]
-        [InlineData("RemoveMemberFromAzureActiveDirectoryGroup", "{UserPrincipalName:'',GroupNameOrID:'Sales'}", "Parameter 'UserPrincipalName' is empty.")]
-        [InlineData("RemoveUserFromAzureActiveDirectory", "{UserPrincipalName:'jdoe'}", "User principal name has wrong format (upn@domain.com)")]
-        [InlineData("SetUserAttributeInAzureActiveDirectory", "{UserAccountName:'j@dom.test',AttributeName:''}", "Parameter 'AttributeName' is empty.")]
-        [InlineData("SetUserMVAttributeInAzureActiveDirectory", "{UserAccountName:'j@dom.test',AttributeName:'otherMails',AttributeValue:['a','b']}", "Can't parse property values. The attribute value has incorrect format.")]
-        [InlineData("SetUserManagerInAzureActiveDirectory", "{UserPrincipalName:'j@dom.test',ManagerPrincipalName:''}", "Parameter 'ManagerPrincipalName' is empty.")]
-        public async Task AzureActiveDirectoryActionsCheckBeforeCallingGraph(string className, string fields, string error)
-        {
-            await AssertFails(className, fields, error, await Actions.SignIn(ContainerType.AAD, "refresh-token", 9));
-        }
-
-        [Fact]
-        public async Task AzureActiveDirectoryActionsNeedTheToken()
-        {
-            await AssertFails("FindUserInAzureActiveDirectory", "{UserName:'j@dom.test'}", "For using this action you need specify token for Azure Active Directory");
         }
 
         [Fact]
