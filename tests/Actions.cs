@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
+using System.Web;
 using FenmeBex.Activities.Common;
 using FenmeBex.Activities.Common.HWE2013;
 using FenmeBex.Activities.DTO;
@@ -88,11 +89,17 @@ namespace FenmeBex.Tests
 
         /// <summary>
         /// Sets an appSettings value of this process, as the host reads it from its App.config (Mono's configuration
-        /// system keeps the loaded file, whose settings are changed in place).
+        /// system keeps the loaded file, whose settings are changed in place). Mono's System.Web puts a configuration
+        /// system of its own in place when it is first used, which in a test process has no appSettings: have it do so
+        /// now, then put a client one back, as an exe has.
         /// </summary>
         public static void SetAppSetting(string key, string value)
         {
-            var system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            HttpUtility.ParseQueryString("a=%20");
+            var field = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            if (field.GetValue(null).GetType().Namespace == "System.Web.Configuration")
+                field.SetValue(null, Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
+            var system = field.GetValue(null);
             var configuration = (Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
             configuration.AppSettings.Settings.Remove(key);
             configuration.AppSettings.Settings.Add(key, value);

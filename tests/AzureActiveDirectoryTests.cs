@@ -1,11 +1,8 @@
 using System;
-using System.Configuration;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
-using System.Web;
 using FenmeBex.Activities.DTO;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -19,22 +16,8 @@ namespace FenmeBex.Tests
     {
         static AzureActiveDirectoryTests()
         {
-            KeepAppSettings();
             Actions.SetAppSetting("AzureADAccessTokenUrl", WebServicesStandIn.Server.Url("auth") + "AzureAD/AccessToken");
             Actions.SetAppSetting("GraphUrl", WebServicesStandIn.Server.Url("graph"));
-        }
-
-        /// <summary>
-        /// Mono's System.Web puts its own configuration system in place the first time it is used (HttpUtility, e.g. in
-        /// the stand-ins' requests); in a test process that one has none of the appSettings, and Actions.SetAppSetting
-        /// cannot change it. Have System.Web do so now, then put a client configuration system back (as an exe has).
-        /// </summary>
-        private static void KeepAppSettings()
-        {
-            HttpUtility.ParseQueryString("a=%20");
-            var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
-            if (configSystem.GetValue(null).GetType().Namespace == "System.Web.Configuration")
-                configSystem.SetValue(null, Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
         }
 
         private static Task<Guid> SignIn()
