@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
+using System.Web.Configuration;
 using Newtonsoft.Json;
 using System.Dynamic;
 
@@ -14,13 +15,13 @@ namespace WelteNo.Common.CloudPrinting
 		private class Client
 		{
 			private string RefreshToken { get; set; }
-			private const string googleCloudPrintService = "https://www.google.com/cloudprint";
+			private static string googleCloudPrintService => WebConfigurationManager.AppSettings["GoogleCloudPrintUrl"] ?? "https://www.google.com/cloudprint";
 
 			public Client(string refreshToken) => RefreshToken = refreshToken;
 
 			private async Task<string> GetAccessToken()
 			{
-				var url = $"https://auth.vendor.example/Google/AccessToken";
+				var url = WebConfigurationManager.AppSettings["GoogleCloudPrintTokenUrl"] ?? $"https://auth.vendor.example/Google/AccessToken";
 				using (var client = new HttpClient())
 				{
 					var response = await client.PostAsJsonAsync(url, new { refresh_token = RefreshToken });

@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
+using System.Web.Configuration;
 using Newtonsoft.Json;
 
 namespace WelteNo.Common.CloudPrinting.PrintNode
@@ -28,7 +29,7 @@ namespace WelteNo.Common.CloudPrinting.PrintNode
         {
             HttpClient client = new HttpClient
             {
-                BaseAddress = new Uri("https://api.printnode.com")
+                BaseAddress = new Uri(WebConfigurationManager.AppSettings["PrintNodeUrl"] ?? "https://api.printnode.com")
             };
             var authenticationBytes = System.Text.Encoding.Default.GetBytes(apiKey);
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(authenticationBytes));
@@ -61,7 +62,7 @@ namespace WelteNo.Common.CloudPrinting.PrintNode
 
         public async Task<Printer> GetPrinterById(int id)
         {
-            var response = await HttpClient.GetAsync($"/printers/{id}");
+            var response = await HttpClient.GetAsync($"printers/{id}");
 
             var responseObject = await response.Content.ReadAsStringAsync();
 
@@ -75,7 +76,7 @@ namespace WelteNo.Common.CloudPrinting.PrintNode
 
         public async Task<IEnumerable<Printer>> GetPrinters()
         {
-            var response = await HttpClient.GetAsync($"/printers");
+            var response = await HttpClient.GetAsync($"printers");
 
             var responseObject = await response.Content.ReadAsStringAsync();
 
@@ -90,7 +91,7 @@ namespace WelteNo.Common.CloudPrinting.PrintNode
         public async Task<Job> GetJobById(int jobId)
         {
 
-            var response = await HttpClient.GetAsync($"/printjobs/{jobId}");
+            var response = await HttpClient.GetAsync($"printjobs/{jobId}");
 
             var responseObject = await response.Content.ReadAsStringAsync();
 
@@ -105,7 +106,7 @@ namespace WelteNo.Common.CloudPrinting.PrintNode
         public async Task DeleteJobById(int jobId)
         {
 
-            var response = await HttpClient.DeleteAsync($"/printjobs/{jobId}");
+            var response = await HttpClient.DeleteAsync($"printjobs/{jobId}");
 
             var responseObject = await response.Content.ReadAsStringAsync();
 
@@ -120,7 +121,7 @@ namespace WelteNo.Common.CloudPrinting.PrintNode
         public async Task<int> CreatePrintJob(JobDefinition job)
         {
             var jobString = new StringContent(JsonConvert.SerializeObject(job));
-            var response = await HttpClient.PostAsync("/printjobs", jobString);
+            var response = await HttpClient.PostAsync("printjobs", jobString);
 
             var responseObject = await response.Content.ReadAsStringAsync();
 
