@@ -60,11 +60,12 @@ namespace WelteNo
       var printDocument = new Document();
       var sp = SharePoint.Create(DocumentUrl, null);
 
-      var downloadResult = await sp.DownloadFile(DocumentUrl).ConfigureAwait(false);
-      var bytes = await downloadResult.Stream.ConfigureAwait(false);
+      var downloadResult = await sp.DownloadFileAsync(DocumentUrl).ConfigureAwait(false);
+      var bytes = (await downloadResult.ToMemoryStreamAsync().ConfigureAwait(false)).ToArray();
       printDocument.Data = bytes.ToArray();
-      printDocument.Filename = downloadResult.FileName;
+      printDocument.Filename = Uri.UnescapeDataString(new Uri(DocumentUrl).Segments.Last());
       printDocument.Size = (ulong)bytes.LongLength;
+      printDocument.ContentType = ContentType;
 
       return printDocument;
     }
