@@ -9,7 +9,7 @@ namespace WelteNo.Common.CloudPrinting
     {
         public static IPrint Create(string printToken)
         {
-            var container = HPContainer.Parse(printToken);
+            var container = printToken == null ? new HPContainer() : HPContainer.Parse(printToken);
             if (container.Type == ContainerType.GoogleCloudPrint)
                 return new GoogleCloudPrint(container.Data);
             if (container.Type == ContainerType.PrintNode)
