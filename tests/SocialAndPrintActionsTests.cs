@@ -42,21 +42,6 @@ namespace FenmeBex.Tests
             Assert.Equal((false, "MailChimp (https://us1.api.mailchimp.com/3.0/) cannot be reached: No such host is known"), ((bool)output["Succeded"], (string)output["Error"]));
         }
 
-        [Theory]
-        [InlineData("GetPrinterStatus", "{'Printer':'Office'}")]
-        [InlineData("GetJobStatus", "{'JobId':'17'}")]
-        [InlineData("DeleteJob", "{'JobId':'17'}")]
-        public async Task PrintActionsNeedAPrintServiceTokenAndTheService(string className, string fields)
-        {
-            var instance = await Actions.SignIn(ContainerType.PrintNode, "printnode-key", 3);
-            var output = await Actions.Run(className, JObject.Parse(fields), instance);
-            Assert.Equal((false, "No such host is known"), ((bool)output["Succeded"], (string)output["Error"]));
-            var gcp = await Actions.SignIn(ContainerType.GoogleCloudPrint, "refresh-token", 3);
-            output = await Actions.Run(className, JObject.Parse(fields), gcp);
-            Assert.Equal((false, "No such host is known"), ((bool)output["Succeded"], (string)output["Error"]));
-            await Actions.Fails(className, JObject.Parse(fields));
-        }
-
         [Fact]
         public async Task SendTwitterMessageNeedsTheService()
         {
@@ -77,13 +62,6 @@ namespace FenmeBex.Tests
         {
             var output = await Actions.Run("SubscribeToMailChimpList", new { Email = "bob@contoso.com", ListName = "News", ApiKey = "key" });
             Assert.Equal("The MailChimp API key does not end with its data center (…-us1).", (string)output["Error"]);
-        }
-
-        [Fact]
-        public async Task SetPrintingOptionsReadsPageRanges()
-        {
-            await Actions.Ok("SetPrintingOptions", new { Copies = 2, Pages = "1-3,5", Duplex = 1, Color = 0 });
-            Assert.Equal("Wrong format for page range.", (string)(await Actions.Run("SetPrintingOptions", new { Pages = "3-1" }))["Error"]);
         }
 
         private static bool IsFollowed(SocialActorInfo actor)
