@@ -1,6 +1,7 @@
 // Stand-in for MailChimp.Net (MailChimp API 3.0 client; not served): the JSON requests to the API of the account's data center (the key's "-us1" suffix), with the key as Basic
-// credentials; 404 raises MailChimpNotFoundException.
+// credentials; 404 raises MailChimpNotFoundException. The appSettings key MailChimpApiEndpoint gives the API's address, {0} the data center.
 using System;
+using System.Configuration;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -27,7 +28,7 @@ namespace MailChimp.Net.Core
             var dash = (apiKey ?? "").LastIndexOf('-');
             if (dash < 0) throw new ArgumentException("The MailChimp API key does not end with its data center (…-us1).");
             this.apiKey = apiKey;
-            baseUrl = "https://" + apiKey.Substring(dash + 1) + ".api.mailchimp.com/3.0/";
+            baseUrl = string.Format(ConfigurationManager.AppSettings["MailChimpApiEndpoint"] ?? "https://{0}.api.mailchimp.com/3.0/", apiKey.Substring(dash + 1));
         }
 
         public async Task<T> SendAsync<T>(HttpMethod method, string path, object body)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Security.Cryptography;
@@ -288,7 +289,7 @@ namespace WelteNo.Common.Social
 
         #region Fields
 
-        protected static readonly string ApiEndpoint = @"https://api.twitter.com/1.1/";
+        protected static string ApiEndpoint => ConfigurationManager.AppSettings["TwitterApiEndpoint"] ?? @"https://api.twitter.com/1.1/";
         protected string _authToken;
         protected string _authTokenSecret;
 

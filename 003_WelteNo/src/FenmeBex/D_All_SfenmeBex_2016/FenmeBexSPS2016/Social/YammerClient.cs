@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -839,7 +840,7 @@ namespace WelteNo.Common.Social
             throw new InvalidYammerTokenException();
         }
 
-        protected static readonly string YammerEndpoint = "https://www.yammer.com/api/v1/";
+        protected static string YammerEndpoint => ConfigurationManager.AppSettings["YammerEndpoint"] ?? "https://www.yammer.com/api/v1/";
 
         protected static readonly string MessagesUrl = "messages.json";
         protected static readonly string GroupsUrl = "groups";
