@@ -4,6 +4,7 @@ namespace WelteNo {
     using System;
     using System.Threading.Tasks;
     using FenmeBex.Activities.Common;
+    using WelteNo.Common.Social;
 
     #endregion
 
@@ -59,7 +60,8 @@ namespace WelteNo {
 
         protected override async Task<SendMailChimpCampaignOutput> ActionBody() {
             ValidateArguments();
-            
+            await new MailChimpApi( ApiKey ).SendMailChimpCampaign( CampaignId );
+            WriteToLog( "Campaign '" + CampaignId + "' has been sent." );
             var result = new SendMailChimpCampaignOutput() { Succeded = true };
             return await Task.FromResult(result);
         }

@@ -317,8 +317,6 @@ namespace WelteNo.Common.Social
             {
                 RunRequest(() => wc.UploadString(UsersUrl + "/" + userId, "DELETE", string.Empty));
             }
-
-            throw new Exception(string.Format("Could delete user ('{0}').", email));
         }
 
         protected void RunRequest(Action sendRequest)
