@@ -5,7 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
-using System.Web;
+using System.Web.Util;
 using FenmeBex.Activities.Common;
 using FenmeBex.Activities.Common.HWE2013;
 using FenmeBex.Activities.DTO;
@@ -95,7 +95,7 @@ namespace FenmeBex.Tests
         /// </summary>
         public static void SetAppSetting(string key, string value)
         {
-            HttpUtility.ParseQueryString("a=%20");
+            HttpEncoder.Current.ToString();
             var field = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
             if (field.GetValue(null).GetType().Namespace == "System.Web.Configuration")
                 field.SetValue(null, Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));

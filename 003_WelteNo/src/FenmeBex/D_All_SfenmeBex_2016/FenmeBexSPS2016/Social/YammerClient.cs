@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -316,8 +317,6 @@ namespace WelteNo.Common.Social
             {
                 RunRequest(() => wc.UploadString(UsersUrl + "/" + userId, "DELETE", string.Empty));
             }
-
-            throw new Exception(string.Format("Could delete user ('{0}').", email));
         }
 
         protected void RunRequest(Action sendRequest)
@@ -839,7 +838,7 @@ namespace WelteNo.Common.Social
             throw new InvalidYammerTokenException();
         }
 
-        protected static readonly string YammerEndpoint = "https://www.yammer.com/api/v1/";
+        protected static string YammerEndpoint => ConfigurationManager.AppSettings["YammerEndpoint"] ?? "https://www.yammer.com/api/v1/";
 
         protected static readonly string MessagesUrl = "messages.json";
         protected static readonly string GroupsUrl = "groups";
