@@ -105,16 +105,19 @@ namespace FenmeBex.Tests
         public async Task TermStoreGroupsTermSetsAndTerms()
         {
             var names = new { TermStoreName = "Default", GroupName = "Products", Language = 1033 };
-            await Actions.Ok("CreateTaxonomyGroup", names);
+            var groupGuid = (string)(await Actions.Ok("CreateTaxonomyGroup", names))["GroupGuid"];
             await Actions.Ok("UpdateTaxonomyGroup", new { names.TermStoreName, names.GroupName, Description = "What we sell" });
             var termSet = (string)(await Actions.Ok("CreateTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", names.Language }))["TermSetGuid"];
             await Actions.Ok("UpdateTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", Contact = "alice", IsOpen = true, names.Language });
-            await Actions.Ok("CreateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = termSet, TermName = "Red", names.Language });
+            var red = (string)(await Actions.Ok("CreateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = termSet, TermName = "Red", names.Language }))["TermGuid"];
+            var xl = (string)(await Actions.Ok("CreateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = termSet, TermName = "%Clothes%Shirts%XL", names.Language }))["TermGuid"];
             await Actions.Ok("UpdateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", TermName = "Red", NewTermName = "Crimson", Description = "A deep red", IsTagging = true, names.Language });
 
             var group = Read(c => TaxonomySession.GetTaxonomySession(c).GetDefaultSiteCollectionTermStore().Groups.GetByName("Products"));
             var set = group.TermSets.Single();
-            Assert.Equal(new object[] { "What we sell", termSet, "alice", true, "Crimson" }, new object[] { group.Description, set.Id.ToString(), set.Contact, set.IsOpenForTermCreation, set.Terms.Single().Name });
+            Assert.Equal(new object[] { groupGuid, "What we sell", termSet, "alice", true, "Crimson Clothes", red, xl },
+                new object[] { group.Id.ToString(), group.Description, set.Id.ToString(), set.Contact, set.IsOpenForTermCreation, string.Join(" ", set.Terms.Select(t => t.Name)),
+                    set.Terms.First().Id.ToString(), set.Terms.GetByName("Clothes").Terms.GetByName("Shirts").Terms.GetByName("XL").Id.ToString() });
 
             await Actions.Ok("DeleteTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", TermName = "Crimson", names.Language });
             await Actions.Ok("DeleteTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", names.Language });

@@ -52,9 +52,9 @@ namespace WelteNo
 		protected override async Task<CreateTaxonomyGroupOutput> ActionBody()
 		{
 			ValidateArguments();
+			TermGroup termGroup = null;
 			using (SharePoint SP = SharePoint.GetSharePointOnline(SPAdminUrl, SPAdminUrl, LoginPassSharePointAdmin, false))
 			{
-				TermGroup termGroup = null;
 
 				TermStore termStore = SP.cnt.Site.GetTaxonomySession().GetDefaultSiteCollectionTermStore();
 
@@ -67,6 +67,7 @@ namespace WelteNo
 			return new CreateTaxonomyGroupOutput
 			{
 				Succeded = true,
+				GroupGuid = termGroup.Id.ToString(),
 			};
 		}
 	}

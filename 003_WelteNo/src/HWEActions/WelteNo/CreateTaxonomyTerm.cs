@@ -71,16 +71,16 @@ namespace WelteNo
 		protected override async Task<CreateTaxonomyTermOutput> ActionBody()
 		{
 			ValidateArguments();
+			Term EnTerm = null;
 			using (SharePoint SP = SharePoint.GetSharePointOnline(SPAdminUrl, SPAdminUrl, LoginPassSharePointAdmin, false))
 			{
 				TermStore termStore = SP.cnt.Site.GetTaxonomySession().GetDefaultSiteCollectionTermStore();
 
 				termStore.WorkingLanguage = Language;
-				Term EnTerm = null;
 
 				if (TermName.StartsWith("%"))
 				{
-					string[] termsPerLine = TermName.Split('%');
+					string[] termsPerLine = TermName.Split(new[] { '%' }, StringSplitOptions.RemoveEmptyEntries);
 
 					TermSet termSet = termStore.GetTermSet(new Guid(TermSetName));
 
@@ -113,6 +113,7 @@ namespace WelteNo
 			return new CreateTaxonomyTermOutput
 			{
 				Succeded = true,
+				TermGuid = EnTerm.Id.ToString(),
 			};
 		}
 	}
