@@ -103,6 +103,7 @@ namespace FenmeBex.Tests
             await Actions.Ok("Follow", new { FollowSubject = "contoso\\bob", FollowType = 0 });
             var history = await Actions.Run("FindListItemCaml", new { Url = historyList, CamlQuery = "<Where><Eq><FieldRef Name='Title'/><Value Type='Text'>User contoso\\bob is being followed</Value></Eq></Where>" });
             Assert.Single((JObject)history["Output"]);
+            Assert.True(IsFollowed(new SocialActorInfo { ActorType = SocialActorType.User, AccountName = "contoso\\bob" }));
 
             await Actions.Fails("Follow", new { FollowSubject = "Nobody", FollowType = 1 });
         }

@@ -80,6 +80,7 @@ namespace WelteNo
           if(action.CheckIfListExists())action.LogToWorkflowHistoryList(outcome);
 
           new SocialFollowingManager(SP.ClientContext).Follow(info);
+          SP.ClientContext.ExecuteQuery();
         }
       }
 
