@@ -115,6 +115,12 @@ namespace FenmeBex.Tests
             await Actions.Ok("PostToSocialMedia", new { TargetUrl = Actions.Site + "/social", MessageText = "Hello", MessageTitle = "news", ApiKey = "key" });
             var history = await Actions.Run("FindListItemCaml", new { Url = historyList, CamlQuery = "<Where><Eq><FieldRef Name='Title'/><Value Type='Text'>Social Media Message Sent with Message Text as Hello</Value></Eq></Where>" });
             Assert.Single((JObject)history["Output"]);
+            using (var context = new ClientContext(Actions.Site))
+            {
+                var feed = new SocialFeedManager(context).GetFeedFor(Actions.User);
+                context.ExecuteQuery();
+                Assert.Equal("Hello #news", feed.Value.Threads.Single().RootPost.Text);
+            }
             Assert.Equal("Parameter 'ApiKey' is empty.", (string)(await Actions.Run("PostToSocialMedia", new { MessageText = "Hello", MessageTitle = "news" }))["Error"]);
         }
 
