@@ -17,9 +17,9 @@ using Xunit;
 namespace FenmeBex.Tests
 {
     /// <summary>
-    /// Groups, workflows, the term store and user profiles. A site comes with its default groups; the workflow
-    /// subscription and the My Site host's photo folder are made by SharePoint's own client calls (no action makes
-    /// them); the rest by actions.
+    /// Groups, workflows, the term store and user profiles. A site comes with its default groups and the workflows
+    /// of the setting WorkflowSubscriptions; a 2010 workflow and the My Site host's photo folder are made by
+    /// SharePoint's own client calls (no action makes them); the rest by actions.
     /// </summary>
     public class GroupsWorkflowTaxonomyTests
     {
@@ -86,7 +86,6 @@ namespace FenmeBex.Tests
         {
             var list = (string)(await Actions.Ok("CreateList", new { Title = "Leave requests", TemplateName = "Custom List", SiteUrl = Site }))["ListUrl"];
             var item = list + "/DispForm.aspx?ID=" + (await Actions.Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Holiday</Value></Values>" }))["Variable"];
-            Read(c => new WorkflowServicesManager(c, c.Web).GetWorkflowSubscriptionService().PublishSubscription(new WorkflowSubscription(c) { Name = "Approval", DefinitionId = Guid.NewGuid() }));
 
             var started = await ThroughHost("StartWorkflow", new { WorkflowName = "Approval", Url = item, Type = 1, WorkflowParameters = new { Reason = "rest" } });
             var id = (string)started["OutputVariable"];
@@ -99,6 +98,24 @@ namespace FenmeBex.Tests
             await Actions.Ok("SetWorkflowOptions", new { LogToWorkflowHistory = false }, quiet);
             Assert.Empty((JArray)(await Actions.Ok("StartWorkflow", new { WorkflowName = "Approval", Url = item, Type = 1 }, quiet))["Log"]);
             Assert.Equal("Sent to the approvers", (string)(await Actions.Ok("LogToHistory", new { Text = "Sent to the approvers" }, quiet))["Log"].Single());
+        }
+
+        [Fact]
+        public async Task NewWebsHaveTheSettingsWorkflowsAnd2010OnesAreFoundByTheirContext()
+        {
+            Actions.SetAppSetting("WorkflowSubscriptions", "Approval;Expenses");
+            var list = (string)(await Actions.Ok("CreateList", new { Title = "Claims", TemplateName = "Custom List", SiteUrl = Site + "/finance" }))["ListUrl"];
+            var item = list + "/DispForm.aspx?ID=" + (await Actions.Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Taxi</Value></Values>" }))["Variable"];
+            await Actions.Ok("StartWorkflow", new { WorkflowName = "Expenses", Url = item, Type = 1 });
+
+            using (var context = new ClientContext(Site + "/finance"))
+            {
+                var leave = new WorkflowSubscription(context) { Name = "Leave" };
+                leave.PropertyDefinitions["SharePointWorkflowContext"] = "{}";
+                new WorkflowServicesManager(context, context.Web).GetWorkflowSubscriptionService().PublishSubscription(leave);
+                context.ExecuteQuery();
+            }
+            await Actions.Ok("StartWorkflow", new { WorkflowName = "Leave", Url = item, Type = 0 });
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 // Stand-in for Microsoft.SharePoint.Client.WorkflowServices (CSOM): the workflow subscriptions of the in-memory farm,
-// by web.
+// kept by each web.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -9,7 +8,6 @@ namespace Microsoft.SharePoint.Client.WorkflowServices
 {
     public class WorkflowSubscriptionService : ClientObject
     {
-        private static readonly ConcurrentDictionary<Guid, List<WorkflowSubscription>> subscriptions = new ConcurrentDictionary<Guid, List<WorkflowSubscription>>();
         private readonly Web web;
 
         internal WorkflowSubscriptionService(ClientRuntimeContext context, Web web) : base(context)
@@ -19,7 +17,7 @@ namespace Microsoft.SharePoint.Client.WorkflowServices
 
         private List<WorkflowSubscription> OfWeb()
         {
-            return subscriptions.GetOrAdd(web.Id, id => new List<WorkflowSubscription>());
+            return web.Node.WorkflowSubscriptions;
         }
 
         public WorkflowSubscriptionCollection EnumerateSubscriptions()

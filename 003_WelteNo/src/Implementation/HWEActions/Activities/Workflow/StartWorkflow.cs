@@ -140,7 +140,7 @@ namespace WelteNo
                         SP.cnt.Load(wfSubscriptions);
                     });
 
-                    WorkflowSubscription wfSubscription = wfSubscriptions.Where(sub => sub.PropertyDefinitions["SharePointWorkflowContext"] != null && sub.Name.Equals(WorkflowName, System.StringComparison.OrdinalIgnoreCase))?.FirstOrDefault();
+                    WorkflowSubscription wfSubscription = wfSubscriptions.Where(sub => sub.PropertyDefinitions.ContainsKey("SharePointWorkflowContext") && sub.PropertyDefinitions["SharePointWorkflowContext"] != null && sub.Name.Equals(WorkflowName, System.StringComparison.OrdinalIgnoreCase))?.FirstOrDefault();
 
                     WorkflowInstanceService wfInstanceService = wfServicesManager.GetWorkflowInstanceService();
                     resultFunc = () => wfInstanceService.StartWorkflowOnListItem(wfSubscription, item.Id, WorkflowParameters);
