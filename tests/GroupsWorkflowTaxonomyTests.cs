@@ -17,8 +17,8 @@ using Xunit;
 namespace FenmeBex.Tests
 {
     /// <summary>
-    /// Groups, workflows, the term store and user profiles. A site comes with its default groups and the workflows
-    /// of the setting WorkflowSubscriptions; a 2010 workflow and the My Site host's photo folder are made by
+    /// Groups, workflows, the term store, user profiles and composed looks. A site comes with its default groups and the
+    /// workflows of the setting WorkflowSubscriptions; a 2010 workflow and the My Site host's photo folder are made by
     /// SharePoint's own client calls (no action makes them); the rest by actions.
     /// </summary>
     public class GroupsWorkflowTaxonomyTests
@@ -155,6 +155,15 @@ namespace FenmeBex.Tests
             Assert.Equal("The language 1031 is not a working language of the term store.", await Actions.Fails("UpdateTaxonomyTermSet", german));
             await Actions.Ok("AddLanguageToTermStore", new { TermStoreName = "Default", Language = 1031 });
             await Actions.Ok("UpdateTaxonomyTermSet", german);
+        }
+
+        [Fact]
+        public async Task SiteThemeIsAppliedByNameAndKeptByTheWeb()
+        {
+            await Actions.Ok("CreateListItem", new { ListUrl = Site + "/_catalogs/design", SpecifiedValues = "<Values><Value Name='Name'>Ocean</Value><Value Name='ThemeUrl'>/_catalogs/theme/15/ocean.spcolor</Value><Value Name='FontSchemeUrl'>/_catalogs/theme/15/fontscheme003.spfont</Value></Values>" });
+            await Actions.Ok("SetSiteThemeBasedOnName", new { Url = Site, Theme = "Ocean" });
+            var theme = Read(c => c.Web.ThemeInfo);
+            Assert.Equal(new[] { "/_catalogs/theme/15/ocean.spcolor", "/_catalogs/theme/15/fontscheme003.spfont", null }, new[] { theme.ColorPaletteUrl, theme.FontSchemeUrl, theme.ThemeBackgroundImageUri });
         }
 
         [Fact]

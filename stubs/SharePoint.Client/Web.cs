@@ -175,10 +175,20 @@ namespace Microsoft.SharePoint.Client
         }
 
         /// <summary>
-        /// The in-memory farm draws no pages: a composed look applied changes nothing.
+        /// The composed look last applied to the web (ApplyTheme).
+        /// </summary>
+        public ThemeInfo ThemeInfo
+        {
+            get { return new ThemeInfo(Context, () => Node); }
+        }
+
+        /// <summary>
+        /// Applies a composed look: the web keeps its color palette, font scheme and background image (the in-memory
+        /// farm draws no pages).
         /// </summary>
         public void ApplyTheme(string colorPaletteUrl, string fontSchemeUrl, string backgroundImageUrl, bool shareGenerated)
         {
+            Context.AddQuery(() => Node.Theme = new[] { colorPaletteUrl, fontSchemeUrl, backgroundImageUrl });
         }
 
         public User EnsureUser(string logonName)

@@ -38,6 +38,7 @@ namespace Microsoft.SharePoint.Client.Farm
         public string Title { get; set; }
         public string MasterUrl { get; set; } = "/_catalogs/masterpage/seattle.master";
         public string CustomMasterUrl { get; set; } = "/_catalogs/masterpage/seattle.master";
+        public string[] Theme { get; set; } = new string[3]; // the composed look applied: color palette, font scheme, background image
         public FolderNode RootFolder { get; }
         public List<ListNode> Lists { get; } = new List<ListNode>();
         public List<FieldNode> Fields { get; } = new List<FieldNode>();
