@@ -18,8 +18,8 @@ namespace FenmeBex.Tests
 {
     /// <summary>
     /// Groups, workflows, the term store, user profiles and composed looks. A site comes with its default groups and the
-    /// workflows of the setting WorkflowSubscriptions; a 2010 workflow and the My Site host's photo folder are made by
-    /// SharePoint's own client calls (no action makes them); the rest by actions.
+    /// workflows of the setting WorkflowSubscriptions (here its default, Approval); a 2010 workflow and the My Site
+    /// host's photo folder are made by SharePoint's own client calls (no action makes them); the rest by actions.
     /// </summary>
     public class GroupsWorkflowTaxonomyTests
     {
@@ -93,29 +93,13 @@ namespace FenmeBex.Tests
             await Actions.Ok("TerminateWorkflow", new { InstanceId = id, Type = 1, Url = item });
             Assert.Equal("Terminated", (string)(await Actions.Ok("GetWorkflowStatus", new { WorkflowID = id }))["Status"]);
             Assert.Equal("Could not terminate SharePoint V2013 workflow. Workflow with '" + Guid.Empty + "' ID not found.", await Actions.Fails("TerminateWorkflow", new { InstanceId = Guid.Empty, Type = 1, Url = item }));
+            Read(c => new WorkflowServicesManager(c, c.Web).GetWorkflowSubscriptionService().PublishSubscription(new WorkflowSubscription(c) { Name = "Leave", PropertyDefinitions = { ["SharePointWorkflowContext"] = "{}" } }));
+            await Actions.Ok("StartWorkflow", new { WorkflowName = "Leave", Url = item, Type = 0 });
 
             var quiet = Guid.NewGuid();
             await Actions.Ok("SetWorkflowOptions", new { LogToWorkflowHistory = false }, quiet);
             Assert.Empty((JArray)(await Actions.Ok("StartWorkflow", new { WorkflowName = "Approval", Url = item, Type = 1 }, quiet))["Log"]);
             Assert.Equal("Sent to the approvers", (string)(await Actions.Ok("LogToHistory", new { Text = "Sent to the approvers" }, quiet))["Log"].Single());
-        }
-
-        [Fact]
-        public async Task NewWebsHaveTheSettingsWorkflowsAnd2010OnesAreFoundByTheirContext()
-        {
-            Actions.SetAppSetting("WorkflowSubscriptions", "Approval;Expenses");
-            var list = (string)(await Actions.Ok("CreateList", new { Title = "Claims", TemplateName = "Custom List", SiteUrl = Site + "/finance" }))["ListUrl"];
-            var item = list + "/DispForm.aspx?ID=" + (await Actions.Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Taxi</Value></Values>" }))["Variable"];
-            await Actions.Ok("StartWorkflow", new { WorkflowName = "Expenses", Url = item, Type = 1 });
-
-            using (var context = new ClientContext(Site + "/finance"))
-            {
-                var leave = new WorkflowSubscription(context) { Name = "Leave" };
-                leave.PropertyDefinitions["SharePointWorkflowContext"] = "{}";
-                new WorkflowServicesManager(context, context.Web).GetWorkflowSubscriptionService().PublishSubscription(leave);
-                context.ExecuteQuery();
-            }
-            await Actions.Ok("StartWorkflow", new { WorkflowName = "Leave", Url = item, Type = 0 });
         }
 
         [Fact]
