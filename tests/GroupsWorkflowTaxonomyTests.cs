@@ -17,9 +17,9 @@ using Xunit;
 namespace FenmeBex.Tests
 {
     /// <summary>
-    /// Groups, workflows, the term store and user profiles. A site comes with its default groups; the workflow
-    /// subscription and the My Site host's photo folder are made by SharePoint's own client calls (no action makes
-    /// them); the rest by actions.
+    /// Groups, workflows, the term store, user profiles and composed looks. A site comes with its default groups and the
+    /// workflows of the setting WorkflowSubscriptions (here its default, Approval); a 2010 workflow and the My Site
+    /// host's photo folder are made by SharePoint's own client calls (no action makes them); the rest by actions.
     /// </summary>
     public class GroupsWorkflowTaxonomyTests
     {
@@ -86,7 +86,6 @@ namespace FenmeBex.Tests
         {
             var list = (string)(await Actions.Ok("CreateList", new { Title = "Leave requests", TemplateName = "Custom List", SiteUrl = Site }))["ListUrl"];
             var item = list + "/DispForm.aspx?ID=" + (await Actions.Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Holiday</Value></Values>" }))["Variable"];
-            Read(c => new WorkflowServicesManager(c, c.Web).GetWorkflowSubscriptionService().PublishSubscription(new WorkflowSubscription(c) { Name = "Approval", DefinitionId = Guid.NewGuid() }));
 
             var started = await ThroughHost("StartWorkflow", new { WorkflowName = "Approval", Url = item, Type = 1, WorkflowParameters = new { Reason = "rest" } });
             var id = (string)started["OutputVariable"];
@@ -94,6 +93,8 @@ namespace FenmeBex.Tests
             await Actions.Ok("TerminateWorkflow", new { InstanceId = id, Type = 1, Url = item });
             Assert.Equal("Terminated", (string)(await Actions.Ok("GetWorkflowStatus", new { WorkflowID = id }))["Status"]);
             Assert.Equal("Could not terminate SharePoint V2013 workflow. Workflow with '" + Guid.Empty + "' ID not found.", await Actions.Fails("TerminateWorkflow", new { InstanceId = Guid.Empty, Type = 1, Url = item }));
+            Read(c => new WorkflowServicesManager(c, c.Web).GetWorkflowSubscriptionService().PublishSubscription(new WorkflowSubscription(c) { Name = "Leave", PropertyDefinitions = { ["SharePointWorkflowContext"] = "{}" } }));
+            await Actions.Ok("StartWorkflow", new { WorkflowName = "Leave", Url = item, Type = 0 });
 
             var quiet = Guid.NewGuid();
             await Actions.Ok("SetWorkflowOptions", new { LogToWorkflowHistory = false }, quiet);
@@ -105,16 +106,19 @@ namespace FenmeBex.Tests
         public async Task TermStoreGroupsTermSetsAndTerms()
         {
             var names = new { TermStoreName = "Default", GroupName = "Products", Language = 1033 };
-            await Actions.Ok("CreateTaxonomyGroup", names);
+            var groupGuid = (string)(await Actions.Ok("CreateTaxonomyGroup", names))["GroupGuid"];
             await Actions.Ok("UpdateTaxonomyGroup", new { names.TermStoreName, names.GroupName, Description = "What we sell" });
             var termSet = (string)(await Actions.Ok("CreateTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", names.Language }))["TermSetGuid"];
             await Actions.Ok("UpdateTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", Contact = "alice", IsOpen = true, names.Language });
-            await Actions.Ok("CreateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = termSet, TermName = "Red", names.Language });
+            var red = (string)(await Actions.Ok("CreateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = termSet, TermName = "Red", names.Language }))["TermGuid"];
+            var xl = (string)(await Actions.Ok("CreateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = termSet, TermName = "%Clothes%Shirts%XL", names.Language }))["TermGuid"];
             await Actions.Ok("UpdateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", TermName = "Red", NewTermName = "Crimson", Description = "A deep red", IsTagging = true, names.Language });
 
             var group = Read(c => TaxonomySession.GetTaxonomySession(c).GetDefaultSiteCollectionTermStore().Groups.GetByName("Products"));
             var set = group.TermSets.Single();
-            Assert.Equal(new object[] { "What we sell", termSet, "alice", true, "Crimson" }, new object[] { group.Description, set.Id.ToString(), set.Contact, set.IsOpenForTermCreation, set.Terms.Single().Name });
+            Assert.Equal(new object[] { groupGuid, "What we sell", termSet, "alice", true, "Crimson Clothes", red, xl },
+                new object[] { group.Id.ToString(), group.Description, set.Id.ToString(), set.Contact, set.IsOpenForTermCreation, string.Join(" ", set.Terms.Select(t => t.Name)),
+                    set.Terms.First().Id.ToString(), set.Terms.GetByName("Clothes").Terms.GetByName("Shirts").Terms.GetByName("XL").Id.ToString() });
 
             await Actions.Ok("DeleteTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", TermName = "Crimson", names.Language });
             await Actions.Ok("DeleteTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", names.Language });
@@ -135,6 +139,15 @@ namespace FenmeBex.Tests
             Assert.Equal("The language 1031 is not a working language of the term store.", await Actions.Fails("UpdateTaxonomyTermSet", german));
             await Actions.Ok("AddLanguageToTermStore", new { TermStoreName = "Default", Language = 1031 });
             await Actions.Ok("UpdateTaxonomyTermSet", german);
+        }
+
+        [Fact]
+        public async Task SiteThemeIsAppliedByNameAndKeptByTheWeb()
+        {
+            await Actions.Ok("CreateListItem", new { ListUrl = Site + "/_catalogs/design", SpecifiedValues = "<Values><Value Name='Name'>Ocean</Value><Value Name='ThemeUrl'>/_catalogs/theme/15/ocean.spcolor</Value><Value Name='FontSchemeUrl'>/_catalogs/theme/15/fontscheme003.spfont</Value></Values>" });
+            await Actions.Ok("SetSiteThemeBasedOnName", new { Url = Site, Theme = "Ocean" });
+            var theme = Read(c => c.Web.ThemeInfo);
+            Assert.Equal(new[] { "/_catalogs/theme/15/ocean.spcolor", "/_catalogs/theme/15/fontscheme003.spfont", null }, new[] { theme.ColorPaletteUrl, theme.FontSchemeUrl, theme.ThemeBackgroundImageUri });
         }
 
         [Fact]
