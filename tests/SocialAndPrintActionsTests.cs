@@ -149,7 +149,7 @@ namespace FenmeBex.Tests
             var campaign = (string)(await MailChimp(HttpMethod.Post, "campaigns", new { type = "regular", recipients = new { list_id = list["id"] }, settings = new { title = "Spring", subject_line = "Spring news" } }))["id"];
             var spring = new { CampaignId = campaign, ApiKey = MailChimpKey };
 
-            await Actions.Ok("ScheduleMailChimpCampaign", new { spring.CampaignId, spring.ApiKey, ScheduleTime = "2030-01-01T10:00:00Z" });
+            await Actions.Ok("ScheduleMailChimpCampaign", new { CampaignId = "Spring", spring.ApiKey, ScheduleTime = "2030-01-01T10:00:00Z" });
             var scheduled = await MailChimp(HttpMethod.Get, "campaigns/" + campaign);
             Assert.Equal(("schedule", new DateTime(2030, 1, 1, 10, 0, 0)), ((string)scheduled["status"], (DateTime)scheduled["send_time"]));
             var copy = (string)(await Actions.Ok("ReplicateMailChimpCampaign", spring))["Variable"];

@@ -110,8 +110,8 @@ namespace WelteNo.Common.Social
 
         public async Task ScheduleMailChimpCampaign(string CampaignId, string ScheduleTime)
         {
-            await this.GetCampaignAsync(CampaignId);
-            await this.Manager.Campaigns.ScheduleAsync(CampaignId, new CampaignScheduleRequest()
+            Campaign campaign = await this.GetCampaignAsync(CampaignId);
+            await this.Manager.Campaigns.ScheduleAsync(campaign.Id, new CampaignScheduleRequest()
             {
                 ScheduleTime = ScheduleTime
             });
