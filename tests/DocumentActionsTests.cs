@@ -205,7 +205,8 @@ namespace FenmeBex.Tests
             await Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Printer</Value></Values>" });
             await Ok("CreateFolderByUrl", new { FolderUrl = list, FolderName = "Closed" });
 
-            await Ok("MoveListItemToSubfolder", new { ListItemUrl = list + "/DispForm.aspx?ID=1", SubfolderName = "Closed" });
+            var moved = await Ok("MoveListItemToSubfolder", new { ListItemUrl = list + "/DispForm.aspx?ID=1", SubfolderName = "Closed" });
+            Assert.Equal("http://docs.test/sites/docs/Lists/Tickets/Closed/1_.000", (string)moved["OutputUrl"]);
             Assert.Equal("/sites/docs/Lists/Tickets/Closed", (string)(await Ok("GetFieldValue", new { ListItemUrl = list + "/DispForm.aspx?ID=1", Field = "FileDirRef" }))["Variable"]);
             Assert.Equal("Parameter 'SubfolderName' is empty.", await Refused("MoveListItemToSubfolder", new { ListItemUrl = list + "/DispForm.aspx?ID=1" }));
         }

@@ -92,7 +92,10 @@ namespace WelteNo
 
             await ExceptionHandlingScope.TryCatchCSOMAsync(sourceSP.cnt, this, sourceSP.webUrl, "ActionBody.ExecuteQueryAsync");
 
-            return new MoveListItemToSubfolderOutput();
+            return new MoveListItemToSubfolderOutput
+            {
+                OutputUrl = new Uri(new Uri(sourceSP.cnt.Url), fileTargetUrl).ToString()
+            };
         }
     }
 }
