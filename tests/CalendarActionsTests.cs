@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using FenmeBex.Activities.DTO;
 using Microsoft.Exchange.WebServices.Data;
@@ -64,6 +65,34 @@ namespace FenmeBex.Tests
             await Actions.Ok("CancelCalendarItem", new { ItemId = id, Message = "Postponed" }, instance);
             Assert.Empty(Folder(WellKnownFolderName.Calendar));
             Assert.True(((Appointment)Folder(WellKnownFolderName.DeletedItems).Single()).IsCancelled);
+        }
+
+        [Fact]
+        public async Task WithAnOffice365TokenCalendarItemsAreKeptInTheTokensUsersCalendar()
+        {
+            Actions.SetAppSetting("ExchangeAccessTokenUrl", WebServicesStandIn.Server.Url("auth") + "Exchange/AccessToken");
+            var refreshToken = "o365-" + Guid.NewGuid().ToString("N");
+            var signedIn = await Actions.SignIn(ContainerType.Exchange, refreshToken, 7);
+            var calendar = new Microsoft.Office365.OutlookServices.OutlookServicesClient(new Uri("https://outlook.office365.com/api/v1.0/"), async () =>
+            {
+                var answer = await new WebClient().UploadStringTaskAsync(WebServicesStandIn.Server.Url("auth") + "Exchange/AccessToken", "{'Value':'" + refreshToken + "'}");
+                return (string)JObject.Parse(answer)["message"];
+            }).Me.Events;
+            Func<string, Task<JObject>> create = subject => Actions.Ok("CreateCalendarItem", new { Subject = subject, Location = "Room 1", Message = "Agenda", StartTime = "2027-01-05T10:00:00", EndTime = "2027-01-05T11:00:00" }, signedIn);
+
+            var id = (string)(await create("Review"))["CalendarId"];
+            var created = await calendar[id].ExecuteAsync();
+            Assert.Equal(new[] { "Review", "Room 1", "Agenda" }, new[] { created.Subject, created.Location.DisplayName, created.Body.Content });
+            await Actions.Ok("UpdateCalendarItemAdvancedProperties", new { ItemId = id, Reminder = 15, Importance = 2, IsResponseRequested = 1, Categories = new JObject { ["0"] = "Red" } }, signedIn);
+            var updated = await calendar[id].ExecuteAsync();
+            Assert.Equal(new object[] { "Red", Microsoft.Office365.OutlookServices.Importance.High, 15 }, new object[] { updated.Categories.Single(), updated.Importance, updated.ReminderMinutesBeforeStart });
+            await Actions.Ok("CancelCalendarItem", new { ItemId = id, Message = "Postponed" }, signedIn);
+            Assert.True(updated.IsCancelled);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => calendar[id].ExecuteAsync());
+
+            var other = (string)(await create("Planning"))["CalendarId"];
+            await Actions.Ok("DeleteCalendarItem", new { ItemId = other, DeleteMode = 0 }, signedIn);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => calendar[other].ExecuteAsync());
         }
 
         [Fact]

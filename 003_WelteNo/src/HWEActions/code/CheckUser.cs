@@ -1,6 +1,7 @@
 using System;
 using System.Activities;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
@@ -55,7 +56,7 @@ namespace WelteNo.Common.Exchange
 
         private async System.Threading.Tasks.Task<string> GetAccessToken(string refreshToken)
         {
-            string requestUrl = String.Format("https://auth.vendor.example/Exchange/AccessToken");
+            string requestUrl = ConfigurationManager.AppSettings["ExchangeAccessTokenUrl"] ?? String.Format("https://auth.vendor.example/Exchange/AccessToken");
             using (var httpClient = new System.Net.Http.HttpClient())
             {
                 System.Net.Http.HttpResponseMessage resp = await httpClient.PostAsJsonAsync(requestUrl, new JsonRequest<String>(refreshToken));
