@@ -71,6 +71,21 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task ReceiveEmailPopLogsInToOffice365WithTheAccessTokenOfTheApplicationLogin()
+        {
+            Actions.SetAppSetting("Office365LoginUrl", WebServicesStandIn.Server.Url("login"));
+            using (var pop = new Pop3Sink(Invoice) { OAuth = true })
+            {
+                var mailbox = await Actions.SignIn(ContainerType.LoginPass, "{\"Login\":\"ann@contoso.test@client-7@tenant-7\",\"Password\":\"secret\"}", 1);
+                Assert.Equal("Invoice 7", (string)(await Actions.Ok("ReceiveEmailPop", new { Server = pop.Server, SecureConnection = 0, Body = 0 }, mailbox))["OutputSubject"]);
+                Assert.Equal("ann@contoso.test", pop.User);
+
+                var noSecret = await Actions.SignIn(ContainerType.LoginPass, "{\"Login\":\"ann@contoso.test@client-7@tenant-7\",\"Password\":\"\"}", 1);
+                Assert.Contains("'client_secret'", await Actions.Fails("ReceiveEmailPop", new { Server = pop.Server, SecureConnection = 0, Body = 0 }, noSecret));
+            }
+        }
+
+        [Fact]
         public async Task SaveEmailAttachmentsSavesTheAttachmentsMatchingTheMask()
         {
             var library = await NewList("Saved Attachments", "Document Library");

@@ -1,5 +1,5 @@
 // Stand-in servers for the web services the actions call (Yammer, Twitter, MailChimp, PrintNode, Google Cloud Print,
-// Azure AD's Graph and the maker's token services), which these machines cannot reach: the start.
+// Azure AD's Graph, the maker's token services and Microsoft's sign-in), which these machines cannot reach: the start.
 using System;
 using System.Threading;
 

@@ -21,6 +21,7 @@ namespace StandIns.WebServices
             { "cloudprint", new GoogleCloudPrint() },
             { "auth", new TokenServices() },
             { "graph", new Graph() },
+            { "login", new MicrosoftIdentityPlatform() },
         };
 
         public WebServicesServer(string prefix)

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -316,7 +317,7 @@ namespace WelteNo.Common.Email
                 {"scope", "https://outlook.office365.com/.default"}  //office 365 email - нужное!!!
             };
 
-            string uri = "https://login.microsoftonline.com/" + tenantId + "/oauth2/v2.0/token";
+            string uri = (ConfigurationManager.AppSettings["Office365LoginUrl"] ?? "https://login.microsoftonline.com/") + tenantId + "/oauth2/v2.0/token";
 
             OnWriteToServerLog("[GetOffice365AccessToken] Sending request...");
 
