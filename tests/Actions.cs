@@ -87,6 +87,9 @@ namespace FenmeBex.Tests
             }
         }
 
+        // Test classes set theirs from their static constructors, which xunit runs side by side.
+        private static readonly object SettingsSync = new object();
+
         /// <summary>
         /// Sets an appSettings value of this process, as the host reads it from its App.config (Mono's configuration
         /// system keeps the loaded file, whose settings are changed in place). Mono's System.Web puts a configuration
@@ -95,14 +98,17 @@ namespace FenmeBex.Tests
         /// </summary>
         public static void SetAppSetting(string key, string value)
         {
-            HttpEncoder.Current.ToString();
-            var field = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
-            if (field.GetValue(null).GetType().Namespace == "System.Web.Configuration")
-                field.SetValue(null, Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
-            var system = field.GetValue(null);
-            var configuration = (Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
-            configuration.AppSettings.Settings.Remove(key);
-            configuration.AppSettings.Settings.Add(key, value);
+            lock (SettingsSync)
+            {
+                HttpEncoder.Current.ToString();
+                var field = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+                if (field.GetValue(null).GetType().Namespace == "System.Web.Configuration")
+                    field.SetValue(null, Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
+                var system = field.GetValue(null);
+                var configuration = (Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
+                configuration.AppSettings.Settings.Remove(key);
+                configuration.AppSettings.Settings.Add(key, value);
+            }
         }
 
         /// <summary>
