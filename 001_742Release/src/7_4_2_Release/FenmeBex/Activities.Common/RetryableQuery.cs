@@ -111,7 +111,7 @@ namespace FenmeBex.Activities.Common
                                     RetryAfter = int.Parse(speException.Headers["Retry-After"].ToString());
                                 }
                                 catch { }   
-                                if (IsTrace) break;
+                                if (IsTrace) throw;
                                 OnWriteToServerLog("SharePoint request frequency exceeded usage limits. Request will be retried after pause. " + ex.Message);
                                 Wait(i, RetryAfter);
                                 continue;
@@ -172,7 +172,7 @@ namespace FenmeBex.Activities.Common
                                     RetryAfter = int.Parse(speException.Headers["Retry-After"].ToString());
                                 }
                                 catch { }
-                                if (IsTrace) break;
+                                if (IsTrace) throw;
                                 OnWriteToServerLog("SharePoint request frequency exceeded usage limits. Request will be retried after pause. "+ex.Message);
                                 Wait(i, RetryAfter);
                                 continue;
