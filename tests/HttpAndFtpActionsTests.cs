@@ -58,11 +58,11 @@ namespace FenmeBex.Tests
         {
             using (var listener = new Listener(r => "pong"))
             {
-                var output = await Actions.Run("SendHTTPGetRequest", new { Url = listener.Url + "ping?x=1", Headers = "Accept: text/plain\r\nX-Trace: 42" });
+                var output = await Actions.Run("SendHTTPGetRequest", new { Url = listener.Url + "ping?x=1", Headers = "Accept: text/plain\r\nX-Trace: 42\r\nReferer: http://intranet.test/orders" });
                 Assert.Equal("pong", (string)output["Response"]);
                 Assert.Equal(200, (int)output["StatusCode"]);
                 var request = listener.Requests.Single();
-                Assert.Equal(("GET", listener.Url + "ping?x=1", "text/plain", "42"), (request.Method, request.Url, request.Headers["Accept"], request.Headers["X-Trace"]));
+                Assert.Equal(("GET", listener.Url + "ping?x=1", "text/plain", "42", "http://intranet.test/orders"), (request.Method, request.Url, request.Headers["Accept"], request.Headers["X-Trace"], request.Headers["Referer"]));
             }
         }
 

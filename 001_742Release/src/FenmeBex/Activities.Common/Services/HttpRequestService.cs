@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Net;
 using System.Text;
 
@@ -54,10 +55,34 @@ namespace FenmeBex.Activities.Common.Services
                     case "content-type": request.ContentType = value; break;
                     case "accept": request.Accept = value; break;
                     case "user-agent": request.UserAgent = value; break;
+                    case "referer": request.Referer = value; break;
+                    case "host": request.Host = value; break;
+                    case "date": request.Date = DateTime.Parse(value, CultureInfo.InvariantCulture); break;
+                    case "if-modified-since": request.IfModifiedSince = DateTime.Parse(value, CultureInfo.InvariantCulture); break;
+                    case "range": AddRange(request, value); break;
+                    case "connection":
+                        if (value.Equals("close", StringComparison.OrdinalIgnoreCase)) request.KeepAlive = false;
+                        else if (!value.Equals("keep-alive", StringComparison.OrdinalIgnoreCase)) request.Connection = value;
+                        break;
                     default: request.Headers[name] = value; break;
                 }
             }
             return request;
+        }
+
+        private static void AddRange(HttpWebRequest request, string value)
+        {
+            var equals = value.IndexOf('=');
+            var unit = value.Substring(0, equals).Trim();
+            foreach (var part in value.Substring(equals + 1).Split(','))
+            {
+                var dash = part.IndexOf('-');
+                var from = part.Substring(0, dash).Trim();
+                var to = part.Substring(dash + 1).Trim();
+                if (from.Length == 0) request.AddRange(unit, -long.Parse(to, CultureInfo.InvariantCulture));
+                else if (to.Length == 0) request.AddRange(unit, long.Parse(from, CultureInfo.InvariantCulture));
+                else request.AddRange(unit, long.Parse(from, CultureInfo.InvariantCulture), long.Parse(to, CultureInfo.InvariantCulture));
+            }
         }
 
         private HPHttpResponse Send(HttpWebRequest request, string body, bool acceptErrorStatus)
