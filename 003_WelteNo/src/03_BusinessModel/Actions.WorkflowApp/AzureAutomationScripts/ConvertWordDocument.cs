@@ -259,7 +259,7 @@ namespace WelteNo
                 var errors = await client.ConversionJobErrors(Url, jobId);
                 foreach (var error in errors)
                     WriteToLog(error);
-                return true;
+                throw new HweException($"Conversion task {sourceFileName} to {outputFileName} failed");
             }
 
             if (status == "Succeeded")
