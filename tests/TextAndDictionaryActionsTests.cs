@@ -46,6 +46,7 @@ namespace FenmeBex.Tests
         [InlineData("RemoveDuplicatesFromDictionary", "{InputDictionary:{a:'1',b:'1',c:'2'}}", "OutputDictionary", "{\"a\":\"1\",\"c\":\"2\"}")]
         [InlineData("ConvertJsonToXml", "{Json:'{\"root\":{\"x\":\"1\"}}'}", "OutputValue", "\"<root><x>1</x></root>\"")]
         [InlineData("QueryXml", "{Xml:'<r><x>1</x><x>2</x></r>',Query:'/r/x[2]',OutputFormat:0}", "OutputValue", "\"2\"")]
+        [InlineData("QueryXml", "{Xml:'<r xmlns:p=\"urn:a\"><p:x>1</p:x><s xmlns:p=\"urn:b\"><p:x>2</p:x></s></r>',Query:'//p:x',OutputFormat:0}", "OutputValue", "\"1\"")]
         [InlineData("TransformXml", "{Xml:'<r><x>1</x></r>',Query:'<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\"><xsl:output method=\"text\"/><xsl:template match=\"/\">v=<xsl:value-of select=\"/r/x\"/></xsl:template></xsl:stylesheet>'}", "OutputValue", "\"v=1\"")]
         [InlineData("UpdateXml", "{Xml:'<r><x>1</x></r>',Query:'/r/x',UpdateType:0,InputValue:'9'}", "OutputValue", "\"<r><x>9</x></r>\"")]
         public Task DictionaryActions(string className, string fields, string output, string expected)

@@ -87,12 +87,12 @@ namespace WelteNo.Common.Development
 				if (prefixFound == uri) continue;
 
 				// generate a prefix if one is not provided
-				if (string.IsNullOrEmpty(prefix) || !string.IsNullOrEmpty(prefixFound))
+				if (string.IsNullOrEmpty(prefix) || !string.IsNullOrEmpty(prefixFound) || (_xmlns.LookupNamespace(prefix) != null && _xmlns.LookupNamespace(prefix) != uri))
 				{
 					int dupCount = 0;
 					bool defaultPrefix = string.IsNullOrEmpty(prefix);
 					string mangledPrefix = prefix;
-					while (string.IsNullOrEmpty(prefix) || !String.IsNullOrEmpty(_xmlns.LookupPrefix(prefix)))
+					while (string.IsNullOrEmpty(prefix) || _xmlns.LookupNamespace(prefix) != null)
 					{
 						prefix = defaultPrefix ? $"ns{cnt++}" : $"{mangledPrefix}-{dupCount++}";
 					}
