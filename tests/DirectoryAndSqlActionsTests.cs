@@ -105,6 +105,30 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task ExecuteSqlCommandInListLeavesALookupWithoutAValueEmpty()
+        {
+            var listUrl = (string)(await Actions.Run("CreateList", new { Title = "SqlNoRegion", TemplateName = "Custom List" }))["ListUrl"];
+            var table = new DataTable();
+            foreach (var column in new[] { "Customer", "Region" }) table.Columns.Add(column);
+            table.Rows.Add("Contoso", DBNull.Value);
+            var action = new WelteNo.ExecuteSqlCommandInList(new WelteNo.ExecuteSqlCommandInListInput { TargetUrl = Actions.Site, ColumnMapping = "Customer=Title" });
+            using (var context = new ClientContext(Actions.Site))
+            using (var row = table.CreateDataReader())
+            {
+                var list = context.Web.GetList(listUrl);
+                list.Fields.AddFieldAsXml("<Field Type='Lookup' Name='Region' />", true, AddFieldOptions.DefaultValue);
+                context.ExecuteQuery();
+                var item = list.AddItem(new ListItemCreationInformation());
+                row.Read();
+                action.SetFieldValues(item, list.Fields, row, true);
+                item.Update();
+                context.ExecuteQuery();
+
+                Assert.Equal(("Contoso", null), ((string)item["Title"], (FieldLookupValue)item["Region"]));
+            }
+        }
+
+        [Fact]
         public async Task ExecuteSqlCommandReadsTheRowsOverOdbc()
         {
             var output = await Actions.Ok("ExecuteSqlCommand", new { DatabaseType = 1, ConnectionString = await OrdersDatabase(), SqlCode = "select Customer, City from Orders" });

@@ -83,7 +83,7 @@ namespace WelteNo
 		{
 			if (spField is FieldLookup)
 			{
-				if (!(dbValue as string).Contains(";#"))
+				if (!(dbValue is string && (dbValue as string).Contains(";#")))
 				{
 					if (isLogError)
 					{
