@@ -198,6 +198,8 @@ namespace WelteNo
 			RestoreStoreProperties();
 			ValidateArguments();
 			ServicePointManager.ServerCertificateValidationCallback += CertificateValidationAllowAllCallBack;
+			try
+			{
 			// Create OAuth session.
 			OAuthSession session = CreateSession();
 			// Process OAuth authentication.
@@ -243,6 +245,11 @@ namespace WelteNo
 			// Getting responce.
 			WriteToLog("OAth request has been executed.");
 			return new SendHttpOAuthRequestOutput { Succeded = true, Response = request.ForUrl(Url).ToString() };
+			}
+			finally
+			{
+				ServicePointManager.ServerCertificateValidationCallback -= CertificateValidationAllowAllCallBack;
+			}
 		}
 	}
 }
