@@ -105,6 +105,9 @@ namespace FenmeBex.Tests
             var list = await NewList("Imap Inbox", "Custom List");
             var toList = await Actions.Fails("ReceiveEmailToListItemImap", new { Server = server, SecureConnection = 0, ListUrl = list, TokenOrLoginPass = token + "/posteingang" });
             Assert.StartsWith("Cannot connect to the IMAP server.", toList);
+
+            var login = await Actions.Fails("ReceiveEmailToListItemImap", new { Server = server, SecureConnection = 0, ListUrl = list, TokenOrLoginPass = "{\"Login\":\"ann@contoso.test\",\"Password\":\"pw\"}" });
+            Assert.StartsWith("Cannot connect to the IMAP server.", login);
         }
     }
 }

@@ -63,7 +63,7 @@ namespace WelteNo
             // recieve mail, add to list
             string[] tokens = TokenOrLoginPass.Split('/');
             var account = tokens.Length > 1 ? tokens[1] : "posteingang";
-            if (tokens.Length > 0)
+            if (tokens.Length > 1)
             {
                 TokenSharePoint = tokens[0].ToString();
                 TokenSPAutoLogon = SPAutologon.GetAutoLogonToken(tokens[0].ToString(), account);
