@@ -36,7 +36,10 @@ namespace FenmeBex.Activities.Common
         {
             var query = itemUrl.Contains("?") ? itemUrl.Substring(itemUrl.IndexOf('?') + 1) : "";
             if (!query.Split('&').Any(p => p.StartsWith("ID=", System.StringComparison.OrdinalIgnoreCase))) return null;
-            return ((ClientContext)lists.Context).Web.GetList(itemUrl);
+            var list = ((ClientContext)lists.Context).Web.GetList(itemUrl);
+            lists.Context.Load(list, l => l.RootFolder.ServerRelativeUrl);
+            lists.Context.ExecuteQuery();
+            return list;
         }
 
         public static AttachmentDownloader ToDownloader(this Attachment attachment)

@@ -79,7 +79,8 @@ namespace WelteNo
 
             sourceSP.cnt.Load(items,
                      item => item.Id,
-                     item => item["FileRef"]);
+                     item => item["FileRef"],
+                     item => item["FileDirRef"]);
 
             await ExceptionHandlingScope.TryCatchCSOMAsync(sourceSP.cnt, this, sourceSP.webUrl, "ActionBody.ExecuteQueryAsync");
 
