@@ -125,9 +125,11 @@ namespace FenmeBex.Tests
                     request.Response.OutputStream.Write(content, 0, content.Length);
                     request.Response.Close();
                 });
-                await Actions.Ok("SendEmailWithHttpFileAttachments", Mail("Prices", new { AttachmentFiles = url + "prices.txt" }), await Workflow(smtp));
+                await Actions.Ok("SendEmailWithHttpFileAttachments", Mail("Prices", new { AttachmentFiles = url + "prices.txt", CcEmailHeader = new[] { "carol@contoso.test" } }), await Workflow(smtp));
                 await served;
-                AssertAttachment(smtp.Next().Message, "prices.txt", "Price list");
+                var message = smtp.Next().Message;
+                AssertAttachment(message, "prices.txt", "Price list");
+                Assert.Equal("carol@contoso.test", message.Cc.Mailboxes.Single().Address);
             }
         }
 

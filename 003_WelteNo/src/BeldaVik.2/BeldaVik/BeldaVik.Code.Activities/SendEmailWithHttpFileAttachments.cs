@@ -72,6 +72,7 @@ namespace WelteNo
 
             this.FromEmailHeader = input.FromEmailHeader;
             this.ToEmailHeader = input.ToEmailHeader;
+            this.CcEmailHeader = input.CcEmailHeader;
             this.BccEmailHeader = input.BccEmailHeader;
             this.Subject = input.Subject;
             this.Body = input.Body;
