@@ -51,6 +51,24 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task ReceiveEmailToListItemPopKeepsAttachmentsOfTheSameName()
+        {
+            var list = await NewList("Received Twins", "Custom List");
+            using (var pop = new Pop3Sink(Invoice.Replace("note.txt", "invoice.pdf")))
+            {
+                await Actions.Ok("ReceiveEmailToListItemPop", new { Server = pop.Server, SecureConnection = 0, IncludeAttachments = 1, ListUrl = list }, await Mailbox());
+            }
+
+            using (var context = new ClientContext(Actions.Site))
+            {
+                var item = context.Web.GetListItem(list + "/DispForm.aspx?ID=1");
+                context.Load(item.AttachmentFiles);
+                context.ExecuteQuery();
+                Assert.Equal(new[] { "invoice (1).pdf", "invoice.pdf" }, item.AttachmentFiles.Select(a => a.FileName).OrderBy(n => n));
+            }
+        }
+
+        [Fact]
         public async Task ReceiveEmailPopAnswersTheLastMessageWithItsTextOrHtmlBody()
         {
             using (var pop = new Pop3Sink(Invoice.Replace("Bob Stone\" <bob", "Eve Park\" <eve"), Invoice.Replace("To: ann", "To: cy@contoso.test, ann")))

@@ -385,7 +385,13 @@ namespace WelteNo.Common.Email
                                 {
                                     fn = GetAttachmentName(attachment);
                                 }
-                                result.Add(fn, ms.ToArray());
+                                string key = fn;
+                                for (int i = 1; result.ContainsKey(key); i++)
+                                {
+                                    int dot = fn.LastIndexOf('.');
+                                    key = dot > 0 ? fn.Substring(0, dot) + " (" + i + ")" + fn.Substring(dot) : fn + " (" + i + ")";
+                                }
+                                result.Add(key, ms.ToArray());
                             }
                     }
 
