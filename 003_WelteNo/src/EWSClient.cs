@@ -309,7 +309,7 @@ namespace WelteNo.Common.Exchange
         public Microsoft.Activities.DynamicValue RetrieveTask(string Subject, DateTime TaskDate, Int32 MaxCnt, Boolean IgnorSubject)
         {
             var tasksFolder1 = TasksFolder.Bind(Service, WellKnownFolderName.Tasks, new PropertySet(BasePropertySet.FirstClassProperties, new PropertyDefinitionBase[] { FolderSchema.TotalCount }));
-            var vw = new ItemView(tasksFolder1.TotalCount);
+            var vw = new ItemView(Math.Max(tasksFolder1.TotalCount, 1));
             
             vw.PropertySet = new PropertySet(BasePropertySet.FirstClassProperties, new PropertyDefinitionBase[] { ItemSchema.Subject, TaskSchema.StartDate});
             SearchFilter.SearchFilterCollection filters = new SearchFilter.SearchFilterCollection(LogicalOperator.And);
@@ -371,7 +371,7 @@ namespace WelteNo.Common.Exchange
             {
                 OnWriteToServerLog("Looking for appointment by id.");
                 CalendarFolder sourceFolder1 = CalendarFolder.Bind(Service, WellKnownFolderName.Calendar, new PropertySet(FolderSchema.TotalCount));
-                var vw = new ItemView(sourceFolder1.TotalCount);
+                var vw = new ItemView(Math.Max(sourceFolder1.TotalCount, 1));
                 vw.PropertySet = new PropertySet(BasePropertySet.IdOnly, new PropertyDefinitionBase[] { ItemSchema.Id });
                 SearchFilter.IsEqualTo filter = new SearchFilter.IsEqualTo(ItemSchema.Id, AppointmentId);
                 var results = Service.FindItems(WellKnownFolderName.Calendar, filter, vw);
@@ -541,7 +541,7 @@ namespace WelteNo.Common.Exchange
         public Microsoft.Activities.DynamicValue RetrieveCalendarItem(string Subject, DateTime OcurAfter, DateTime OcurBefore, Int32 MaxCnt, Boolean IgnorSubject)
         {
             CalendarFolder sourceFolder1 = CalendarFolder.Bind(Service, WellKnownFolderName.Calendar, new PropertySet(BasePropertySet.FirstClassProperties, new PropertyDefinitionBase[] { FolderSchema.TotalCount }));
-            var vw = new ItemView(sourceFolder1.TotalCount);
+            var vw = new ItemView(Math.Max(sourceFolder1.TotalCount, 1));
             
             vw.PropertySet = new PropertySet(BasePropertySet.FirstClassProperties, new PropertyDefinitionBase[] { AppointmentSchema.TimeZone, AppointmentSchema.Start, AppointmentSchema.End });
             SearchFilter.SearchFilterCollection filters = new SearchFilter.SearchFilterCollection(LogicalOperator.And);
@@ -577,7 +577,7 @@ namespace WelteNo.Common.Exchange
                 dv.Add("StartTime", Item2.Start);
                 dv.Add("EndTime", Item2.End);
                 dv.Add("AllDayEvent", Item2.IsAllDayEvent);
-                dv.Add("ReminderMin", Item2.IsReminderSet);
+                dv.Add("ReminderMin", Item2.ReminderMinutesBeforeStart);
                 dv.Add("Importance", Item2.Importance.ToString());
                 dv.Add("RequestResponse", Item2.IsResponseRequested);
                 lst_dv.Add(i.ToString(), dv);
