@@ -134,6 +134,27 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task SendEmailWithHttpFileAttachmentsNamesTheDownloadsError()
+        {
+            var url = "http://127.0.0.1:" + Actions.FreePort() + "/";
+            using (var server = new HttpListener())
+            using (var smtp = new SmtpSink())
+            {
+                server.Prefixes.Add(url);
+                server.Start();
+                var served = Task.Run(async () =>
+                {
+                    var request = await server.GetContextAsync();
+                    request.Response.StatusCode = 404;
+                    request.Response.Close();
+                });
+                var error = await Actions.Fails("SendEmailWithHttpFileAttachments", Mail("Prices", new { AttachmentFiles = url + "prices.txt" }), await Workflow(smtp));
+                await served;
+                Assert.Equal("The remote server returned an error: (404) Not Found.", error);
+            }
+        }
+
+        [Fact]
         public async Task ExpandedMacrosComeFromTheRecipientsProfile()
         {
             using (var smtp = new SmtpSink())

@@ -40,7 +40,7 @@ namespace FenmeBex.Activities.Common
             }
             catch
             {
-                httpFileWithCredentials = null;
+                throw;
             }
             return httpFileWithCredentials;
         }
@@ -185,7 +185,7 @@ namespace FenmeBex.Activities.Common
                 empty = true;
                 return res;
             }
-            string[] user = Values.Split(new char[] { '\r', '\n', '~' });
+            string[] user = Values.Split(new string[] { "\r\n", "\r", "\n", "~" }, StringSplitOptions.None);
             foreach (string val in user)
             {
                 if (string.IsNullOrWhiteSpace(val))
