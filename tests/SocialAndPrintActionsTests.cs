@@ -71,6 +71,10 @@ namespace FenmeBex.Tests
             await Actions.Ok("SetUserPropertyInYammer", new { EmailAddress = "dan@contoso.com", PropertyName = "work_telephone", PropertyValue = "555-0100 12" }, yammer);
             await Actions.Ok("SetUserPropertyInYammer", new { EmailAddress = "dan@contoso.com", PropertyName = "previous_companies[]", PropertyValue = "Fabrikam,Clerk,Desk,2010,2015" }, yammer);
             Assert.Equal(("Manager", "555-0100", "Fabrikam"), (await Property("dan@contoso.com", "job_title"), await Property("dan@contoso.com", "WorkPhone"), await Property("dan@contoso.com", "emp_name")));
+            await Actions.Ok("SetUserPropertyInYammer", new { EmailAddress = "dan@contoso.com", PropertyName = "job_title", PropertyValue = "Sales & Marketing" }, yammer);
+            Assert.Equal("Sales & Marketing", await Property("dan@contoso.com", "job_title"));
+            await Actions.Ok("CreateUserInYammer", new { EmailAddress = "fay+wf@contoso.com", FullName = "Fay", Department = "R&D" }, yammer);
+            Assert.Equal("R&D", await Property("fay+wf@contoso.com", "department"));
             Assert.Equal("Could not find property 'shoe_size'.", await Actions.Fails("GetUserPropertyFromYammer", new { EmailAddress = "dan@contoso.com", PropertyName = "shoe_size" }, yammer));
 
             await Actions.Ok("DeleteUserFromYammer", new { EmailAddress = "dan@contoso.com" }, yammer);
@@ -87,6 +91,12 @@ namespace FenmeBex.Tests
             var group = YammerGet(token, "autocomplete/ranked?prefix=Buyers&models=group:5")["group"].Single();
             Assert.Equal(("Buyers EU", "Buyers in Europe", "public"), ((string)group["full_name"], (string)group["description"], (string)group["privacy"]));
             Assert.Equal("Could not find group 'Buyers'.", await Actions.Fails("UpdateYammerGroup", new { GroupName = "Buyers", NewGroupName = "Buyers US" }, yammer));
+            await Actions.Ok("CreateYammerGroup", new { GroupName = "R&D", GroupDescription = "Research & Development", GroupPrivate = 0 }, yammer);
+            var rd = YammerGet(token, "autocomplete/ranked?prefix=R%26D&models=group:5")["group"].Single();
+            Assert.Equal(("R&D", "Research & Development"), ((string)rd["full_name"], (string)rd["description"]));
+            await Actions.Ok("UpdateYammerGroup", new { GroupName = "R&D", NewGroupName = "R&D #2", GroupDescription = "A+B = C", GroupPrivate = 0 }, yammer);
+            var rd2 = YammerGet(token, "autocomplete/ranked?prefix=R%26D&models=group:5")["group"].Single();
+            Assert.Equal(("R&D #2", "A+B = C"), ((string)rd2["full_name"], (string)rd2["description"]));
 
             var image = new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 };
             var url = "http://127.0.0.1:" + Actions.FreePort() + "/";

@@ -82,12 +82,12 @@ namespace WelteNo.Common.Social
             {
                 StringBuilder data = new StringBuilder();
 
-                data.AppendFormat("name={0}", HttpUtility.UrlPathEncode(groupName));
+                data.AppendFormat("name={0}", HttpUtility.UrlEncode(groupName));
                 data.AppendFormat("&private={0}", isPrivate ? "true" : "false");
 
                 if (!string.IsNullOrEmpty(description))
                 {
-                    data.AppendFormat("&description={0}", HttpUtility.UrlPathEncode(description));
+                    data.AppendFormat("&description={0}", HttpUtility.UrlEncode(description));
                 }
 
                 RunRequest(() => wc.UploadString(GroupsUrl, data.ToString()));
@@ -106,12 +106,12 @@ namespace WelteNo.Common.Social
 
                 if (groupName != newGroupName)
                 {
-                    data.AppendFormat("&name={0}", HttpUtility.UrlPathEncode(newGroupName));
+                    data.AppendFormat("&name={0}", HttpUtility.UrlEncode(newGroupName));
                 }
 
                 if (!string.IsNullOrEmpty(description))
                 {
-                    data.AppendFormat("&description={0}", HttpUtility.UrlPathEncode(description));
+                    data.AppendFormat("&description={0}", HttpUtility.UrlEncode(description));
                 }
 
                 string url = GroupsUrl + "/" + HttpUtility.UrlPathEncode(groupId) + "?" + data.ToString();
@@ -126,7 +126,7 @@ namespace WelteNo.Common.Social
             {
                 StringBuilder data = new StringBuilder();
 
-                data.AppendFormat("email={0}", HttpUtility.UrlPathEncode(email));
+                data.AppendFormat("email={0}", HttpUtility.UrlEncode(email));
 
                 RunRequest(() => wc.UploadString(InvitationsUrl, data.ToString()));
             }
@@ -189,7 +189,7 @@ namespace WelteNo.Common.Social
                 try
                 {
                     StringBuilder url = new StringBuilder();
-                    url.AppendFormat("email={0}", HttpUtility.UrlPathEncode(email));
+                    url.AppendFormat("email={0}", HttpUtility.UrlEncode(email));
 
                     string response = string.Empty;
 
@@ -216,8 +216,8 @@ namespace WelteNo.Common.Social
             using (WebClient wc = CreateWebClient())
             {
                 StringBuilder url = new StringBuilder();
-                url.AppendFormat("{0}={1}", HttpUtility.UrlPathEncode(propertyName),
-                    HttpUtility.UrlPathEncode(propertyValue));
+                url.AppendFormat("{0}={1}", HttpUtility.UrlEncode(propertyName),
+                    HttpUtility.UrlEncode(propertyValue));
 
                 RunRequest(() => wc.UploadString(UsersUrl + "/" + userId, "PUT", url.ToString()));
             }
@@ -237,8 +237,8 @@ namespace WelteNo.Common.Social
                     {
                         url.Append("&");
                     }
-                    url.AppendFormat("{0}={1}", HttpUtility.UrlPathEncode(coll[i].Key),
-                        HttpUtility.UrlPathEncode(coll[i].Value));
+                    url.AppendFormat("{0}={1}", HttpUtility.UrlEncode(coll[i].Key),
+                        HttpUtility.UrlEncode(coll[i].Value));
                 }
 
                 RunRequest(() => wc.UploadString(UsersUrl + "/" + userId, "PUT", url.ToString()));
@@ -288,21 +288,21 @@ namespace WelteNo.Common.Social
             {
                 StringBuilder data = new StringBuilder();
 
-                data.AppendFormat("email={0}", HttpUtility.UrlPathEncode(email));
+                data.AppendFormat("email={0}", HttpUtility.UrlEncode(email));
 
                 if (!string.IsNullOrEmpty(fullName))
                 {
-                    data.AppendFormat("&full_name={0}", HttpUtility.UrlPathEncode(fullName));
+                    data.AppendFormat("&full_name={0}", HttpUtility.UrlEncode(fullName));
                 }
 
                 if (!string.IsNullOrEmpty(jobTitle))
                 {
-                    data.AppendFormat("&job_title={0}", HttpUtility.UrlPathEncode(jobTitle));
+                    data.AppendFormat("&job_title={0}", HttpUtility.UrlEncode(jobTitle));
                 }
 
                 if (!string.IsNullOrEmpty(department))
                 {
-                    data.AppendFormat("&department_name={0}", HttpUtility.UrlPathEncode(department));
+                    data.AppendFormat("&department_name={0}", HttpUtility.UrlEncode(department));
                 }
 
                 RunRequest(() => wc.UploadString(UsersUrl, data.ToString()));
