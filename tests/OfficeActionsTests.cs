@@ -380,6 +380,17 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task AddPdfLetterheadTakesItsPositionAndScale()
+        {
+            var letterhead = await Upload("letterhead2.pdf", Pdf(1));
+            var url = await Upload("letter2.pdf", Pdf(1));
+            await Ok("AddPdfLetterhead", new { LetterheadUrl = letterhead, PdfFileUrl = url, Position = 7, Scale = 50 });
+            var box = ImageBox(ReadPdf(url).Pages[0]);
+            // a page form's unit is a point: at half scale, its bottom right corner on the page's
+            Assert.Equal(new double[] { 595 - 595 / 2.0, 0, 595 - 595 / 2.0 + 0.5, 0.5 }, box.Select(c => Math.Round(c, 2)));
+        }
+
+        [Fact]
         public async Task AddImageWatermarkPlacesTheImageAtItsPosition()
         {
             var image = await Upload("stamp.png", Png(100, 50));

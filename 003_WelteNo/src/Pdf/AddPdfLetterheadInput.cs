@@ -18,6 +18,30 @@ namespace WelteNo {
     public string PdfFileUrl { get; set; }
 
     /// <summary>
+    /// Gets or sets the position.
+    /// </summary>
+    /// <value>The position.</value>
+    public int Position { get; set; }
+
+    /// <summary>
+    /// Gets or sets the layer.
+    /// </summary>
+    /// <value>The layer.</value>
+    public int Layer { get; set; }
+
+    /// <summary>
+    /// Gets or sets the rotation.
+    /// </summary>
+    /// <value>The rotation.</value>
+    public int Rotation { get; set; }
+
+    /// <summary>
+    /// Gets or sets the scale.
+    /// </summary>
+    /// <value>The scale.</value>
+    public int Scale { get; set; } = 100;
+
+    /// <summary>
     /// Gets or sets the start page.
     /// </summary>
     /// <value>The start page.</value>
@@ -39,5 +63,17 @@ namespace WelteNo {
     /// </summary>
     /// <value>The login pass token.</value>
     public string TokenOrLoginPass { get; set; }
+
+    /// <summary>
+    /// Gets or sets the horizontal position depends on the position.
+    /// </summary>
+    /// <value>The horizontal position.</value>
+    public int XCoordinate { get; set; }
+
+    /// <summary>
+    /// Gets or sets the vertical position depends on the position.
+    /// </summary>
+    /// <value>The vertical position.</value>
+    public int YCoordinate { get; set; }
   }
 }

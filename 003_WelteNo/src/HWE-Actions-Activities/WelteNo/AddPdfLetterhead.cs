@@ -23,6 +23,12 @@ namespace WelteNo
 			this.EndPage = input.EndPage;
 			this.IntervalPage = input.IntervalPage;
 			this.TokenOrLoginPass = input.TokenOrLoginPass;
+			this.Position = (Position)input.Position;
+			this.Layer = (Layer)input.Layer;
+			this.Rotation = input.Rotation;
+			this.Scale = input.Scale;
+			this.XCoordinate = input.XCoordinate;
+			this.YCoordinate = input.YCoordinate;
 		}
 
 		protected void ValidateArguments()
