@@ -349,6 +349,21 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task MergePdfKeepsBookmarksWithoutAPage()
+        {
+            var marked = new PdfDocument();
+            var page = marked.AddPage();
+            var chapter = marked.Outlines.Add("Chapter", page);
+            chapter.Outlines.Add("Section", page);
+            marked.Outlines.Add(new PdfOutline { Title = "Heading" });
+            var content = new MemoryStream();
+            marked.Save(content, false);
+            var first = await Upload("marked.pdf", content.ToArray());
+            await Ok("MergePdf", new { InputFiles = new { a = first, b = await Upload("plain.pdf", Pdf(1)) }, OutputFile = Library + "/merged2.pdf" });
+            Assert.Equal(2, ReadPdf(Library + "/merged2.pdf").PageCount);
+        }
+
+        [Fact]
         public async Task AddTextWatermarkWritesRotatedTextBehindThePage()
         {
             var draft = new PdfDocument();

@@ -125,7 +125,13 @@ namespace WelteNo
 
 			foreach (PdfOutline pdfOutline in oldOutline)
 			{
-				PdfOutline oLine = newOutlines.Add(pdfOutline.Title, assocDic[pdfOutline.DestinationPage]);
+				PdfPage destPage;
+				if (pdfOutline.DestinationPage == null || !assocDic.TryGetValue(pdfOutline.DestinationPage, out destPage))
+				{
+					CopyOutlinesInLevel(pdfOutline.Outlines, newOutlines, assocDic);
+					continue;
+				}
+				PdfOutline oLine = newOutlines.Add(pdfOutline.Title, destPage);
 				CopyOutlinesInLevel(pdfOutline.Outlines, oLine.Outlines, assocDic);
 			}
 		}
