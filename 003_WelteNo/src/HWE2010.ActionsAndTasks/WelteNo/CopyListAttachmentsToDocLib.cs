@@ -195,7 +195,7 @@ namespace WelteNo
             using (var sourceSP = this.EnsureSecondarySharePoint())
             {
                 var sourceItem = sourceSP.web.GetItemByUrl(ListItemUrl);
-                var targetFolder = targetSP.web.GetFolderByServerRelativeUrl(Url);
+                var targetFolder = targetSP.web.GetFolderByServerRelativeUrl(Uri.UnescapeDataString(new Uri(Url).AbsolutePath));
                 sourceSP.cnt.Load(sourceItem.AttachmentFiles);
                 sourceSP.cnt.ExecuteQuery();
                 
