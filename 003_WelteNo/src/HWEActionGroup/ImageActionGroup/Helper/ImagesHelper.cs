@@ -150,6 +150,7 @@ namespace FenmeBex.Activities.Images
 			return false;
 		}
 
+		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 1)]
 		protected struct TgaHeader
 		{
 			public byte idLength;
