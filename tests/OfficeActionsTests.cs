@@ -225,6 +225,16 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task UpdateMultipleFieldsInWordDocumentTakesXmlAndHtmlInput()
+        {
+            var url = await Upload("fieldsxml.docx", Docx(ContentControl("Customer", "Contoso")));
+            await Ok("UpdateMultipleFieldsInWordDocument", new { ItemUrl = url, InputValues = "<?xml version=\"1.0\"?><Fields><Field Name=\"Customer\">Northwind</Field></Fields>" });
+            Assert.Equal("Northwind", ReadDocx(url, d => d.MainDocumentPart.Document.Body.InnerText));
+            await Ok("UpdateMultipleFieldsInWordDocument", new { ItemUrl = url, InputValues = "@html(Customer)\n<p>Litware</p>" });
+            Assert.Equal("Litware", ReadDocx(url, d => d.MainDocumentPart.Document.Body.InnerText));
+        }
+
+        [Fact]
         public async Task UpdatePictureInWordDocumentReplacesThePicture()
         {
             var picture = Png(8, 8);

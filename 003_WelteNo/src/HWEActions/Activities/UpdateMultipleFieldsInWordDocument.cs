@@ -169,6 +169,7 @@ namespace WelteNo
                     catch (Exception ex)
                     {
                         WriteToLog($"Exception explanations: '{ex}'");
+                        throw;
                     }
                 }
 
@@ -192,7 +193,7 @@ namespace WelteNo
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
                 xmlDoc.LoadXml(xml);
-                foreach (XmlNode node in xmlDoc.FirstChild.ChildNodes)
+                foreach (XmlNode node in xmlDoc.DocumentElement.ChildNodes)
                 {
                     lines.Add(node.Attributes[0].Value + "=" + node.InnerXml);
                 }
@@ -209,11 +210,16 @@ namespace WelteNo
         List<string> GetLinesFromINI(string ini)
         {
             List<string> strings = new List<string>();
+            bool htmlBlock = false;
             foreach (string line in ini.Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
             {
                 if (!string.IsNullOrEmpty(line.Trim()))
                 {
-                    if (line.IndexOf('=') < 1)
+                    if (line.Trim().StartsWith("@html("))
+                    {
+                        htmlBlock = true;
+                    }
+                    if (!htmlBlock && line.IndexOf('=') < 1)
                     {
                         WriteToLog($"Input line '{line}' had incorrect syntax and was skipped");
                     }
