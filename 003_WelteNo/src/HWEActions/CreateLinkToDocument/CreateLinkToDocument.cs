@@ -77,7 +77,7 @@ namespace WelteNo
 
             folderSP.NewQuery().ExecuteQuery(() => {
                 defectItemsList = folderSP.cnt.Web.GetList(list);
-                folderSP.cnt.Load(defectItemsList, RootFolder => defectItemsList.RootFolder);
+                folderSP.cnt.Load(defectItemsList, l => l.Title, l => l.BaseType, l => l.ContentTypesEnabled, l => l.RootFolder);
             }, "cant get list");
 
 
@@ -131,6 +131,7 @@ namespace WelteNo
             folderSP.NewQuery().ExecuteQuery(() => {
                 parentContentType = list.ParentWeb.AvailableContentTypes.GetById("0x01010A");
                 folderSP.cnt.Load(parentContentType);
+                folderSP.cnt.Load(list.ContentTypes);
             }, "Could not find content type 'Link to a Document' on the current site.");
 
             string linkToADocumentLocalizedName = parentContentType.Name;
