@@ -51,9 +51,9 @@ namespace WelteNo
             SP.NewQuery().ExecuteQuery(() => {
                 var currentWeb = SP.cnt.Web;
                 File file = currentWeb.GetFileByServerRelativeUrl(GetRelativeUrl(ListItemUrl));
-                SP.cnt.Load(file);
+                SP.cnt.Load(file, f => f.LockedByUser);
                 SP.cnt.ExecuteQuery();
-                if (file.LockedByUser==null || file.LockedByUser.Id == -1)
+                if (file.LockedByUser==null || file.LockedByUser.ServerObjectIsNull == true || file.LockedByUser.Id == -1)
                 {
                     Input.IsLocked=false;
                 }
