@@ -59,6 +59,7 @@ namespace WelteNo
                 var currentWeb = SP.cnt.Web;
                 Folder folder = currentWeb.GetFolderByServerRelativeUrl(GetRelativeUrl(ListItemUrl));
                 SP.cnt.Load(folder, x => x.Properties);
+                SP.cnt.ExecuteQuery();
 
                 Dictionary<string, object> AdditionalProperties = new Dictionary<string, object>();
 
