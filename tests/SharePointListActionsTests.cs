@@ -156,6 +156,13 @@ namespace FenmeBex.Tests
                 Assert.Contains(navigation.TopNavigationBar, n => n.Title == "Team" && n.Url == Actions.Site + "/team");
                 Assert.Contains(navigation.QuickLaunch, n => n.Title == "Team" && n.Url == Actions.Site + "/team");
             }
+            await Actions.Ok("SetSharePointWebNavOptions", new { Url = Actions.Site + "/team", DisplayOnTopLinkBar = 0, DisplayOnQuickLaunch = 2, InheritTopLinkBar = 0 });
+            using (var context = new ClientContext(Actions.Site))
+            {
+                context.Load(context.Web.Navigation.QuickLaunch);
+                context.ExecuteQuery();
+                Assert.DoesNotContain(context.Web.Navigation.QuickLaunch, n => n.Url == Actions.Site + "/team");
+            }
         }
     }
 }

@@ -88,6 +88,7 @@ namespace WelteNo
                 {
                     using (Parent = await CreateSPContext(parentUrl))
                     {
+                        if (InheritTopLinkBar != YesNoKind.DontChange)
                         await SP.NewQuery().ExecuteQueryAsync(() =>
                         {
                             SP.web.Navigation.UseShared = (InheritTopLinkBar == YesNoKind.Yes);
@@ -146,6 +147,7 @@ namespace WelteNo
                         {
                             await Parent.NewQuery().ExecuteQueryAsync(() =>
                             {
+                                DeleteNodes(this.Parent.web.Navigation.QuickLaunch);
                                 this.Parent.web.Update();
                             });
                         }
