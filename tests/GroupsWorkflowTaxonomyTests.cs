@@ -119,6 +119,9 @@ namespace FenmeBex.Tests
             Assert.Equal(new object[] { groupGuid, "What we sell", termSet, "alice", true, "Crimson Clothes", red, xl },
                 new object[] { group.Id.ToString(), group.Description, set.Id.ToString(), set.Contact, set.IsOpenForTermCreation, string.Join(" ", set.Terms.Select(t => t.Name)),
                     set.Terms.First().Id.ToString(), set.Terms.GetByName("Clothes").Terms.GetByName("Shirts").Terms.GetByName("XL").Id.ToString() });
+            var shoes = (string)(await Actions.Ok("CreateTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = termSet, TermName = "%Shoes", names.Language }))["TermGuid"];
+            var shoesTerm = Read(c => TaxonomySession.GetTaxonomySession(c).GetDefaultSiteCollectionTermStore().Groups.GetByName("Products")).TermSets.Single().Terms.GetByName("Shoes");
+            Assert.Equal((shoes, 0), (shoesTerm.Id.ToString(), shoesTerm.Terms.Count));
 
             await Actions.Ok("DeleteTaxonomyTerm", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", TermName = "Crimson", names.Language });
             await Actions.Ok("DeleteTaxonomyTermSet", new { names.TermStoreName, names.GroupName, TermSetName = "Colors", names.Language });

@@ -81,6 +81,10 @@ namespace WelteNo
 				if (TermName.StartsWith("%"))
 				{
 					string[] termsPerLine = TermName.Split(new[] { '%' }, StringSplitOptions.RemoveEmptyEntries);
+					if (termsPerLine.Length == 0)
+					{
+						throw new ParameterEmptyException("TermName");
+					}
 
 					TermSet termSet = termStore.GetTermSet(new Guid(TermSetName));
 
@@ -94,10 +98,13 @@ namespace WelteNo
 						SP.cnt.Load(EnTerm);
 					}
 
-					Term parentTerm = EnTerm;
+					if (termsPerLine.Length > 1)
+					{
+						Term parentTerm = EnTerm;
 
-					EnTerm = parentTerm.CreateTerm(termsPerLine[termsPerLine.Length - 1], Language, System.Guid.NewGuid());
-					SP.cnt.Load(EnTerm);
+						EnTerm = parentTerm.CreateTerm(termsPerLine[termsPerLine.Length - 1], Language, System.Guid.NewGuid());
+						SP.cnt.Load(EnTerm);
+					}
 				}
 				else
 				{
