@@ -83,6 +83,7 @@ namespace FenmeBex.Tests
             var id = (string)(await create("Review"))["CalendarId"];
             var created = await calendar[id].ExecuteAsync();
             Assert.Equal(new[] { "Review", "Room 1", "Agenda" }, new[] { created.Subject, created.Location.DisplayName, created.Body.Content });
+            Assert.Equal(("UTC", new DateTime(2027, 1, 5, 10, 0, 0).ToUniversalTime()), (created.Start.TimeZone, DateTime.ParseExact(created.Start.DateTime, "s", System.Globalization.CultureInfo.InvariantCulture)));
             await Actions.Ok("UpdateCalendarItemAdvancedProperties", new { ItemId = id, Reminder = 15, Importance = 2, IsResponseRequested = 1, Categories = new JObject { ["0"] = "Red" } }, signedIn);
             var updated = await calendar[id].ExecuteAsync();
             Assert.Equal(new object[] { "Red", Microsoft.Office365.OutlookServices.Importance.High, 15 }, new object[] { updated.Categories.Single(), updated.Importance, updated.ReminderMinutesBeforeStart });

@@ -83,8 +83,8 @@ namespace WelteNo.Common.Exchange
                 Subject = subject
                 ,Location = new Microsoft.Office365.OutlookServices.Location { DisplayName = location }
                 ,Body = new Microsoft.Office365.OutlookServices.ItemBody { ContentType = Microsoft.Office365.OutlookServices.BodyType.Text, Content = message }
-                ,Start = new Microsoft.Office365.OutlookServices.DateTimeTimeZone { DateTime = StartTime.ToString() }
-                ,End = new Microsoft.Office365.OutlookServices.DateTimeTimeZone { DateTime = EndTime.ToString() }
+                ,Start = new Microsoft.Office365.OutlookServices.DateTimeTimeZone { DateTime = StartTime.ToUniversalTime().ToString("s"), TimeZone = "UTC" }
+                ,End = new Microsoft.Office365.OutlookServices.DateTimeTimeZone { DateTime = EndTime.ToUniversalTime().ToString("s"), TimeZone = "UTC" }
                 ,IsAllDay = AllDayEvent
             };
             await Client.Me.Events.AddEventAsync(newEvent);
@@ -97,8 +97,8 @@ namespace WelteNo.Common.Exchange
             item.Subject = subject;
             item.Location = new Microsoft.Office365.OutlookServices.Location { DisplayName = location };
             item.Body = new Microsoft.Office365.OutlookServices.ItemBody { ContentType = Microsoft.Office365.OutlookServices.BodyType.Text, Content = message };
-            item.Start = new Microsoft.Office365.OutlookServices.DateTimeTimeZone { DateTime = StartTime.ToString() };
-            item.End = new Microsoft.Office365.OutlookServices.DateTimeTimeZone { DateTime = EndTime.ToString() };
+            item.Start = new Microsoft.Office365.OutlookServices.DateTimeTimeZone { DateTime = StartTime.ToUniversalTime().ToString("s"), TimeZone = "UTC" };
+            item.End = new Microsoft.Office365.OutlookServices.DateTimeTimeZone { DateTime = EndTime.ToUniversalTime().ToString("s"), TimeZone = "UTC" };
             item.IsAllDay = AllDayEvent;
             await item.UpdateAsync();
         }
