@@ -149,6 +149,7 @@ namespace FenmeBex.Tests
             var fileInNet = Path.GetTempFileName();
             System.IO.File.WriteAllText(fileInNet, "From the network");
             await Ok("CreateDocFromFileInNet", new { FilePath = fileInNet, ParentFolderUrl = library + "/Alpha", Overwrite = 0 });
+            await Ok("CreateDocFromFileInNet", new { FilePath = fileInNet, ParentFolderUrl = library + "/Alpha", Overwrite = 2 });
 
             await Ok("CopyFolderStructure", new { SourceFolderUrl = library, TargetFolderUrl = target });
             Assert.Matches("^\\{[0-9A-F-]{36}\\}$", (string)(await Ok("GetFolderProperty", new { ListItemUrl = target + "/Alpha/Plans", PropertyName = "vti_listname" }))["OutputText"]);

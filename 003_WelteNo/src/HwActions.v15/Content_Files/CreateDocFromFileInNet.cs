@@ -76,7 +76,9 @@ namespace WelteNo
 
             var info = new FileCreationInformation();
 
-            info.Url = Path.GetFileName(FilePath);
+            info.Url = Overwrite == OverwriteKind.AppendUniqueIdentifier
+                ? Path.GetFileNameWithoutExtension(FilePath) + "_" + Guid.NewGuid().ToString("N") + Path.GetExtension(FilePath)
+                : Path.GetFileName(FilePath);
             info.Overwrite = (Overwrite == OverwriteKind.Overwrite);
             info.Content = System.IO.File.ReadAllBytes(FilePath);
 
