@@ -59,6 +59,8 @@ namespace FenmeBex.Tests
             await Ok("CreateFolderByUrl", new { FolderUrl = library, FolderName = "Inbox" });
             await Ok("CreateFolderByUrl", new { FolderUrl = library, FolderName = "Archive" });
             await Ok("CreateDocumentFromText", new { FileUrl = library + "/Inbox/note.txt", Text = "Hello", Overwrite = 1 });
+            await Ok("CreateDocumentFromText", new { FileUrl = library + "/Inbox/greeting.txt", Text = "Grüße, café", Overwrite = 1 });
+            Assert.Equal("Grüße, café", await Text(library + "/Inbox/greeting.txt"));
 
             await Ok("CheckOutItem", new { ListItemUrl = "/sites/docs/Lifecycle/Inbox/note.txt" });
             Assert.True(await IsLocked(library + "/Inbox/note.txt"));

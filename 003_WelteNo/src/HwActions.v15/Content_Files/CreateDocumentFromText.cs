@@ -74,7 +74,7 @@ namespace WelteNo
 
             info.Url = name;
             info.Overwrite = (Overwrite == OverwriteKind.Overwrite);
-            info.Content = System.Text.Encoding.ASCII.GetBytes(Text);
+            info.Content = System.Text.Encoding.UTF8.GetBytes(Text);
 
             var folderUrl = parsedUrl.AbsoluteUrl.Substring(0, parsedUrl.AbsoluteUrl.Length - name.Length - 1);
 
