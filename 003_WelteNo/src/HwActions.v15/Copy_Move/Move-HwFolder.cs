@@ -99,7 +99,7 @@ namespace WelteNo
 
             sourceSite.TokenOrLoginPass = SourceTokenOrLoginPass;
 
-            if (!IsCopyInProgress && !IsRemoveInProgress)
+            if (!IsRemoveInProgress)
             {
                 await CreateRootFolderAsync(sourceSite, targetSite);
             }
