@@ -123,7 +123,7 @@ namespace WelteNo
                 WorkflowServicesManager wfServicesManager = new WorkflowServicesManager(SP.cnt, SP.cnt.Web);
 
                 ListItem item = SP.cnt.Web.GetListItem(Url);
-                RetryableClientQuery.ExecuteQuery(SP.cnt, () => SP.cnt.Load(item.ParentList));
+                RetryableClientQuery.ExecuteQuery(SP.cnt, () => { SP.cnt.Load(item); SP.cnt.Load(item.ParentList); });
 
                 ClientResult<Guid> result = null;
 
