@@ -853,7 +853,7 @@ namespace WelteNo
 
             var targetUrl = folder.ServerRelativeUrl.TrimEnd('/') + "/" + filename;
 
-            OnWriteToLog(string.Format("{0} file to " + targetUrl, isMove ? "Moving" : "Copying"));
+            OnWriteToLog(string.Format("{0} file to {1}", isMove ? "Moving" : "Copying", targetUrl));
 
             using (var sourceFile = DownloadFile(file))
             {
