@@ -145,7 +145,7 @@ namespace WelteNo
 					try
 					{
 						using (var domainServerEntry = ad.GetEntryByPath(string.Concat("LDAP://", !String.IsNullOrWhiteSpace(forestName) ? string.Concat(forestName, "/") : string.Empty, domain.DistinguishedName)))
-						using (var searcher = new DirectorySearcher(domainServerEntry, string.Format("(&(sAMAccountName=*)({0}))", ldapFilter), new[] { "sAMAccountName" }, SearchScope.Subtree))
+						using (var searcher = new DirectorySearcher(domainServerEntry, string.Format("(&(sAMAccountName=*){0})", ldapFilter.TrimStart().StartsWith("(") ? ldapFilter : "(" + ldapFilter + ")"), new[] { "sAMAccountName" }, SearchScope.Subtree))
 						{
 							var result = searcher.FindOne();
 							if (result != null && result.Properties.Contains("sAMAccountName"))
