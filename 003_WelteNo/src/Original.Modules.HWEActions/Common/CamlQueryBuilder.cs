@@ -99,6 +99,7 @@ namespace WelteNo.Common.Lists
 
                         if (fld != null)
                         {
+                            fldName.Value = fld.InternalName;
                             replacedFieldNames.Add(key, fld.InternalName);
                         }
                         else
