@@ -428,6 +428,9 @@ namespace FenmeBex.Tests
             }
             Assert.Equal(new double[] { 0, 842 - 50, 100, 842 }, corners[0].Select(c => Math.Round(c, 1)));
             Assert.Equal(new double[] { 595 - 100, 0, 595, 50 }, corners[7].Select(c => Math.Round(c, 1)));
+            var absolute = await Upload("stamp9.pdf", Pdf(1));
+            await Ok("AddImageWatermark", new { DocumentUrl = absolute, ImageFileUrl = Site + "/Docs/stamp.png", Position = 9, XCoordinate = 300, YCoordinate = 400, Scale = 100 });
+            Assert.Equal(new double[] { 250, 842 - 425, 350, 842 - 375 }, ImageBox(ReadPdf(absolute).Pages[0]).Select(c => Math.Round(c, 1)));
         }
 
         private static List<COperator> Operators(PdfPage page)

@@ -140,6 +140,8 @@ namespace WelteNo
             EndPage = input.EndPage;
             IntervalPage = input.IntervalPage;
             TokenOrLoginPass = input.TokenOrLoginPass;            
+            XCoordinate = input.XCoordinate;
+            YCoordinate = input.YCoordinate;
         }
 
         #endregion

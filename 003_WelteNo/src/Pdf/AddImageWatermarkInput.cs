@@ -67,5 +67,16 @@ namespace WelteNo
         /// <value>The login pass token.</value>
         public string TokenOrLoginPass { get; set; }
 
+        /// <summary>
+        /// Gets or sets the horizontal position depends on the position.
+        /// </summary>
+        /// <value>The horizontal position.</value>
+        public int XCoordinate { get; set; }
+
+        /// <summary>
+        /// Gets or sets the vertical position depends on the position.
+        /// </summary>
+        /// <value>The vertical position.</value>
+        public int YCoordinate { get; set; }
     }
 }
