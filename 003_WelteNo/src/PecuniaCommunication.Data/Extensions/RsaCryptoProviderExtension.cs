@@ -15,13 +15,23 @@ namespace PecuniaCommunication.Data
       RSAParameters parameters = new RSAParameters();
       parameters.Modulus = asn1PrivateKey.Modulus.ToByteArrayUnsigned();
       parameters.Exponent = asn1PrivateKey.PublicExponent.ToByteArrayUnsigned();
-      parameters.D = asn1PrivateKey.PrivateExponent.ToByteArrayUnsigned();
-      parameters.P = asn1PrivateKey.Prime1.ToByteArrayUnsigned();
-      parameters.Q = asn1PrivateKey.Prime2.ToByteArrayUnsigned();
-      parameters.DP = asn1PrivateKey.Exponent1.ToByteArrayUnsigned();
-      parameters.DQ = asn1PrivateKey.Exponent2.ToByteArrayUnsigned();
-      parameters.InverseQ = asn1PrivateKey.Coefficient.ToByteArrayUnsigned();
+      int halfLength = (parameters.Modulus.Length + 1) / 2;
+      parameters.D = PadLeft(asn1PrivateKey.PrivateExponent.ToByteArrayUnsigned(), parameters.Modulus.Length);
+      parameters.P = PadLeft(asn1PrivateKey.Prime1.ToByteArrayUnsigned(), halfLength);
+      parameters.Q = PadLeft(asn1PrivateKey.Prime2.ToByteArrayUnsigned(), halfLength);
+      parameters.DP = PadLeft(asn1PrivateKey.Exponent1.ToByteArrayUnsigned(), halfLength);
+      parameters.DQ = PadLeft(asn1PrivateKey.Exponent2.ToByteArrayUnsigned(), halfLength);
+      parameters.InverseQ = PadLeft(asn1PrivateKey.Coefficient.ToByteArrayUnsigned(), halfLength);
       provider.ImportParameters(parameters);
+    }
+
+    private static byte[] PadLeft(byte[] value, int length)
+    {
+      if (value.Length >= length)
+        return value;
+      byte[] result = new byte[length];
+      Buffer.BlockCopy(value, 0, result, length - value.Length, value.Length);
+      return result;
     }
   }
 }
