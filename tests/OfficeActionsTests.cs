@@ -162,6 +162,16 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task WordTextReplaceIgnoresCaseUnlessMatchCase()
+        {
+            var url = await Upload("case.docx", Docx(P("Cat cat")));
+            await Ok("WordTextReplace", new { ItemUrl = url, ReplacePattern = "CAT", ReplaceText = "dog", MatchCase = 1 });
+            Assert.Equal("Cat cat", ReadDocx(url, d => d.MainDocumentPart.Document.Body.InnerText));
+            await Ok("WordTextReplace", new { ItemUrl = url, ReplacePattern = "CAT", ReplaceText = "dog" });
+            Assert.Equal("dog dog", ReadDocx(url, d => d.MainDocumentPart.Document.Body.InnerText));
+        }
+
+        [Fact]
         public async Task WordFindTextFindsThePattern()
         {
             var url = await Upload("find.docx", Docx(P("Hello World")));

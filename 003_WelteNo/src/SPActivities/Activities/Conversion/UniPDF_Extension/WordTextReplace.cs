@@ -129,10 +129,10 @@ namespace WelteNo
               var result = Regex.Replace(cleanDocumentXml.ToString(), ReplacePattern, m =>
               {
                   ++count;
-                  return SearchMode == 0 ? ReplaceText : (SearchMode == 1 && count == 1) ? ReplaceText : SearchMode == 2 && count == Regex.Matches(cleanDocumentXml.ToString(), ReplacePattern).Count ? ReplaceText : m.ToString();
+                  return SearchMode == 0 ? ReplaceText : (SearchMode == 1 && count == 1) ? ReplaceText : SearchMode == 2 && count == Regex.Matches(cleanDocumentXml.ToString(), ReplacePattern, IsMatchCase ? RegexOptions.None : RegexOptions.IgnoreCase).Count ? ReplaceText : m.ToString();
 
               }
-              );
+              , IsMatchCase ? RegexOptions.None : RegexOptions.IgnoreCase);
 
               XmlDocument xmlDoc = new XmlDocument();
               xmlDoc.XmlResolver = null;
