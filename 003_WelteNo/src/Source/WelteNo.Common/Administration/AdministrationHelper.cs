@@ -50,6 +50,7 @@ namespace WelteNo.Common.Administration
             }
             MemoryStream streamNew = new MemoryStream();
             imageNew.Save(streamNew, ImageFormat.Jpeg); // jpeg better than png for size
+            imageNew.Dispose();
             image.Dispose();
             streamNew.Seek(0, SeekOrigin.Begin);
             return streamNew;
