@@ -74,7 +74,8 @@ namespace WelteNo
 
            ListItem contractItem = SP.web.GetListItemByUrl(ListItemUrl);
 
-           SP.Load(contractItem, i => i.AttachmentFiles);
+           SP.Load(contractItem, i => i.AttachmentFiles, i => i.Id);
+           SP.Load(contractItem.ParentList.RootFolder, f => f.ServerRelativeUrl);
            await SP.ExecuteQueryAsync();
 
            switch (InformationType)
