@@ -312,6 +312,28 @@ namespace FenmeBex.Tests
                 await Refused("ConvertWordDocument", new { Url = Site + "/Docs/note.txt", OutputFileFormat = "pdf", FolderUrl = Site + "/Docs" }, instance));
         }
 
+        [Fact]
+        public async Task TheConversionClientCallsTheFarmServiceByItsMethodPaths()
+        {
+            var url = "http://127.0.0.1:" + Actions.FreePort() + "/";
+            var job = Guid.NewGuid();
+            using (var server = new System.Net.HttpListener { Prefixes = { url } })
+            {
+                server.Start();
+                var served = Task.Run(async () =>
+                {
+                    var request = await server.GetContextAsync();
+                    var answer = System.Text.Encoding.UTF8.GetBytes("{\"StartConversionJobResult\":\"" + job + "\"}");
+                    request.Response.OutputStream.Write(answer, 0, answer.Length);
+                    request.Response.Close();
+                    return request.Request.RawUrl;
+                });
+                var client = new WelteNo.Common.OnPremise.Client(new Uri(url + "sites/demo"), "token");
+                Assert.Equal(job, await client.StartConversionJob(new WelteNo.Common.DocumentConversion.StartConversionSettings()));
+                Assert.Equal("/sites/demo/_vti_bin/HWE2013/sharepoint.svc/ConversionJob", await served);
+            }
+        }
+
         #endregion
 
         #region Office documents

@@ -62,7 +62,7 @@ namespace WelteNo.Common.OnPremise
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(
                     "Bearer", accessToken);
                 var body = new StringContent(JsonConvert.SerializeObject(payload), Encoding.UTF8, "application/json");
-                var response = await httpClient.PostAsync(baseAddress + method, body);
+                var response = await httpClient.PostAsync(baseAddress + method.TrimStart('/'), body);
                 if (!response.IsSuccessStatusCode)
                 {
                     var strErr = await response.Content.ReadAsStringAsync();
