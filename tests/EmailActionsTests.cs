@@ -90,8 +90,10 @@ namespace FenmeBex.Tests
             var document = await Document("Mail Contracts", "contract.txt", "Contract text");
             using (var smtp = new SmtpSink())
             {
-                await Actions.Ok("SendEmailWithDocumentAsAttachment", Mail("Contract", new { ItemUrl = document }), await Workflow(smtp));
-                AssertAttachment(smtp.Next().Message, "contract.txt", "Contract text");
+                await Actions.Ok("SendEmailWithDocumentAsAttachment", Mail("Contract", new { ItemUrl = document, CcEmailHeader = new[] { "carol@contoso.test" } }), await Workflow(smtp));
+                var message = smtp.Next().Message;
+                AssertAttachment(message, "contract.txt", "Contract text");
+                Assert.Equal("carol@contoso.test", message.Cc.Mailboxes.Single().Address);
             }
         }
 

@@ -610,6 +610,7 @@ namespace WelteNo
             ItemUrl = input.ItemUrl;
             FromEmailHeader = input.FromEmailHeader;
             ToEmailHeader = input.ToEmailHeader;
+            CcEmailHeader = input.CcEmailHeader;
             BccEmailHeader = input.BccEmailHeader;
             Subject = input.Subject;
             Body = input.Body;
