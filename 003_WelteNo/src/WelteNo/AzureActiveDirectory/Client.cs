@@ -70,19 +70,26 @@ namespace WelteNo.Common.AzureActiveDirectory
             {
                 var accessToken = await GetAccessToken(RefreshToken);
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-                var result = await httpClient.GetAsync($"{ GraphUrl }beta/users/{ userPrincipalName }/memberOf?$select=id");
-                if (!result.IsSuccessStatusCode)
+                var ids = new List<String>();
+                String nextLink = $"{ GraphUrl }beta/users/{ userPrincipalName }/memberOf?$select=id";
+                while (!String.IsNullOrEmpty(nextLink))
                 {
-                    var responseBody = await result.Content.ReadAsStringAsync();
-                    var errorDefinition = new { error = new { message = "" } };
-                    var error = JsonConvert.DeserializeAnonymousType(responseBody, errorDefinition);
-                    throw new HweException(error.error.message);
-                }
+                    var result = await httpClient.GetAsync(nextLink);
+                    if (!result.IsSuccessStatusCode)
+                    {
+                        var responseBody = await result.Content.ReadAsStringAsync();
+                        var errorDefinition = new { error = new { message = "" } };
+                        var error = JsonConvert.DeserializeAnonymousType(responseBody, errorDefinition);
+                        throw new HweException(error.error.message);
+                    }
 
-                var resultBody = await result.Content.ReadAsStringAsync();
-                var anonymousObject = new { value = new[] { new { id = "" } } };
-                anonymousObject = JsonConvert.DeserializeAnonymousType(resultBody, anonymousObject);
-                return anonymousObject.value.Select(v => v.id);
+                    var resultBody = await result.Content.ReadAsStringAsync();
+                    var anonymousObject = new { value = new[] { new { id = "" } } };
+                    anonymousObject = JsonConvert.DeserializeAnonymousType(resultBody, anonymousObject);
+                    ids.AddRange(anonymousObject.value.Select(v => v.id));
+                    nextLink = (String)JObject.Parse(resultBody)["@odata.nextLink"];
+                }
+                return ids;
             }
         }
 
