@@ -16,6 +16,7 @@ namespace FenmeBex.Tests
         [Theory]
         [InlineData("CaptureAllText", "{InputText:'a1b22',Pattern:'\\\\d+'}", "Output", "{\"0\":\"1\",\"1\":\"22\"}")]
         [InlineData("ChangeStringCase", "{InputText:'hello world ii',CaseType:2}", "OutputText", "\"Hello World II\"")]
+        [InlineData("ChangeStringCase", "{InputText:'HELLO WORLD II',CaseType:2}", "OutputText", "\"Hello World II\"")]
         [InlineData("ConvertToBase64", "{InputText:'hi',SelectedEncodingType:0}", "OutputText", "\"aGk=\"")]
         [InlineData("ConvertFromBase64", "{InputText:'aGk=',SelectedEncodingType:0}", "OutputText", "\"hi\"")]
         [InlineData("ConvertHtmlToText", "{InputHtml:'<p>Hello <b>world</b></p>'}", "OutputText", "\"Hello world\\n\"")]

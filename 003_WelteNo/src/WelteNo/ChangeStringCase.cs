@@ -49,7 +49,7 @@ namespace WelteNo
                     var ci = System.Threading.Thread.CurrentThread.CurrentCulture;
                     var ti = ci.TextInfo;
 
-                    r = ti.ToTitleCase(InputText);
+                    r = ti.ToTitleCase(InputText == ti.ToUpper(InputText) ? ti.ToLower(InputText) : InputText);
                     r = FixRomanNumbers(r);
                     r = FixIrelandNames(r);
                     WriteToLog("The input string has been converted to title case.");
