@@ -22,7 +22,7 @@ namespace Microsoft.SharePoint.Client
             {
                 if (web.Node.Lists.Any(l => string.Equals(l.Title, parameters.Title, StringComparison.OrdinalIgnoreCase)))
                     throw new ServerException(string.Format("A list, survey, discussion board, or document library with the specified title already exists in this Web site: {0}.", parameters.Title), "Microsoft.SharePoint.SPException", -2130575342);
-                created = new ListNode(web.Node, parameters.Title, parameters.TemplateType);
+                created = new ListNode(web.Node, parameters.Title, parameters.ListTemplate != null ? parameters.ListTemplate.ListTemplateTypeKind : parameters.TemplateType);
                 web.Node.Lists.Add(created);
             });
             return new List(Context, () => created);

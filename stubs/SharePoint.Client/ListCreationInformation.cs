@@ -10,5 +10,6 @@ namespace Microsoft.SharePoint.Client
         public int TemplateType { get; set; }
         public Guid TemplateFeatureId { get; set; }
         public QuickLaunchOptions QuickLaunchOption { get; set; }
+        public ListTemplate ListTemplate { get; set; }
     }
 }

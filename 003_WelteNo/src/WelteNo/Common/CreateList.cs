@@ -66,10 +66,12 @@ namespace WelteNo
             ValidateArguments();
 
             SharePoint SP = new SharePoint(this, TokenOrLoginPass, SiteUrl);
+            Microsoft.SharePoint.Client.ListTemplate template = GetListTemplate(SP);
             ListCreationInformation info =
                 new ListCreationInformation
                 {
-                    TemplateType = (int)GetListTemplate(SP).ListTemplateTypeKind,
+                    ListTemplate = template,
+                    TemplateType = (int)template.ListTemplateTypeKind,
                     Title = Title,
                     Description = ListDescription,
                     QuickLaunchOption = QuickLaunchOptions.Default,
