@@ -83,14 +83,14 @@ namespace WelteNo
 					minuto = minuto.AddMinutes((int)calendarStart.TimeOfDay.TotalMinutes).AddMinutes(additionalMinutes);
 					TimeSpan time = minuto.TimeOfDay;
 					TimeSpan workDayStartHour = TimeSpan.FromMinutes(regionalSettings.WorkDayStartHour);
-					if (time >= workDayStartHour)
+					if (time < workDayStartHour)
 					{
 						minuto = minuto.Date.AddMinutes(regionalSettings.WorkDayStartHour);
 					}
 					else
 					{
 						TimeSpan workDayEndHour = TimeSpan.FromMinutes(regionalSettings.WorkDayEndHour);
-						if (time <= workDayEndHour)
+						if (time > workDayEndHour)
 						{
 							minuto = minuto.Date.AddMinutes(regionalSettings.WorkDayEndHour);
 						}
