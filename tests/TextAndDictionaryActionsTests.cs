@@ -36,6 +36,7 @@ namespace FenmeBex.Tests
         [InlineData("ConvertsFromDateToText", "{InputDate:'2024-03-15T13:45:00',DateFormat:'User Date and Time Format'}", "OutputText", "\"3/15/2024 1:45  PM\"")]
         [InlineData("EvaluateDueDate", "{From:'2024-03-15T16:00:00',Hours:2,Minutes:0}", "DueDate", "\"2024-03-18T09:00:00\"")]
         [InlineData("GetWorkingTimeBetweenDates", "{DateFrom:'2024-03-15T09:00:00',DateTo:'2024-03-18T10:00:00',Unit:1}", "OutputInterval", "10")]
+        [InlineData("GetWorkingTimeBetweenDates", "{DateFrom:'2024-03-16T09:00:00',DateTo:'2024-03-16T12:00:00',Unit:0}", "OutputInterval", "0")]
         public Task TextActions(string className, string fields, string output, string expected)
         {
             return AssertOutput(className, fields, output, expected);

@@ -118,7 +118,7 @@ namespace WelteNo
 				int _startToCalc = Math.Max(timeFrom, start);
 				int _endToCalc = Math.Min(timeTo, end);
 
-				if (_endToCalc > _startToCalc)
+				if (settings.IsWorkDay(from) && _endToCalc > _startToCalc)
 					wTime.Minutes = _endToCalc - _startToCalc;
 			}
 			else
