@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -74,6 +75,15 @@ namespace FenmeBex.Tests
             var week = await Constant(5);
             Assert.True(week.DayOfWeek == System.DayOfWeek.Sunday && week <= today && today < week.AddDays(7));
             Assert.Equal(new System.DateTime(today.Year, today.Month, 1).AddDays(-1), await Constant(20));
+        }
+
+        [Fact]
+        public async Task GetRandomNumberCanGiveTheMaximum()
+        {
+            var seen = new System.Collections.Generic.HashSet<int>();
+            for (var i = 0; i < 40; i++)
+                seen.Add((int)(await Actions.Ok("GetRandomNumber", new { RangeMin = 1, RangeMax = 2 }))["OutputVariable"]);
+            Assert.Equal(new[] { 1, 2 }, seen.OrderBy(n => n));
         }
 
         [Fact]

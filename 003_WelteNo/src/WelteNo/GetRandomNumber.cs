@@ -34,7 +34,7 @@ namespace WelteNo
             return new GetRandomNumberOutput()
             {
                 Succeded = true,
-                OutputVariable = rndm.Next(RangeMin, RangeMax)
+                OutputVariable = (int)(RangeMin + (long)(rndm.NextDouble() * ((long)RangeMax - RangeMin + 1)))
             };
         }
     }
