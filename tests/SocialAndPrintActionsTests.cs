@@ -147,6 +147,7 @@ namespace FenmeBex.Tests
             Assert.Equal("unsubscribed", (string)(await MailChimp(HttpMethod.Get, member))["status"]);
             await Actions.Ok("UnsubscribeFromMailChimpList", new { bob.Email, bob.ListName, bob.ApiKey, DeleteCompletely = 1 });
             Assert.Equal(404, (int)(await MailChimp(HttpMethod.Get, member))["status"]);
+            Assert.Contains("Resource Not Found", await Actions.Fails("UnsubscribeFromMailChimpList", new { bob.Email, bob.ListName, bob.ApiKey, DeleteCompletely = 1 }));
 
             Assert.Equal("The MailChimp list 'Nowhere' does not exist or cannot be accessed with this API key.", await Actions.Fails("SubscribeToMailChimpList", new { bob.Email, ListName = "Nowhere", bob.ApiKey }));
             Assert.StartsWith("MailChimp answered 401: ", await Actions.Fails("SubscribeToMailChimpList", new { bob.Email, bob.ListName, ApiKey = "key-us1" }));

@@ -117,7 +117,7 @@ namespace WelteNo
                         result.Succeded = true;
                     }
                     catch (Exception ex)
-                    { }
+                    { throw; }
 
                     
                 }
