@@ -36,11 +36,11 @@ namespace WelteNo.Common.Exchange
             }
 
             /// <summary>
-            /// Cancels the meeting with the message (ASCII text) to its attendees.
+            /// Cancels the meeting with the message (UTF-8 text) to its attendees.
             /// </summary>
             public static Task Cancel(IClient destination, string itemId, byte[] message)
             {
-                return destination.CancelCalendarItem(itemId, Encoding.ASCII.GetString(message));
+                return destination.CancelCalendarItem(itemId, Encoding.UTF8.GetString(message));
             }
         }
     }

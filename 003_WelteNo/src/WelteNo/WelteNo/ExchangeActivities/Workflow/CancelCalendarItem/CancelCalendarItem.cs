@@ -60,7 +60,7 @@ namespace WelteNo
             var exchangeDestination = ExchangeDestinationHelper.GetExchangeDestination(this, EwsUrl, LoginPassExchange, TokenExchange);
             var exchangeService = ExchangeServiceHelper.GetExchangeService(exchangeDestination);
 
-            await Operations.Appointment.Cancel(exchangeDestination, ItemId, Encoding.ASCII.GetBytes(Message ?? ""));
+            await Operations.Appointment.Cancel(exchangeDestination, ItemId, Encoding.UTF8.GetBytes(Message ?? ""));
 
             return new CancelCalendarItemOutput() { Succeded = true };
         }
