@@ -210,6 +210,18 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task WordRevisionAcceptAcceptsInsertionsAndDeletions()
+        {
+            var url = await Upload("tracked.docx", Docx(new Paragraph(
+                new InsertedRun(new Run(new Text("new ") { Space = SpaceProcessingModeValues.Preserve })) { Id = "1", Author = "bob" },
+                new DeletedRun(new Run(new DeletedText("old ") { Space = SpaceProcessingModeValues.Preserve })) { Id = "2", Author = "bob" },
+                new Run(new Text("text")))));
+            await Ok("WordRevisionAccept", new { Url = url });
+            Assert.Equal("new text", ReadDocx(url, d => d.MainDocumentPart.Document.Body.InnerText));
+            Assert.Empty(ReadDocx(url, d => d.MainDocumentPart.Document.Body.Descendants().Where(e => e is InsertedRun || e is DeletedRun).ToList()));
+        }
+
+        [Fact]
         public async Task ReadWordDocumentReadsAContentControl()
         {
             var url = await Upload("read.docx", Docx(P("Intro"), ContentControl("Customer", "Contoso")));

@@ -3,6 +3,7 @@ using FenmeBex.Activities.Common;
 using WelteNo.Common;
 using Microsoft.SharePoint.Client;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using File = Microsoft.SharePoint.Client.File;
 
@@ -35,6 +36,18 @@ namespace WelteNo {
 				throw new ParameterEmptyException("Url");
 		}
 
+		private static void AcceptInsertionsAndDeletions(DocumentFormat.OpenXml.OpenXmlElement root) {
+			if (root == null)
+				return;
+			foreach (var deleted in root.Descendants<DocumentFormat.OpenXml.Wordprocessing.DeletedRun>().ToList())
+				deleted.Remove();
+			foreach (var inserted in root.Descendants<DocumentFormat.OpenXml.Wordprocessing.InsertedRun>().ToList()) {
+				foreach (var child in inserted.ChildElements.ToList())
+					inserted.InsertBeforeSelf(child.CloneNode(true));
+				inserted.Remove();
+			}
+		}
+
 		protected override async Task<WordRevisionAcceptOutput> ActionBody() {
 			ValidateArguments();
 			using (var SP = new SharePoint(SharePointSession))
@@ -50,6 +63,7 @@ namespace WelteNo {
 					wordDocument.Flush();
 
 					using (WordprocessingDocument wordDoc = WordprocessingDocument.Open(wordDocument, true)) {
+						AcceptInsertionsAndDeletions(wordDoc.MainDocumentPart.Document.Body);
 						DocumentFormat.OpenXml.Wordprocessing.RevisionView revisionView = wordDoc.MainDocumentPart.DocumentSettingsPart?.Settings?.GetFirstChild<DocumentFormat.OpenXml.Wordprocessing.RevisionView>();
 						if (revisionView != null)
 							revisionView.Formatting = false;
