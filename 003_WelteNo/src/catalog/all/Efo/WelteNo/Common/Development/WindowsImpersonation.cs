@@ -29,26 +29,27 @@ namespace WelteNo.Common.Development
             }
 
             string domain = null;
+            string username = _username;
 
-            if (_username.Contains(@"\"))
+            if (username.Contains(@"\"))
             {
-                string[] login = _username.Split('\\');
+                string[] login = username.Split('\\');
                 domain = login[0];
-                _username = login[1];
+                username = login[1];
             }
 
-            if (_username.Contains("@"))
+            if (username.Contains("@"))
             {
-                string[] login = _username.Split('@');
+                string[] login = username.Split('@');
                 domain = login[1];
-                _username = login[0];
+                username = login[0];
             }
 
             WindowsImpersonationContext impersonatedUser = null;
             var token = IntPtr.Zero;
 
             
-            if (Interop.LogonUser(_username, domain, _password, (int)logonType , (int)Interop.LogonProvider.LOGON32_PROVIDER_WINNT50, ref token))
+            if (Interop.LogonUser(username, domain, _password, (int)logonType , (int)Interop.LogonProvider.LOGON32_PROVIDER_WINNT50, ref token))
             {
                 try
                 {
