@@ -234,7 +234,7 @@ namespace WelteNo.Common.Lists
 
             set
             {
-                if (_rowLimit < 0 || _rowLimit > ViewThreshold)
+                if (value < 0 || value > ViewThreshold)
                 {
                     throw new ArgumentOutOfRangeException(nameof(value));
                 }
