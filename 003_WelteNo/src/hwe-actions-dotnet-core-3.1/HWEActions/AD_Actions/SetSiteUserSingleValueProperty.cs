@@ -79,6 +79,7 @@ namespace WelteNo
 
 				User user = adminSP.cnt.Web.EnsureUser(this.User);
 				adminSP.cnt.Load(user);
+				adminSP.cnt.ExecuteQuery();
 
 				PeopleManager manager = new PeopleManager(adminSP.cnt);
 				manager.SetSingleValueProfileProperty(user.LoginName, this.PropertyName, this.Value);
