@@ -192,7 +192,7 @@ namespace FenmeBex.Tests
                 await served;
             }
             var picture = Read(c => new PeopleManager(c).GetUserProfilePropertyFor(Bob, "PictureURL")).Value;
-            Assert.Equal(mySite + "/User Photos/Profile Pictures/MyPhoto_MThumb.jpg", picture);
+            Assert.Equal(mySite + "/User Photos/Profile Pictures/i_0__w_contoso_bob_MThumb.jpg", picture);
         }
     }
 }

@@ -82,7 +82,7 @@ namespace WelteNo
                 adminSP.cnt.Load(peopleManager);
                 adminSP.cnt.ExecuteQuery();
 
-                string url = UploadImageToUserProfile(adminSP, peopleManager.MyPersonalUrl, "MyPhoto", userImageStream);
+                string url = UploadImageToUserProfile(adminSP, peopleManager.MyPersonalUrl, GetPictureName(this.User), userImageStream);
 
                 WriteToLog("Updating thumbnail for user " + User);
                 peopleManager.SetSingleValueProfileProperty(User, "PictureURL", url);
@@ -102,9 +102,22 @@ namespace WelteNo
 
                 Stream userImageStream = GetFileFromSharePointOrHttp(this.Url);
 
-                this.UploadImageToUserProfile(profileSP, resultpeopleManager.MyPersonalUrl, "MyPhoto", userImageStream);
+                this.UploadImageToUserProfile(profileSP, resultpeopleManager.MyPersonalUrl, GetPictureName(this.User), userImageStream);
             }
             return new SetUserPhotoOutput { Succeded = true };
+        }
+
+        private static string GetPictureName(string user)
+        {
+            var chars = user.ToCharArray();
+            for (int i = 0; i < chars.Length; i++)
+            {
+                if (!char.IsLetterOrDigit(chars[i]))
+                {
+                    chars[i] = '_';
+                }
+            }
+            return new string(chars);
         }
 
         private Stream GetFileFromSharePointOrHttp(string url)
