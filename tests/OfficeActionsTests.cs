@@ -289,6 +289,26 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task AddWatermarkWordDocumentKeepsTheDocumentsHeader()
+        {
+            var url = await Upload("watermark3.docx", Docx(main =>
+            {
+                var header = main.AddNewPart<HeaderPart>();
+                header.Header = new Header(P("Contoso Ltd"));
+                main.Document = new Document(new Body(P("Body"), new SectionProperties(new HeaderReference { Type = HeaderFooterValues.Default, Id = main.GetIdOfPart(header) }, new PageSize { Width = 11906U, Height = 16838U })));
+            }));
+            var image = await Upload("watermark3.png", Png(4, 4));
+            await Ok("AddWatermarkWordDocument", new { ItemUrl = url, ImageUrl = image });
+            ReadDocx(url, d =>
+            {
+                var reference = Assert.Single(d.MainDocumentPart.Document.Body.Descendants<HeaderReference>());
+                var header = (HeaderPart)d.MainDocumentPart.GetPartById(reference.Id);
+                Assert.Equal("Contoso Ltd", header.Header.InnerText);
+                return Assert.Single(header.ImageParts);
+            });
+        }
+
+        [Fact]
         public async Task AddSignatureImageSignsTheChosenPages()
         {
             var url = await Upload("contract.docx", Docx(P("Page one"), new Paragraph(new Run(new Break { Type = BreakValues.Page })), P("Page two")));

@@ -53,7 +53,9 @@ namespace WelteNo {
                 var wordDocumentNoClose = new NoCloseStreamDecorator(wordDocument);
                 using (var wordprocessingDocument = WordprocessingDocument.Open(wordDocumentNoClose, true)) {
                     var mainDocumentPart = wordprocessingDocument.MainDocumentPart;
-                    var headerPart1 = mainDocumentPart.AddNewPart<HeaderPart>();
+                    var sectionProperties1 = mainDocumentPart.Document.Body.Descendants<SectionProperties>().First();
+                    var existingReference = sectionProperties1.Elements<HeaderReference>().FirstOrDefault(r => r.Type == null || r.Type.Value == HeaderFooterValues.Default);
+                    var headerPart1 = existingReference != null ? (HeaderPart)mainDocumentPart.GetPartById(existingReference.Id) : mainDocumentPart.AddNewPart<HeaderPart>();
                     OpenXmlPart imagePart;
 
                     imagePart = headerPart1.AddNewPart<ImagePart>("image/" + imageurl.Substring(imageurl.LastIndexOf('.') + 1), "rId99");
@@ -61,10 +63,10 @@ namespace WelteNo {
                     imagePart.FeedData(image);
                     GenerateHeaderPart1Content(headerPart1, "rId99");
 
-                    var sectionProperties1 = mainDocumentPart.Document.Body.Descendants<SectionProperties>().First();
                     var headerReference1 = new HeaderReference() { Type = HeaderFooterValues.Default, Id = mainDocumentPart.GetIdOfPart(headerPart1) };
 
-                    sectionProperties1.Append(headerReference1);
+                    if (existingReference == null)
+                        sectionProperties1.PrependChild(headerReference1);
                     headerPart1.Header.Save();
 
                     mainDocumentPart.Document.Save();
@@ -84,7 +86,7 @@ namespace WelteNo {
         }
 
         private static void GenerateHeaderPart1Content(HeaderPart headerPart1, string imageId) {
-            var header1 = new Header();
+            var header1 = headerPart1.Header ?? new Header();
 
             var paragraph1 = new Paragraph();
 
@@ -105,7 +107,8 @@ namespace WelteNo {
 
             header1.Append(paragraph1);
 
-            headerPart1.Header = header1;
+            if (headerPart1.Header == null)
+                headerPart1.Header = header1;
         }
     }
 }
