@@ -128,6 +128,7 @@ namespace FenmeBex.Tests
                 await Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Task " + i + "</Value></Values>" });
 
             await Ok("CopyDocumentToListItemAttachment", new { DocumentUrl = "/sites/docs/AttachmentDocs/report.txt", ListItemUrl = list + "/DispForm.aspx?ID=1", OverwriteType = 0 });
+            await Ok("CopyDocumentToListItemAttachment", new { DocumentUrl = "/sites/docs/AttachmentDocs/report.txt", ListItemUrl = list + "/DispForm.aspx?ID=1", OverwriteType = 1 });
             await Ok("CopyListItemAttachmentsToListItem", new { ListItemUrl = list + "/DispForm.aspx?ID=1", Url = list + "/DispForm.aspx?ID=2", OverwriteType = "DoNotOverwrite" });
             var attachments = await Ok("GetListItemAttachments", new { ListItemUrl = list + "/DispForm.aspx?ID=2", InformationType = 0 });
             Assert.Equal("/sites/docs/Lists/AttachmentItems/Attachments/2/report.txt", (string)attachments["Variable"]["report.txt"]);

@@ -68,7 +68,7 @@ namespace WelteNo {
                     Debug.WriteLine(DateTime.Now + "Loading target list item.");
                     var toItem = SP2.cnt.Web.GetListItem(ListItemUrl);
 
-                    if (overwrite) {
+                    {
                         var toItemFiles = toItem.AttachmentFiles;
 #if SP16
                         SP2.cnt.Load(toItemFiles, _ => _.Include(x => x.FileName));
@@ -81,7 +81,11 @@ namespace WelteNo {
                         foreach (var toAtt in toItemFiles.ToList()) {
                             var toAttFN = toAtt.FileName;
                             if (toAttFN.Equals(documentFile.Name, StringComparison.OrdinalIgnoreCase)) {
-                                throw new Exception("File already exists.");
+                                if (!overwrite) {
+                                    throw new Exception("File already exists.");
+                                }
+                                toAtt.DeleteObject();
+                                await SP2.cnt.ExecuteQueryAsync().ConfigureAwait(false);
                             }
                         }
                     }
