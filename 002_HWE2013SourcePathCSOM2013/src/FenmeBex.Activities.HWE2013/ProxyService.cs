@@ -258,14 +258,7 @@ namespace FenmeBex.Activities.HWE2013
 			var debugBehavior = Description.Behaviors.Find<ServiceDebugBehavior>();
 			if (debugBehavior == null)
 			{
-				Description.Behaviors.Add(new ServiceDebugBehavior { IncludeExceptionDetailInFaults = true });
-			}
-			else
-			{
-				if (!debugBehavior.IncludeExceptionDetailInFaults)
-				{
-					debugBehavior.IncludeExceptionDetailInFaults = true;
-				}
+				Description.Behaviors.Add(new ServiceDebugBehavior { IncludeExceptionDetailInFaults = false });
 			}
 			var mexBehavior = Description.Behaviors.Find<ServiceMetadataBehavior>();
 			if (mexBehavior == null)
