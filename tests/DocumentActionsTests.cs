@@ -61,6 +61,7 @@ namespace FenmeBex.Tests
             await Ok("CreateDocumentFromText", new { FileUrl = library + "/Inbox/note.txt", Text = "Hello", Overwrite = 1 });
             await Ok("CreateDocumentFromText", new { FileUrl = library + "/Inbox/greeting.txt", Text = "Grüße, café", Overwrite = 1 });
             Assert.Equal("Grüße, café", await Text(library + "/Inbox/greeting.txt"));
+            await Ok("CreateDocumentFromText", new { FileUrl = library + "/Inbox/greeting.txt", Text = "Again", Overwrite = 2 });
 
             await Ok("CheckOutItem", new { ListItemUrl = "/sites/docs/Lifecycle/Inbox/note.txt" });
             Assert.True(await IsLocked(library + "/Inbox/note.txt"));

@@ -72,7 +72,9 @@ namespace WelteNo
                       parsedUrl.AbsoluteUrl.LastIndexOf("/") + 1);
             var info = new FileCreationInformation();
 
-            info.Url = name;
+            info.Url = Overwrite == OverwriteKind.AppendUniqueIdentifier
+                ? System.IO.Path.GetFileNameWithoutExtension(name) + "_" + Guid.NewGuid().ToString("N") + System.IO.Path.GetExtension(name)
+                : name;
             info.Overwrite = (Overwrite == OverwriteKind.Overwrite);
             info.Content = System.Text.Encoding.UTF8.GetBytes(Text);
 
