@@ -29,6 +29,8 @@ namespace WelteNo
 		public int EndPage { get; set; }
 		public int IntervalPage { get; set; }
 		public string TokenOrLoginPass { get; set; }
+		public int XCoordinate { get; set; }
+		public int YCoordinate { get; set; }
 	}
 	public class AddTextWatermarkOutput : WFActionOutput
 	{
@@ -52,6 +54,8 @@ namespace WelteNo
 			this.EndPage = input.EndPage;
 			this.IntervalPage = input.IntervalPage;
 			this.TokenOrLoginPass = input.TokenOrLoginPass;
+			this.XCoordinate = input.XCoordinate;
+			this.YCoordinate = input.YCoordinate;
 		}
 
 		protected void ValidateArguments()
