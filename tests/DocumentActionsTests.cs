@@ -59,6 +59,9 @@ namespace FenmeBex.Tests
             await Ok("CreateFolderByUrl", new { FolderUrl = library, FolderName = "Inbox" });
             await Ok("CreateFolderByUrl", new { FolderUrl = library, FolderName = "Archive" });
             await Ok("CreateDocumentFromText", new { FileUrl = library + "/Inbox/note.txt", Text = "Hello", Overwrite = 1 });
+            await Ok("CreateDocumentFromText", new { FileUrl = library + "/Inbox/greeting.txt", Text = "Grüße, café", Overwrite = 1 });
+            Assert.Equal("Grüße, café", await Text(library + "/Inbox/greeting.txt"));
+            await Ok("CreateDocumentFromText", new { FileUrl = library + "/Inbox/greeting.txt", Text = "Again", Overwrite = 2 });
 
             await Ok("CheckOutItem", new { ListItemUrl = "/sites/docs/Lifecycle/Inbox/note.txt" });
             Assert.True(await IsLocked(library + "/Inbox/note.txt"));
@@ -126,6 +129,7 @@ namespace FenmeBex.Tests
                 await Ok("CreateListItem", new { ListUrl = list, SpecifiedValues = "<Values><Value Name='Title'>Task " + i + "</Value></Values>" });
 
             await Ok("CopyDocumentToListItemAttachment", new { DocumentUrl = "/sites/docs/AttachmentDocs/report.txt", ListItemUrl = list + "/DispForm.aspx?ID=1", OverwriteType = 0 });
+            await Ok("CopyDocumentToListItemAttachment", new { DocumentUrl = "/sites/docs/AttachmentDocs/report.txt", ListItemUrl = list + "/DispForm.aspx?ID=1", OverwriteType = 1 });
             await Ok("CopyListItemAttachmentsToListItem", new { ListItemUrl = list + "/DispForm.aspx?ID=1", Url = list + "/DispForm.aspx?ID=2", OverwriteType = "DoNotOverwrite" });
             var attachments = await Ok("GetListItemAttachments", new { ListItemUrl = list + "/DispForm.aspx?ID=2", InformationType = 0 });
             Assert.Equal("/sites/docs/Lists/AttachmentItems/Attachments/2/report.txt", (string)attachments["Variable"]["report.txt"]);
@@ -149,6 +153,7 @@ namespace FenmeBex.Tests
             var fileInNet = Path.GetTempFileName();
             System.IO.File.WriteAllText(fileInNet, "From the network");
             await Ok("CreateDocFromFileInNet", new { FilePath = fileInNet, ParentFolderUrl = library + "/Alpha", Overwrite = 0 });
+            await Ok("CreateDocFromFileInNet", new { FilePath = fileInNet, ParentFolderUrl = library + "/Alpha", Overwrite = 2 });
 
             await Ok("CopyFolderStructure", new { SourceFolderUrl = library, TargetFolderUrl = target });
             Assert.Matches("^\\{[0-9A-F-]{36}\\}$", (string)(await Ok("GetFolderProperty", new { ListItemUrl = target + "/Alpha/Plans", PropertyName = "vti_listname" }))["OutputText"]);

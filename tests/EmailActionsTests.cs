@@ -90,8 +90,10 @@ namespace FenmeBex.Tests
             var document = await Document("Mail Contracts", "contract.txt", "Contract text");
             using (var smtp = new SmtpSink())
             {
-                await Actions.Ok("SendEmailWithDocumentAsAttachment", Mail("Contract", new { ItemUrl = document }), await Workflow(smtp));
-                AssertAttachment(smtp.Next().Message, "contract.txt", "Contract text");
+                await Actions.Ok("SendEmailWithDocumentAsAttachment", Mail("Contract", new { ItemUrl = document, CcEmailHeader = new[] { "carol@contoso.test" } }), await Workflow(smtp));
+                var message = smtp.Next().Message;
+                AssertAttachment(message, "contract.txt", "Contract text");
+                Assert.Equal("carol@contoso.test", message.Cc.Mailboxes.Single().Address);
             }
         }
 
@@ -125,9 +127,32 @@ namespace FenmeBex.Tests
                     request.Response.OutputStream.Write(content, 0, content.Length);
                     request.Response.Close();
                 });
-                await Actions.Ok("SendEmailWithHttpFileAttachments", Mail("Prices", new { AttachmentFiles = url + "prices.txt" }), await Workflow(smtp));
+                await Actions.Ok("SendEmailWithHttpFileAttachments", Mail("Prices", new { AttachmentFiles = url + "prices.txt", CcEmailHeader = new[] { "carol@contoso.test" } }), await Workflow(smtp));
                 await served;
-                AssertAttachment(smtp.Next().Message, "prices.txt", "Price list");
+                var message = smtp.Next().Message;
+                AssertAttachment(message, "prices.txt", "Price list");
+                Assert.Equal("carol@contoso.test", message.Cc.Mailboxes.Single().Address);
+            }
+        }
+
+        [Fact]
+        public async Task SendEmailWithHttpFileAttachmentsNamesTheDownloadsError()
+        {
+            var url = "http://127.0.0.1:" + Actions.FreePort() + "/";
+            using (var server = new HttpListener())
+            using (var smtp = new SmtpSink())
+            {
+                server.Prefixes.Add(url);
+                server.Start();
+                var served = Task.Run(async () =>
+                {
+                    var request = await server.GetContextAsync();
+                    request.Response.StatusCode = 404;
+                    request.Response.Close();
+                });
+                var error = await Actions.Fails("SendEmailWithHttpFileAttachments", Mail("Prices", new { AttachmentFiles = url + "prices.txt" }), await Workflow(smtp));
+                await served;
+                Assert.Equal("The remote server returned an error: (404) Not Found.", error);
             }
         }
 

@@ -162,6 +162,16 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task WordTextReplaceIgnoresCaseUnlessMatchCase()
+        {
+            var url = await Upload("case.docx", Docx(P("Cat cat")));
+            await Ok("WordTextReplace", new { ItemUrl = url, ReplacePattern = "CAT", ReplaceText = "dog", MatchCase = 1 });
+            Assert.Equal("Cat cat", ReadDocx(url, d => d.MainDocumentPart.Document.Body.InnerText));
+            await Ok("WordTextReplace", new { ItemUrl = url, ReplacePattern = "CAT", ReplaceText = "dog" });
+            Assert.Equal("dog dog", ReadDocx(url, d => d.MainDocumentPart.Document.Body.InnerText));
+        }
+
+        [Fact]
         public async Task WordFindTextFindsThePattern()
         {
             var url = await Upload("find.docx", Docx(P("Hello World")));
@@ -200,6 +210,18 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task WordRevisionAcceptAcceptsInsertionsAndDeletions()
+        {
+            var url = await Upload("tracked.docx", Docx(new Paragraph(
+                new InsertedRun(new Run(new Text("new ") { Space = SpaceProcessingModeValues.Preserve })) { Id = "1", Author = "bob" },
+                new DeletedRun(new Run(new DeletedText("old ") { Space = SpaceProcessingModeValues.Preserve })) { Id = "2", Author = "bob" },
+                new Run(new Text("text")))));
+            await Ok("WordRevisionAccept", new { Url = url });
+            Assert.Equal("new text", ReadDocx(url, d => d.MainDocumentPart.Document.Body.InnerText));
+            Assert.Empty(ReadDocx(url, d => d.MainDocumentPart.Document.Body.Descendants().Where(e => e is InsertedRun || e is DeletedRun).ToList()));
+        }
+
+        [Fact]
         public async Task ReadWordDocumentReadsAContentControl()
         {
             var url = await Upload("read.docx", Docx(P("Intro"), ContentControl("Customer", "Contoso")));
@@ -222,6 +244,16 @@ namespace FenmeBex.Tests
             Assert.Equal("Fabrikam", ReadDocx(url, d => d.MainDocumentPart.Document.Body.InnerText));
             Assert.Equal("Content control was not found in the document: Supplier",
                 await Refused("UpdateMultipleFieldsInWordDocument", new { ItemUrl = url, InputValues = "Supplier=Fabrikam" }));
+        }
+
+        [Fact]
+        public async Task UpdateMultipleFieldsInWordDocumentTakesXmlAndHtmlInput()
+        {
+            var url = await Upload("fieldsxml.docx", Docx(ContentControl("Customer", "Contoso")));
+            await Ok("UpdateMultipleFieldsInWordDocument", new { ItemUrl = url, InputValues = "<?xml version=\"1.0\"?><Fields><Field Name=\"Customer\">Northwind</Field></Fields>" });
+            Assert.Equal("Northwind", ReadDocx(url, d => d.MainDocumentPart.Document.Body.InnerText));
+            await Ok("UpdateMultipleFieldsInWordDocument", new { ItemUrl = url, InputValues = "@html(Customer)\n<p>Litware</p>" });
+            Assert.Equal("Litware", ReadDocx(url, d => d.MainDocumentPart.Document.Body.InnerText));
         }
 
         [Fact]
@@ -254,6 +286,26 @@ namespace FenmeBex.Tests
             var result = await Ok("AddWatermarkWordDocument", new { ItemUrl = url, ImageUrl = image });
             Assert.Equal(url, (string)result["ItemUrl"]);
             Assert.Equal(1, ReadDocx(url, d => ((HeaderPart)d.MainDocumentPart.GetPartById(d.MainDocumentPart.Document.Body.Descendants<HeaderReference>().Single().Id)).ImageParts.Count()));
+        }
+
+        [Fact]
+        public async Task AddWatermarkWordDocumentKeepsTheDocumentsHeader()
+        {
+            var url = await Upload("watermark3.docx", Docx(main =>
+            {
+                var header = main.AddNewPart<HeaderPart>();
+                header.Header = new Header(P("Contoso Ltd"));
+                main.Document = new Document(new Body(P("Body"), new SectionProperties(new HeaderReference { Type = HeaderFooterValues.Default, Id = main.GetIdOfPart(header) }, new PageSize { Width = 11906U, Height = 16838U })));
+            }));
+            var image = await Upload("watermark3.png", Png(4, 4));
+            await Ok("AddWatermarkWordDocument", new { ItemUrl = url, ImageUrl = image });
+            ReadDocx(url, d =>
+            {
+                var reference = Assert.Single(d.MainDocumentPart.Document.Body.Descendants<HeaderReference>());
+                var header = (HeaderPart)d.MainDocumentPart.GetPartById(reference.Id);
+                Assert.Equal("Contoso Ltd", header.Header.InnerText);
+                return Assert.Single(header.ImageParts);
+            });
         }
 
         [Fact]
@@ -290,6 +342,28 @@ namespace FenmeBex.Tests
             var instance = await Actions.SignIn(ContainerType.SPAccess, token, 0);
             Assert.Equal("The file format '.txt' is not supported.",
                 await Refused("ConvertWordDocument", new { Url = Site + "/Docs/note.txt", OutputFileFormat = "pdf", FolderUrl = Site + "/Docs" }, instance));
+        }
+
+        [Fact]
+        public async Task TheConversionClientCallsTheFarmServiceByItsMethodPaths()
+        {
+            var url = "http://127.0.0.1:" + Actions.FreePort() + "/";
+            var job = Guid.NewGuid();
+            using (var server = new System.Net.HttpListener { Prefixes = { url } })
+            {
+                server.Start();
+                var served = Task.Run(async () =>
+                {
+                    var request = await server.GetContextAsync();
+                    var answer = System.Text.Encoding.UTF8.GetBytes("{\"StartConversionJobResult\":\"" + job + "\"}");
+                    request.Response.OutputStream.Write(answer, 0, answer.Length);
+                    request.Response.Close();
+                    return request.Request.RawUrl;
+                });
+                var client = new WelteNo.Common.OnPremise.Client(new Uri(url + "sites/demo"), "token");
+                Assert.Equal(job, await client.StartConversionJob(new WelteNo.Common.DocumentConversion.StartConversionSettings()));
+                Assert.Equal("/sites/demo/_vti_bin/HWE2013/sharepoint.svc/ConversionJob", await served);
+            }
         }
 
         #endregion
@@ -349,6 +423,21 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task MergePdfKeepsBookmarksWithoutAPage()
+        {
+            var marked = new PdfDocument();
+            var page = marked.AddPage();
+            var chapter = marked.Outlines.Add("Chapter", page);
+            chapter.Outlines.Add("Section", page);
+            marked.Outlines.Add(new PdfOutline { Title = "Heading" });
+            var content = new MemoryStream();
+            marked.Save(content, false);
+            var first = await Upload("marked.pdf", content.ToArray());
+            await Ok("MergePdf", new { InputFiles = new { a = first, b = await Upload("plain.pdf", Pdf(1)) }, OutputFile = Library + "/merged2.pdf" });
+            Assert.Equal(2, ReadPdf(Library + "/merged2.pdf").PageCount);
+        }
+
+        [Fact]
         public async Task AddTextWatermarkWritesRotatedTextBehindThePage()
         {
             var draft = new PdfDocument();
@@ -380,6 +469,17 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public async Task AddPdfLetterheadTakesItsPositionAndScale()
+        {
+            var letterhead = await Upload("letterhead2.pdf", Pdf(1));
+            var url = await Upload("letter2.pdf", Pdf(1));
+            await Ok("AddPdfLetterhead", new { LetterheadUrl = letterhead, PdfFileUrl = url, Position = 7, Scale = 50 });
+            var box = ImageBox(ReadPdf(url).Pages[0]);
+            // a page form's unit is a point: at half scale, its bottom right corner on the page's
+            Assert.Equal(new double[] { 595 - 595 / 2.0, 0, 595 - 595 / 2.0 + 0.5, 0.5 }, box.Select(c => Math.Round(c, 2)));
+        }
+
+        [Fact]
         public async Task AddImageWatermarkPlacesTheImageAtItsPosition()
         {
             var image = await Upload("stamp.png", Png(100, 50));
@@ -392,6 +492,9 @@ namespace FenmeBex.Tests
             }
             Assert.Equal(new double[] { 0, 842 - 50, 100, 842 }, corners[0].Select(c => Math.Round(c, 1)));
             Assert.Equal(new double[] { 595 - 100, 0, 595, 50 }, corners[7].Select(c => Math.Round(c, 1)));
+            var absolute = await Upload("stamp9.pdf", Pdf(1));
+            await Ok("AddImageWatermark", new { DocumentUrl = absolute, ImageFileUrl = Site + "/Docs/stamp.png", Position = 9, XCoordinate = 300, YCoordinate = 400, Scale = 100 });
+            Assert.Equal(new double[] { 250, 842 - 425, 350, 842 - 375 }, ImageBox(ReadPdf(absolute).Pages[0]).Select(c => Math.Round(c, 1)));
         }
 
         private static List<COperator> Operators(PdfPage page)

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -16,6 +17,7 @@ namespace FenmeBex.Tests
         [Theory]
         [InlineData("CaptureAllText", "{InputText:'a1b22',Pattern:'\\\\d+'}", "Output", "{\"0\":\"1\",\"1\":\"22\"}")]
         [InlineData("ChangeStringCase", "{InputText:'hello world ii',CaseType:2}", "OutputText", "\"Hello World II\"")]
+        [InlineData("ChangeStringCase", "{InputText:'HELLO WORLD II',CaseType:2}", "OutputText", "\"Hello World II\"")]
         [InlineData("ConvertToBase64", "{InputText:'hi',SelectedEncodingType:0}", "OutputText", "\"aGk=\"")]
         [InlineData("ConvertFromBase64", "{InputText:'aGk=',SelectedEncodingType:0}", "OutputText", "\"hi\"")]
         [InlineData("ConvertHtmlToText", "{InputHtml:'<p>Hello <b>world</b></p>'}", "OutputText", "\"Hello world\\n\"")]
@@ -35,6 +37,7 @@ namespace FenmeBex.Tests
         [InlineData("ConvertsFromDateToText", "{InputDate:'2024-03-15T13:45:00',DateFormat:'User Date and Time Format'}", "OutputText", "\"3/15/2024 1:45  PM\"")]
         [InlineData("EvaluateDueDate", "{From:'2024-03-15T16:00:00',Hours:2,Minutes:0}", "DueDate", "\"2024-03-18T09:00:00\"")]
         [InlineData("GetWorkingTimeBetweenDates", "{DateFrom:'2024-03-15T09:00:00',DateTo:'2024-03-18T10:00:00',Unit:1}", "OutputInterval", "10")]
+        [InlineData("GetWorkingTimeBetweenDates", "{DateFrom:'2024-03-16T09:00:00',DateTo:'2024-03-16T12:00:00',Unit:0}", "OutputInterval", "0")]
         public Task TextActions(string className, string fields, string output, string expected)
         {
             return AssertOutput(className, fields, output, expected);
@@ -46,6 +49,7 @@ namespace FenmeBex.Tests
         [InlineData("RemoveDuplicatesFromDictionary", "{InputDictionary:{a:'1',b:'1',c:'2'}}", "OutputDictionary", "{\"a\":\"1\",\"c\":\"2\"}")]
         [InlineData("ConvertJsonToXml", "{Json:'{\"root\":{\"x\":\"1\"}}'}", "OutputValue", "\"<root><x>1</x></root>\"")]
         [InlineData("QueryXml", "{Xml:'<r><x>1</x><x>2</x></r>',Query:'/r/x[2]',OutputFormat:0}", "OutputValue", "\"2\"")]
+        [InlineData("QueryXml", "{Xml:'<r xmlns:p=\"urn:a\"><p:x>1</p:x><s xmlns:p=\"urn:b\"><p:x>2</p:x></s></r>',Query:'//p:x',OutputFormat:0}", "OutputValue", "\"1\"")]
         [InlineData("TransformXml", "{Xml:'<r><x>1</x></r>',Query:'<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\"><xsl:output method=\"text\"/><xsl:template match=\"/\">v=<xsl:value-of select=\"/r/x\"/></xsl:template></xsl:stylesheet>'}", "OutputValue", "\"v=1\"")]
         [InlineData("UpdateXml", "{Xml:'<r><x>1</x></r>',Query:'/r/x',UpdateType:0,InputValue:'9'}", "OutputValue", "\"<r><x>9</x></r>\"")]
         public Task DictionaryActions(string className, string fields, string output, string expected)
@@ -71,6 +75,15 @@ namespace FenmeBex.Tests
             var week = await Constant(5);
             Assert.True(week.DayOfWeek == System.DayOfWeek.Sunday && week <= today && today < week.AddDays(7));
             Assert.Equal(new System.DateTime(today.Year, today.Month, 1).AddDays(-1), await Constant(20));
+        }
+
+        [Fact]
+        public async Task GetRandomNumberCanGiveTheMaximum()
+        {
+            var seen = new System.Collections.Generic.HashSet<int>();
+            for (var i = 0; i < 40; i++)
+                seen.Add((int)(await Actions.Ok("GetRandomNumber", new { RangeMin = 1, RangeMax = 2 }))["OutputVariable"]);
+            Assert.Equal(new[] { 1, 2 }, seen.OrderBy(n => n));
         }
 
         [Fact]

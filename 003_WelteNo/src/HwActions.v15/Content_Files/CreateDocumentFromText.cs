@@ -72,9 +72,11 @@ namespace WelteNo
                       parsedUrl.AbsoluteUrl.LastIndexOf("/") + 1);
             var info = new FileCreationInformation();
 
-            info.Url = name;
+            info.Url = Overwrite == OverwriteKind.AppendUniqueIdentifier
+                ? System.IO.Path.GetFileNameWithoutExtension(name) + "_" + Guid.NewGuid().ToString("N") + System.IO.Path.GetExtension(name)
+                : name;
             info.Overwrite = (Overwrite == OverwriteKind.Overwrite);
-            info.Content = System.Text.Encoding.ASCII.GetBytes(Text);
+            info.Content = System.Text.Encoding.UTF8.GetBytes(Text);
 
             var folderUrl = parsedUrl.AbsoluteUrl.Substring(0, parsedUrl.AbsoluteUrl.Length - name.Length - 1);
 
