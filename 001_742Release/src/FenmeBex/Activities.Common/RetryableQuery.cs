@@ -97,18 +97,18 @@ namespace FenmeBex.Activities.Common
                 {
                     if (i < MaxRetries)
                     {
-                        var speException = ex.Response as HttpWebResponse;
-                        if (speException != null)
+                        var webResponse = ex.Response as HttpWebResponse;
+                        if (webResponse != null)
                         {
-                            if (speException.StatusCode == HttpStatusCode.ServiceUnavailable ||
-                                speException.StatusCode == (HttpStatusCode)429 ||
+                            if (webResponse.StatusCode == HttpStatusCode.ServiceUnavailable ||
+                                webResponse.StatusCode == (HttpStatusCode)429 ||
                                 IsDebug(i))
                             {
                                 RetryAfter = 0;
                                 try
                                 {
-                                    OnWriteToLog(string.Join(" ", speException.Headers.Keys.OfType<string>()));
-                                    RetryAfter = int.Parse(speException.Headers["Retry-After"].ToString());
+                                    OnWriteToLog(string.Join(" ", webResponse.Headers.Keys.OfType<string>()));
+                                    RetryAfter = int.Parse(webResponse.Headers["Retry-After"].ToString());
                                 }
                                 catch { }   
                                 if (IsTrace) throw;
@@ -158,18 +158,18 @@ namespace FenmeBex.Activities.Common
                 {
                     if (i < MaxRetries)
                     {
-                        var speException = ex.Response as HttpWebResponse;
-                        if (speException != null)
+                        var webResponse = ex.Response as HttpWebResponse;
+                        if (webResponse != null)
                         {
-                            if (speException.StatusCode == HttpStatusCode.ServiceUnavailable ||
-                                speException.StatusCode == (HttpStatusCode)429 ||
+                            if (webResponse.StatusCode == HttpStatusCode.ServiceUnavailable ||
+                                webResponse.StatusCode == (HttpStatusCode)429 ||
                                 IsDebug(i))
                             {
                                 RetryAfter = 0;
                                 try
                                 {
-                                    OnWriteToLog(string.Join(" ", speException.Headers.Keys.OfType<string>()));
-                                    RetryAfter = int.Parse(speException.Headers["Retry-After"].ToString());
+                                    OnWriteToLog(string.Join(" ", webResponse.Headers.Keys.OfType<string>()));
+                                    RetryAfter = int.Parse(webResponse.Headers["Retry-After"].ToString());
                                 }
                                 catch { }
                                 if (IsTrace) throw;
@@ -238,8 +238,8 @@ namespace FenmeBex.Activities.Common
         public bool IsTrace { get; set; }
         protected bool IsDebug(int i)
         {
-            bool debugBla = false;
-            return i == 0 & debugBla;
+            bool debug = false;
+            return i == 0 & debug;
         }
     }
 }
