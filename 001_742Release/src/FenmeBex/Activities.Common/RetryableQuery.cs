@@ -108,7 +108,7 @@ namespace FenmeBex.Activities.Common
                                 try
                                 {
                                     OnWriteToLog(string.Join(" ", webResponse.Headers.Keys.OfType<string>()));
-                                    RetryAfter = int.Parse(webResponse.Headers["Retry-After"].ToString());
+                                    RetryAfter = int.Parse(webResponse.Headers["Retry-After"]);
                                 }
                                 catch { }   
                                 if (IsTrace) throw;
@@ -169,7 +169,7 @@ namespace FenmeBex.Activities.Common
                                 try
                                 {
                                     OnWriteToLog(string.Join(" ", webResponse.Headers.Keys.OfType<string>()));
-                                    RetryAfter = int.Parse(webResponse.Headers["Retry-After"].ToString());
+                                    RetryAfter = int.Parse(webResponse.Headers["Retry-After"]);
                                 }
                                 catch { }
                                 if (IsTrace) throw;
@@ -221,7 +221,7 @@ namespace FenmeBex.Activities.Common
 
         protected void Wait(int attemptNumber, int retryAfter = 0)
         {
-            int waitTime = (int)(Math.Pow((double)attemptNumber, (double)2) * (double)BackoffInterval + (double)1000);
+            int waitTime = (int)(Math.Pow(attemptNumber, 2) * BackoffInterval + 1000);
             int retryAfterTime = retryAfter * 1000;
             var waitTask = Task.Delay(Math.Max(waitTime, retryAfterTime));
             waitTask.Wait();
