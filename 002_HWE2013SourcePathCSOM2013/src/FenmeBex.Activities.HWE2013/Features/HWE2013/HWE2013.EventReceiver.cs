@@ -135,7 +135,7 @@ namespace FenmeBex.Activities.HWE2013.Features.HWE2013
             HWEAuthentication.RemoveModification(webApp.WebConfigModifications);
             webApp.Update();
             webApp.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
-            HWEAuthentication.RemoveModification2(webApp.WebConfigModifications);
+            HWEAuthentication.RemoveModificationsByOwner(webApp.WebConfigModifications);
             webApp.Update();
             webApp.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
         }
