@@ -7,7 +7,7 @@ namespace FenmeBex.Activities.HWE2013
     {
         string _productTitle = "";
         string _categoryName = "Common";
-        string _categoryName2 = "Common ";
+        string _errorCategoryName = "Common ";
 
         public LogULS(string productTitle)
             : base(productTitle, SPFarm.Local)
@@ -23,7 +23,7 @@ namespace FenmeBex.Activities.HWE2013
                     new List<SPDiagnosticsCategory>
                 {
                     new SPDiagnosticsCategory(_categoryName, TraceSeverity.Monitorable, EventSeverity.Information ),
-                    new SPDiagnosticsCategory(_categoryName2, TraceSeverity.High, EventSeverity.Error)
+                    new SPDiagnosticsCategory(_errorCategoryName, TraceSeverity.High, EventSeverity.Error)
                 })
             };
             return areas;
@@ -37,7 +37,7 @@ namespace FenmeBex.Activities.HWE2013
 
         public void WriteError(string messageToWrite)
         {
-            WriteTrace(0, Areas[_productTitle].Categories[_categoryName2], TraceSeverity.High, messageToWrite, new object[] { messageToWrite });
+            WriteTrace(0, Areas[_productTitle].Categories[_errorCategoryName], TraceSeverity.High, messageToWrite, new object[] { messageToWrite });
         }
     }
 }
