@@ -110,7 +110,7 @@ namespace FenmeBex.Activities.HWE2013
 					job.Name = "HarePoint Conversion Job";
 					if (site.SiteSubscription != null)
 					{
-						job.SubscriptionId = (Guid)site.SiteSubscription.Id;
+						job.SubscriptionId = site.SiteSubscription.Id;
 					}
 
 					job.AddFile(settings.SourceDocumentUrl, settings.TargetDocumentUrl);
@@ -144,7 +144,7 @@ namespace FenmeBex.Activities.HWE2013
 		{
 			if (site.SiteSubscription != null)
 			{
-				return new ConversionJobStatus(GetDefaultWordApplicationProxy(site), conversionJobId, (Guid?)site.SiteSubscription.Id);
+				return new ConversionJobStatus(GetDefaultWordApplicationProxy(site), conversionJobId, site.SiteSubscription.Id);
 			}
 			return new ConversionJobStatus(GetDefaultWordApplicationProxy(site), conversionJobId, null);
 		}
