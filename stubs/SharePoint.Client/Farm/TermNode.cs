@@ -23,7 +23,7 @@ namespace Microsoft.SharePoint.Client.Farm
         public string Name { get; set; }
         public TermNode Parent { get; }
         public List<TermNode> Children { get; } = new List<TermNode>();
-        public List<int> Languages { get; } = new List<int> { 1033 };
+        public List<int> Languages { get; } = new List<int> { DefaultLanguage };
 
         private static TermNode CreateStore()
         {
