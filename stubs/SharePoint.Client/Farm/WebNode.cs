@@ -28,7 +28,7 @@ namespace Microsoft.SharePoint.Client.Farm
             ContentTypes.Add(new ContentTypeNode("0x01010A", "Link to a Document", "Document Content Types", ContentTypes[1]));
             ContentTypes[3].FieldLinks.Add("URL");
             RoleDefinitions.AddRange(new[] { "Full Control", "Design", "Edit", "Contribute", "Read" });
-            var designCatalog = new ListNode(this, "Composed Looks", 124, "_catalogs/design");
+            var designCatalog = new ListNode(this, "Composed Looks", (int)ListTemplateType.DesignCatalog, "_catalogs/design");
             designCatalog.Fields.Add(new FieldNode("Name", "Name", FieldType.Text));
             foreach (var link in new[] { "MasterPageUrl", "ThemeUrl", "ImageUrl", "FontSchemeUrl" })
                 designCatalog.Fields.Add(new FieldNode(link, link, FieldType.URL));
