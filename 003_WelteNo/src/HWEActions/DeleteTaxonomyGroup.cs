@@ -39,7 +39,7 @@ namespace WelteNo
             ValidateArguments();
             var wa = SharePoint.GetSharePointOnline(SPAdminUrl, SPAdminUrl, LoginPassSharePointAdmin, false);
             var tx = new Common.Taxonomy.Taxonomy(wa);
-            TermGroup termGroup = (await tx.TGGId(TermStoreName, GroupName));
+            TermGroup termGroup = (await tx.GetTermGroupAsync(TermStoreName, GroupName));
             await wa.PExec(() =>
             {
                 termGroup.DeleteObject();

@@ -74,7 +74,7 @@ namespace WelteNo
             {
                 termStore.WorkingLanguage = Language;
             });
-            Term term = (await tx.TTId(TermStoreName, GroupName, TermSetName, TermName, Language));
+            Term term = (await tx.GetTermAsync(TermStoreName, GroupName, TermSetName, TermName, Language));
             await wa.PExec(() =>
             {
                 term.DeleteObject();

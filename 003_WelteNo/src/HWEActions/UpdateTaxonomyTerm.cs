@@ -86,7 +86,7 @@ namespace WelteNo
             {
                 termStore.WorkingLanguage = Language;
             });
-            Term term = (await tx.TTId(TermStoreName, GroupName, TermSetName, TermName, Language));
+            Term term = (await tx.GetTermAsync(TermStoreName, GroupName, TermSetName, TermName, Language));
             await wa.PExec(() =>
             {
                 if (!string.IsNullOrWhiteSpace(NewTermName))

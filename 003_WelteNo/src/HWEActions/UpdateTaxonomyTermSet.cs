@@ -79,7 +79,7 @@ namespace WelteNo
             {
                 termStore.WorkingLanguage = Language;
             });
-            Microsoft.SharePoint.Client.Taxonomy.TermSet termSet = (await tx.TTSId(TermStoreName, GroupName, TermSetName));
+            Microsoft.SharePoint.Client.Taxonomy.TermSet termSet = (await tx.GetTermSetAsync(TermStoreName, GroupName, TermSetName));
             await wa.PExec(() =>
             {
                 if (!string.IsNullOrWhiteSpace(Description))

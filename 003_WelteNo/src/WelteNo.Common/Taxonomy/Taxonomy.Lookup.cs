@@ -17,7 +17,7 @@ namespace WelteNo.Common.Taxonomy
         /// <summary>
         /// The group of a term store.
         /// </summary>
-        public Task<TermGroup> TGGId(string termStoreName, string groupName)
+        public Task<TermGroup> GetTermGroupAsync(string termStoreName, string groupName)
         {
             return Task.FromResult(GetTermGroupByNameOrId(GetTermStoreByNameOrId(termStoreName), groupName));
         }
@@ -25,21 +25,21 @@ namespace WelteNo.Common.Taxonomy
         /// <summary>
         /// The term set of a group.
         /// </summary>
-        public async Task<TermSet> TTSId(string termStoreName, string groupName, string termSetName)
+        public async Task<TermSet> GetTermSetAsync(string termStoreName, string groupName, string termSetName)
         {
-            return GetTermSetByNameOrId(await TGGId(termStoreName, groupName), termSetName);
+            return GetTermSetByNameOrId(await GetTermGroupAsync(termStoreName, groupName), termSetName);
         }
 
         /// <summary>
         /// The term of a term set; a term under other terms is named by its path, "%Parent%Child". Names are the
         /// labels of the language given.
         /// </summary>
-        public async Task<Term> TTId(string termStoreName, string groupName, string termSetName, string termName, int language)
+        public async Task<Term> GetTermAsync(string termStoreName, string groupName, string termSetName, string termName, int language)
         {
             var termStore = await GetTermStoreAsync(termStoreName);
             SP.NewQuery().ExecuteQuery(() => termStore.WorkingLanguage = language);
             var path = termName.Split(new[] { '%' }, StringSplitOptions.RemoveEmptyEntries);
-            return GetTermByNameOrId(await TTSId(termStoreName, groupName, termSetName), path, path.Length);
+            return GetTermByNameOrId(await GetTermSetAsync(termStoreName, groupName, termSetName), path, path.Length);
         }
     }
 }
