@@ -60,7 +60,7 @@ namespace WelteNo.Common.Lists
             }
 
             var fileSystemItemType = (string)listItem["FSObjType"];
-            var isFolder = fileSystemItemType == "1"; // 1 - Folder, 0 - File
+            var isFolder = fileSystemItemType == FSObjectType.Folder;
             return isFolder;
         }
     }
