@@ -137,12 +137,12 @@ namespace WelteNo.Common.Lists
             var parentFolder = parentFolderService.GetOrCreateParentFolder(parentFolderUrl);
 
             var sourceContentTypeId = ((ContentTypeId)listItem["ContentTypeId"]).ToString();
-            var sourceContentTypeName = sourceList.ContentTypes.ToArray().First(c => ((ContentTypeId)c.Id).ToString() == sourceContentTypeId).Name;
+            var sourceContentTypeName = sourceList.ContentTypes.ToArray().First(c => c.Id.ToString() == sourceContentTypeId).Name;
 
             var targetContentType = (targetList.ContentTypes.ToArray().FirstOrDefault(c => c.Name == sourceContentTypeName) ??
                                  AddContentTypeToTargetList(sourceContentTypeName)).Id;
 
-            var targetContentTypeId = ((ContentTypeId)targetContentType).ToString();
+            var targetContentTypeId = targetContentType.ToString();
 
             var newItem = await createItem.CreateAsync(listItem, parentFolder, newItemName, targetContentTypeId);
 
