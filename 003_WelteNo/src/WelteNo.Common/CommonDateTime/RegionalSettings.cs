@@ -52,7 +52,7 @@ namespace WelteNo.Common.CommonDateTime
             if (dt.Kind == DateTimeKind.Utc)
             {
                 var localTime = new ClientResult<DateTime>();
-                ((RetryableQuery)SP.NewQuery()).ExecuteQuery(() => { localTime = regionalSettings.TimeZone.UTCToLocalTime(dt); });
+                SP.NewQuery().ExecuteQuery(() => { localTime = regionalSettings.TimeZone.UTCToLocalTime(dt); });
                 return DateTime.SpecifyKind(localTime.Value, DateTimeKind.Local);
             }
             return dt;
