@@ -245,7 +245,7 @@ namespace WelteNo.Common.Social
             }
         }
 
-        public string GetGroupId(WebClient wc, string groupId)
+        public string GetGroupId(WebClient wc, string groupName)
         {
             try
             {
@@ -256,13 +256,13 @@ namespace WelteNo.Common.Social
                         response =
                             wc.DownloadString(AutocompleteUrl +
                                               string.Format("?prefix={0}&models=group:5",
-                                                  HttpUtility.UrlEncode(groupId))));
+                                                  HttpUtility.UrlEncode(groupName))));
 
                 GetGroupIdResponse parsedResponse = FromJson<GetGroupIdResponse>(response);
 
                 foreach (Group group in parsedResponse.group)
                 {
-                    if (group.title != null && group.title.Equals(groupId, StringComparison.OrdinalIgnoreCase))
+                    if (group.title != null && group.title.Equals(groupName, StringComparison.OrdinalIgnoreCase))
                     {
                         return group.id;
                     }
@@ -273,13 +273,13 @@ namespace WelteNo.Common.Social
                 HttpWebResponse resp = we.Response as HttpWebResponse;
                 if (resp != null && resp.StatusCode == HttpStatusCode.NotFound)
                 {
-                    throw new Exception("Could not find group " + groupId);
+                    throw new Exception("Could not find group " + groupName);
                 }
 
                 ThrowOnErrorResponse(we);
             }
 
-            throw new Exception(string.Format("Could not find group '{0}'.", groupId));
+            throw new Exception(string.Format("Could not find group '{0}'.", groupName));
         }
 
         public void CreateUser(string email, string fullName = null, string jobTitle = null, string department = null)
