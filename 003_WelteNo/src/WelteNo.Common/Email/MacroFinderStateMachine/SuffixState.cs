@@ -30,18 +30,18 @@ namespace WelteNo.Common.Email.MacroFinderStateMachine
                 return new FinishedState(Text);
             }
 
-            int currPrefixIndex = _index - _suffixStartIndex;
+            int currSuffixIndex = _index - _suffixStartIndex;
 
-            if (currPrefixIndex == MacroSettings.Suffix.Length)
+            if (currSuffixIndex == MacroSettings.Suffix.Length)
             {
                 return new CompleteMacroState(MacroSettings, _text, _index, _macroText, _macroStartIndex);
             }
 
-            if (_index == _text.Length || MacroSettings.Suffix[currPrefixIndex] != _text[_index])
+            if (_index == _text.Length || MacroSettings.Suffix[currSuffixIndex] != _text[_index])
             {
                 return
                     new IncompleteMacroState(MacroSettings, _text, _index,
-                        _macroText + MacroSettings.Suffix.Substring(0, currPrefixIndex), _macroStartIndex);
+                        _macroText + MacroSettings.Suffix.Substring(0, currSuffixIndex), _macroStartIndex);
 
             }
 
