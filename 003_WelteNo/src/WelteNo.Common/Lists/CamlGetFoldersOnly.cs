@@ -4,7 +4,7 @@ namespace WelteNo.Common.Lists
 {
     internal class CamlGetFoldersOnly : CamlGetAllItems
     {
-        protected static readonly string FilesAndFoldersOnlyViewXml = @"<View Scope='All'>
+        protected static readonly string FoldersOnlyViewXml = @"<View Scope='All'>
                                                                 <Query>
                                                                     <Where>
                                                                         <Eq>
@@ -73,7 +73,7 @@ namespace WelteNo.Common.Lists
             if (IsListViewThresholdExceeded)
                 return string.Format(FilesAndFoldersThresholdViewXml, PageSize);
 
-            return string.Format(FilesAndFoldersOnlyViewXml, PageSize);
+            return string.Format(FoldersOnlyViewXml, PageSize);
         }
     }
 }
