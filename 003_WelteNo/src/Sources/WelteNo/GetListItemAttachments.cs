@@ -72,28 +72,28 @@ namespace WelteNo
 
            SharePoint SP = SharePoint.Create(ListItemUrl, TokenOrLoginPass);
 
-           ListItem contractItem = SP.web.GetListItemByUrl(ListItemUrl);
+           ListItem listItem = SP.web.GetListItemByUrl(ListItemUrl);
 
-           SP.Load(contractItem, i => i.AttachmentFiles, i => i.Id);
-           SP.Load(contractItem.ParentList.RootFolder, f => f.ServerRelativeUrl);
+           SP.Load(listItem, i => i.AttachmentFiles, i => i.Id);
+           SP.Load(listItem.ParentList.RootFolder, f => f.ServerRelativeUrl);
            await SP.ExecuteQueryAsync();
 
            switch (InformationType)
            {
               case InformationKind.Names:
-                 foreach (var attachmentFile in contractItem.AttachmentFiles)
+                 foreach (var attachmentFile in listItem.AttachmentFiles)
                  {
-                    Variable.Add(attachmentFile.FileName.Replace(" ", ""), contractItem.ParentList.RootFolder.ServerRelativeUrl + "/Attachments/"+contractItem.Id+"/"+ attachmentFile.FileName);
+                    Variable.Add(attachmentFile.FileName.Replace(" ", ""), listItem.ParentList.RootFolder.ServerRelativeUrl + "/Attachments/"+listItem.Id+"/"+ attachmentFile.FileName);
                  }
                  break;
               case InformationKind.Urls:
-                 foreach (var attachmentFile in contractItem.AttachmentFiles)
+                 foreach (var attachmentFile in listItem.AttachmentFiles)
                  {
                     Variable.Add(attachmentFile.FileName.Replace(" ", ""), SP.MakeAbsoluteUrlFromServerRelativeUrl(attachmentFile.ServerRelativeUrl));
                  }
                  break;
               case InformationKind.Sizes:
-                 foreach (var attachmentFile in contractItem.AttachmentFiles)
+                 foreach (var attachmentFile in listItem.AttachmentFiles)
                  {
                     var file = SP.web.GetFileByServerRelativeUrl(attachmentFile.ServerRelativeUrl);
                     SP.Load(file, f => f.Length);
