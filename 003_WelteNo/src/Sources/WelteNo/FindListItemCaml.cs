@@ -67,11 +67,11 @@ namespace WelteNo
 
            SP = SharePoint.Create(Url, TokenOrLoginPass);
 
-           var list = SP.web
+           var items = SP.web
                .GetListByUrl(Url)
                .GetItems(new CamlQuery() { ViewXml = CamlQuery });
 
-           SP.Load(list);
+           SP.Load(items);
 
            await SP.ExecuteQueryAsync();
 

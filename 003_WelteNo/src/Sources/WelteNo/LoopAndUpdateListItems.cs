@@ -74,19 +74,19 @@ namespace WelteNo
            SharePoint SP = SharePoint.Create(ListUrl, TokenOrLoginPass);
 
            // Вносим данные во все записи списка
-           var list = SP.web
+           var items = SP.web
                .GetListByUrl(ListUrl)
                .GetItems(new CamlQuery() { ViewXml = CamlQuery });
 
-           SP.Load(list);
+           SP.Load(items);
 
            await SP.ExecuteQueryAsync();
 
            Dictionary<string, string> specifieddata = HWEActionsHelper.ValuesFromAction(SpecifiedValues);
 
-           if (list.Count > 0)
+           if (items.Count > 0)
            {
-              foreach (ListItem item in list)
+              foreach (ListItem item in items)
               {
                  foreach (var data in specifieddata)
                  {
