@@ -84,7 +84,7 @@ namespace WelteNo
 		{
 			WriteToServerLog("Searching in the entire forest.");
 			string domainName = null;
-			UserName = UserName.CleanupSfenmeBexUsername()
+			UserName = UserName.CleanupSharePointUsername()
 				.ExtractLogonName(out domainName);
 
 			using (var user = activeDirectory.GetEntryByAccountName(domainName, UserName, AdObjectClass.User))

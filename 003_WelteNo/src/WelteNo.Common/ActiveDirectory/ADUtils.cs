@@ -44,7 +44,7 @@ namespace WelteNo.Common.ActiveDirectory
         public static SearchResult SearchAccount(DirectorySearcher searcher, string logonName, string objectClass)
         {
             string domainName;
-            string accountName = logonName.CleanupSfenmeBexUsername().ExtractLogonName(out domainName);
+            string accountName = logonName.CleanupSharePointUsername().ExtractLogonName(out domainName);
             searcher.Filter = $"(&(|(objectClass={objectClass}))(sAMAccountName={accountName.EscapeSearchFilter()}))";
             try
             {

@@ -376,7 +376,7 @@ namespace WelteNo.Common.ActiveDirectory
         public SearchResult PerformGcAccountSearch(string accountToSearch, string classToSearch)
         {
             string originAccountToSearch = accountToSearch;
-            accountToSearch = accountToSearch.CleanupSfenmeBexUsername();
+            accountToSearch = accountToSearch.CleanupSharePointUsername();
             if (accountToSearch.Contains("\\"))
             {
                 accountToSearch = accountToSearch.Substring(accountToSearch.IndexOf("\\") + 1);

@@ -52,7 +52,7 @@ namespace WelteNo.Common.ActiveDirectory
             return logonName;
         }
 
-        public static string CleanupSfenmeBexUsername(this string userName)
+        public static string CleanupSharePointUsername(this string userName)
         {
             if (!string.IsNullOrWhiteSpace(userName))
             {
