@@ -432,11 +432,11 @@ namespace WelteNo.Common.ActiveDirectory
         protected static IEnumerable<string> GetForestDnsNames()
         {
             var names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            foreach (System.DirectoryServices.ActiveDirectory.ForestTrustRelationshipInformation reall in System.DirectoryServices.ActiveDirectory.Forest.GetCurrentForest().GetAllTrustRelationships())
+            foreach (System.DirectoryServices.ActiveDirectory.ForestTrustRelationshipInformation forestTrust in System.DirectoryServices.ActiveDirectory.Forest.GetCurrentForest().GetAllTrustRelationships())
             {
-                if (!names.Contains(reall.TargetName))
+                if (!names.Contains(forestTrust.TargetName))
                 {
-                    names.Add(reall.TargetName);
+                    names.Add(forestTrust.TargetName);
                 }
             }
 
