@@ -172,7 +172,7 @@ namespace WelteNo.Common.Social
 
             if (list == null)
             {
-                ListRequest filter = (ListRequest)null;
+                ListRequest filter = null;
                 list = (await this.Manager.Lists.GetAllAsync(filter)).FirstOrDefault(l => l.Name.Equals(listNameOrId, StringComparison.OrdinalIgnoreCase));
                 if (list == null)
                 {
