@@ -23,7 +23,7 @@ namespace FenmeBex.Activities.Common
         public static string GetAuthority(string SiteUrl)
         {
             Uri url = new Uri(SiteUrl);
-            return string.Format("{0}://{1}", (object)url.Scheme, (object)url.Authority);
+            return string.Format("{0}://{1}", url.Scheme, url.Authority);
         }
 
         private static byte[] GetHttpFileUsingDefaultCredentials(string url)
