@@ -50,12 +50,12 @@ namespace FenmeBex.Activities.Common
             string[] urlArr = new string[3];
             try
             {
-                string[] tmp1 = url.Split('@');
-                string[] tmp2 = tmp1[0].Split('/');
-                string[] tmp3 = tmp2[2].Split(':');
-                urlArr[0] = tmp2[0] + "//" + tmp1[1];
-                urlArr[1] = tmp3[0];
-                urlArr[2] = tmp3[1];
+                string[] credentialsAndAddress = url.Split('@');
+                string[] schemeAndCredentials = credentialsAndAddress[0].Split('/');
+                string[] userAndPassword = schemeAndCredentials[2].Split(':');
+                urlArr[0] = schemeAndCredentials[0] + "//" + credentialsAndAddress[1];
+                urlArr[1] = userAndPassword[0];
+                urlArr[2] = userAndPassword[1];
             }
             catch
             {
