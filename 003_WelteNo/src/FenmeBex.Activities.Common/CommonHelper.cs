@@ -185,8 +185,8 @@ namespace FenmeBex.Activities.Common
                 empty = true;
                 return res;
             }
-            string[] user = Values.Split(new string[] { "\r\n", "\r", "\n", "~" }, StringSplitOptions.None);
-            foreach (string val in user)
+            string[] lines = Values.Split(new string[] { "\r\n", "\r", "\n", "~" }, StringSplitOptions.None);
+            foreach (string val in lines)
             {
                 if (string.IsNullOrWhiteSpace(val))
                 {
