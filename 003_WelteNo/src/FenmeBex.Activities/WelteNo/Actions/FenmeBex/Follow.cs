@@ -57,18 +57,18 @@ namespace WelteNo
       using (var SP = new SharePoint(SiteUrl, ConsoleSharePoint.AvailableContext, TokenSharePoint, LoginPassSharePoint, UseClaims,
                                     TokenOrLoginPass))
       {
-        using (UserGroupManager smExtended = new UserGroupManager(SP.Web))
+        using (UserGroupManager userGroupManager = new UserGroupManager(SP.Web))
         {
           SocialActorInfo info = new SocialActorInfo();
           if (FollowType == 0)
           {
-            info.AccountName = smExtended.GetUserAccountName(FollowSubject);
+            info.AccountName = userGroupManager.GetUserAccountName(FollowSubject);
             info.ActorType = SocialActorType.User;
             outcome = "User " + FollowSubject + " is being followed";
           }
           else
           {
-            info.ActorId = smExtended.GetGroupIDByName(FollowSubject);
+            info.ActorId = userGroupManager.GetGroupIDByName(FollowSubject);
             info.ActorType = SocialActorType.Group;
             outcome = "Group " + FollowSubject + " is being followed";
           }
