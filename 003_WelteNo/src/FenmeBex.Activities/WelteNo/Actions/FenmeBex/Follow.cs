@@ -76,8 +76,8 @@ namespace WelteNo
           Logger.WorkflowHistoryListAvailable = false;
           Logger.ConsoleDefaultColor = ConsoleColor.Yellow;
 
-          var action = new WelteNo.Common.PersonalFeed(SP.Web);
-          if(action.CheckIfListExists())action.LogToWorkflowHistoryList(outcome);
+          var personalFeed = new WelteNo.Common.PersonalFeed(SP.Web);
+          if(personalFeed.CheckIfListExists())personalFeed.LogToWorkflowHistoryList(outcome);
 
           new SocialFollowingManager(SP.ClientContext).Follow(info);
           SP.ClientContext.ExecuteQuery();

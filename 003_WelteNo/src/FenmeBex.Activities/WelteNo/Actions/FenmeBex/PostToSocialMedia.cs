@@ -70,9 +70,9 @@ namespace WelteNo
         Logger.WorkflowHistoryListAvailable = false;
         Logger.ConsoleDefaultColor = ConsoleColor.Yellow;
 
-        var action = new WelteNo.Common.PersonalFeed(sp.Web);
+        var personalFeed = new WelteNo.Common.PersonalFeed(sp.Web);
         string outcome = "Social Media Message Sent with Message Text as " + MessageText;
-        if(action.CheckIfListExists())action.LogToWorkflowHistoryList(outcome);
+        if(personalFeed.CheckIfListExists())personalFeed.LogToWorkflowHistoryList(outcome);
 
         var social = new SocialFeedManager(sp.ClientContext);
         SocialPostCreationData postCreationData = new SocialPostCreationData();
