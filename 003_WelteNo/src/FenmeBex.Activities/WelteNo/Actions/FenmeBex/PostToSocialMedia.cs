@@ -90,12 +90,12 @@ namespace WelteNo
           if (image != null && image.Length > 0)
           {
             var filename = System.IO.Path.GetFileName(ImageUrl);
-            var filename2 = ReformatFilename(filename, image);
+            var attachmentName = ReformatFilename(filename, image);
 
             postCreationData.Attachment = new SocialAttachment
             {
               AttachmentKind = SocialAttachmentKind.Image,
-              Name = filename2,
+              Name = attachmentName,
               Uri = ImageUrl,
               Length = image.Length,
             };
