@@ -65,8 +65,8 @@ namespace WelteNo
             Guid groupId;
             if (!Guid.TryParse(GroupNameOrID, out groupId))
             {
-                var groupIdSrt = await aadClient.GetGroupIDByName(GroupNameOrID);
-                groupId = new Guid(groupIdSrt);
+                var groupIdString = await aadClient.GetGroupIDByName(GroupNameOrID);
+                groupId = new Guid(groupIdString);
             }
 
             var userId = await aadClient.GetUserAttribute(UserPrincipalName, "id");
