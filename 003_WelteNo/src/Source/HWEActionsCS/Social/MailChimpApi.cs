@@ -34,7 +34,7 @@ namespace WelteNo.Common.Social
 
         public MailChimpApi(string ApiKey)
         {
-            ServicePointManager.ServerCertificateValidationCallback = CertificateValidationAllowAllCallBack;
+            ServicePointManager.ServerCertificateValidationCallback = CertificateValidationCallBack;
             this.ApiKey = ApiKey;
             this._manager = new MailChimpManager(ApiKey);
         }
@@ -155,7 +155,7 @@ namespace WelteNo.Common.Social
             return new MailChimpManager(this.ApiKey);
         }
 
-        protected bool CertificateValidationAllowAllCallBack(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        protected bool CertificateValidationCallBack(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             return sslPolicyErrors == SslPolicyErrors.None;
         }
