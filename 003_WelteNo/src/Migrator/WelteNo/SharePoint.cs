@@ -473,7 +473,7 @@ namespace WelteNo
 
             if (term != null)
             {
-                return new Guid(term.Id.ToString());
+                return term.Id;
             }
             else
             {
