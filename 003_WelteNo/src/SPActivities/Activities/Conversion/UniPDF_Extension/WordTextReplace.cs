@@ -129,7 +129,7 @@ namespace WelteNo
               var result = Regex.Replace(cleanDocumentXml.ToString(), ReplacePattern, m =>
               {
                   ++count;
-                  return SearchMode == 0 ? ReplaceText : (SearchMode == 1 && count == 1) ? ReplaceText : SearchMode == 2 && count == Regex.Matches(cleanDocumentXml.ToString(), ReplacePattern, IsMatchCase ? RegexOptions.None : RegexOptions.IgnoreCase).Count ? ReplaceText : m.ToString();
+                  return FindOccurrence == SearchModeEnum.all ? ReplaceText : (FindOccurrence == SearchModeEnum.first && count == 1) ? ReplaceText : FindOccurrence == SearchModeEnum.last && count == Regex.Matches(cleanDocumentXml.ToString(), ReplacePattern, IsMatchCase ? RegexOptions.None : RegexOptions.IgnoreCase).Count ? ReplaceText : m.ToString();
 
               }
               , IsMatchCase ? RegexOptions.None : RegexOptions.IgnoreCase);
