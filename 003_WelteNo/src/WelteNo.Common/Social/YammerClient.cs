@@ -17,7 +17,7 @@ namespace WelteNo.Common.Social
 
         public InvalidYammerTokenException()
             : this(
-                "You are not authorized to use Yammer from SfenmeBex workflow action. Please follow this link to get access token or use software tool provided by FenmeBex.")
+                "You are not authorized to use Yammer from SharePoint workflow action. Please follow this link to get access token or use software tool provided by FenmeBex.")
         {
         }
 
