@@ -150,7 +150,6 @@ namespace WelteNo
                                 {
                                     AttachmentCreationInformation attachment = new AttachmentCreationInformation();
                                     attachment.ContentStream = new MemoryStream(kvp.Value);
-                                    // Fix for issue #2218
                                     attachment.FileName = "InvalidFileName" + inv.ToString() + Path.GetExtension(kvp.Key);
                                     item.AttachmentFiles.Add(attachment);
                                     SP.cnt.Load(item);
@@ -161,7 +160,6 @@ namespace WelteNo
                 msg.CleanUp();
                 messagesProcessed++;
 
-                // Fix for 33804 - Inbox to list: wrong behavior
                 if (MaxEmails.HasValue && messagesProcessed >= MaxEmails.Value)
                     break;
             }
@@ -186,8 +184,8 @@ namespace WelteNo
 
             var type = value.GetType();
 
-            // NE-10772: list item properties can be set only by field internal name
-            //           so we have to lookup it first
+            // list item properties can be set only by field internal name
+            // so we have to lookup it first
             var field = GetFieldOrNull(list, fieldName);
 
             if (field == null)
