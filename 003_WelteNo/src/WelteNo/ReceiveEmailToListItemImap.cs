@@ -65,8 +65,8 @@ namespace WelteNo
             var account = tokens.Length > 1 ? tokens[1] : "posteingang";
             if (tokens.Length > 1)
             {
-                TokenSharePoint = tokens[0].ToString();
-                TokenSPAutoLogon = SPAutologon.GetAutoLogonToken(tokens[0].ToString(), account);
+                TokenSharePoint = tokens[0];
+                TokenSPAutoLogon = SPAutologon.GetAutoLogonToken(tokens[0], account);
             }
             else if (TokenOrLoginPass.Contains("."))
             {
