@@ -98,7 +98,7 @@ namespace WelteNo {
 
 			// stop following the URI
             SP.Execute(() => {
-				new SocialFollowingManager((Microsoft.SharePoint.Client.ClientRuntimeContext)SP.Context).StopFollowing(info);
+				new SocialFollowingManager(SP.Context).StopFollowing(info);
 			});
             SP.Throw();
 
