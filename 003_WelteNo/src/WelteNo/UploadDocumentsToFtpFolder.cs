@@ -153,7 +153,7 @@ namespace WelteNo
 
         private static bool IsFileItem(ListItem item)
         {
-            return (string)item["FSObjType"] == "0";
+            return (string)item["FSObjType"] == FSObjectType.File;
         }
 
         private void CopyItemToFtpFolder(IFtpClient client, string ftpItemPath, Stream itemContent)
