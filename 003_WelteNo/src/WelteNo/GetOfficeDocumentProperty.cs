@@ -71,7 +71,7 @@ namespace WelteNo
                 var documentProperties = GetCoreProperties(file, officeDocument);
 
                 GetOfficeDocumentPropertyOutput output = new GetOfficeDocumentPropertyOutput();
-                output.OutputVariable = documentProperties.Item1.GetPropertyValue(PropertyId) ?? documentProperties.Item2.GetPropertyValue(PropertyId);
+                output.OutputVariable = documentProperties.coreProperties.GetPropertyValue(PropertyId) ?? documentProperties.extendedProperties.GetPropertyValue(PropertyId);
                 return output;
             }
             
