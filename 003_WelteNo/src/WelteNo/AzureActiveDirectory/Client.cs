@@ -146,13 +146,13 @@ namespace WelteNo.Common.AzureActiveDirectory
             }
         }
 
-        public async Task RemoveMemberFromGroup(String userPrincipalName, Guid groupId)
+        public async Task RemoveMemberFromGroup(String userId, Guid groupId)
         {
             using (var httpClient = new HttpClient())
             {
                 var accessToken = await GetAccessToken(RefreshToken);
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-                var request = new HttpRequestMessage(new HttpMethod("DELETE"), $"{ GraphUrl }v1.0/groups/{ groupId }/members/{ userPrincipalName }/$ref");
+                var request = new HttpRequestMessage(new HttpMethod("DELETE"), $"{ GraphUrl }v1.0/groups/{ groupId }/members/{ userId }/$ref");
 
                 var result = await httpClient.SendAsync(request);
                 if (!result.IsSuccessStatusCode)
@@ -165,7 +165,7 @@ namespace WelteNo.Common.AzureActiveDirectory
             }
         }
 
-        public async Task AddMemberToGroup(String userPrincipalName, Guid groupId)
+        public async Task AddMemberToGroup(String userId, Guid groupId)
         {
             using (var httpClient = new HttpClient())
             {
@@ -173,7 +173,7 @@ namespace WelteNo.Common.AzureActiveDirectory
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 
                 var body = new JObject();
-                body["@odata.id"] = "https://graph.microsoft.com/v1.0/directoryObjects/" + userPrincipalName;
+                body["@odata.id"] = "https://graph.microsoft.com/v1.0/directoryObjects/" + userId;
                 var content = new StringContent(JsonConvert.SerializeObject(body));
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
