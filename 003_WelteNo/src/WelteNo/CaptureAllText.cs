@@ -46,19 +46,19 @@ namespace WelteNo
             RestoreStoreProperties();
             ValidateArguments();
             MatchCollection mc = Regex.Matches(InputText, Pattern, REOptions.ToRegexOptions());
-            Dictionary<string, string> ll = new Dictionary<string, string>();
+            Dictionary<string, string> output = new Dictionary<string, string>();
             if (mc.Count > 0)
             {
                 int i = 0;
                 foreach (Match m in mc)
                 {
-                    ll.Add(i.ToString(), m.Value);
+                    output.Add(i.ToString(), m.Value);
                     i++;
                 }
             }
-            WriteToLog("{0} matches found.", ll.Count);
+            WriteToLog("{0} matches found.", output.Count);
 
-            return new CaptureAllTextOutput() { Succeded = true, Output = ll };
+            return new CaptureAllTextOutput() { Succeded = true, Output = output };
         }
     }
 

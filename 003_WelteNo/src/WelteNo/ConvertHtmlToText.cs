@@ -25,8 +25,8 @@ namespace WelteNo
         protected override async Task<ConvertHtmlToTextOutput> ActionBody()
         {
             ValidateArguments();
-            HtmlToText dd = new HtmlToText();
-            string result = dd.ConvertHtml(InputHtml);
+            HtmlToText converter = new HtmlToText();
+            string result = converter.ConvertHtml(InputHtml);
             WriteToLog("The HTML fragment has been converted to plain text.");
 
             return new ConvertHtmlToTextOutput() { Succeded = true, OutputText = result };

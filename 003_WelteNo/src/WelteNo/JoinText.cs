@@ -28,9 +28,9 @@ namespace WelteNo
 
         protected void ValidateArguments()
         {
-            Dictionary<string, object> ddd;
-            if (TryGetDictionary(InputTmp, out ddd))
-                Input = ddd;
+            Dictionary<string, object> inputDictionary;
+            if (TryGetDictionary(InputTmp, out inputDictionary))
+                Input = inputDictionary;
             if (Input.Count == 0)
                 throw new ParameterEmptyException("Input");
         }
@@ -39,7 +39,7 @@ namespace WelteNo
         {
             ValidateArguments();
            
-            string[] input = Input.Select(cc => cc.Value.ToString())
+            string[] input = Input.Select(pair => pair.Value.ToString())
                 .ToArray();
             string result = null;
             if (ItemsCount > 0)
