@@ -76,10 +76,9 @@ namespace WelteNo
             char d = '\0';
             char i = '\0';
 
-            string str = input;
-            for (int j = 0; j < str.Length; j++)
+            for (int j = 0; j < input.Length; j++)
             {
-                char c1 = str[j];
+                char c1 = input[j];
                 c = d;
                 d = i;
                 i = c1;
