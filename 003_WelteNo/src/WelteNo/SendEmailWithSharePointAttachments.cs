@@ -108,10 +108,10 @@ namespace WelteNo
 
         protected EmailSender.AttachmentForEmail[] GetAttachments()
         {
-            Dictionary<string, object> d;
-            if (TryGetDictionary(this.AttachmentFiles, out d))
+            Dictionary<string, object> attachmentUrls;
+            if (TryGetDictionary(this.AttachmentFiles, out attachmentUrls))
             {
-                return EmailHelper.GetAttachmentsByUrls(d.Values.OfType<string>(), uri => GetClientContextByTokenOrLoginPass(uri, this, this.TokenOrLoginPass), this.WriteToLog);
+                return EmailHelper.GetAttachmentsByUrls(attachmentUrls.Values.OfType<string>(), uri => GetClientContextByTokenOrLoginPass(uri, this, this.TokenOrLoginPass), this.WriteToLog);
             }
 
             throw new Exception("Invalid dictionary variable");

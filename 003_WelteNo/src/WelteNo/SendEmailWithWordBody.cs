@@ -213,9 +213,9 @@ namespace WelteNo
 
             foreach (var style in styles)
             {
-                var bug = style.StyleName.Val;
+                var styleName = style.StyleName.Val;
 
-                style.StyleId = new StringValue(bug);
+                style.StyleId = new StringValue(styleName);
                 style.Type = new EnumValue<StyleValues>(StyleValues.Paragraph);
                 style.CustomStyle = new OnOffValue(true);
             }
@@ -227,11 +227,11 @@ namespace WelteNo
 
         protected EmailSender.AttachmentForEmail[] GetAttachments()
         {
-            Dictionary<string, object> dctur;
+            Dictionary<string, object> attachmentUrls;
 
-            if (TryGetDictionary(AttachmentFiles, out dctur))
+            if (TryGetDictionary(AttachmentFiles, out attachmentUrls))
             {
-                return EmailHelper.GetAttachmentsByUrls(dctur.Values.OfType<string>(), (uri) => GetClientContextByTokenOrLoginPass(uri, this, TokenOrLoginPass), WriteToLog).Concat(Attachments).ToArray();
+                return EmailHelper.GetAttachmentsByUrls(attachmentUrls.Values.OfType<string>(), (uri) => GetClientContextByTokenOrLoginPass(uri, this, TokenOrLoginPass), WriteToLog).Concat(Attachments).ToArray();
             }
             else
             {
