@@ -78,13 +78,13 @@ namespace WelteNo
             var exchangeService = ExchangeServiceHelper.GetExchangeService(exchangeDestination);
             var culture = CultureHelper.GetCultureInfo(PreferredCulture);
             var bodyOfAppointment = Message ?? "";
-            ExchangeAppointment eapc = new ExchangeAppointment(StartTime, EndTime, Subject, bodyOfAppointment, TimeZoneInfo.Local.Id, Encoding.ASCII.GetBytes(bodyOfAppointment), culture)
+            ExchangeAppointment appointment = new ExchangeAppointment(StartTime, EndTime, Subject, bodyOfAppointment, TimeZoneInfo.Local.Id, Encoding.ASCII.GetBytes(bodyOfAppointment), culture)
             {
                 Location = Location,
                 IsAllDayEvent = AllDayEvent == 1
             };
 
-            string appointmentID = await Operations.Appointment.Create(exchangeDestination, eapc);
+            string appointmentID = await Operations.Appointment.Create(exchangeDestination, appointment);
             return new CreateCalendarItemOutput() { Succeded = true, CalendarId = appointmentID };
         }
 
