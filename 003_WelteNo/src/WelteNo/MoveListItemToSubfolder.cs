@@ -67,27 +67,27 @@ namespace WelteNo
             {
                 ViewXml = query
             };
-            ListItem items = null;
+            ListItem listItem = null;
             if (list != null)
             {
                 camlQuery.FolderServerRelativeUrl = list.RootFolder.ServerRelativeUrl;
-                items = list.GetItems(camlQuery).GetById(sourceSP.GetItemId(ListItemUrl).ToString());
+                listItem = list.GetItems(camlQuery).GetById(sourceSP.GetItemId(ListItemUrl).ToString());
             }
 
             sourceSP.cnt.Load(list,
                      l => l.RootFolder.ServerRelativeUrl);
 
-            sourceSP.cnt.Load(items,
+            sourceSP.cnt.Load(listItem,
                      item => item.Id,
                      item => item["FileRef"],
                      item => item["FileDirRef"]);
 
             await ExceptionHandlingScope.TryCatchCSOMAsync(sourceSP.cnt, this, sourceSP.webUrl, "ActionBody.ExecuteQueryAsync");
 
-            var file = web.GetFileByServerRelativeUrl(items["FileRef"].ToString());
+            var file = web.GetFileByServerRelativeUrl(listItem["FileRef"].ToString());
 
             var folder = list.RootFolder.ServerRelativeUrl + "/" + SubfolderName;
-            var fileTargetUrl = items["FileRef"].ToString().Replace(items["FileDirRef"].ToString(), folder);
+            var fileTargetUrl = listItem["FileRef"].ToString().Replace(listItem["FileDirRef"].ToString(), folder);
 
             file.MoveTo(fileTargetUrl, MoveOperations.None);
 
