@@ -101,7 +101,7 @@ namespace WelteNo
             using (var SP = new SharePoint(TokenOrLoginPass: SourceTokenOrLoginPass)) {
                 Debug.WriteLine(DateTime.Now + "Source SharePoint context created.");
                 var sourceFolderUrl = new Uri(SourceFolderUrl);
-                var sourceRootFolderUrl = TargetFolderUrl != null ? new Uri(TargetFolderUrl).PathAndQuery : null;
+                var targetFolderServerRelativeUrl = TargetFolderUrl != null ? new Uri(TargetFolderUrl).PathAndQuery : null;
 
                 Debug.WriteLine(DateTime.Now + $"Creating TargetSP with provide external token length={(TargetTokenOrLoginPass == null ? -1 : TargetTokenOrLoginPass.Length)} and same TokenSPAutoLogon length={(TokenSPAutoLogon == null ? -1 : TokenSPAutoLogon.Length)}");
                 using (var targetSP = TargetTokenOrLoginPass != null ?
@@ -109,7 +109,7 @@ namespace WelteNo
                     SP) {
                     Debug.WriteLine(DateTime.Now + $"Target SharePoint context created. Executing CopyMoveItemService querying source and target contexts.");
 
-                    var service = new CopyListItemService(SP, targetSP, null, sourceRootFolderUrl, MoveHelper.GetContentType(targetSP, contentTypeID, true));
+                    var service = new CopyListItemService(SP, targetSP, null, targetFolderServerRelativeUrl, MoveHelper.GetContentType(targetSP, contentTypeID, true));
 
                     var isDocumentSet = string.IsNullOrWhiteSpace(contentTypeID) == false &&
                         service.MetadataResolver.TargetContentType.Name
