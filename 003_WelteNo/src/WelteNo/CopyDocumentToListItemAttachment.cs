@@ -64,19 +64,19 @@ namespace WelteNo {
                 Debug.WriteLine(DateTime.Now + "File loaded.");
 
                 Debug.WriteLine(DateTime.Now + "Creating target SharePoint context.");
-                using (var SP2 = new SharePoint(ServicePrincipalName, TokenOrLoginPass: TargetTokenOrLoginPass)) {
+                using (var targetSP = new SharePoint(ServicePrincipalName, TokenOrLoginPass: TargetTokenOrLoginPass)) {
                     Debug.WriteLine(DateTime.Now + "Loading target list item.");
-                    var toItem = SP2.cnt.Web.GetListItem(ListItemUrl);
+                    var toItem = targetSP.cnt.Web.GetListItem(ListItemUrl);
 
                     {
                         var toItemFiles = toItem.AttachmentFiles;
 #if SP16
-                        SP2.cnt.Load(toItemFiles, _ => _.Include(x => x.FileName));
+                        targetSP.cnt.Load(toItemFiles, _ => _.Include(x => x.FileName));
 #else
-                        SP2.cnt.Load(toItemFiles);
+                        targetSP.cnt.Load(toItemFiles);
 #endif
                         Debug.WriteLine(DateTime.Now + "Executing query to load target item files.");
-                        await SP2.cnt.ExecuteQueryAsync().ConfigureAwait(false);
+                        await targetSP.cnt.ExecuteQueryAsync().ConfigureAwait(false);
                         Debug.WriteLine(DateTime.Now + "Item files loaded.");
                         foreach (var toAtt in toItemFiles.ToList()) {
                             var toAttFN = toAtt.FileName;
@@ -85,7 +85,7 @@ namespace WelteNo {
                                     throw new Exception("File already exists.");
                                 }
                                 toAtt.DeleteObject();
-                                await SP2.cnt.ExecuteQueryAsync().ConfigureAwait(false);
+                                await targetSP.cnt.ExecuteQueryAsync().ConfigureAwait(false);
                             }
                         }
                     }
@@ -99,7 +99,7 @@ namespace WelteNo {
                         ContentStream = sourceFileInfo.ToDownloadStream()
                     });
                     Debug.WriteLine(DateTime.Now + "Executing query to upload file to target list item.");
-                    await SP2.cnt.ExecuteQueryAsync().ConfigureAwait(false);
+                    await targetSP.cnt.ExecuteQueryAsync().ConfigureAwait(false);
                     Debug.WriteLine(DateTime.Now + "Success.");
                 }
             }
