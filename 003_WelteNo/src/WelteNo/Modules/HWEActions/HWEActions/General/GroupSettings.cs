@@ -201,7 +201,7 @@ namespace WelteNo
                 
                 }
 
-                using (SPAuthenticationResult authResult1 = await this.Authenticate(this.LoginPassSharePoint, this.TokenOrLoginPass, true, this.TokenSharePoint, this.TokenSPAutoLogon, this.Url, true))
+                using (SPAuthenticationResult aboutMeAuthResult = await this.Authenticate(this.LoginPassSharePoint, this.TokenOrLoginPass, true, this.TokenSharePoint, this.TokenSPAutoLogon, this.Url, true))
                 {
                     if (!string.IsNullOrWhiteSpace(this.AboutMe))
                     {

@@ -99,7 +99,7 @@ namespace WelteNo
                     this.TokenSharePoint = authResult.CookieContainer.GetCookieHeader(new Uri(this.Url));
                 }
                 Principal principal = null;
-                SPAuthenticationResult authResult3 = null;
+                SPAuthenticationResult peoplePickerAuthResult = null;
                 if (this.Owner.Contains("i:"))
                 {
                     //get sp user
@@ -113,9 +113,9 @@ namespace WelteNo
                 else
                 {
                     //get AD user
-                    authResult3 = await this.Authenticate(this.LoginPassSharePoint, this.TokenOrLoginPass, true, this.TokenSharePoint, this.TokenSPAutoLogon, this.Url, true);
+                    peoplePickerAuthResult = await this.Authenticate(this.LoginPassSharePoint, this.TokenOrLoginPass, true, this.TokenSharePoint, this.TokenSPAutoLogon, this.Url, true);
                     Result<string> peopleResult = this.PostToApiJson<string>(
-                        authResult3,
+                        peoplePickerAuthResult,
                         this.Url + @"/_api/SP.UI.ApplicationPages.ClientPeoplePickerWebServiceInterface.ResolvePrincipalInCurrentContext",
                         new
                         {
