@@ -53,21 +53,21 @@ namespace WelteNo {
                 var wordDocumentNoClose = new NoCloseStreamDecorator(wordDocument);
                 using (var wordprocessingDocument = WordprocessingDocument.Open(wordDocumentNoClose, true)) {
                     var mainDocumentPart = wordprocessingDocument.MainDocumentPart;
-                    var sectionProperties1 = mainDocumentPart.Document.Body.Descendants<SectionProperties>().First();
-                    var existingReference = sectionProperties1.Elements<HeaderReference>().FirstOrDefault(r => r.Type == null || r.Type.Value == HeaderFooterValues.Default);
-                    var headerPart1 = existingReference != null ? (HeaderPart)mainDocumentPart.GetPartById(existingReference.Id) : mainDocumentPart.AddNewPart<HeaderPart>();
+                    var sectionProperties = mainDocumentPart.Document.Body.Descendants<SectionProperties>().First();
+                    var existingReference = sectionProperties.Elements<HeaderReference>().FirstOrDefault(r => r.Type == null || r.Type.Value == HeaderFooterValues.Default);
+                    var headerPart = existingReference != null ? (HeaderPart)mainDocumentPart.GetPartById(existingReference.Id) : mainDocumentPart.AddNewPart<HeaderPart>();
                     OpenXmlPart imagePart;
 
-                    imagePart = headerPart1.AddNewPart<ImagePart>("image/" + imageurl.Substring(imageurl.LastIndexOf('.') + 1), "rId99");
+                    imagePart = headerPart.AddNewPart<ImagePart>("image/" + imageurl.Substring(imageurl.LastIndexOf('.') + 1), "rId99");
                     image.Seek(0, System.IO.SeekOrigin.Begin);
                     imagePart.FeedData(image);
-                    GenerateHeaderPart1Content(headerPart1, "rId99");
+                    GenerateHeaderPartContent(headerPart, "rId99");
 
-                    var headerReference1 = new HeaderReference() { Type = HeaderFooterValues.Default, Id = mainDocumentPart.GetIdOfPart(headerPart1) };
+                    var headerReference = new HeaderReference() { Type = HeaderFooterValues.Default, Id = mainDocumentPart.GetIdOfPart(headerPart) };
 
                     if (existingReference == null)
-                        sectionProperties1.PrependChild(headerReference1);
-                    headerPart1.Header.Save();
+                        sectionProperties.PrependChild(headerReference);
+                    headerPart.Header.Save();
 
                     mainDocumentPart.Document.Save();
                     wordprocessingDocument.Close();
@@ -85,30 +85,30 @@ namespace WelteNo {
             return new AddWatermarkWordDocumentOutput() { Succeded = true, ItemUrl = itemurl };
         }
 
-        private static void GenerateHeaderPart1Content(HeaderPart headerPart1, string imageId) {
-            var header1 = headerPart1.Header ?? new Header();
+        private static void GenerateHeaderPartContent(HeaderPart headerPart, string imageId) {
+            var header = headerPart.Header ?? new Header();
 
-            var paragraph1 = new Paragraph();
+            var paragraph = new Paragraph();
 
-            var run1 = new Run();
+            var run = new Run();
 
-            var picture1 = new Picture();
+            var picture = new Picture();
 
-            var shape1 = new DocumentFormat.OpenXml.Vml.Shape() { Id = "WordPictureWatermark75517470", Style = "position:absolute;left:0;text-align:left;margin-left:0;margin-top:0;width:415.2pt;height:456.15pt;z-index:-251656192;mso-position-horizontal:center;mso-position-horizontal-relative:margin;mso-position-vertical:center;mso-position-vertical-relative:margin", OptionalString = "_x0000_s2051", AllowInCell = false, Type = "#_x0000_t75" };
-            var imageData1 = new DocumentFormat.OpenXml.Vml.ImageData() { Gain = "19661f", BlackLevel = "22938f", Title = "??", RelationshipId = imageId };
+            var shape = new DocumentFormat.OpenXml.Vml.Shape() { Id = "WordPictureWatermark75517470", Style = "position:absolute;left:0;text-align:left;margin-left:0;margin-top:0;width:415.2pt;height:456.15pt;z-index:-251656192;mso-position-horizontal:center;mso-position-horizontal-relative:margin;mso-position-vertical:center;mso-position-vertical-relative:margin", OptionalString = "_x0000_s2051", AllowInCell = false, Type = "#_x0000_t75" };
+            var imageData = new DocumentFormat.OpenXml.Vml.ImageData() { Gain = "19661f", BlackLevel = "22938f", Title = "??", RelationshipId = imageId };
 
-            shape1.Append(imageData1);
+            shape.Append(imageData);
 
-            picture1.Append(shape1);
+            picture.Append(shape);
 
-            run1.Append(picture1);
+            run.Append(picture);
 
-            paragraph1.Append(run1);
+            paragraph.Append(run);
 
-            header1.Append(paragraph1);
+            header.Append(paragraph);
 
-            if (headerPart1.Header == null)
-                headerPart1.Header = header1;
+            if (headerPart.Header == null)
+                headerPart.Header = header;
         }
     }
 }
