@@ -69,8 +69,8 @@ namespace WelteNo
                         using (var wordprocessingDocument = WordprocessingDocument.Open(officeDocument, false))
                         {
                             pagesCount = wordprocessingDocument.ExtendedFilePropertiesPart.GetXDocument()
-                                                .GetExtentedPropertyValue("Pages") is String s2 
-                                            ? Convert.ToInt32(s2) 
+                                                .GetExtentedPropertyValue("Pages") is String pagesText 
+                                            ? Convert.ToInt32(pagesText) 
                                             : 0;
                         }
 
