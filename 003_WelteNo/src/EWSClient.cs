@@ -114,9 +114,9 @@ namespace WelteNo.Common.Exchange
         /// </summary>
         public Microsoft.Exchange.WebServices.Data.FindItemsResults<Item> GetAllTasks()
         {
-            var tasksFolder1 = TasksFolder.Bind(Service, WellKnownFolderName.Tasks, new PropertySet(FolderSchema.TotalCount));
+            var tasksFolder = TasksFolder.Bind(Service, WellKnownFolderName.Tasks, new PropertySet(FolderSchema.TotalCount));
             
-            var vw = new ItemView( tasksFolder1.TotalCount> 50 ? tasksFolder1.TotalCount: 50);
+            var vw = new ItemView( tasksFolder.TotalCount> 50 ? tasksFolder.TotalCount: 50);
             
             var taskItems = Service.FindItems(WellKnownFolderName.Tasks, vw);
             Service.LoadPropertiesForItems(taskItems, PropertySet.FirstClassProperties);
@@ -136,8 +136,8 @@ namespace WelteNo.Common.Exchange
             // Find by id.
             try
             {
-                var tasksFolder1 = TasksFolder.Bind(Service, WellKnownFolderName.Tasks, new PropertySet(FolderSchema.TotalCount));
-                var vw = new ItemView(tasksFolder1.TotalCount);
+                var tasksFolder = TasksFolder.Bind(Service, WellKnownFolderName.Tasks, new PropertySet(FolderSchema.TotalCount));
+                var vw = new ItemView(tasksFolder.TotalCount);
                 vw.PropertySet = new PropertySet(BasePropertySet.IdOnly, new PropertyDefinitionBase[] { ItemSchema.Id });
                 var filter = new SearchFilter.IsEqualTo(ItemSchema.Id, TaskId);
                 var results = Service.FindItems(WellKnownFolderName.Tasks, filter, vw);
@@ -162,7 +162,7 @@ namespace WelteNo.Common.Exchange
         public async Task<string> CreateTask(string subject, string message, DateTime startDate, DateTime dueDate, int Priority)
         {
             var task = new Microsoft.Exchange.WebServices.Data.Task(Service);
-            DateTime nowDate = new DateTime();
+            DateTime nullDate = new DateTime();
             if (!string.IsNullOrEmpty(subject))
             {
                 task.Subject = subject;
@@ -171,11 +171,11 @@ namespace WelteNo.Common.Exchange
             {
                 task.Body = new MessageBody(BodyType.Text, message);
             }
-            if (startDate != nowDate)
+            if (startDate != nullDate)
             {
                 task.StartDate = startDate;
             }
-            if (dueDate != nowDate)
+            if (dueDate != nullDate)
             {
                 task.DueDate = dueDate;
             }
@@ -191,13 +191,13 @@ namespace WelteNo.Common.Exchange
         public async Task UpdateTaskStatus(string TaskId, int Status, DateTime DateComplete, Double PercentComplete)
         {
             var task = FindTaskByTaskId(TaskId);
-            DateTime nowDate = new DateTime();
+            DateTime nullDate = new DateTime();
            
             if (task == null)
             {
                 throw new Exception("Task not found");
             }
-            if (DateComplete != nowDate)
+            if (DateComplete != nullDate)
             {
                 task.CompleteDate = DateComplete;
             }
@@ -212,7 +212,7 @@ namespace WelteNo.Common.Exchange
         public async Task UpdateTaskReminder(string TaskId, int ReminderSet, int ReminderMin, DateTime ReminderDueBy)
         {
             var task = FindTaskByTaskId(TaskId);
-            DateTime nowDate = new DateTime();
+            DateTime nullDate = new DateTime();
             
             if (task == null)
             {
@@ -221,7 +221,7 @@ namespace WelteNo.Common.Exchange
             
             task.IsReminderSet = (ReminderSet == 0) ? false : true;
             task.ReminderMinutesBeforeStart = ReminderMin;
-            if (ReminderDueBy != nowDate)
+            if (ReminderDueBy != nullDate)
             {
                 task.ReminderDueBy = ReminderDueBy;
             }
@@ -262,7 +262,7 @@ namespace WelteNo.Common.Exchange
         public async Task UpdateTaskProperties(string TaskId, string subject, string message, DateTime startDate, DateTime dueDate, int Priority)
         {
             var task = FindTaskByTaskId(TaskId);
-            DateTime nowDate = new DateTime();
+            DateTime nullDate = new DateTime();
             if (task == null)
             {
                 throw new Exception("Task not found");
@@ -277,11 +277,11 @@ namespace WelteNo.Common.Exchange
                 {
                     task.Body = new MessageBody(BodyType.Text, message);
                 }
-                if (startDate != nowDate)
+                if (startDate != nullDate)
                 {
                     task.StartDate = startDate;
                 }
-                if (dueDate != nowDate)
+                if (dueDate != nullDate)
                 {
                     task.DueDate = dueDate;
                 }
@@ -308,8 +308,8 @@ namespace WelteNo.Common.Exchange
         /// </summary>
         public Microsoft.Activities.DynamicValue RetrieveTask(string Subject, DateTime TaskDate, Int32 MaxCnt, Boolean IgnorSubject)
         {
-            var tasksFolder1 = TasksFolder.Bind(Service, WellKnownFolderName.Tasks, new PropertySet(BasePropertySet.FirstClassProperties, new PropertyDefinitionBase[] { FolderSchema.TotalCount }));
-            var vw = new ItemView(Math.Max(tasksFolder1.TotalCount, 1));
+            var tasksFolder = TasksFolder.Bind(Service, WellKnownFolderName.Tasks, new PropertySet(BasePropertySet.FirstClassProperties, new PropertyDefinitionBase[] { FolderSchema.TotalCount }));
+            var vw = new ItemView(Math.Max(tasksFolder.TotalCount, 1));
             
             vw.PropertySet = new PropertySet(BasePropertySet.FirstClassProperties, new PropertyDefinitionBase[] { ItemSchema.Subject, TaskSchema.StartDate});
             SearchFilter.SearchFilterCollection filters = new SearchFilter.SearchFilterCollection(LogicalOperator.And);
@@ -326,7 +326,7 @@ namespace WelteNo.Common.Exchange
             Microsoft.Activities.DynamicValue lst_dv = new Microsoft.Activities.DynamicValue();
             Microsoft.Activities.DynamicValue dv = new Microsoft.Activities.DynamicValue();
             int i = 0;
-            foreach (Microsoft.Exchange.WebServices.Data.Task Item2 in taskItems)
+            foreach (Microsoft.Exchange.WebServices.Data.Task task in taskItems)
             {
                 if (i == MaxCnt)
                 {
@@ -336,25 +336,25 @@ namespace WelteNo.Common.Exchange
                 dv = new Microsoft.Activities.DynamicValue();
                 PropertySet Ps = new PropertySet(BasePropertySet.FirstClassProperties, new PropertyDefinitionBase[] { ItemSchema.Body, ItemSchema.IsReminderSet, ItemSchema.ReminderMinutesBeforeStart, ItemSchema.ReminderDueBy });
                 
-                Item2.Load(Ps);
-                dv.Add("TaskId", Item2.Id.UniqueId);
-                dv.Add("Subject", Item2.Subject);
+                task.Load(Ps);
+                dv.Add("TaskId", task.Id.UniqueId);
+                dv.Add("Subject", task.Subject);
 
                 Common.Strings.HtmlToText htt = new Common.Strings.HtmlToText();
-                var convRes = htt.ConvertHtml(Item2.Body.Text.ToString());
+                var convRes = htt.ConvertHtml(task.Body.Text.ToString());
                 convRes = convRes.Replace("\r\n", "");
                 dv.Add("MessageBody", convRes);
-                dv.Add("StartDate", Item2.StartDate.HasValue ? (Microsoft.Activities.DynamicValue)Item2.StartDate.Value : null);
-                dv.Add("DueDate", Item2.DueDate.HasValue ? (Microsoft.Activities.DynamicValue)Item2.DueDate.Value : null);
-                dv.Add("DateComplete", Item2.CompleteDate.HasValue ? (Microsoft.Activities.DynamicValue)Item2.CompleteDate.Value : null);
-                dv.Add("Status", Item2.Status.ToString());
-                dv.Add("Priority", Item2.Importance.ToString());
-                dv.Add("PerComplete", Item2.PercentComplete);
-                dv.Add("Owner", Item2.Owner);
-                dv.Add("TotalWork", Item2.TotalWork.HasValue ? (Microsoft.Activities.DynamicValue)Item2.TotalWork.Value : null);
-                dv.Add("ActualWork", Item2.ActualWork.HasValue ? (Microsoft.Activities.DynamicValue)Item2.ActualWork.Value : null);
-                dv.Add("Mileage", Item2.Mileage);
-                dv.Add("Billing", Item2.BillingInformation);
+                dv.Add("StartDate", task.StartDate.HasValue ? (Microsoft.Activities.DynamicValue)task.StartDate.Value : null);
+                dv.Add("DueDate", task.DueDate.HasValue ? (Microsoft.Activities.DynamicValue)task.DueDate.Value : null);
+                dv.Add("DateComplete", task.CompleteDate.HasValue ? (Microsoft.Activities.DynamicValue)task.CompleteDate.Value : null);
+                dv.Add("Status", task.Status.ToString());
+                dv.Add("Priority", task.Importance.ToString());
+                dv.Add("PerComplete", task.PercentComplete);
+                dv.Add("Owner", task.Owner);
+                dv.Add("TotalWork", task.TotalWork.HasValue ? (Microsoft.Activities.DynamicValue)task.TotalWork.Value : null);
+                dv.Add("ActualWork", task.ActualWork.HasValue ? (Microsoft.Activities.DynamicValue)task.ActualWork.Value : null);
+                dv.Add("Mileage", task.Mileage);
+                dv.Add("Billing", task.BillingInformation);
                 lst_dv.Add(i.ToString(), dv);
                 i += 1;
             }
@@ -370,8 +370,8 @@ namespace WelteNo.Common.Exchange
             try
             {
                 OnWriteToServerLog("Looking for appointment by id.");
-                CalendarFolder sourceFolder1 = CalendarFolder.Bind(Service, WellKnownFolderName.Calendar, new PropertySet(FolderSchema.TotalCount));
-                var vw = new ItemView(Math.Max(sourceFolder1.TotalCount, 1));
+                CalendarFolder calendarFolder = CalendarFolder.Bind(Service, WellKnownFolderName.Calendar, new PropertySet(FolderSchema.TotalCount));
+                var vw = new ItemView(Math.Max(calendarFolder.TotalCount, 1));
                 vw.PropertySet = new PropertySet(BasePropertySet.IdOnly, new PropertyDefinitionBase[] { ItemSchema.Id });
                 SearchFilter.IsEqualTo filter = new SearchFilter.IsEqualTo(ItemSchema.Id, AppointmentId);
                 var results = Service.FindItems(WellKnownFolderName.Calendar, filter, vw);
@@ -403,34 +403,34 @@ namespace WelteNo.Common.Exchange
         /// </summary>
         public async Task<string> CreateCalendarItem(string subject, string location, string message, DateTime StartTime, DateTime EndTime, bool AllDayEvent)
         {
-            var task = new Appointment(Service);
-            DateTime nowDate = new DateTime();
+            var appointment = new Appointment(Service);
+            DateTime nullDate = new DateTime();
             if (!string.IsNullOrWhiteSpace(subject))
             {
-                task.Subject = subject;
+                appointment.Subject = subject;
             }
             if (!string.IsNullOrWhiteSpace(location))
             {
-                task.Location = location;
+                appointment.Location = location;
             }
 
             if (!string.IsNullOrWhiteSpace(message))
             {
-                task.Body = new MessageBody(BodyType.Text, message);
+                appointment.Body = new MessageBody(BodyType.Text, message);
             }
-            if (StartTime != nowDate)
+            if (StartTime != nullDate)
             {
-                task.Start = StartTime;
+                appointment.Start = StartTime;
             }
-            if (EndTime != nowDate)
+            if (EndTime != nullDate)
             {
-                task.End = EndTime;
+                appointment.End = EndTime;
             }
 
-            task.IsAllDayEvent = AllDayEvent;
-            task.Save(Microsoft.Exchange.WebServices.Data.WellKnownFolderName.Calendar);
+            appointment.IsAllDayEvent = AllDayEvent;
+            appointment.Save(Microsoft.Exchange.WebServices.Data.WellKnownFolderName.Calendar);
 
-            return task.Id.UniqueId;
+            return appointment.Id.UniqueId;
         }
 
         /// <summary>
@@ -439,7 +439,7 @@ namespace WelteNo.Common.Exchange
         public async Task UpdateCalendarItemProperties(string ItemId, string subject, string location, string message, DateTime StartTime, DateTime EndTime, bool AllDayEvent)
         {
             var item = FindAppointmentById(ItemId);
-            DateTime nowDate = new DateTime();
+            DateTime nullDate = new DateTime();
             if (!string.IsNullOrEmpty(subject))
             {
                 item.Subject = subject;
@@ -452,11 +452,11 @@ namespace WelteNo.Common.Exchange
             {
                 item.Body = new MessageBody(BodyType.Text, message);
             }
-            if (StartTime != nowDate)
+            if (StartTime != nullDate)
             {
                 item.Start = StartTime;
             }
-            if (EndTime != nowDate)
+            if (EndTime != nullDate)
             {
                 item.End = EndTime;
             }
@@ -540,8 +540,8 @@ namespace WelteNo.Common.Exchange
         /// </summary>
         public Microsoft.Activities.DynamicValue RetrieveCalendarItem(string Subject, DateTime OcurAfter, DateTime OcurBefore, Int32 MaxCnt, Boolean IgnorSubject)
         {
-            CalendarFolder sourceFolder1 = CalendarFolder.Bind(Service, WellKnownFolderName.Calendar, new PropertySet(BasePropertySet.FirstClassProperties, new PropertyDefinitionBase[] { FolderSchema.TotalCount }));
-            var vw = new ItemView(Math.Max(sourceFolder1.TotalCount, 1));
+            CalendarFolder calendarFolder = CalendarFolder.Bind(Service, WellKnownFolderName.Calendar, new PropertySet(BasePropertySet.FirstClassProperties, new PropertyDefinitionBase[] { FolderSchema.TotalCount }));
+            var vw = new ItemView(Math.Max(calendarFolder.TotalCount, 1));
             
             vw.PropertySet = new PropertySet(BasePropertySet.FirstClassProperties, new PropertyDefinitionBase[] { AppointmentSchema.TimeZone, AppointmentSchema.Start, AppointmentSchema.End });
             SearchFilter.SearchFilterCollection filters = new SearchFilter.SearchFilterCollection(LogicalOperator.And);
@@ -555,7 +555,7 @@ namespace WelteNo.Common.Exchange
             Microsoft.Activities.DynamicValue lst_dv = new Microsoft.Activities.DynamicValue();
             Microsoft.Activities.DynamicValue dv = new Microsoft.Activities.DynamicValue();
             int i = 0;
-            foreach (Appointment Item2 in results)
+            foreach (Appointment appointment in results)
             {
                 if (i == MaxCnt)
                 {
@@ -565,21 +565,21 @@ namespace WelteNo.Common.Exchange
                 dv = new Microsoft.Activities.DynamicValue();
                 PropertySet Ps = new PropertySet(BasePropertySet.FirstClassProperties, new PropertyDefinitionBase[] { ItemSchema.Body, AppointmentSchema.AllowNewTimeProposal });
                 
-                Item2.Load(Ps);
-                dv.Add("CalendarId", Item2.Id.UniqueId);
-                dv.Add("Subject", Item2.Subject);
+                appointment.Load(Ps);
+                dv.Add("CalendarId", appointment.Id.UniqueId);
+                dv.Add("Subject", appointment.Subject);
 
                 Common.Strings.HtmlToText htt = new Common.Strings.HtmlToText();
-                var convRes = htt.ConvertHtml(Item2.Body.Text.ToString());
+                var convRes = htt.ConvertHtml(appointment.Body.Text.ToString());
                 convRes = convRes.Replace("\r\n", "");
                 dv.Add("MessageBody", convRes);
-                dv.Add("Location", Item2.Location);
-                dv.Add("StartTime", Item2.Start);
-                dv.Add("EndTime", Item2.End);
-                dv.Add("AllDayEvent", Item2.IsAllDayEvent);
-                dv.Add("ReminderMin", Item2.ReminderMinutesBeforeStart);
-                dv.Add("Importance", Item2.Importance.ToString());
-                dv.Add("RequestResponse", Item2.IsResponseRequested);
+                dv.Add("Location", appointment.Location);
+                dv.Add("StartTime", appointment.Start);
+                dv.Add("EndTime", appointment.End);
+                dv.Add("AllDayEvent", appointment.IsAllDayEvent);
+                dv.Add("ReminderMin", appointment.ReminderMinutesBeforeStart);
+                dv.Add("Importance", appointment.Importance.ToString());
+                dv.Add("RequestResponse", appointment.IsResponseRequested);
                 lst_dv.Add(i.ToString(), dv);
                 i += 1;
             }
