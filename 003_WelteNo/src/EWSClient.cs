@@ -341,7 +341,7 @@ namespace WelteNo.Common.Exchange
                 dv.Add("Subject", task.Subject);
 
                 Common.Strings.HtmlToText htt = new Common.Strings.HtmlToText();
-                var convRes = htt.ConvertHtml(task.Body.Text.ToString());
+                var convRes = htt.ConvertHtml(task.Body.Text);
                 convRes = convRes.Replace("\r\n", "");
                 dv.Add("MessageBody", convRes);
                 dv.Add("StartDate", task.StartDate.HasValue ? (Microsoft.Activities.DynamicValue)task.StartDate.Value : null);
@@ -477,12 +477,12 @@ namespace WelteNo.Common.Exchange
             if (Required != null)
             {
                 item.RequiredAttendees.Clear();
-                foreach (string attendee in Required) { item.RequiredAttendees.Add((string)attendee); }
+                foreach (string attendee in Required) { item.RequiredAttendees.Add(attendee); }
             }
             if (Optional != null)
             {
                 item.OptionalAttendees.Clear();
-                foreach (string attendee in Optional) { item.OptionalAttendees.Add((string)attendee); }
+                foreach (string attendee in Optional) { item.OptionalAttendees.Add(attendee); }
             }
             item.Update(Microsoft.Exchange.WebServices.Data.ConflictResolutionMode.AutoResolve, Microsoft.Exchange.WebServices.Data.SendInvitationsOrCancellationsMode.SendToAllAndSaveCopy);
         }
@@ -570,7 +570,7 @@ namespace WelteNo.Common.Exchange
                 dv.Add("Subject", appointment.Subject);
 
                 Common.Strings.HtmlToText htt = new Common.Strings.HtmlToText();
-                var convRes = htt.ConvertHtml(appointment.Body.Text.ToString());
+                var convRes = htt.ConvertHtml(appointment.Body.Text);
                 convRes = convRes.Replace("\r\n", "");
                 dv.Add("MessageBody", convRes);
                 dv.Add("Location", appointment.Location);
