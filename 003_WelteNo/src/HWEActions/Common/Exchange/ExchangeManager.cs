@@ -177,9 +177,9 @@ namespace WelteNo.Common.Exchange
                 if (Companies != null)
                 {
                     task.Companies.Clear();
-                    foreach (string Categ in Companies)
+                    foreach (string company in Companies)
                     {
-                        task.Companies.Add(Categ);
+                        task.Companies.Add(company);
                     }
                 }
                 task.Update(ConflictResolutionMode.AutoResolve);
@@ -331,9 +331,9 @@ namespace WelteNo.Common.Exchange
                 if (Categories != null)
                 {
                     meeting.Categories.Clear();
-                    foreach (string Categ in Categories)
+                    foreach (string category in Categories)
                     {
-                        meeting.Categories.Add(Categ);
+                        meeting.Categories.Add(category);
                     }
                 }
                 meeting.Update(ConflictResolutionMode.AutoResolve);
