@@ -241,7 +241,7 @@ namespace WelteNo
             string InputValue,
             OfficeHelper.InputValueEnum InputFormat)
         {
-            bool cancelled = false;
+            bool updated = false;
             var preferFirst = (SearchMode == 1);
 
             foreach (
@@ -270,7 +270,7 @@ namespace WelteNo
                 WriteToLog(
                     "Content control was found: {0}",
                     ContentControlName);
-                cancelled = false;
+                updated = false;
 
                 var isPlainText = (element.SdtProperties.Elements<SdtContentText>().Count() == 1);
                 var isPicture = (element.SdtProperties.Elements<SdtContentPicture>().Count() == 1);
@@ -530,7 +530,7 @@ namespace WelteNo
 
                 
 
-                cancelled = true;
+                updated = true;
 
                 if (preferFirst)
                 {
@@ -538,7 +538,7 @@ namespace WelteNo
                 }
             }
 
-            if (!cancelled)
+            if (!updated)
             {
                 WriteToLog("Content control was not found in the document: " + ContentControlName);
                 throw new Exception("Content control was not found in the document: " + ContentControlName);
