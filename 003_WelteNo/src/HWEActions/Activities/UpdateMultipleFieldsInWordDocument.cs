@@ -100,8 +100,7 @@ namespace WelteNo
                             }
                             if (string.IsNullOrWhiteSpace(fieldValue))
                             {
-                                string _msg = $"InputValues for content control with name '{fieldName}' is empty. No update is performed.";
-                                WriteToLog(_msg);
+                                WriteToLog($"InputValues for content control with name '{fieldName}' is empty. No update is performed.");
                             }
                             else
                             {
@@ -116,8 +115,7 @@ namespace WelteNo
 
                         if (string.IsNullOrWhiteSpace(fieldValue))
                         {
-                            string _msg = $"InputValues for content control with name '{fieldName}' is empty. No update is performed.";
-                            WriteToLog(_msg);
+                            WriteToLog($"InputValues for content control with name '{fieldName}' is empty. No update is performed.");
                             continue;
                         }
 
