@@ -61,11 +61,11 @@ namespace WelteNo
 
                     using (var wordDocument = WordprocessingDocument.Open(documentToUpdateStream, true))
                     {
-                        var worddocument = wordDocument.MainDocumentPart.Document;
-                        if (worddocument.Body == null)
+                        var document = wordDocument.MainDocumentPart.Document;
+                        if (document.Body == null)
                             throw new Exception(string.Format(Resources.DocumentWithoutBodyContent, ContentControlName));
-                        var sdtelemnt = worddocument.Body.Descendants<SdtRun>().Where(c => IsPictureControl(c));
-                        var sdtRun = !sdtelemnt.Any() ? null : sdtelemnt.First();
+                        var pictureControls = document.Body.Descendants<SdtRun>().Where(c => IsPictureControl(c));
+                        var sdtRun = !pictureControls.Any() ? null : pictureControls.First();
                         if (sdtRun == null)
                             throw new NullReferenceException(string.Format(Resources.ContentControlNotFound, ContentControlName));
 
@@ -83,9 +83,9 @@ namespace WelteNo
 
                                 File imageFile = await SP.Web.GetFileByServerRelativeUrlAsync(Url);
 
-                                var fileDownloadInfo1 = await ActivityFunctions.DownloadFileAsync(imageFile, await CreateCredentialsAsync());
+                                var imageDownloadInfo = await ActivityFunctions.DownloadFileAsync(imageFile, await CreateCredentialsAsync());
 
-                                (await fileDownloadInfo1.GetStream()).CopyTo(imagePart.GetStream(System.IO.FileMode.Create));
+                                (await imageDownloadInfo.GetStream()).CopyTo(imagePart.GetStream(System.IO.FileMode.Create));
 
 
                             }
@@ -108,10 +108,10 @@ namespace WelteNo
 
                                     ImagePart imagePart = (ImagePart)wordDocument.MainDocumentPart.Parts.Where(d => d.RelationshipId == blip.Embed.Value).First().OpenXmlPart;
 
-                                    File imageFile2 = await SP.Web.GetFileByServerRelativeUrlAsync(Url);
-                                    var fileDownloadInfo2 = await ActivityFunctions.OpenFileAsync(imageFile2, await CreateCredentialsAsync());
+                                    File imageFile = await SP.Web.GetFileByServerRelativeUrlAsync(Url);
+                                    var imageDownloadInfo = await ActivityFunctions.OpenFileAsync(imageFile, await CreateCredentialsAsync());
 
-                                    (await fileDownloadInfo2.GetStream()).CopyTo(imagePart.GetStream(System.IO.FileMode.Create));
+                                    (await imageDownloadInfo.GetStream()).CopyTo(imagePart.GetStream(System.IO.FileMode.Create));
 
                                 }
                             }
