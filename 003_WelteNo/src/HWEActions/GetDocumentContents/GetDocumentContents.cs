@@ -46,7 +46,7 @@ namespace WelteNo
             ValidateArguments();
             var SP = await CreateContextAsyncEx(Url, TokenOrLoginPass);
          
-            var Input = new GetDocumentContentsOutput();   
+            var output = new GetDocumentContentsOutput();   
 
             ClientResult<System.IO.Stream> stream = null;
             var currentWeb = SP.cnt.Web;
@@ -55,8 +55,8 @@ namespace WelteNo
                 stream = file.OpenBinaryStream();
             });
 
-            Input.Output = new StreamReader(stream.Value).ReadToEnd();
-            return Input;
+            output.Output = new StreamReader(stream.Value).ReadToEnd();
+            return output;
         }
     }
 }

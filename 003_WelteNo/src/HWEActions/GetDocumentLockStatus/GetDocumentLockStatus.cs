@@ -47,7 +47,7 @@ namespace WelteNo
             ValidateArguments();
             var SP = await CreateContextAsyncEx(ListItemUrl, TokenOrLoginPass);
             
-            var Input = new GetDocumentLockStatusOutput();
+            var output = new GetDocumentLockStatusOutput();
             SP.NewQuery().ExecuteQuery(() => {
                 var currentWeb = SP.cnt.Web;
                 File file = currentWeb.GetFileByServerRelativeUrl(GetRelativeUrl(ListItemUrl));
@@ -55,14 +55,14 @@ namespace WelteNo
                 SP.cnt.ExecuteQuery();
                 if (file.LockedByUser==null || file.LockedByUser.ServerObjectIsNull == true || file.LockedByUser.Id == -1)
                 {
-                    Input.IsLocked=false;
+                    output.IsLocked=false;
                 }
                 else
                 {
-                    Input.IsLocked = true;
+                    output.IsLocked = true;
                 }
             });
-            return Input;
+            return output;
         }
     }
 }

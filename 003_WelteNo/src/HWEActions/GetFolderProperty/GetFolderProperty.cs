@@ -53,7 +53,7 @@ namespace WelteNo
         {
             ValidateArguments();
             var SP = await CreateContextAsyncEx(ListItemUrl, TokenOrLoginPass);
-            var Input = new GetFolderPropertyOutput();
+            var output = new GetFolderPropertyOutput();
 
             SP.NewQuery().ExecuteQuery(() => {
                 var currentWeb = SP.cnt.Web;
@@ -68,12 +68,12 @@ namespace WelteNo
                     AdditionalProperties.Add(property.Key, property.Value);
                 }
 
-                Input.OutputText = HttpUtility.UrlDecode((string)AdditionalProperties[PropertyName]);
+                output.OutputText = HttpUtility.UrlDecode((string)AdditionalProperties[PropertyName]);
 
                
             });
 
-            return Input;
+            return output;
         }
     }
 }
