@@ -69,10 +69,9 @@ namespace WelteNo
 		{
 			ValidateArguments();
 			var SP = new SharePoint(this);
-			var wa = SP;
 			WorkflowInstance instance = null;
 			var wfInstanceService = new WorkflowInstanceService(SP.cnt);
-			await wa.PExec(() =>
+			await SP.PExec(() =>
 			{
 				instance = wfInstanceService.GetInstance(WorkflowID);
 				SP.cnt.Load(instance);

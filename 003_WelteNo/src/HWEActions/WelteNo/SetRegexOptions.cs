@@ -116,7 +116,7 @@ namespace WelteNo
 
 		protected override async Task<SetRegexOptionsOutput> ActionBody()
 		{
-			var newOptions = new HWERegexOptions()
+			REOptions = new HWERegexOptions()
 			{
 				IgnoreCase = IgnoreCase,
 				CultureInvariant = CultureInvariant,
@@ -124,7 +124,6 @@ namespace WelteNo
 				Singleline = Singleline,
 				RightToLeft = RightToLeft
 			};
-			REOptions = newOptions;
 
 			SaveStoreProperties();
 			WriteToLog("Regex options were saved.");

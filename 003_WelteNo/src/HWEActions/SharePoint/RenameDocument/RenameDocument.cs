@@ -48,11 +48,10 @@ namespace WelteNo
             ClientContext ctx = SharePointContextFactory.Instance.CreateContext(ListItemUrl, TokenOrLoginPass, LoginPassSharePoint, TokenSharePoint, TokenSPAutoLogon, Logger);
 
             var item = ctx.Web.GetListItem(ListItemUrl);
-            string newFilename = NewFileName;
 
             await ctx.ExecuteSharePointOperationAsync(() =>
             {
-                item["FileLeafRef"] = newFilename;
+                item["FileLeafRef"] = NewFileName;
                 item.Update();
             });
 
