@@ -71,7 +71,7 @@ namespace WelteNo
 		protected override async Task<CreateTaxonomyTermOutput> ActionBody()
 		{
 			ValidateArguments();
-			Term EnTerm = null;
+			Term term = null;
 			using (SharePoint SP = SharePoint.GetSharePointOnline(SPAdminUrl, SPAdminUrl, LoginPassSharePointAdmin, false))
 			{
 				TermStore termStore = SP.cnt.Site.GetTaxonomySession().GetDefaultSiteCollectionTermStore();
@@ -88,31 +88,31 @@ namespace WelteNo
 
 					TermSet termSet = termStore.GetTermSet(new Guid(TermSetName));
 
-					EnTerm = termSet.CreateTerm(termsPerLine[0], Language, System.Guid.NewGuid());
+					term = termSet.CreateTerm(termsPerLine[0], Language, System.Guid.NewGuid());
 
-					SP.cnt.Load(EnTerm);
+					SP.cnt.Load(term);
 
 					for (int i = 1; i < termsPerLine.Length - 1; i++)
 					{
-						EnTerm = EnTerm.CreateTerm(termsPerLine[i], Language, System.Guid.NewGuid());
-						SP.cnt.Load(EnTerm);
+						term = term.CreateTerm(termsPerLine[i], Language, System.Guid.NewGuid());
+						SP.cnt.Load(term);
 					}
 
 					if (termsPerLine.Length > 1)
 					{
-						Term parentTerm = EnTerm;
+						Term parentTerm = term;
 
-						EnTerm = parentTerm.CreateTerm(termsPerLine[termsPerLine.Length - 1], Language, System.Guid.NewGuid());
-						SP.cnt.Load(EnTerm);
+						term = parentTerm.CreateTerm(termsPerLine[termsPerLine.Length - 1], Language, System.Guid.NewGuid());
+						SP.cnt.Load(term);
 					}
 				}
 				else
 				{
 					TermSet termSet = termStore.GetTermSet(new Guid(TermSetName));
 
-					EnTerm = termSet.CreateTerm(TermName, Language, System.Guid.NewGuid());
+					term = termSet.CreateTerm(TermName, Language, System.Guid.NewGuid());
 
-					SP.cnt.Load(EnTerm);
+					SP.cnt.Load(term);
 				}
 				SP.cnt.ExecuteQuery();
 			}
@@ -120,7 +120,7 @@ namespace WelteNo
 			return new CreateTaxonomyTermOutput
 			{
 				Succeded = true,
-				TermGuid = EnTerm.Id.ToString(),
+				TermGuid = term.Id.ToString(),
 			};
 		}
 	}
