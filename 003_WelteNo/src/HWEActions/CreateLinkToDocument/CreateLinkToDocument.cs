@@ -70,33 +70,33 @@ namespace WelteNo
             string fileRelativeUrl = GetRelativeUrl(FileUrl);
 
 
-            string list = folderRelativeUrl.Replace($"/{folderName}", "");
-            WriteToLog($"List: {list}");
+            string listUrl = folderRelativeUrl.Replace($"/{folderName}", "");
+            WriteToLog($"List: {listUrl}");
 
-            List defectItemsList = null;
+            List list = null;
 
             folderSP.NewQuery().ExecuteQuery(() => {
-                defectItemsList = folderSP.cnt.Web.GetList(list);
-                folderSP.cnt.Load(defectItemsList, l => l.Title, l => l.BaseType, l => l.ContentTypesEnabled, l => l.RootFolder);
+                list = folderSP.cnt.Web.GetList(listUrl);
+                folderSP.cnt.Load(list, l => l.Title, l => l.BaseType, l => l.ContentTypesEnabled, l => l.RootFolder);
             }, "cant get list");
 
 
-            WriteToLog($"[+] List Title  {defectItemsList.Title}");
-            WriteToLog($"[+] List BaseType  {defectItemsList.BaseType}");
-            WriteToLog($"[+] List RootFolder  {defectItemsList.RootFolder}");
-            WriteToLog($"[+] List RootFolder.ServerRelativeUrl  {defectItemsList.RootFolder.ServerRelativeUrl}");
-            WriteToLog($"[+] List RootFolder.Url  {defectItemsList.RootFolder.Url}");
-            WriteToLog($"[+] List RootFolder.UlrEncode  {System.Web.HttpUtility.UrlEncode(defectItemsList.RootFolder.Url)}");
-            WriteToLog($"[+] List RootFolder.UlrEncode(ServerRelativeUrl)  {System.Web.HttpUtility.UrlEncode(defectItemsList.RootFolder.ServerRelativeUrl)}");
-            WriteToLog($"[+] List RootFolder.Name  {defectItemsList.RootFolder.Name}");
+            WriteToLog($"[+] List Title  {list.Title}");
+            WriteToLog($"[+] List BaseType  {list.BaseType}");
+            WriteToLog($"[+] List RootFolder  {list.RootFolder}");
+            WriteToLog($"[+] List RootFolder.ServerRelativeUrl  {list.RootFolder.ServerRelativeUrl}");
+            WriteToLog($"[+] List RootFolder.Url  {list.RootFolder.Url}");
+            WriteToLog($"[+] List RootFolder.UlrEncode  {System.Web.HttpUtility.UrlEncode(list.RootFolder.Url)}");
+            WriteToLog($"[+] List RootFolder.UlrEncode(ServerRelativeUrl)  {System.Web.HttpUtility.UrlEncode(list.RootFolder.ServerRelativeUrl)}");
+            WriteToLog($"[+] List RootFolder.Name  {list.RootFolder.Name}");
 
 
-            RemoteItem[] tamts = new RemoteItem[] { await folderSP.GetItemByUrl(FolderUrl), await fileSP.GetItemByUrl(FileUrl) };
+            RemoteItem[] remoteItems = new RemoteItem[] { await folderSP.GetItemByUrl(FolderUrl), await fileSP.GetItemByUrl(FileUrl) };
 
             string rootLink = FolderUrl.Split('/').Take(3).JoinStrings("/");
 
 
-            CreateDocumentLink(defectItemsList, FileUrl.Split('/').Last(), rootLink + fileRelativeUrl, tamts[0].Folder);
+            CreateDocumentLink(list, FileUrl.Split('/').Last(), rootLink + fileRelativeUrl, remoteItems[0].Folder);
 
             return new CreateLinkToDocumentOutput();
 
