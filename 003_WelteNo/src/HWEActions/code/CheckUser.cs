@@ -56,7 +56,7 @@ namespace WelteNo.Common.Exchange
 
         private async System.Threading.Tasks.Task<string> GetAccessToken(string refreshToken)
         {
-            string requestUrl = ConfigurationManager.AppSettings["ExchangeAccessTokenUrl"] ?? String.Format("https://auth.vendor.example/Exchange/AccessToken");
+            string requestUrl = ConfigurationManager.AppSettings["ExchangeAccessTokenUrl"] ?? "https://auth.vendor.example/Exchange/AccessToken";
             using (var httpClient = new System.Net.Http.HttpClient())
             {
                 System.Net.Http.HttpResponseMessage resp = await httpClient.PostAsJsonAsync(requestUrl, new JsonRequest<String>(refreshToken));
