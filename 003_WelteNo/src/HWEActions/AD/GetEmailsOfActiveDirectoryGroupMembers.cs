@@ -177,7 +177,7 @@ namespace WelteNo
                 sidObject = group.Properties["objectSid"][0];
             }
             SecurityIdentifier groupSid = new SecurityIdentifier((byte[])sidObject, 0);
-            return Convert.ToInt32(parseSid.Match(Convert.ToString(groupSid.Value)).Groups["rid"].ToString());
+            return Convert.ToInt32(parseSid.Match(groupSid.Value).Groups["rid"].ToString());
         }
 
         /// <summary>
