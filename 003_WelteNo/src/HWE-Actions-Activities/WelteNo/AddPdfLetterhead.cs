@@ -45,11 +45,11 @@ namespace WelteNo
 			ValidateArguments();
 			//Download PDF document
 			var SP = new SharePoint(SharePoint.Client(this));
-			var letterheadDocumentAsmx = await SP.LoadFileAsync(this.LetterheadUrl, throwExceptionOnAbsent: true).ConfigureAwait(false);
+			var letterheadFile = await SP.LoadFileAsync(this.LetterheadUrl, throwExceptionOnAbsent: true).ConfigureAwait(false);
 			var documentFile = await SP.LoadFileAsync(this.PdfFileUrl, throwExceptionOnAbsent: true).ConfigureAwait(false);
 
 
-			using (var letterheadStream = (await SP.DownloadFileAsync(letterheadDocumentAsmx).ConfigureAwait(false)).ToDownloadStream())
+			using (var letterheadStream = (await SP.DownloadFileAsync(letterheadFile).ConfigureAwait(false)).ToDownloadStream())
 			{
 				var pdfForm = CreatePdfFormFromStream(letterheadStream);
 
