@@ -205,13 +205,13 @@ namespace FenmeBex.Activities.Images
 		public static FREE_IMAGE_FORMAT GetImageFormat(Stream stm)
 		{
 			if (stm.Length < 4) return FREE_IMAGE_FORMAT.FIF_UNKNOWN;
-			byte[] h4 = new byte[12];
+			byte[] header = new byte[12];
 			byte[] bmSig = new byte[] { 0x42, 0x4D };
 			byte[] bmSigCut = new byte[] { 0x42, 0x41 };
-			byte[] dds = new byte[] { 0x23, 0x3F };
-			byte[] iff = new byte[] { 0xFF, 0x4F };
+			byte[] hdrSig = new byte[] { 0x23, 0x3F };
+			byte[] j2kSig = new byte[] { 0xFF, 0x4F };
 			byte[] jpgSig = new byte[] { 0xFF, 0xD8 };
-			byte[] jpgJbg = new byte[] { 0x00, 0x60 };
+			byte[] koalaSig = new byte[] { 0x00, 0x60 };
 			byte[] pnmSigPfm = new byte[] { 0x50, 0x66 };
 			byte[] pnmSigPf = new byte[] { 0x50, 0x46 };
 			byte[] pnmSigPbm = new byte[] { 0x50, 0x31 };
@@ -221,58 +221,58 @@ namespace FenmeBex.Activities.Images
 			byte[] pnmSigRs = new byte[] { 0x50, 0x35 };
 			byte[] pnmSigRf = new byte[] { 0x50, 0x36 };
 			byte[] sgiSig = new byte[] { 0x01, 0xDA };
-			stm.Read(h4, 0, 4);
-			if (Compare(h4, jpgSig)) return FREE_IMAGE_FORMAT.FIF_JPEG;
-			if (Compare(h4, bmSig)) return FREE_IMAGE_FORMAT.FIF_BMP;
-			if (Compare(h4, bmSigCut)) return FREE_IMAGE_FORMAT.FIF_BMP;
-			if (Compare(h4, dds)) return FREE_IMAGE_FORMAT.FIF_HDR;
-			if (Compare(h4, iff)) return FREE_IMAGE_FORMAT.FIF_J2K;
-			if (Compare(h4, jpgJbg)) return FREE_IMAGE_FORMAT.FIF_KOALA;
-			if (Compare(h4, sgiSig)) return FREE_IMAGE_FORMAT.FIF_SGI;
-			if (h4[0] == 0x50)
+			stm.Read(header, 0, 4);
+			if (Compare(header, jpgSig)) return FREE_IMAGE_FORMAT.FIF_JPEG;
+			if (Compare(header, bmSig)) return FREE_IMAGE_FORMAT.FIF_BMP;
+			if (Compare(header, bmSigCut)) return FREE_IMAGE_FORMAT.FIF_BMP;
+			if (Compare(header, hdrSig)) return FREE_IMAGE_FORMAT.FIF_HDR;
+			if (Compare(header, j2kSig)) return FREE_IMAGE_FORMAT.FIF_J2K;
+			if (Compare(header, koalaSig)) return FREE_IMAGE_FORMAT.FIF_KOALA;
+			if (Compare(header, sgiSig)) return FREE_IMAGE_FORMAT.FIF_SGI;
+			if (header[0] == 0x50)
 			{
-				if (Compare(h4, pnmSigPbm) || Compare(h4, pnmSigRaw)) return FREE_IMAGE_FORMAT.FIF_PBM;
-				if (Compare(h4, pnmSigPgm) || Compare(h4, pnmSigRs)) return FREE_IMAGE_FORMAT.FIF_PGM;
-				if (Compare(h4, pnmSigPpm) || Compare(h4, pnmSigRf)) return FREE_IMAGE_FORMAT.FIF_PPM;
-				if (Compare(h4, pnmSigPfm) || Compare(h4, pnmSigPf)) return FREE_IMAGE_FORMAT.FIF_PFM;
+				if (Compare(header, pnmSigPbm) || Compare(header, pnmSigRaw)) return FREE_IMAGE_FORMAT.FIF_PBM;
+				if (Compare(header, pnmSigPgm) || Compare(header, pnmSigRs)) return FREE_IMAGE_FORMAT.FIF_PGM;
+				if (Compare(header, pnmSigPpm) || Compare(header, pnmSigRf)) return FREE_IMAGE_FORMAT.FIF_PPM;
+				if (Compare(header, pnmSigPfm) || Compare(header, pnmSigPf)) return FREE_IMAGE_FORMAT.FIF_PFM;
 			}
 			byte[] psdSig = new byte[] { 0x38, 0x42, 0x50, 0x53 };
 			byte[] exrSig = new byte[] { 0x76, 0x2f, 0x31, 0x01 };
-			byte[] isbLittleEndian = new byte[] { 0x49, 0x49, 0x2a, 0x00 };
-			byte[] isbBigEndian = new byte[] { 0x4D, 0x4D, 0x00, 0x2A };
-			byte[] jnSig = new byte[] { 0x59, 0xA6, 0x6A, 0x95 };
-			if (Compare(h4, psdSig)) return FREE_IMAGE_FORMAT.FIF_PSD;
-			if (Compare(h4, exrSig)) return FREE_IMAGE_FORMAT.FIF_EXR;
-			if (Compare(h4, isbLittleEndian) || Compare(h4, isbBigEndian)) return FREE_IMAGE_FORMAT.FIF_TIFF;
-			if (Compare(h4, jnSig)) return FREE_IMAGE_FORMAT.FIF_RAS;
+			byte[] tiffSigLittleEndian = new byte[] { 0x49, 0x49, 0x2a, 0x00 };
+			byte[] tiffSigBigEndian = new byte[] { 0x4D, 0x4D, 0x00, 0x2A };
+			byte[] rasSig = new byte[] { 0x59, 0xA6, 0x6A, 0x95 };
+			if (Compare(header, psdSig)) return FREE_IMAGE_FORMAT.FIF_PSD;
+			if (Compare(header, exrSig)) return FREE_IMAGE_FORMAT.FIF_EXR;
+			if (Compare(header, tiffSigLittleEndian) || Compare(header, tiffSigBigEndian)) return FREE_IMAGE_FORMAT.FIF_TIFF;
+			if (Compare(header, rasSig)) return FREE_IMAGE_FORMAT.FIF_RAS;
 
-			byte[] faxSig = new byte[] { 0x00, 0x11, 0x02, 0xFF, 0x0C, 0x00 };
-			byte[] gbgSig = new byte[] { 0x47, 0x49, 0x46 };
-			byte[] rawSig = new byte[] { 0x23, 0x64, 0x65, 0x66, 0x69, 0x6E };
+			byte[] pictSig = new byte[] { 0x00, 0x11, 0x02, 0xFF, 0x0C, 0x00 };
+			byte[] gifSig = new byte[] { 0x47, 0x49, 0x46 };
+			byte[] xbmSig = new byte[] { 0x23, 0x64, 0x65, 0x66, 0x69, 0x6E };
 			if (stm.Length < 8)
 				return FREE_IMAGE_FORMAT.FIF_UNKNOWN;
 			else
-				stm.Read(h4, 4, 4);
+				stm.Read(header, 4, 4);
 
-			if (Compare(h4, gbgSig) && h4[3] >= 0x30 && h4[3] <= 0x39 && h4[4] >= 0x30 && h4[4] <= 0x39 && h4[5] >= 0x61 && h4[5] <= 0x7a)
+			if (Compare(header, gifSig) && header[3] >= 0x30 && header[3] <= 0x39 && header[4] >= 0x30 && header[4] <= 0x39 && header[5] >= 0x61 && header[5] <= 0x7a)
 				return FREE_IMAGE_FORMAT.FIF_GIF;
-			if (Compare(h4, new byte[] { 0x00, 0x00, 0x01, 0x00 }) && (h4[4] > 0 || h4[5] > 0))
+			if (Compare(header, new byte[] { 0x00, 0x00, 0x01, 0x00 }) && (header[4] > 0 || header[5] > 0))
 					return FREE_IMAGE_FORMAT.FIF_ICO;
 				
-			if (Compare(h4, faxSig)) return FREE_IMAGE_FORMAT.FIF_PICT;
-			if (Compare(h4, rawSig)) return FREE_IMAGE_FORMAT.FIF_XBM;
+			if (Compare(header, pictSig)) return FREE_IMAGE_FORMAT.FIF_PICT;
+			if (Compare(header, xbmSig)) return FREE_IMAGE_FORMAT.FIF_XBM;
 
 			byte[] pngSig = new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
 			byte[] ddsSig = new byte[] { 0x44, 0x44, 0x53, 0x20, 0x7C, 0x00, 0x00, 0x00};
-			if (Compare(h4, pngSig)) return FREE_IMAGE_FORMAT.FIF_PNG;
-			if (Compare(h4, ddsSig)) return FREE_IMAGE_FORMAT.FIF_DDS;
+			if (Compare(header, pngSig)) return FREE_IMAGE_FORMAT.FIF_PNG;
+			if (Compare(header, ddsSig)) return FREE_IMAGE_FORMAT.FIF_DDS;
 			
 			if (stm.Length < 12)
 				return FREE_IMAGE_FORMAT.FIF_UNKNOWN;
 			else
-				stm.Read(h4, 8, 4);
+				stm.Read(header, 8, 4);
 			byte[] jp2Sig = new byte[] { 0x00, 0x00, 0x00, 0x0C, 0x6A, 0x50, 0x20, 0x20, 0x0D, 0x0A, 0x87, 0x0A };
-			if (Compare(h4, jp2Sig)) return FREE_IMAGE_FORMAT.FIF_JP2;
+			if (Compare(header, jp2Sig)) return FREE_IMAGE_FORMAT.FIF_JP2;
 			if (stm.CanSeek)
 			{
 				byte[] tgaSig = new byte[] { 
@@ -313,7 +313,7 @@ namespace FenmeBex.Activities.Images
 				}
 			}
 
-			if (h4[0] == 10)
+			if (header[0] == 10)
 				return FREE_IMAGE_FORMAT.FIF_PCX;
 
 			return FREE_IMAGE_FORMAT.FIF_UNKNOWN;
