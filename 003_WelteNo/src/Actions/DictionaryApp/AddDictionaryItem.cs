@@ -68,7 +68,7 @@ namespace WelteNo
         {
             ValidateArguments();
 
-            object value = DictionaryHelper.ParseValueById(Item, (ParameterItemKind)Type);
+            object value = DictionaryHelper.ParseValueById(Item, Type);
 
             if (InputDictionary.ContainsKey(ItemName))
             {
