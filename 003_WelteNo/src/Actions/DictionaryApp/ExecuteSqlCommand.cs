@@ -49,7 +49,7 @@ namespace WelteNo
         {
             RestoreStoreProperties();
             ArrayList rows = new ArrayList() ;
-            ArrayList rowFIrst = new ArrayList() ;
+            ArrayList firstRow = new ArrayList() ;
 
 			Common.Development.SqlManager sqlManager = new Common.Development.SqlManager(SqlCode, ConnectionString, DatabaseType);
 
@@ -76,7 +76,7 @@ namespace WelteNo
 
 						if (rows.Count == 1)
 						{
-							rowFIrst.Add(value);
+							firstRow.Add(value);
 							for (int j = 1; j < dataReader.FieldCount; j++)
 							{
 								value = null;
@@ -85,7 +85,7 @@ namespace WelteNo
 								{
 									value = dataReader.GetValue(j);
 								}
-								rowFIrst.Add(value);
+								firstRow.Add(value);
 							}
 						}
 
@@ -103,7 +103,7 @@ namespace WelteNo
 
 					if (rows.Count == 1 && dataReader.RecordsAffected == -1)
                     {
-						output = DictionaryHelper.ToDictionary(rowFIrst);
+						output = DictionaryHelper.ToDictionary(firstRow);
 					}
 
 					connection.Close();

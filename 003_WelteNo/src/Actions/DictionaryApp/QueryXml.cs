@@ -47,10 +47,10 @@ namespace WelteNo
 
             var sb = new StringBuilder();
 
-            var queryXml = new XmlHelper();
-            var navigator = queryXml.CreateXmlDocument(Xml).CreateNavigator();
-            Query = queryXml.FixupXpathExpressionWithDefaultNamespace(Query);
-            XPathNodeIterator navigatorSelected = navigator.Select(Query, queryXml._xmlns);
+            var xmlHelper = new XmlHelper();
+            var navigator = xmlHelper.CreateXmlDocument(Xml).CreateNavigator();
+            Query = xmlHelper.FixupXpathExpressionWithDefaultNamespace(Query);
+            XPathNodeIterator navigatorSelected = navigator.Select(Query, xmlHelper._xmlns);
 
             foreach (XPathNavigator nav in navigatorSelected)
             {
