@@ -45,12 +45,11 @@ namespace WelteNo
     protected override async Task<SetPrintingOptionsOutput> ActionBody()
     {
       var parsedRanges = new List<Tuple<int, int?>>();
-      var pagesStr = Pages;
       try
       {
-        if (!String.IsNullOrWhiteSpace(pagesStr))
+        if (!String.IsNullOrWhiteSpace(Pages))
           parsedRanges.AddRange(
-            pagesStr.Split(',')
+            Pages.Split(',')
                     .Select(rangeStr =>
                     {
                       var parts = rangeStr.Split('-');
@@ -72,7 +71,7 @@ namespace WelteNo
       {
         throw new Exception("Wrong format for page range.", ex);
       }
-      var printOptions = new PrintOptions
+      PrintOptions = new PrintOptions
       {
         ColorType = (PrintOptions.Color)Color,
         Copies = Copies,
@@ -81,8 +80,6 @@ namespace WelteNo
         FitToPageType = (PrintOptions.FitToPage)FitToPage,
         PageRanges = parsedRanges
       };
-
-      PrintOptions = printOptions;
 
       //save store properties 
       SaveStoreProperties();
