@@ -583,7 +583,7 @@ namespace WelteNo.Common.Email
                         writeToLog(e.Message);
                     };
 
-                    string fileName = FenmeBex.Activities.Common.CommonHelper.RemoveInvalidFileNameChars(Path.GetFileName(url.ToString().Trim()));
+                    string fileName = FenmeBex.Activities.Common.CommonHelper.RemoveInvalidFileNameChars(Path.GetFileName(url.Trim()));
 
                     IFileDownloadInfo file = SPAttachmentsProvider.DownloadFile(uri.AbsolutePath);
 
