@@ -334,12 +334,12 @@ namespace WelteNo.Common.Email
                 if (string.IsNullOrWhiteSpace(name))
                     if (attach.ContentType != null && attach.ContentType.Parameters != null)
                     {
-                        string name1 = attach.ContentType.Parameters["filename"];
-                        if (!string.IsNullOrWhiteSpace(name1))
-                            name = name1;
-                        name1 = attach.ContentType.Parameters["name"];
-                        if (!string.IsNullOrWhiteSpace(name1))
-                            name = name1;
+                        string parameterValue = attach.ContentType.Parameters["filename"];
+                        if (!string.IsNullOrWhiteSpace(parameterValue))
+                            name = parameterValue;
+                        parameterValue = attach.ContentType.Parameters["name"];
+                        if (!string.IsNullOrWhiteSpace(parameterValue))
+                            name = parameterValue;
                     }
 
                 if (String.IsNullOrEmpty(name))
