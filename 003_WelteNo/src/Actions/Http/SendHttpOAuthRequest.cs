@@ -82,7 +82,7 @@ namespace WelteNo
 			}
 		}
 
-		public bool CertificateValidationAllowAllCallBack(Object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+		public bool CertificateValidationCallBack(Object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
 		{
 			return (sslPolicyErrors == SslPolicyErrors.None);
 		}
@@ -197,7 +197,7 @@ namespace WelteNo
 		{
 			RestoreStoreProperties();
 			ValidateArguments();
-			ServicePointManager.ServerCertificateValidationCallback += CertificateValidationAllowAllCallBack;
+			ServicePointManager.ServerCertificateValidationCallback += CertificateValidationCallBack;
 			try
 			{
 			// Create OAuth session.
@@ -248,7 +248,7 @@ namespace WelteNo
 			}
 			finally
 			{
-				ServicePointManager.ServerCertificateValidationCallback -= CertificateValidationAllowAllCallBack;
+				ServicePointManager.ServerCertificateValidationCallback -= CertificateValidationCallBack;
 			}
 		}
 	}
