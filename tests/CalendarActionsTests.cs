@@ -97,6 +97,19 @@ namespace FenmeBex.Tests
         }
 
         [Fact]
+        public void OnlyTheExchangeServersConnectionsTakeASelfSignedCertificate()
+        {
+            new WelteNo.Common.Exchange.EWSClient("ann@contoso.test", "pw", "https://ex.fabrikam.test/EWS/Exchange.asmx", null);
+            var callback = ServicePointManager.ServerCertificateValidationCallback;
+            var certificate = new System.Security.Cryptography.X509Certificates.X509Certificate2(Convert.FromBase64String(
+                "MIICFjCCAX+gAwIBAgIUNUnwbF7W7kv52YQFpLXAKXExKD4wDQYJKoZIhvcNAQELBQAwHDEaMBgGA1UEAwwRbWFpbC5jb250b3NvLnRlc3QwIBcNMjYxMjE4MDA0MzA1WhgPMjEyNjExMjQwMDQzMDVaMBwxGjAYBgNVBAMMEW1haWwuY29udG9zby50ZXN0MIGfMA0GCSqGSIb3DQEBAQUAA4GNADCBiQKBgQDF2fL0PEE9phuScpJH2e8lAkPA3/3KWxLitHH72wFRZLu3K/KClshuh+BoUk6ghUpyr0ag3yv22qn6j2mCRsuzh/hFvR4B6szsoze5XpXT2l6gJ7bbTdU2CTF8yO4KBcmEspNfTnh2Ejyjv4Vanaav03+43APAaNFeNCcF3mCgAwIDAQABo1MwUTAdBgNVHQ4EFgQUUlVxt9F32FlRiraYv0/jJk3rdDMwHwYDVR0jBBgwFoAUUlVxt9F32FlRiraYv0/jJk3rdDMwDwYDVR0TAQH/BAUwAwEB/zANBgkqhkiG9w0BAQsFAAOBgQCeciqoN2jt9SniGo7l52S7r3c6MuhFpHLuv+iwY89XJu9ZPSq8uoZ7e5YKF2dbbM/HE1vgyZYaRLvIF/cT3J0Yo/fasX3F2ou42dcjxoChCqFpzrE2ghnoDPprMIQ34ITXSeFUxdLxMMxTXO31yJuibzu31RP1v83zDaCnWwBJmg=="));
+            var chain = new System.Security.Cryptography.X509Certificates.X509Chain();
+            chain.Build(certificate);
+            Func<string, bool> accepts = url => callback(WebRequest.Create(url), certificate, chain, System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors);
+            Assert.Equal(new[] { true, true, false }, new[] { "https://autodiscover.contoso.test/", "https://ex.fabrikam.test/", "https://www.example.org/" }.Select(accepts));
+        }
+
+        [Fact]
         public async Task AMissingCalendarItemIsReported()
         {
             await Create("Other");

@@ -16,8 +16,18 @@ namespace WelteNo.Common.Exchange
     {
         public ExchangeService Service { get; private set; }
 
+        /// <summary>
+        /// The mail domains and EWS hosts of the clients made; only their connections may take a self-signed certificate.
+        /// </summary>
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, bool> ExchangeHosts = new System.Collections.Concurrent.ConcurrentDictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
+
         public EWSClient(string mail, string password, string ewsUrl, string preferredCulture)
         {
+            ExchangeHosts[mail.Substring(mail.IndexOf('@') + 1)] = true;
+            if (!string.IsNullOrWhiteSpace(ewsUrl))
+            {
+                ExchangeHosts[new Uri(ewsUrl).Host] = true;
+            }
             ServicePointManager.ServerCertificateValidationCallback = CertificateValidationCallBack;
             var esvc = new ExchangeService();
             esvc.Credentials = new WebCredentials(mail, password);
@@ -51,6 +61,13 @@ namespace WelteNo.Common.Exchange
             if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None)
             {
                 return true;
+            }
+
+            // Any other host (an Exchange server is the mail domain, one of its subdomains or the EWS URL's host) is refused.
+            var request = sender as HttpWebRequest;
+            if (request == null || !ExchangeHosts.Keys.Any(host => request.RequestUri.Host.Equals(host, StringComparison.OrdinalIgnoreCase) || request.RequestUri.Host.EndsWith("." + host, StringComparison.OrdinalIgnoreCase)))
+            {
+                return false;
             }
 
             // If there are errors in the certificate chain, look at each error to determine the cause.
