@@ -53,9 +53,12 @@ namespace FenmeBex.Tests
             Assert.True(updated.IsResponseRequested);
             Assert.False(updated.AllowNewTimeProposal);
 
-            await Actions.Ok("DeleteCalendarItem", new { ItemId = id, DeleteMode = 0 }, instance);
+            await Actions.Ok("DeleteCalendarItem", new { ItemId = id, DeleteMode = 2 }, instance);
             Assert.Empty(Folder(WellKnownFolderName.Calendar));
             Assert.Equal(id, Folder(WellKnownFolderName.DeletedItems).Single().Id.UniqueId);
+            await Actions.Ok("DeleteCalendarItem", new { ItemId = await Create("Other"), DeleteMode = 0 }, instance);
+            Assert.Empty(Folder(WellKnownFolderName.Calendar));
+            Assert.Single(Folder(WellKnownFolderName.DeletedItems));
         }
 
         [Fact]

@@ -58,7 +58,7 @@ namespace WelteNo
             ValidateArguments();
             var exchangeDestination = ExchangeDestinationHelper.GetExchangeDestination(this, EwsUrl, LoginPassExchange, TokenExchange);
             var exchangeService = ExchangeServiceHelper.GetExchangeService(exchangeDestination);
-            await Operations.Appointment.Delete(exchangeDestination, ItemId);
+            await Operations.Appointment.Delete(exchangeDestination, ItemId, DeleteMode);
 
             return new DeleteCalendarItemOutput() { Succeded = true };
         }

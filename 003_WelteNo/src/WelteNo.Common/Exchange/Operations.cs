@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using DeleteMode = Microsoft.Exchange.WebServices.Data.DeleteMode;
 
 namespace WelteNo.Common.Exchange
 {
@@ -28,11 +27,12 @@ namespace WelteNo.Common.Exchange
             }
 
             /// <summary>
-            /// Deletes the calendar item to Deleted Items (and sends its cancellations).
+            /// Deletes the calendar item in the delete mode (EWS DeleteMode: 0 hard, 1 soft, 2 to Deleted Items), and
+            /// sends its cancellations.
             /// </summary>
-            public static Task Delete(IClient destination, string itemId)
+            public static Task Delete(IClient destination, string itemId, int deleteMode)
             {
-                return destination.DeleteCalendarItem(itemId, (int)DeleteMode.MoveToDeletedItems);
+                return destination.DeleteCalendarItem(itemId, deleteMode);
             }
 
             /// <summary>
