@@ -70,6 +70,8 @@ namespace FenmeBex.Tests
 
             await Ok("CopyMove", new { Url = library + "/Inbox/note.txt", FolderUrl = library + "/Archive", OverwriteMode = "DoNotOverwrite", CopyMode = "Copy" });
             Assert.Equal("Hello", await Text(library + "/Archive/note.txt"));
+            await Ok("CopyMove", new { Url = library + "/Inbox/note.txt", FolderUrl = library + "/Archive", DocumentName = "named.txt", OverwriteMode = "DoNotOverwrite", CopyMode = "Copy" });
+            Assert.Equal("Hello", await Text(library + "/Archive/named.txt"));
             await Ok("RenameDocument", new { ListItemUrl = library + "/Archive/note.txt", NewFileName = "kept.txt" });
             Assert.Equal("Hello", await Text(library + "/Archive/kept.txt"));
 

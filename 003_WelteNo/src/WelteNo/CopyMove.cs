@@ -116,7 +116,7 @@ namespace WelteNo {
                     var result =
                         await
                             source.CopyMove(CopyMode, ServicePrincipalName, targetOverwriteMode,
-                                new[] { Url }, FolderUrl, TargetTokenOrLoginPass, SourceTokenOrLoginPass);
+                                new[] { Url }, FolderUrl, DocumentName, TargetTokenOrLoginPass, SourceTokenOrLoginPass);
                     Debug.WriteLine(DateTime.Now + "Named service call executed.");
 
                     foreach (var resultEntry in result) {

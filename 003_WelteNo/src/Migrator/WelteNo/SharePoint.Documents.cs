@@ -119,10 +119,11 @@ namespace WelteNo
 
         /// <summary>
         /// Copies (or moves) documents, each opened on its site with the source credentials, into a folder opened
-        /// with the target credentials. overwrite: "true" replaces a document of the same name, "false" fails on
-        /// it, null keeps both (the copy gets a free name). Answers each source URL with its copy's URL.
+        /// with the target credentials, under documentName where one is given. overwrite: "true" replaces a document
+        /// of the same name, "false" fails on it, null keeps both (the copy gets a free name). Answers each source URL
+        /// with its copy's URL.
         /// </summary>
-        public async Task<Dictionary<string, string>> CopyMove(CopyMode copyMode, string servicePrincipalName, string overwrite, string[] urls, string folderUrl, string targetTokenOrLoginPass, string sourceTokenOrLoginPass)
+        public async Task<Dictionary<string, string>> CopyMove(CopyMode copyMode, string servicePrincipalName, string overwrite, string[] urls, string folderUrl, string documentName, string targetTokenOrLoginPass, string sourceTokenOrLoginPass)
         {
             var result = new Dictionary<string, string>();
             using (var target = Create(folderUrl, targetTokenOrLoginPass))
@@ -133,9 +134,10 @@ namespace WelteNo
                     using (var source = Create(url, sourceTokenOrLoginPass))
                     {
                         var file = await source.GetFileByUrlAsync(url, f => f.Name).ConfigureAwait(false);
-                        var documentName = overwrite == null ? FreeName(folder, file.Name) : null;
-                        source.CopyFile(file, folder, copyMode == CopyMode.Move, documentName, overwrite == "true");
-                        result[url] = target.MakeAbsoluteUrlFromServerRelativeUrl(folder.ServerRelativeUrl.TrimEnd('/') + "/" + (documentName ?? file.Name));
+                        var name = string.IsNullOrEmpty(documentName) ? file.Name : documentName;
+                        var targetName = overwrite == null ? FreeName(folder, name) : name;
+                        source.CopyFile(file, folder, copyMode == CopyMode.Move, targetName, overwrite == "true");
+                        result[url] = target.MakeAbsoluteUrlFromServerRelativeUrl(folder.ServerRelativeUrl.TrimEnd('/') + "/" + targetName);
                     }
                 }
             }
