@@ -60,10 +60,11 @@ namespace FenmeBex.Tests
         [Theory]
         [InlineData("ConvertsDateFromUTCToLocalTime")]
         [InlineData("ConvertsDateFromLocalTimeToUTC")]
-        public async Task DateConversionsKeepTheInstant(string className)
+        public async Task DateConversionsFollowTheSitesTimeZone(string className)
         {
-            var result = await Actions.Run(className, JObject.Parse("{InputDate:'2024-03-15T09:00:00Z'}"));
-            Assert.Equal(new System.DateTime(2024, 3, 15, 9, 0, 0), ((System.DateTime)result["OutputDate"]).ToUniversalTime());
+            // The stand-in site's time zone is UTC, whatever the server's (e.g. TZ=Asia/Tokyo).
+            var result = await Actions.Run(className, JObject.Parse("{InputDate:'2024-03-15T09:00:00'}"));
+            Assert.Equal(new System.DateTime(2024, 3, 15, 9, 0, 0), (System.DateTime)result["OutputDate"]);
         }
 
         [Fact]

@@ -47,7 +47,7 @@ namespace WelteNo
             using (SharePoint SP = new SharePoint(this, TokenOrLoginPass, SiteUrl))
             {
                 DateTimeInfo DateTimeInfo = await SP.GetDateTimeInfo();
-                return new ConvertsDateFromLocalTimeToUTCOutput() { OutputDate = InputDate.ToUniversalTime(), Succeded = true };
+                return new ConvertsDateFromLocalTimeToUTCOutput() { OutputDate = DateTime.SpecifyKind(SP.FromLocalToUTC(InputDate), DateTimeKind.Utc), Succeded = true };
             }
         }
     }

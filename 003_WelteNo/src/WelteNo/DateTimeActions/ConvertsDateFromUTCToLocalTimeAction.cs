@@ -46,7 +46,7 @@ namespace WelteNo
 			using (SharePoint SP = new SharePoint(this, TokenOrLoginPass, SiteUrl))
 			{
 				DateTimeInfo DateTimeInfo = await SP.GetDateTimeInfo();
-				return new ConvertsDateFromUTCToLocalTimeOutput() { OutputDate = InputDate.ToLocalTime(), Succeded = true };
+				return new ConvertsDateFromUTCToLocalTimeOutput() { OutputDate = SP.FromUTCToLocal(InputDate), Succeded = true };
             }
 		}
 	}
