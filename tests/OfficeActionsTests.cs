@@ -254,6 +254,10 @@ namespace FenmeBex.Tests
             Assert.Equal("Northwind", ReadDocx(url, d => d.MainDocumentPart.Document.Body.InnerText));
             await Ok("UpdateMultipleFieldsInWordDocument", new { ItemUrl = url, InputValues = "@html(Customer)\n<p>Litware</p>" });
             Assert.Equal("Litware", ReadDocx(url, d => d.MainDocumentPart.Document.Body.InnerText));
+
+            var twice = await Upload("fieldstwice.docx", Docx(ContentControl("Customer", "A"), ContentControl("Customer", "B")));
+            await Ok("UpdateMultipleFieldsInWordDocument", new { ItemUrl = twice, InputValues = "Customer=Fabrikam", SearchMode = 1 });
+            Assert.Equal("FabrikamB", ReadDocx(twice, d => d.MainDocumentPart.Document.Body.InnerText));
         }
 
         [Fact]

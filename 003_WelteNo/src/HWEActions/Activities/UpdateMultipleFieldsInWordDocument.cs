@@ -246,7 +246,7 @@ namespace WelteNo
                 var element in
                     doc.ContentControls()
                         .OfType<SdtElement>()
-                        .Reverse())
+                        .ToList())
             {
                 if (!(element is SdtRun
                     || element is SdtBlock
