@@ -210,6 +210,9 @@ namespace FenmeBex.Tests
                 await Actions.Ok("FtpDownloadDocument", new { FtpServerRelativeUrl = "/report.txt", DocumentLibraryUrl = library, FileName = "copy.txt", FileExistsOption = 0 }, instance);
                 Assert.Equal("Quarterly report", Encoding.UTF8.GetString(Actions.SiteFile(libraryPath + "/copy.txt")));
 
+                System.IO.File.WriteAllText(Path.Combine(ftp.Folder, "q4.txt"), "");
+                await Actions.Ok("FtpDeleteFile", new { FileMask = "q#.txt", RemotePath = "/" }, instance);
+                Assert.False(System.IO.File.Exists(Path.Combine(ftp.Folder, "q4.txt")));
                 await Actions.Ok("FtpDeleteFile", new { FileMask = "*.TXT", RemotePath = "/" }, instance);
                 Assert.Empty(Directory.GetFiles(ftp.Folder));
             }

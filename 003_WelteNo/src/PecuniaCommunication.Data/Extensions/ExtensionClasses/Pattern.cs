@@ -42,8 +42,8 @@ namespace PecuniaCommunication.Data
 
       s = Regex.Replace(s,  @"(?<!\\)\?", ".{1}", RegexOptions.Singleline);
       s = Regex.Replace(s, @"(?<!\\)\*", ".*?", RegexOptions.Singleline);
-      s = Regex.Replace(s, @"(?<!\\)\#", "[0-9]{1}", RegexOptions.Singleline);
       s = Regex.Replace(s, @"(?<!\\)([\!\$\+\-\(\)\,\|\&\'\=])", @"\$1", RegexOptions.Singleline);
+      s = Regex.Replace(s, @"(?<!\\)\#", "[0-9]{1}", RegexOptions.Singleline);
 
       return new Regex(string.Format("^{0}$", s), rx_opt);
     }
