@@ -4,6 +4,7 @@ namespace WelteNo.Common.Exchange
     using Microsoft.Exchange.WebServices.Autodiscover;
     using Microsoft.Exchange.WebServices.Data;
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Globalization;
     using System.Linq;
@@ -19,7 +20,7 @@ namespace WelteNo.Common.Exchange
         /// <summary>
         /// The mail domains and EWS hosts of the clients made; only their connections may take a self-signed certificate.
         /// </summary>
-        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, bool> ExchangeHosts = new System.Collections.Concurrent.ConcurrentDictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
+        private static readonly ConcurrentDictionary<string, bool> ExchangeHosts = new ConcurrentDictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
 
         public EWSClient(string mail, string password, string ewsUrl, string preferredCulture)
         {
